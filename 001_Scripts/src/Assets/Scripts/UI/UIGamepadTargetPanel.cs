@@ -1,0 +1,118 @@
+using UnityEngine;
+
+public class UIGamepadTargetPanel : MonoBehaviour, IUIGamepadTarget
+{
+	private UIBistateInteractivePanel m_panel;
+	private IUIGamepadTarget m_focusTarget;
+	
+	private Component[] m_children;
+	
+	public GameObject m_focus;
+	public bool m_validStart;
+	
+	// ---------------------------------------------
+
+	void Awake()
+	{
+		m_panel = GetComponent<UIBistateInteractivePanel>();
+		m_focusTarget = GetTarget(m_focus);
+		m_children = gameObject.GetComponentsInChildren(typeof(IUIGamepadTarget), true);
+	}
+	
+	void Start()
+	{
+		UIGamepadManager.Register(this);
+	}
+	
+	void OnDestroy()
+	{
+		UIGamepadManager.Unregister(this);
+	}
+	
+	void OnDisable()
+	{
+		if (m_children != null)
+		{
+			for (int i = 0; i < m_children.Length; ++i)
+			{
+				UIGamepadManager.OnTargetUnavailable((IUIGamepadTarget) m_children[i]);
+			}
+		}
+		
+		UIGamepadManager.OnTargetUnavailable(this);
+	}
+	
+	// IUIGamepadTarget Interface ------------------
+
+	public bool IsValidTarget
+	{get {return m_panel.IsShowing;}}
+	
+	public int TargetLayer
+	{get {return 0;}}
+	
+	public bool IsValidStart
+	{
+		get
+		{
+			return m_validStart;
+		}
+	}
+	
+	public void OnEvent(POINTER_INFO.INPUT_EVENT _event)
+	{
+		m_focusTarget.OnEvent(_event);
+	}
+	
+	public void OnFocus()
+	{
+		m_focusTarget.OnFocus();
+	}
+	
+	public void OnLostFocus()
+	{
+		m_focusTarget.OnLostFocus();
+	}
+	
+	public IUIGamepadTarget OnDirection(GamepadTargetDirection _direction)
+	{
+		return m_focusTarget.OnDirection(_direction);
+	}
+	
+	public int NumHotkeys
+	{get {return m_focusTarget.NumHotkeys;}}
+	
+	public IUIGamepadHotkey GetHotkey(int _index)
+	{
+		return m_focusTarget.GetHotkey(_index);
+	}
+	
+	// Internal ------------------------------------
+	
+	private IUIGamepadTarget GetTarget(GameObject _obj)
+	{
+		if (_obj != null)
+		{
+			return (IUIGamepadTarget) _obj.GetComponent(typeof(IUIGamepadTarget));
+		}
+		
+		return null;
+	}
+	
+	// IUIGamepadTarget Implicit Interface ---------
+	
+	GameObject IUIGamepadTarget.gameObject
+	{
+		get
+		{
+			return gameObject;
+		}
+	}
+	
+	Transform IUIGamepadTarget.transform
+	{
+		get
+		{
+			return transform;
+		}
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class EtceteraGUIManagerTwo : MonoBehaviour
+{
+
+	public GameObject testPlane;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class PersistBetweenScenes : MonoBehaviour {
+
+    void Awake() {
+		DontDestroyOnLoad(gameObject);
+    }
+}

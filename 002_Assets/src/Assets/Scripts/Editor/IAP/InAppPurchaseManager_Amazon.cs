@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[AddComponentMenu("In App Purchase/Amazon Manager")]
+public class InAppPurchaseManager_Amazon : InAppPurchaseManager
+{
+}

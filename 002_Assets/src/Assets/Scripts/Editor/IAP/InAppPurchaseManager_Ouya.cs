@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[AddComponentMenu("In App Purchase/Ouya")]
+public class InAppPurchaseManager_Ouya : InAppPurchaseManager 
+{
+}

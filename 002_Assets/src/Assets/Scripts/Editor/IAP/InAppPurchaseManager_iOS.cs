@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[AddComponentMenu("In App Purchase/iOS Manager")]
+public class InAppPurchaseManager_iOS : InAppPurchaseManager
+{
+}

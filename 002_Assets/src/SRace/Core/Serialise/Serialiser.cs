@@ -1,0 +1,10 @@
+using UnityEngine;
+
+using JsonValue = LitJson.JsonData; 
+using JsonObject = LitJson.JsonData;
+
+#if ULTINY
+using Ionic.Zlib;
+#else
+using System.IO.Compression;
+#endif

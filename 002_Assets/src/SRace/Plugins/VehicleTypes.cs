@@ -1,0 +1,13 @@
+using UnityEngine;
+
+
+namespace VehicleTypes
+{
+    public enum Wheel
+    {
+        FR,
+        FL,
+        BR,
+        BL
+    }
+}

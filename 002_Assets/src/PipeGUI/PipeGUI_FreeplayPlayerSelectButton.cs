@@ -19,10 +19,10 @@ public class PipeGUI_FreeplayPlayerSelectButton : MonoBehaviour
 	// properties
 	//
 	
-	public State StateNum
+	public int StateNum
 	{
-		get { return (State)m_overlay.StateNum; }
-		set { m_overlay.SetToggleState((int)value); }
+		get { return m_overlay.StateNum; }
+		set { m_overlay.SetToggleState(value); }
 	}
 
 	public PipeGUI_FreeplayPlayerSelection Controller

@@ -5,7 +5,7 @@ public static class GhostSerialisation {
 	public const int c_numVersionBits = 13;
 	public const uint c_versionTag = 8064u;
 	public const uint c_version = 8065u;
-	public const int c_maxVehicleCollisions = 4;
+	public const int c_maxVehicleCollisionEvents = 4;
 
 	public static TrackHub s_theTrackHub;
 	public static TrackSpline s_theTrackSpline = null;

@@ -130,12 +130,12 @@ public class SaveManager : MonoBehaviour, RaceCampaignSave.IManager
 	//combine points across all career campaigns (i.e. including not the main one).
 	public int GetTotalPointsScored( RaceCampaignSave _save )
 	{
-		if( _save.Campaign.m_type == RaceCampaign.Type.Career )
+		if( _save.Campaign.m_type == RaceCampaign.Type.SinglePlayer )
 		{
 			int _points = 0;
 			foreach(MapList<string, RaceCampaignSave>.Item _item in m_saves)
 			{
-				if(_item.Value.Campaign.m_type == RaceCampaign.Type.Career)
+				if(_item.Value.Campaign.m_type == RaceCampaign.Type.SinglePlayer)
 				{
 					_points += _item.Value.PointsScored;
 				}
@@ -150,12 +150,12 @@ public class SaveManager : MonoBehaviour, RaceCampaignSave.IManager
 	//combine points across all career campaigns (i.e. including not the main one).
 	public int GetTotalPointsAvailable( RaceCampaignSave _save )
 	{
-		if( _save.Campaign.m_type == RaceCampaign.Type.Career )
+		if( _save.Campaign.m_type == RaceCampaign.Type.SinglePlayer )
 		{
 			int _points = 0;
 			foreach(MapList<string, RaceCampaignSave>.Item _item in m_saves)
 			{
-				if(_item.Value.Campaign.m_type == RaceCampaign.Type.Career)
+				if(_item.Value.Campaign.m_type == RaceCampaign.Type.SinglePlayer)
 				{
 					_points += _item.Value.PointsAvailable;
 				}
@@ -170,7 +170,7 @@ public class SaveManager : MonoBehaviour, RaceCampaignSave.IManager
 	{
 		foreach(MapList<string, RaceCampaignSave>.Item _item in m_saves)
 		{
-			if(_item.Value.Campaign.m_type == RaceCampaign.Type.Career)
+			if(_item.Value.Campaign.m_type == RaceCampaign.Type.SinglePlayer)
 			{
 				_item.Value.LocksDisabled = true;
 				_item.Value.UpdateSaveDataManaged(true);
@@ -182,7 +182,7 @@ public class SaveManager : MonoBehaviour, RaceCampaignSave.IManager
 	{
 		foreach(MapList<string, RaceCampaignSave>.Item _item in m_saves)
 		{
-			if(_item.Value.Campaign.m_type == RaceCampaign.Type.Career)
+			if(_item.Value.Campaign.m_type == RaceCampaign.Type.SinglePlayer)
 			{
 				_item.Value.LocksDisabled = false;
 				_item.Value.UpdateSaveDataManaged(true);

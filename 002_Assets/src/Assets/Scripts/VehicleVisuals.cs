@@ -224,7 +224,7 @@ public class VehicleVisuals : MonoBehaviour {
 		m_shadowBlend *= 0.7f;
 		m_trailShadowBlend = m_shadowBlend;
 
-		if( PlatformSettings.ParticleEffects == PlatformSettings.ParticleLOD.Low )
+		if( PlatformSettings.ParticleEffects == PlatformSettings.ParticleDetail.Low )
 		{
 			m_trackParticleDistributorMask = 1;
 		}
@@ -781,7 +781,7 @@ public class VehicleVisuals : MonoBehaviour {
 				
 				if( m_grappleSteamRenderer != null )
 				{
-					uint playerIndex = m_vehicle.PlayerIndex;
+					int playerIndex = m_vehicle.PlayerIndex;
 					if( m_grappleSteamRenderer.IsActive ( playerIndex ) )
 					{
 						Vector3 corner = grappleGunPosition;
@@ -1311,7 +1311,7 @@ public class VehicleVisuals : MonoBehaviour {
 			Vector3 dir = ( m_grapplePointPos - corner ).normalized;
 			corner.y += c_skidMarkAlphaThresholdSkidding;
 			
-			uint playerIndex = m_vehicle.PlayerIndex;
+			int playerIndex = m_vehicle.PlayerIndex;
 			m_grappleSteamRenderer.Emit( playerIndex );
 			m_grappleSteamRenderer.SetData( playerIndex, corner, dir, Color.white );
 		}

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Collections;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 
 [AddComponentMenu("Audio/Music Player")]
 public class MusicPlayer : MonoBehaviour

@@ -11,20 +11,6 @@ public enum JoystickType
 };
 
 
-public struct ParticleSysParticle
-{
-    public Vector3 m_pos;
-    public Vector3 m_vel;
-    public float m_energy;
-    public float m_rotation;
-    public float m_angularVelocity;
-    public Color m_colour;
-    public float m_startEnergyRecip;
-    public float m_halfSize;
-
-    public float m_rightX, m_rightY;
-};
-
 
 public struct ReParamNode
 {

@@ -8,6 +8,7 @@ namespace VehicleTypes
         FR,
         FL,
         BR,
-        BL
+        BL,
+        Invalid = -1
     }
 }

@@ -11,7 +11,7 @@ public class GlobalAI : MonoBehaviour
 	private const float c_interval = 2.0f;
 	private const float c_segmentSize = 60.0f; // 60 meters long
 
-	private TrackLocation m_finishLocation = null;
+	private TrackLocation m_finishLocation;
 	private RaceManager m_raceManager = null;
 	private RubberBanding m_globalRubberBanding = RubberBanding.None;
 
@@ -132,21 +132,21 @@ public class GlobalAI : MonoBehaviour
 
 			// Work out rubber banding
 			int bestHumanGap = Mathf.RoundToInt(bestAISegment - worstHumanSegment);
-			if (m_globalRubberBanding < RubberBanding.Normal)
+			if (m_globalRubberBanding < RubberBanding.Slow)
 				++bestHumanGap; // bias to favour speed up
 			int worstHumanGap = Mathf.RoundToInt(bestHumanSegment - worstAISegment);
-			if (m_globalRubberBanding > RubberBanding.Equal)
+			if (m_globalRubberBanding > RubberBanding.Fast)
 				++worstHumanGap; // bias to favour speed down
 
 			if (bestHumanGap > 0)
 			{
 				// The worst human is behind the best AI (swap best AI with global AI as they would speed up)
-				m_globalRubberBanding = BiasRubberBanding((bestHumanGap > 1 ? RubberBanding.SpeedUp : RubberBanding.Normal), globalAIBias);
+				m_globalRubberBanding = BiasRubberBanding((bestHumanGap > 1 ? RubberBanding.VerySlow : RubberBanding.Slow), globalAIBias);
 			}
 			else if (worstHumanGap > 0)
 			{
 				// The best human is in front of the worst AI (swap worst AI with global AI as they would slow down)
-				m_globalRubberBanding = BiasRubberBanding((worstHumanGap > 1 ? RubberBanding.SlowDown : RubberBanding.Equal), globalAIBias);
+				m_globalRubberBanding = BiasRubberBanding((worstHumanGap > 1 ? RubberBanding.VeryFast : RubberBanding.Fast), globalAIBias);
 			}
 			else
 			{
@@ -194,7 +194,7 @@ public class GlobalAI : MonoBehaviour
 	private RubberBanding BiasRubberBanding(RubberBanding _rubberBanding, int _bias)
 	{
 		int rubberBanding = (int)_rubberBanding + _bias;
-		rubberBanding = MathUtils.Clamp(rubberBanding, (int)RubberBanding.SpeedUp, (int)RubberBanding.SlowDown);
+		rubberBanding = MathUtils.Clamp(rubberBanding, (int)RubberBanding.VerySlow, (int)RubberBanding.VeryFast);
 		return (RubberBanding)rubberBanding;
 	}
 

@@ -362,7 +362,7 @@ public class PipeGUI_TournamentTrackSelection : MonoBehaviour
 			sequence.repeat = false;
 			sequence.numLaps = GetNumLaps();
 			sequence.m_randomiseVariant = GetTimeOfDay() == TimeOfDay.Random;
-			sequence.m_variant = GetTimeOfDay() == TimeOfDay.Night ? RaceLayout.Variant.Night : RaceLayout.Variant.Day;
+			sequence.m_variant = GetTimeOfDay() == TimeOfDay.Night ? RaceLayout.Variant.Night : RaceLayout.Variant.Standard;
 			sequence.m_reverseTrack = GetTrackDirection() == TrackDirection.Reverse;
 			sequence.m_randomiseDirection = GetTrackDirection() == TrackDirection.Random;
 			sequence.tracks = new RaceSequence.Track[m_numSelected];

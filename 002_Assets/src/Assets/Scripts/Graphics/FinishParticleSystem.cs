@@ -39,7 +39,7 @@ public class FinishParticleSystem : MonoBehaviour
 			return;
 		}
 
-		if( m_raceManager.CurrentRace.m_objective == RaceEvent.ObjectiveType.Circuit
+		if( m_raceManager.CurrentRace.m_objective == RaceEvent.ObjectiveType.RacePosition
 		   || m_raceManager.CurrentRace.m_objective == RaceEvent.ObjectiveType.HeadsUp )
 		{
 			for( int i=0; i<m_raceManager.NumRacers; ++i )

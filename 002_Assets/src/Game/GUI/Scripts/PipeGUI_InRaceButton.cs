@@ -94,7 +94,7 @@ public class PipeGUI_InRaceButton : MonoBehaviour
             {
                 if (m_raceManager != null)
                 {
-                    m_raceManager.BroadcastMessage("Event_ConfigureCutout", Settings.RaceButtonOnRight ? TouchInputManager.Cutout.RightRacingUpgradeButton : TouchInputManager.Cutout.LeftRacingUpgradeButton);
+                    m_raceManager.BroadcastMessage("Event_ConfigureCutout", Settings.RaceButtonOnRight ? TouchInputManager.Cutout.BottomRight : TouchInputManager.Cutout.BottomLeft);
                 }
             }
         }

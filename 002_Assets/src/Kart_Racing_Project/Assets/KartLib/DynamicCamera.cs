@@ -957,12 +957,12 @@ public class DynamicCamera : MainCamera
 					cornerMask |= m_touchInputManager.GetCornerMask( player );
 				}
 				
-				if( (cornerMask & (TouchInputManager.CornerMask.UpperLeft | TouchInputManager.CornerMask.LowerLeft)) != 0 )
+				if( (cornerMask & (TouchInputManager.CornerMask.TopLeft | TouchInputManager.CornerMask.BottomLeft)) != 0 )
 				{
 					m_minLeftBorder = 1.0f;
 				}
 				
-				if( (cornerMask & (TouchInputManager.CornerMask.UpperRight | TouchInputManager.CornerMask.LowerRight)) != 0 )
+				if( (cornerMask & (TouchInputManager.CornerMask.TopRight | TouchInputManager.CornerMask.BottomRight)) != 0 )
 				{
 					m_minRightBorder = 1.0f;
 				}

@@ -755,7 +755,7 @@ public class RaceCampaignSave : CloudSave
         set { m_disableLocks = value; }
     }
 
-    public void SetCampaign(RaceCampaign _campaign, IManager _manager)
+    public void SetCampaign(RaceCampaign _campaign, IManager _manager = null)
     {
         SetCampaign(_campaign, _manager, true);
     }

@@ -1621,7 +1621,7 @@ public class GameManager : MonoBehaviour
 		
 		RaceCampaignSave.AwardType award = data.Award;
 
-		if(award >= RaceCampaignSave.AwardType.Finished)
+		if(award >= RaceCampaignSave.AwardType.Bronze)
 		{
 			if(_tour.m_allCompleteAchievement != null)
 			{
@@ -1634,7 +1634,7 @@ public class GameManager : MonoBehaviour
 			}
 		}
 		
-		if(award >= RaceCampaignSave.AwardType.Mastered)
+		if(award >= RaceCampaignSave.AwardType.Gold)
 		{
 			if(_tour.m_allMasteredAchievement != null)
 			{

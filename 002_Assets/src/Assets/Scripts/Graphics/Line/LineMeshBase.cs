@@ -13,7 +13,9 @@ public class LineMeshBase : MonoBehaviour
 		UVRect 		= (1 << 4),
 		UVSlide 	= (1 << 5),
 
-		Mesh = (Vertices | Colours | UVs)
+		Mesh = (Vertices | Colours | UVs),
+		Points = (Vertices | Bounds),
+		StaticUVs = UVs
 	}
 
 	// Components
@@ -318,7 +320,7 @@ public class LineMeshBase : MonoBehaviour
 		int numVerts = VertexCount(_pointCount);
 		int numIndices = IndexCount(_pointCount);
 		// Create vertex arrays
-		m_mesh = new DynamicMesh(numVerts, numIndices / 3, DynamicMesh.Attributes.Vertices | DynamicMesh.Attributes.UVs | DynamicMesh.Attributes.Colours);
+		m_mesh = new DynamicMesh(numVerts, numIndices / 3, DynamicMesh.Attributes.Vertices | DynamicMesh.Attributes.UV | DynamicMesh.Attributes.Colours);
 		m_vertices = m_mesh.Vertices;
 		m_uvs = m_mesh.UVs;
 		m_colours = m_mesh.Colours;

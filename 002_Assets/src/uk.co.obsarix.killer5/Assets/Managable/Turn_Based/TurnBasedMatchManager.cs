@@ -243,7 +243,7 @@ public class TurnBasedMatchManager : MonoBehaviour
         continue;
       }
       var raceEventData = CurrentMatchData.AddRaceEventData( raceEvent.RaceEventName );
-      raceEventData.TBRaceState = index == 0 ? TurnBasedMatchData.TBRaceState.Waiting : TurnBasedMatchData.TBRaceState.Pending;
+      raceEventData.TBRaceState = index == 0 ? TurnBasedMatchData.TBRaceState.Waiting : TurnBasedMatchData.TBRaceState.InActive;
       raceEventData.NumLaps = raceEvent.NumLaps;
       raceEventData.Reversed = raceEvent.Reversed;
       raceEventData.Variant = raceEvent.Variant;

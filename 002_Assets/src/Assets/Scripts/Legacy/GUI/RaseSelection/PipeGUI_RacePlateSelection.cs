@@ -224,7 +224,7 @@ public class PipeGUI_RacePlateSelection : MonoBehaviour
 		m_instructor.SetTalkingStance();
         m_instructor.PlayTalkAnim();
 		
-		yield return StartCoroutine(m_IAP.DisplayAndWait(messageForIAP, messageForNoIAP, product));
+		yield return StartCoroutine(m_IAP.DisplayAndWait(messageForIAP, messageForNoIAP, (int)product));
 		
 		m_instructor.SetDefaultStance();
 		EnableInput = true;

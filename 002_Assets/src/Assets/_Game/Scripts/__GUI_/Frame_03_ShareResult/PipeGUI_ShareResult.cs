@@ -639,7 +639,7 @@ public class PipeGUI_ShareResult : MonoBehaviour
 
 		string template = Language.Get("ID_ShareResultTwitter");
 		RaceTour tour = gameManager.CurrentTour;
-		if (tour != null && gameManager.CurrentCampaign.m_type == CampaignType.Race)
+		if (tour != null && gameManager.CurrentCampaign.m_type == RaceCampaign.Type.SinglePlayer)
 		{
 			m_twitterText = string.Format(template, tour.DisplayRaceName(gameManager.CurrentRace));
 		}
@@ -787,7 +787,7 @@ public class PipeGUI_ShareResult : MonoBehaviour
 		
 		string template = Language.Get("ID_ShareResultFacebook");
 		RaceTour tour = gameManager.CurrentTour;
-		if (tour != null && gameManager.CurrentCampaign.m_type == CampaignType.Race)
+		if (tour != null && gameManager.CurrentCampaign.m_type == RaceCampaign.Type.SinglePlayer)
 		{
 			m_facebookText = string.Format(template, tour.DisplayRaceName(gameManager.CurrentRace));
 		}

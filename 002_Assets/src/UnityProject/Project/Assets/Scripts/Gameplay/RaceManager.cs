@@ -1557,7 +1557,7 @@ public class RaceManager : MonoBehaviour
 		// Give event priority over settings.
 		get
 		{
-			return (VehicleType == VehicleFactory.Type.Invalid) ? Settings.VehicleType : VehicleType.ToString();
+			return (VehicleType == VehicleFactory.Type.NotSet) ? Settings.VehicleType : VehicleType.ToString();
 		}
 	}
 	//===========================================================================

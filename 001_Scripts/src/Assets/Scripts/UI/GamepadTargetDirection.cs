@@ -1,0 +1,8 @@
+public enum GamepadTargetDirection
+{
+	None,
+	Up,
+	Down,
+	Left,
+	Right
+}

@@ -1,0 +1,7 @@
+public enum AIDifficulty
+{
+	Easy = 0,
+	Medium,
+	Hard,
+	Optimal
+}

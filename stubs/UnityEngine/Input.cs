@@ -1,0 +1,156 @@
+// Stand-in for the Unity engine (UnityEngine, Unity 4 API): Input (keys, buttons, axes, mouse and touches that the host or a test sets), KeyCode, Touch, TouchPhase.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public enum KeyCode
+	{
+		None = 0, Backspace = 8, Tab = 9, Clear = 12, Return = 13, Pause = 19, Escape = 27, Space = 32,
+		Exclaim = 33, DoubleQuote = 34, Hash = 35, Dollar = 36, Ampersand = 38, Quote = 39, LeftParen = 40, RightParen = 41,
+		Asterisk = 42, Plus = 43, Comma = 44, Minus = 45, Period = 46, Slash = 47, Alpha0 = 48, Alpha1 = 49,
+		Alpha2 = 50, Alpha3 = 51, Alpha4 = 52, Alpha5 = 53, Alpha6 = 54, Alpha7 = 55, Alpha8 = 56, Alpha9 = 57,
+		Colon = 58, Semicolon = 59, Less = 60, Equals = 61, Greater = 62, Question = 63, At = 64, LeftBracket = 91,
+		Backslash = 92, RightBracket = 93, Caret = 94, Underscore = 95, BackQuote = 96, A = 97, B = 98, C = 99,
+		D = 100, E = 101, F = 102, G = 103, H = 104, I = 105, J = 106, K = 107,
+		L = 108, M = 109, N = 110, O = 111, P = 112, Q = 113, R = 114, S = 115,
+		T = 116, U = 117, V = 118, W = 119, X = 120, Y = 121, Z = 122, Delete = 127,
+		Keypad0 = 256, Keypad1 = 257, Keypad2 = 258, Keypad3 = 259, Keypad4 = 260, Keypad5 = 261, Keypad6 = 262, Keypad7 = 263,
+		Keypad8 = 264, Keypad9 = 265, KeypadPeriod = 266, KeypadDivide = 267, KeypadMultiply = 268, KeypadMinus = 269, KeypadPlus = 270, KeypadEnter = 271,
+		KeypadEquals = 272, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, Insert = 277, Home = 278, End = 279,
+		PageUp = 280, PageDown = 281, F1 = 282, F2 = 283, F3 = 284, F4 = 285, F5 = 286, F6 = 287,
+		F7 = 288, F8 = 289, F9 = 290, F10 = 291, F11 = 292, F12 = 293, F13 = 294, F14 = 295,
+		F15 = 296, Numlock = 300, CapsLock = 301, ScrollLock = 302, RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306,
+		RightAlt = 307, LeftAlt = 308, RightCommand = 309, RightApple = 309, LeftCommand = 310, LeftApple = 310, LeftWindows = 311, RightWindows = 312,
+		AltGr = 313, Help = 315, Print = 316, SysReq = 317, Break = 318, Menu = 319, Mouse0 = 323, Mouse1 = 324,
+		Mouse2 = 325, Mouse3 = 326, Mouse4 = 327, Mouse5 = 328, Mouse6 = 329, JoystickButton0 = 330, JoystickButton1 = 331, JoystickButton2 = 332,
+		JoystickButton3 = 333, JoystickButton4 = 334, JoystickButton5 = 335, JoystickButton6 = 336, JoystickButton7 = 337, JoystickButton8 = 338, JoystickButton9 = 339, JoystickButton10 = 340,
+		JoystickButton11 = 341, JoystickButton12 = 342, JoystickButton13 = 343, JoystickButton14 = 344, JoystickButton15 = 345, JoystickButton16 = 346, JoystickButton17 = 347, JoystickButton18 = 348,
+		JoystickButton19 = 349,
+	}
+
+	public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
+
+	public struct Touch
+	{
+		public Touch(int _fingerId, Vector2 _position, TouchPhase _phase) : this()
+		{
+			fingerId = _fingerId;
+			position = _position;
+			phase = _phase;
+			tapCount = 1;
+		}
+
+		public int fingerId { get; set; }
+		public Vector2 position { get; set; }
+		public Vector2 deltaPosition { get; set; }
+		public float deltaTime { get; set; }
+		public int tapCount { get; set; }
+		public TouchPhase phase { get; set; }
+	}
+
+	// What is held is set through the Set* methods (not Unity API); GetKeyDown/Up and GetButtonDown/Up report the change
+	// between the state at the start of the previous frame and at the start of this one.
+	public sealed class Input
+	{
+		static readonly HashSet<KeyCode> s_keys = new HashSet<KeyCode>(), s_keysLast = new HashSet<KeyCode>();
+		static readonly HashSet<KeyCode> s_keysDown = new HashSet<KeyCode>(), s_keysUp = new HashSet<KeyCode>();
+		static readonly HashSet<string> s_buttons = new HashSet<string>(), s_buttonsLast = new HashSet<string>();
+		static readonly HashSet<string> s_buttonsDown = new HashSet<string>(), s_buttonsUp = new HashSet<string>();
+		static readonly Dictionary<string, float> s_axes = new Dictionary<string, float>();
+		static Touch[] s_touches = new Touch[0];
+		static Vector3 s_mousePosition;
+		static Vector3 s_acceleration = new Vector3(0f, 0f, -1f);
+
+		public static void SetKey(KeyCode _key, bool _held) { if (_held) s_keys.Add(_key); else s_keys.Remove(_key); }
+		public static void SetButton(string _name, bool _held) { if (_held) s_buttons.Add(_name); else s_buttons.Remove(_name); }
+		public static void SetAxis(string _name, float _value) { s_axes[_name] = _value; }
+		public static void SetTouches(params Touch[] _touches) { s_touches = _touches != null ? (Touch[])_touches.Clone() : new Touch[0]; }
+		public static void SetMousePosition(Vector3 _position) { s_mousePosition = _position; }
+		public static void SetMouseButton(int _button, bool _held) { SetKey(KeyCode.Mouse0 + _button, _held); }
+		public static void SetAcceleration(Vector3 _acceleration) { s_acceleration = _acceleration; }
+
+		internal static void BeginFrame()
+		{
+			Latch(s_keys, s_keysLast, s_keysDown, s_keysUp);
+			Latch(s_buttons, s_buttonsLast, s_buttonsDown, s_buttonsUp);
+		}
+
+		static void Latch<T>(HashSet<T> _now, HashSet<T> _last, HashSet<T> _down, HashSet<T> _up)
+		{
+			_down.Clear();
+			_up.Clear();
+			foreach (T k in _now)
+				if (!_last.Contains(k))
+					_down.Add(k);
+			foreach (T k in _last)
+				if (!_now.Contains(k))
+					_up.Add(k);
+			_last.Clear();
+			_last.UnionWith(_now);
+		}
+
+		internal static void ResetState()
+		{
+			s_keys.Clear(); s_keysLast.Clear(); s_keysDown.Clear(); s_keysUp.Clear();
+			s_buttons.Clear(); s_buttonsLast.Clear(); s_buttonsDown.Clear(); s_buttonsUp.Clear();
+			s_axes.Clear();
+			s_touches = new Touch[0];
+			s_mousePosition = Vector3.zero;
+			s_acceleration = new Vector3(0f, 0f, -1f);
+		}
+
+		public static bool GetKey(KeyCode _key) { return s_keys.Contains(_key); }
+		public static bool GetKeyDown(KeyCode _key) { return s_keysDown.Contains(_key); }
+		public static bool GetKeyUp(KeyCode _key) { return s_keysUp.Contains(_key); }
+		public static bool GetKey(string _name) { return GetKey(KeyFromName(_name)); }
+		public static bool GetKeyDown(string _name) { return GetKeyDown(KeyFromName(_name)); }
+		public static bool GetKeyUp(string _name) { return GetKeyUp(KeyFromName(_name)); }
+		public static bool anyKey { get { return s_keys.Count > 0 || s_buttons.Count > 0; } }
+		public static bool anyKeyDown { get { return s_keysDown.Count > 0 || s_buttonsDown.Count > 0; } }
+
+		public static bool GetButton(string _name) { return s_buttons.Contains(_name); }
+		public static bool GetButtonDown(string _name) { return s_buttonsDown.Contains(_name); }
+		public static bool GetButtonUp(string _name) { return s_buttonsUp.Contains(_name); }
+
+		public static float GetAxis(string _name) { float v; return s_axes.TryGetValue(_name, out v) ? v : 0f; }
+		public static float GetAxisRaw(string _name) { return GetAxis(_name); }
+
+		public static bool GetMouseButton(int _button) { return GetKey(KeyCode.Mouse0 + _button); }
+		public static bool GetMouseButtonDown(int _button) { return GetKeyDown(KeyCode.Mouse0 + _button); }
+		public static bool GetMouseButtonUp(int _button) { return GetKeyUp(KeyCode.Mouse0 + _button); }
+		public static Vector3 mousePosition { get { return s_mousePosition; } }
+
+		public static int touchCount { get { return s_touches.Length; } }
+		public static Touch GetTouch(int _index) { return s_touches[_index]; }
+		public static Touch[] touches { get { return (Touch[])s_touches.Clone(); } }
+
+		public static Vector3 acceleration { get { return s_acceleration; } }
+
+		// Unity's key names: "a", "1", "left shift", "escape", "up", "[1]" (keypad) ...
+		static KeyCode KeyFromName(string _name)
+		{
+			string n = _name.Trim().ToLowerInvariant();
+			if (n.Length == 1 && n[0] >= '0' && n[0] <= '9')
+				return KeyCode.Alpha0 + (n[0] - '0');
+			if (n.Length == 3 && n[0] == '[' && n[2] == ']' && n[1] >= '0' && n[1] <= '9')
+				return KeyCode.Keypad0 + (n[1] - '0');
+			switch (n)
+			{
+				case "up": return KeyCode.UpArrow;
+				case "down": return KeyCode.DownArrow;
+				case "left": return KeyCode.LeftArrow;
+				case "right": return KeyCode.RightArrow;
+				case "enter": return KeyCode.Return;
+				case "left ctrl": return KeyCode.LeftControl;
+				case "right ctrl": return KeyCode.RightControl;
+				case "left cmd": return KeyCode.LeftCommand;
+				case "right cmd": return KeyCode.RightCommand;
+			}
+			KeyCode key;
+			if (Enum.TryParse(n.Replace(" ", ""), true, out key))
+				return key;
+			throw new ArgumentException("Input Key named: " + _name + " is unknown");
+		}
+	}
+}

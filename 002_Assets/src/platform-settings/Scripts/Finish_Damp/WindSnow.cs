@@ -1,17 +1,8 @@
 using UnityEngine;
 
-// The wind-blown snow effect. Platform settings can turn it off: it is set before a level loads,
-// and the effect's object then hides itself.
+// The wind-blown snow effect; platform settings turn it on or off before a level loads.
 [AddComponentMenu("Graphics/Wind Snow")]
 public class WindSnow : MonoBehaviour
 {
 	public static bool s_windSnowEnabled = true;
-
-	void Start()
-	{
-		if (!s_windSnowEnabled)
-		{
-			gameObject.SetActive(false);
-		}
-	}
 }

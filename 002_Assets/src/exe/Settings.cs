@@ -567,7 +567,7 @@ public static class Settings
 		m_playedCount = PlayerPrefs.GetInt("PlayedCount", m_playedCount);
 		m_rated = (RatedType)PlayerPrefs.GetInt("Rated", (int)m_rated);
 		m_raceButtonOnRight = PlayerPrefs.GetInt("RaceButtonOnRight", m_raceButtonOnRight ? 1 : 0) != 0;
-		m_vehicleStyleIndex = Mathf.Clamp(PlayerPrefs.GetInt("VehicleStyleIndex", m_vehicleStyleIndex < 0 ? playerColour : m_vehicleStyleIndex), 0, VehicleFactory.NumStyles);
+		m_vehicleStyleIndex = Mathf.Clamp(PlayerPrefs.GetInt("VehicleStyleIndex", m_vehicleStyleIndex < 0 ? playerColour : m_vehicleStyleIndex), 0, VehicleFactory.NumStyles - 1);
 		m_timeSinceReviewPrompt = PlayerPrefs.GetFloat("TimeSinceReviewPrompt", m_timeSinceReviewPrompt);
 		m_reviewOffered = PlayerPrefs.GetInt("ReviewOffered", m_reviewOffered ? 1 : 0) != 0;
 		m_kamcordEnabled = PlayerPrefs.GetInt("KamcordEnabled", m_kamcordEnabled ? 1 : 0) != 0;

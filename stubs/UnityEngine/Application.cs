@@ -73,8 +73,21 @@ namespace UnityEngine
 
 		public static void OpenURL(string _url) { Engine.LastOpenedURL = _url; }
 		public static void Quit() { Engine.QuitRequested = true; }
-		public static void CaptureScreenshot(string _filename) { Engine.LastScreenshot = _filename; }
-		public static void CaptureScreenshot(string _filename, int _superSize) { Engine.LastScreenshot = _filename; }
+		public static void CaptureScreenshot(string _filename) { CaptureScreenshot(_filename, 0); }
+
+		// Writes the screen as a PNG (opaque black: nothing is rendered) to the path, taken under persistentDataPath
+		// when relative (as on a device); an unwritable path is logged as an error, as Unity does.
+		public static void CaptureScreenshot(string _filename, int _superSize)
+		{
+			Engine.LastScreenshot = _filename;
+			int scale = Math.Max(_superSize, 1);
+			int w = Screen.width * scale, h = Screen.height * scale;
+			Color32[] pixels = new Color32[w * h];
+			for (int i = 0; i < pixels.Length; ++i)
+				pixels[i] = new Color32(0, 0, 0, 255);
+			try { System.IO.File.WriteAllBytes(System.IO.Path.Combine(Engine.PersistentDataPath, _filename), Png.Encode(pixels, w, h)); }
+			catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException) { Debug.LogError("Failed to store screen shot (" + _filename + "): " + e.Message); }
+		}
 	}
 
 	public class AsyncOperation : YieldInstruction

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine, Unity 4 API): immediate-mode GUI (GUI, GUILayout, GUISkin, GUIStyle, GUIContent); nothing is drawn and nothing is ever clicked.
+// Stand-in for the Unity engine (UnityEngine, Unity 4 API): immediate-mode GUI (GUI, GUILayout, GUISkin, GUIStyle, GUIContent); nothing is drawn, and a GUI.Button is clicked only where a test sets GUI.click.
 using System;
 
 namespace UnityEngine
@@ -228,12 +228,24 @@ namespace UnityEngine
 
 		public static void DrawTexture(Rect position, Texture image) { }
 
-		public static bool Button(Rect position, string text) { return false; }
-		public static bool Button(Rect position, GUIContent content) { return false; }
-		public static bool Button(Rect position, Texture image) { return false; }
-		public static bool Button(Rect position, string text, GUIStyle style) { return false; }
-		public static bool Button(Rect position, GUIContent content, GUIStyle style) { return false; }
-		public static bool Button(Rect position, Texture image, GUIStyle style) { return false; }
+		// Stand-in only: where a test clicks, in the GUI's own coordinates (those the rects are given in); the next button
+		// drawn over that point returns true, once.
+		public static Vector2? click;
+
+		static bool Clicked(Rect _position)
+		{
+			if (!click.HasValue || !_position.Contains(click.Value))
+				return false;
+			click = null;
+			return true;
+		}
+
+		public static bool Button(Rect position, string text) { return Clicked(position); }
+		public static bool Button(Rect position, GUIContent content) { return Clicked(position); }
+		public static bool Button(Rect position, Texture image) { return Clicked(position); }
+		public static bool Button(Rect position, string text, GUIStyle style) { return Clicked(position); }
+		public static bool Button(Rect position, GUIContent content, GUIStyle style) { return Clicked(position); }
+		public static bool Button(Rect position, Texture image, GUIStyle style) { return Clicked(position); }
 		public static bool RepeatButton(Rect position, string text) { return false; }
 		public static bool RepeatButton(Rect position, string text, GUIStyle style) { return false; }
 

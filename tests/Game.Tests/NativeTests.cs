@@ -164,6 +164,7 @@ public class NativeTests : GameTest
 		Near(Color.red * 0.05f, colours[0]);
 
 		// RopeUpdateParams: Rope.Update (native RopeUpdate) against Rope.Update_CSharp
+		int seed = UnityEngine.Random.seed;
 		Rope nativeRope = new Rope(6);
 		Rope managedRope = new Rope(6);
 		foreach (Rope rope in new Rope[] { nativeRope, managedRope })
@@ -183,6 +184,7 @@ public class NativeTests : GameTest
 		Vector2[] managedPositions = (Vector2[])typeof(Rope).GetField("m_positions", c_private).GetValue(managedRope);
 		for (int i = 0; i < nativePositions.Length; ++i)
 			Near((Vector3)managedPositions[i], (Vector3)nativePositions[i]);
+		UnityEngine.Random.seed = seed;
 	}
 
 	static TrackSpline MakeSpline(TrackNode[] _nodes)

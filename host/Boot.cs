@@ -107,7 +107,9 @@ public static class Boot
 		prefab.tag = "RaceControl";
 		prefab.AddComponent<PersistBetweenScenes>();
 		prefab.AddComponent<SocialManager>();
-		prefab.AddComponent<RaceManager>();
+		RaceManager raceManager = prefab.AddComponent<RaceManager>();
+		raceManager.m_touchInputManager = prefab.AddComponent<TouchInputManager>();
+		raceManager.DynamicCamera = MakeDynamicCameraPrefab();
 		prefab.AddComponent<TurnBasedMatchManager>();
 		GameManager gameManager = prefab.AddComponent<GameManager>();
 		gameManager.m_loadScreenPrefab = MakeLoadScreenPrefab();
@@ -115,6 +117,16 @@ public static class Boot
 		gameManager.m_menuPlaylist = MakePlaylist("MenuPlaylist", "MenuTheme");
 		gameManager.m_loadScreenFadeTime = 0.5f;
 		gameManager.m_blankScreenFadeTime = 0.25f;
+		return prefab;
+	}
+
+	// The race's camera, which takes the place of the track's main camera.
+	static GameObject MakeDynamicCameraPrefab()
+	{
+		GameObject prefab = Engine.CreateAsset("DynamicCamera");
+		prefab.tag = "MainCamera";
+		prefab.AddComponent<Camera>();
+		prefab.AddComponent<DynamicCamera>();
 		return prefab;
 	}
 

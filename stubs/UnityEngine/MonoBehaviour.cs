@@ -179,13 +179,15 @@ namespace UnityEngine
 				Engine.ReportException(e);
 				return;
 			}
-			if (_c.m_done)
-				return;
+			// A coroutine stopped during its step (its object deactivated, say) runs on to its next yield, as in Unity:
+			// if the routine ends there, it has finished and whoever waits on it goes on.
 			if (!more)
 			{
 				Finish(_c);
 				return;
 			}
+			if (_c.m_done)
+				return;
 			SetWait(_c, _c.m_routine.Current);
 		}
 

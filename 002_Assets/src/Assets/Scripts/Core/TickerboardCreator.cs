@@ -16,5 +16,7 @@ public class TickerboardCreator : MonoBehaviour
 
 	void Start () 
 	{
+		GameObject tickerboard = Instantiate(m_tickerboardPrefab) as GameObject;
+		tickerboard.transform.parent = transform;
 	}
 }

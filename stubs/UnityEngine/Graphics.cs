@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine, Unity 4 API): Graphics (draws nothing), QualitySettings, LightmapData/LightmapSettings, UnityEngine.RenderSettings, StaticBatchingUtility, GUILayer.
+// Stand-in for the Unity engine (UnityEngine, Unity 4 API): Graphics (draws nothing), QualitySettings, LightmapData/LightmapSettings, UnityEngine.RenderSettings, StaticBatchingUtility (marks what it would batch), GUILayer.
 namespace UnityEngine
 {
 	public sealed class Graphics
@@ -142,10 +142,30 @@ namespace UnityEngine
 		public static Material skybox { get { return s_skybox; } set { s_skybox = value; } }
 	}
 
+	// Nothing is drawn, so nothing is combined: the renderers that would be batched (a MeshRenderer beside a MeshFilter
+	// with a mesh) are only marked isPartOfStaticBatch.
 	public sealed class StaticBatchingUtility
 	{
-		public static void Combine(GameObject _staticBatchRoot) { }
-		public static void Combine(GameObject[] _gos, GameObject _staticBatchRoot) { }
+		public static void Combine(GameObject _staticBatchRoot)
+		{
+			foreach (MeshFilter filter in _staticBatchRoot.GetComponentsInChildren<MeshFilter>())
+				Mark(filter.gameObject);
+		}
+
+		public static void Combine(GameObject[] _gos, GameObject _staticBatchRoot)
+		{
+			foreach (GameObject go in _gos)
+				if (go != null)
+					Mark(go);
+		}
+
+		static void Mark(GameObject _go)
+		{
+			MeshFilter filter = _go.GetComponent<MeshFilter>();
+			MeshRenderer renderer = _go.GetComponent<MeshRenderer>();
+			if (filter != null && filter.sharedMesh != null && renderer != null)
+				renderer.m_isPartOfStaticBatch = true;
+		}
 	}
 
 	public sealed class GUILayer : Behaviour

@@ -12,6 +12,7 @@ namespace UnityEngine
 		int m_lightmapIndex = -1;
 		Vector4 m_lightmapTilingOffset = new Vector4(1, 1, 0, 0);
 		int m_sortingOrder;
+		internal bool m_isPartOfStaticBatch;
 
 		public bool enabled { get { return m_enabled; } set { m_enabled = value; } }
 
@@ -23,6 +24,7 @@ namespace UnityEngine
 		public int lightmapIndex { get { return m_lightmapIndex; } set { m_lightmapIndex = value; } }
 		public Vector4 lightmapTilingOffset { get { return m_lightmapTilingOffset; } set { m_lightmapTilingOffset = value; } }
 		public int sortingOrder { get { return m_sortingOrder; } set { m_sortingOrder = value; } }
+		public bool isPartOfStaticBatch { get { return m_isPartOfStaticBatch; } }
 
 		public Material sharedMaterial
 		{

@@ -289,7 +289,7 @@ public class TrailMesh : LineMeshBase
 	{
 		if (_camera != null)
 		{
-			Vector3 tail = (this.m_vertices[this.m_pointCount - 2] + this.m_vertices[this.m_pointCount - 1]) * 0.5f;
+			Vector3 tail = (this.m_vertices[this.m_pointCount * 2 - 2] + this.m_vertices[this.m_pointCount * 2 - 1]) * 0.5f;
 			Vector3 centre = (_head + tail) * 0.5f;
 			float magnitude = (_head - tail).magnitude;
 			return _camera.IsSphereInClipFrustum(centre, magnitude);

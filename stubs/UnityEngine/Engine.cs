@@ -111,6 +111,7 @@ namespace UnityEngine
 			Input.ResetState();
 			Time.ResetState();
 			Application.ResetState();
+			Network.ResetState();
 			Screen.ResetState();
 			LayerMask.ResetState();
 			Graphics.ResetState();

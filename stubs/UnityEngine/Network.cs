@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine, Unity 4 API): legacy networking (Network, NetworkView, BitStream, ...); one process, loopback only, RPCs delivered locally.
+// Stand-in for the Unity engine (UnityEngine, Unity 4 API): legacy networking (Network, NetworkView, BitStream, ...); loopback only. A server and a client may run in this one process; RPCs and state are delivered at once.
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -171,33 +171,28 @@ namespace UnityEngine
 		public NetworkStateSynchronization stateSynchronization = NetworkStateSynchronization.ReliableDeltaCompressed;
 		public int group;
 
+		// Stand-in only: the peer of this process (its server or its client) whose scene holds this view.
+		internal int m_peer = Network.s_local;
+
 		public NetworkPlayer owner { get { return viewID.owner; } }
 		public bool isMine { get { return viewID.isMine; } }
 
-		public static NetworkView Find(NetworkViewID viewID)
-		{
-			foreach (Object found in Object.FindObjectsOfType(typeof(NetworkView)))
-			{
-				NetworkView view = found as NetworkView;
-				if (view != null && view.viewID == viewID)
-					return view;
-			}
-			return null;
-		}
+		public static NetworkView Find(NetworkViewID viewID) { return Network.FindView(viewID, Network.s_local); }
 
-		// Delivered at once to the scripts on this GameObject when this process is a receiver (All, AllBuffered, Server on the server).
+		// Delivered at once to the copies of this view on the receiving peers (buffered ones also to peers that connect later).
 		public void RPC(string name, RPCMode mode, params object[] args)
 		{
 			if (mode == RPCMode.AllBuffered || mode == RPCMode.OthersBuffered)
-				Network.s_bufferedRPCs.Add(new Network.BufferedRPC(viewID, group, name, args));
-			if (mode == RPCMode.All || mode == RPCMode.AllBuffered || (mode == RPCMode.Server && Network.isServer))
-				Deliver(name, args);
+				Network.s_bufferedRPCs.Add(new Network.BufferedRPC(viewID, group, name, args, m_peer));
+			foreach (int peer in Network.Receivers(mode, m_peer))
+				Network.DeliverRPC(viewID, peer, name, args, m_peer);
 		}
 
 		public void RPC(string name, NetworkPlayer target, params object[] args)
 		{
-			if (target == Network.player)
-				Deliver(name, args);
+			foreach (int peer in Network.Receivers(RPCMode.All, m_peer))
+				if (peer == target.index)
+					Network.DeliverRPC(viewID, peer, name, args, m_peer);
 		}
 
 		public bool SetScope(NetworkPlayer player, bool relevancy) { return true; }
@@ -207,12 +202,12 @@ namespace UnityEngine
 		{
 			MonoBehaviour script = observed as MonoBehaviour;
 			if (script != null)
-				NetworkMessages.Invoke(script, "OnSerializeNetworkView", new object[] { stream }, new NetworkMessageInfo(Network.time, Network.player, this), false);
+				NetworkMessages.Invoke(script, "OnSerializeNetworkView", new object[] { stream }, new NetworkMessageInfo(Network.time, stream.isReading ? owner : Network.player, this), false);
 		}
 
-		void Deliver(string name, object[] args)
+		internal void Deliver(string name, object[] args, NetworkPlayer sender)
 		{
-			NetworkMessageInfo info = new NetworkMessageInfo(Network.time, Network.player, this);
+			NetworkMessageInfo info = new NetworkMessageInfo(Network.time, sender, this);
 			bool received = false;
 			foreach (MonoBehaviour script in gameObject.GetComponents<MonoBehaviour>())
 				received |= NetworkMessages.Invoke(script, name, args ?? new object[0], info, false);
@@ -221,32 +216,54 @@ namespace UnityEngine
 		}
 	}
 
+	// A process may run a server and a client at once, each as it would in its own process, joined on loopback: the scene holds
+	// both peers' objects, and Network answers (peerType, player, isServer...) for the peer whose code runs. That is the client
+	// while its connection, the RPCs and the state delivered to its views run; the server otherwise.
 	public sealed class Network
 	{
-		internal struct BufferedRPC
+		internal sealed class BufferedRPC
 		{
 			public NetworkViewID viewID;
 			public int group;
 			public string name;
 			public object[] args;
+			public int peer;
+			public Object prefab;
+			public Vector3 position;
+			public Quaternion rotation;
+			public NetworkViewID[] viewIDs;
 
-			public BufferedRPC(NetworkViewID _viewID, int _group, string _name, object[] _args) { viewID = _viewID; group = _group; name = _name; args = _args; }
+			public BufferedRPC(NetworkViewID _viewID, int _group, string _name, object[] _args, int _peer) { viewID = _viewID; group = _group; name = _name; args = _args; peer = _peer; }
 		}
 
 		const int c_serverIndex = 0;
 		const int c_clientIndex = 1;
 
-		static NetworkPeerType s_peerType = NetworkPeerType.Disconnected;
+		static readonly NetworkPeerType[] s_peerTypes = new NetworkPeerType[2];
+		internal static int s_local;
 		static int s_lastViewID;
 		internal static int s_port;
 		internal static readonly List<BufferedRPC> s_bufferedRPCs = new List<BufferedRPC>();
 		static readonly HashSet<int> s_sendingDisabledGroups = new HashSet<int>();
 
-		public static NetworkPeerType peerType { get { return s_peerType; } }
-		public static bool isServer { get { return s_peerType == NetworkPeerType.Server; } }
-		public static bool isClient { get { return s_peerType == NetworkPeerType.Client; } }
-		public static NetworkPlayer player { get { return new NetworkPlayer(isClient ? c_clientIndex : c_serverIndex); } }
-		public static NetworkPlayer[] connections { get { return new NetworkPlayer[0]; } }
+		// Stand-in only: raised when the code that runs switches between the server and the client of this process, so that a
+		// host can swap what each process keeps to itself (statics).
+		public static event System.Action<NetworkPlayer> PeerSwitched;
+
+		public static NetworkPeerType peerType { get { return s_peerTypes[s_local]; } }
+		public static bool isServer { get { return peerType == NetworkPeerType.Server; } }
+		public static bool isClient { get { return peerType == NetworkPeerType.Client; } }
+		public static NetworkPlayer player { get { return new NetworkPlayer(s_local); } }
+		public static NetworkPlayer[] connections
+		{
+			get
+			{
+				List<NetworkPlayer> players = new List<NetworkPlayer>();
+				foreach (int peer in Receivers(RPCMode.Others, s_local))
+					players.Add(new NetworkPlayer(peer));
+				return players.ToArray();
+			}
+		}
 		public static int maxConnections { get; set; }
 		public static float sendRate { get; set; } = 15f;
 		public static bool isMessageQueueRunning { get; set; } = true;
@@ -254,11 +271,23 @@ namespace UnityEngine
 		public static string incomingPassword { get; set; } = "";
 		public static double time { get { return Time.time; } }
 
+		internal static void ResetState()
+		{
+			s_peerTypes[c_serverIndex] = s_peerTypes[c_clientIndex] = NetworkPeerType.Disconnected;
+			s_local = c_serverIndex;
+			s_lastViewID = 0;
+			s_port = 0;
+			s_bufferedRPCs.Clear();
+			s_sendingDisabledGroups.Clear();
+			PeerSwitched = null;
+			sendRate = 15f;
+		}
+
 		public static NetworkConnectionError InitializeServer(int connections, int listenPort, bool useNat)
 		{
-			if (s_peerType != NetworkPeerType.Disconnected)
+			if (peerType != NetworkPeerType.Disconnected || s_local != c_serverIndex)
 				return NetworkConnectionError.AlreadyConnectedToAnotherServer;
-			s_peerType = NetworkPeerType.Server;
+			s_peerTypes[c_serverIndex] = NetworkPeerType.Server;
 			s_port = listenPort;
 			maxConnections = connections;
 			NetworkMessages.SendToAll("OnServerInitialized");
@@ -267,10 +296,12 @@ namespace UnityEngine
 
 		public static NetworkConnectionError InitializeServer(int connections, int listenPort) { return InitializeServer(connections, listenPort, false); }
 
-		// Loopback only: any other address fails and connects nothing.
+		// Loopback only: any other address fails and connects nothing. With the server of this process running, the client of
+		// this process joins it: it gets what was buffered, then OnConnectedToServer, and the server OnPlayerConnected.
 		public static NetworkConnectionError Connect(string IP, int remotePort, string password = "")
 		{
-			if (s_peerType != NetworkPeerType.Disconnected)
+			bool join = isServer && s_peerTypes[c_clientIndex] == NetworkPeerType.Disconnected;
+			if (peerType != NetworkPeerType.Disconnected && !join)
 				return NetworkConnectionError.AlreadyConnectedToServer;
 			if (string.IsNullOrEmpty(IP))
 				return NetworkConnectionError.EmptyConnectTarget;
@@ -279,9 +310,26 @@ namespace UnityEngine
 				NetworkMessages.SendToAll("OnFailedToConnect", NetworkConnectionError.ConnectionFailed);
 				return NetworkConnectionError.ConnectionFailed;
 			}
-			s_peerType = NetworkPeerType.Client;
+			s_peerTypes[c_clientIndex] = NetworkPeerType.Client;
 			s_port = remotePort;
-			NetworkMessages.SendToAll("OnConnectedToServer");
+			if (!join)
+			{
+				SwitchTo(c_clientIndex);
+				NetworkMessages.SendToAll("OnConnectedToServer");
+				return NetworkConnectionError.NoError;
+			}
+			RunAs(c_clientIndex, () =>
+			{
+				foreach (BufferedRPC buffered in s_bufferedRPCs.ToArray())
+				{
+					if (buffered.prefab != null)
+						InstantiateOn(c_clientIndex, buffered);
+					else
+						DeliverRPC(buffered.viewID, c_clientIndex, buffered.name, buffered.args, buffered.peer);
+				}
+				NetworkMessages.SendToAll("OnConnectedToServer");
+			});
+			NetworkMessages.SendToAll("OnPlayerConnected", new NetworkPlayer(c_clientIndex));
 			return NetworkConnectionError.NoError;
 		}
 
@@ -297,36 +345,70 @@ namespace UnityEngine
 
 		public static void Disconnect(int timeout = 200)
 		{
-			if (s_peerType == NetworkPeerType.Disconnected)
+			if (peerType == NetworkPeerType.Disconnected)
 				return;
-			s_peerType = NetworkPeerType.Disconnected;
+			s_peerTypes[c_serverIndex] = s_peerTypes[c_clientIndex] = NetworkPeerType.Disconnected;
 			s_bufferedRPCs.Clear();
 			s_sendingDisabledGroups.Clear();
 			NetworkMessages.SendToAll("OnDisconnectedFromServer", NetworkDisconnection.Disconnected);
+			SwitchTo(c_serverIndex);
 		}
 
-		public static void CloseConnection(NetworkPlayer target, bool sendDisconnectionNotification) { }
+		// On the server: drops the client of this process; the server gets OnPlayerDisconnected (and the client, if notified, OnDisconnectedFromServer).
+		public static void CloseConnection(NetworkPlayer target, bool sendDisconnectionNotification)
+		{
+			if (!isServer || target.index != c_clientIndex || s_peerTypes[c_clientIndex] == NetworkPeerType.Disconnected)
+				return;
+			s_peerTypes[c_clientIndex] = NetworkPeerType.Disconnected;
+			if (sendDisconnectionNotification)
+				RunAs(c_clientIndex, () => NetworkMessages.SendToAll("OnDisconnectedFromServer", NetworkDisconnection.Disconnected));
+			NetworkMessages.SendToAll("OnPlayerDisconnected", target);
+		}
 
 		public static NetworkViewID AllocateViewID() { return new NetworkViewID(++s_lastViewID, player); }
 
-		// Instantiates at once; the copy's NetworkViews get new view IDs and the group.
+		// Instantiates at once on every peer (buffered for peers that connect later); the copies' NetworkViews get the same new view IDs and the group.
 		public static Object Instantiate(Object prefab, Vector3 position, Quaternion rotation, int group)
 		{
-			Object copy = Object.Instantiate(prefab, position, rotation);
+			BufferedRPC buffered = new BufferedRPC(NetworkViewID.unassigned, group, null, null, s_local);
+			buffered.prefab = prefab;
+			buffered.position = position;
+			buffered.rotation = rotation;
+			GameObject prefabGO = prefab as GameObject ?? (prefab is Component ? ((Component)prefab).gameObject : null);
+			int numViews = prefabGO != null ? prefabGO.GetComponentsInChildren<NetworkView>().Length : 0;
+			buffered.viewIDs = new NetworkViewID[numViews];
+			for (int i = 0; i < numViews; i++)
+				buffered.viewIDs[i] = AllocateViewID();
+			if (numViews > 0)
+				buffered.viewID = buffered.viewIDs[0];
+			s_bufferedRPCs.Add(buffered);
+			Object local = null;
+			foreach (int peer in Receivers(RPCMode.All, s_local))
+			{
+				Object copy = null;
+				RunAs(peer, () => copy = InstantiateOn(peer, buffered));
+				if (peer == buffered.peer)
+					local = copy;
+			}
+			return local;
+		}
+
+		static Object InstantiateOn(int _peer, BufferedRPC _buffered)
+		{
+			Object copy = Object.Instantiate(_buffered.prefab, _buffered.position, _buffered.rotation);
 			GameObject go = copy as GameObject;
 			if (go == null && copy is Component)
 				go = ((Component)copy).gameObject;
 			if (go != null)
 			{
-				NetworkView first = null;
-				foreach (NetworkView view in go.GetComponentsInChildren<NetworkView>())
+				NetworkView[] views = go.GetComponentsInChildren<NetworkView>();
+				for (int i = 0; i < views.Length; i++)
 				{
-					view.viewID = AllocateViewID();
-					view.group = group;
-					if (first == null)
-						first = view;
+					views[i].viewID = _buffered.viewIDs[i];
+					views[i].group = _buffered.group;
+					views[i].m_peer = _peer;
 				}
-				NetworkMessageInfo info = new NetworkMessageInfo(time, player, first);
+				NetworkMessageInfo info = new NetworkMessageInfo(time, new NetworkPlayer(_buffered.peer), views.Length > 0 ? views[0] : null);
 				foreach (MonoBehaviour script in go.GetComponents<MonoBehaviour>())
 					NetworkMessages.Invoke(script, "OnNetworkInstantiate", new object[0], info, false);
 			}
@@ -351,7 +433,7 @@ namespace UnityEngine
 			foreach (Object found in Object.FindObjectsOfType(typeof(NetworkView)))
 			{
 				NetworkView view = found as NetworkView;
-				if (view != null && view.viewID != NetworkViewID.unassigned && view.viewID.owner == playerID)
+				if (view != null && view.m_peer == s_local && view.viewID != NetworkViewID.unassigned && view.viewID.owner == playerID)
 					Object.Destroy(view.gameObject);
 			}
 		}
@@ -374,6 +456,85 @@ namespace UnityEngine
 		public static void SetLevelPrefix(int prefix) { }
 		public static int GetAveragePing(NetworkPlayer player) { return 0; }
 		public static int GetLastPing(NetworkPlayer player) { return 0; }
+
+		// Stand-in only: one send of the synchronized state, as Unity makes sendRate times a second: each view whose state is
+		// synchronized (not Off) serializes its observed script on its owner's peer, and its copies on the other peers read it.
+		public static void SendStates()
+		{
+			foreach (Object found in Object.FindObjectsOfType(typeof(NetworkView)))
+			{
+				NetworkView view = found as NetworkView;
+				if (view == null || view.stateSynchronization == NetworkStateSynchronization.Off || view.observed == null
+					|| view.owner.index != view.m_peer || s_sendingDisabledGroups.Contains(view.group))
+					continue;
+				BitStream stream = null;
+				foreach (int peer in Receivers(RPCMode.Others, view.m_peer))
+				{
+					NetworkView copy = FindView(view.viewID, peer);
+					if (copy == null)
+						continue;
+					if (stream == null)
+					{
+						stream = new BitStream(true);
+						RunAs(view.m_peer, () => view.SerializeObserved(stream));
+					}
+					RunAs(peer, () => copy.SerializeObserved(BitStream.ForReading(stream)));
+				}
+			}
+		}
+
+		internal static NetworkView FindView(NetworkViewID _viewID, int _peer)
+		{
+			foreach (Object found in Object.FindObjectsOfType(typeof(NetworkView)))
+			{
+				NetworkView view = found as NetworkView;
+				if (view != null && view.viewID == _viewID && view.m_peer == _peer)
+					return view;
+			}
+			return null;
+		}
+
+		// The peers of this process that an RPC in this mode from this peer reaches (a peer that is not connected reaches itself only).
+		internal static List<int> Receivers(RPCMode _mode, int _sender)
+		{
+			List<int> peers = new List<int>();
+			bool all = _mode == RPCMode.All || _mode == RPCMode.AllBuffered;
+			bool others = all || _mode == RPCMode.Others || _mode == RPCMode.OthersBuffered;
+			bool joined = s_peerTypes[c_serverIndex] == NetworkPeerType.Server && s_peerTypes[c_clientIndex] == NetworkPeerType.Client;
+			if (all || (_mode == RPCMode.Server && _sender == c_serverIndex && s_peerTypes[_sender] == NetworkPeerType.Server))
+				peers.Add(_sender);
+			if (joined && (others || _mode == RPCMode.Server && _sender == c_clientIndex))
+				peers.Add(c_serverIndex + c_clientIndex - _sender);
+			return peers;
+		}
+
+		internal static void DeliverRPC(NetworkViewID _viewID, int _peer, string _name, object[] _args, int _sender)
+		{
+			NetworkView view = FindView(_viewID, _peer);
+			if (view == null)
+			{
+				Debug.LogWarning("Could't invoke RPC function '" + _name + "' because the networkView '" + _viewID + "' doesn't exist");
+				return;
+			}
+			RunAs(_peer, () => view.Deliver(_name, _args, new NetworkPlayer(_sender)));
+		}
+
+		static void RunAs(int _peer, System.Action _action)
+		{
+			int previous = s_local;
+			SwitchTo(_peer);
+			try { _action(); }
+			finally { SwitchTo(previous); }
+		}
+
+		static void SwitchTo(int _peer)
+		{
+			if (s_local == _peer)
+				return;
+			s_local = _peer;
+			if (PeerSwitched != null)
+				PeerSwitched(player);
+		}
 
 		static bool IsLoopback(string address)
 		{

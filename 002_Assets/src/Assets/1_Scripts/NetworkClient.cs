@@ -43,7 +43,7 @@ public class NetworkClient : MonoBehaviour {
 
 		NetworkView netView = vehicle.AddComponent<NetworkView>();
 		netView.viewID = viewID;
-		netView.stateSynchronization = NetworkStateSynchronization.Off;
+		netView.stateSynchronization = NetworkStateSynchronization.Unreliable;
 
 		if (viewID.isMine) {
 			Vehicle vehicleScript = vehicle.GetComponent<Vehicle>();

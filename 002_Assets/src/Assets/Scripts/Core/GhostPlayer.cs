@@ -232,6 +232,10 @@ public class GhostPlayer : MonoBehaviour
 															m_currFrameData.vehicleCollisionParams[i].isMajor,
 															m_currFrameData.vehicleCollisionParams[i].playAudio);
 				}
+				if(m_currFrameData.bitfields.onShieldEvent)
+				{
+					m_vehicle.SendShieldEvent();
+				}
 				if(m_currFrameData.bitfields.onDeathEvent)
 				{
 					m_vehicle.SendDeathEvent();

@@ -1,0 +1,695 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Issue 10: bit encoding, ghost recording and replay, the turn-based match (the LAN race is in NetworkTests.cs).
+public class GhostTests : GameTest
+{
+	public override void Dispose()
+	{
+		for (int i = 0; i < 8; ++i)
+			VehicleFactory.SetStyle(i, i);
+		base.Dispose();
+	}
+
+	//=== 1. bit encoding
+
+	[Fact]
+	public void BitStreamsReadBackEveryWidthAcrossWordBoundaries()
+	{
+		System.Random random = new System.Random(10);
+		List<KeyValuePair<uint, uint>> written = new List<KeyValuePair<uint, uint>>();
+		BitOutputStream output = new BitOutputStream(4);
+		for (int pass = 0; pass < 3; ++pass)
+		{
+			for (uint bits = 1; bits <= 32; ++bits)
+			{
+				uint value = (uint)random.Next() ^ ((uint)random.Next() << 16);
+				value = bits == 32 ? value : value & ((1u << (int)bits) - 1u);
+				output.Write(value, bits);
+				written.Add(new KeyValuePair<uint, uint>(value, bits));
+			}
+			output.Write(0xDEADBEEFu);
+			written.Add(new KeyValuePair<uint, uint>(0xDEADBEEFu, 0));	// 0: a whole word, Write(uint)
+		}
+		output.Write(-3, 4);
+		output.Write(true);
+		output.Write(1.5f);
+		output.Write((ushort)40000);
+		output.Write((short)-12345);
+		output.Write((sbyte)-7);
+		byte[] bytes = output.ToByteArray();
+
+		// Whole words, big-endian: the first bit written is the top bit of the first byte.
+		Assert.Equal(0, bytes.Length % 4);
+		Assert.Equal(written[0].Key, (uint)bytes[0] >> 7);
+		BitInputStream input = new BitInputStream(bytes);
+		foreach (KeyValuePair<uint, uint> pair in written)
+			Assert.Equal(pair.Key, pair.Value == 0 ? input.ReadUInt() : input.ReadUInt(pair.Value));
+		Assert.Equal(-3, input.ReadInt(4));
+		Assert.True(input.ReadBool());
+		Assert.Equal(1.5f, input.ReadFloat());
+		Assert.Equal((ushort)40000, input.ReadUShort());
+		Assert.Equal((short)-12345, input.ReadShort());
+		Assert.Equal((sbyte)-7, input.ReadSByte());
+		// Past the end: the exception GhostPlayer catches to stop.
+		Assert.Throws<IndexOutOfRangeException>(() => { for (int i = 0; i < 2; ++i) input.ReadUInt(32); });
+	}
+
+	[Fact]
+	public void GhostEncoderReadsPosesBackWithinItsQuantisation()
+	{
+		// A lap with speed changes, banking, a grapple whose force passes the 255 cap, and a respawn (a jump and a half turn).
+		List<Vector3> positions = new List<Vector3>();
+		List<Quaternion> rotations = new List<Quaternion>();
+		List<float> forces = new List<float>();
+		float angle = 0f;
+		for (int i = 0; i < 200; ++i)
+		{
+			angle += (0.5f + i * 0.01f) * Mathf.Deg2Rad * 5f;
+			Vector3 position = new Vector3(Mathf.Sin(angle) * 60f, Mathf.Sin(i * 0.1f) * 3f, -Mathf.Cos(angle) * 60f);
+			Quaternion rotation = Quaternion.Euler(Mathf.Sin(i * 0.2f) * 10f, angle * Mathf.Rad2Deg + 90f, Mathf.Cos(i * 0.3f) * 20f);
+			if (i >= 150)
+			{
+				position += new Vector3(0f, 2f, 0f);
+				rotation = rotation * Quaternion.Euler(0f, 180f, 0f);
+			}
+			positions.Add(position);
+			rotations.Add(rotation);
+			forces.Add(i >= 40 && i < 100 ? (i - 40) * 6f : -1f);
+		}
+
+		GhostEncoder encoder = new GhostEncoder();
+		encoder.Reset();
+		BitOutputStream output = new BitOutputStream(16384);
+		for (int i = 0; i < positions.Count; ++i)
+		{
+			encoder.WriteRotation(output, rotations[i]);
+			encoder.WritePosition(output, positions[i]);
+			if (forces[i] >= 0f)
+				encoder.WriteGrappleForce(output, forces[i]);
+			else
+				encoder.ResetGrappleForce();
+		}
+		byte[] bytes = output.ToByteArray();
+
+		GhostEncoder decoder = new GhostEncoder();
+		decoder.Reset();
+		BitInputStream input = new BitInputStream(bytes);
+		for (int i = 0; i < positions.Count; ++i)
+		{
+			Quaternion rotation = decoder.ReadRotation(input);
+			Vector3 position = decoder.ReadPosition(input);
+			Assert.InRange(Quaternion.Angle(rotations[i], rotation), 0f, 2.5f);
+			Assert.InRange(Mathf.Abs(position.x - positions[i].x), 0f, 1f / 32f + 1e-4f);
+			Assert.InRange(Mathf.Abs(position.y - positions[i].y), 0f, 1f / 32f + 1e-4f);
+			Assert.InRange(Mathf.Abs(position.z - positions[i].z), 0f, 1f / 32f + 1e-4f);
+			if (forces[i] >= 0f)
+				Assert.InRange(Mathf.Abs(decoder.ReadGrappleForce(input) - Mathf.Min(255f, forces[i])), 0f, 2f);
+			else
+				decoder.ResetGrappleForce();
+		}
+		// Delta and Exp-Golomb coding: far less than the 28 raw bytes a sample.
+		Assert.InRange(bytes.Length, 1, positions.Count * 8);
+	}
+
+	[Theory]
+	[InlineData(12.3f, -4.56f, 100.9f, 30f, 0f, 0f)]
+	[InlineData(-127.9f, 0.004f, 64f, 0f, 179f, 0f)]
+	[InlineData(0f, 0f, 0f, 270f, 45f, -60f)]
+	public void GhostSerialisationPacksPoseWithinItsQuantisation(float _x, float _y, float _z, float _pitch, float _yaw, float _roll)
+	{
+		Vector3 position = new Vector3(_x, _y, _z);
+		Vector3 unpacked = (GhostSerialisation.Position)position;
+		Assert.InRange((unpacked - position).magnitude, 0f, Mathf.Sqrt(3f) / 256f);
+
+		Quaternion rotation = Quaternion.Euler(_pitch, _yaw, _roll);
+		Quaternion unrotated = (GhostSerialisation.Rotation)rotation;
+		Assert.InRange(Quaternion.Angle(rotation, unrotated), 0f, 0.01f);
+	}
+
+	[Fact]
+	public void GhostSerialisationBitfieldsAndTrackIndicesRoundTrip()
+	{
+		GhostSerialisation.Bitfields bitfields = new GhostSerialisation.Bitfields();
+		bitfields.grapplePointIndex = 14;
+		bitfields.trackSplineIndex = -3;
+		bitfields.waypoint = 13;
+		bitfields.onLapEvent = true;
+		bitfields.onShieldEvent = true;
+		Assert.InRange(bitfields.packed, 0u, (1u << (int)GhostSerialisation.Bitfields.c_numBitsToWrite) - 1u);
+		Assert.Equal(new[] { 14, -3, 13 }, new[] { bitfields.grapplePointIndex, bitfields.trackSplineIndex, bitfields.waypoint });
+		bitfields.grapplePointIndex = -1;
+		bitfields.trackSplineIndex = 4;
+		bitfields.waypoint = -2;
+		bitfields.onShieldEvent = false;
+		bitfields.onDeathEvent = true;
+		Assert.Equal(new[] { -1, 4, -2 }, new[] { bitfields.grapplePointIndex, bitfields.trackSplineIndex, bitfields.waypoint });
+		Assert.True(bitfields.onLapEvent && bitfields.onDeathEvent);
+		Assert.False(bitfields.onShieldEvent || bitfields.onBoostEvent || bitfields.onVehicleCollision);
+
+		// Splines count up from 1, hubs down from -1, 0 is neither (indices sorted by name).
+		foreach (string name in new[] { "SplineB", "SplineA" })
+			new GameObject(name).AddComponent<TrackSpline>();
+		GameObject hubGO = new GameObject("Hub");
+		TrackHub hub = hubGO.AddComponent<TrackHub>();
+		TrackSpline splineB = TrackSpline.All[1];
+		Assert.Equal("SplineB", splineB.name);
+		Assert.Equal(2, GhostSerialisation.ToTrackSplineIndex(splineB, null));
+		Assert.Equal(-1, GhostSerialisation.ToTrackSplineIndex(null, hub));
+		Assert.Equal(0, GhostSerialisation.ToTrackSplineIndex(null, null));
+		TrackSpline spline;
+		TrackHub foundHub;
+		GhostSerialisation.FromTrackSplineIndex(out spline, out foundHub, 2);
+		Assert.True(spline == splineB && foundHub == null);
+		GhostSerialisation.FromTrackSplineIndex(out spline, out foundHub, -1);
+		Assert.True(spline == null && foundHub == hub);
+	}
+
+	//=== 2. record and replay a ghost
+
+	[Fact]
+	public void RaceManagerHandsTheRecordingOnAndTheGhostReplaysTheLap()
+	{
+		RaceManager raceManager = GhostScene.Build();
+		RaceEvent race = GhostScene.MakeCampaign("Loop").m_tours[0].m_races[0];
+		race.m_humanMask = 1 << Settings.PlayerColour;
+		List<float> lapTimes = new List<float>();
+		raceManager.OnAddRaceResult += (_position, _name, _player, _colour, _behind, _time, _best, _points) => lapTimes.Add(_best);
+		GhostScene.RunRace(raceManager, race, 50f);
+		Vehicle racer = raceManager.GetVehicle(0);
+		Assert.True(GhostScene.RunToEnd(raceManager));
+		Assert.Single(lapTimes);
+
+		// What GameManager hands on to show the replay.
+		byte[] ghostData = raceManager.GetGhostData(0);
+		Assert.Equal(8065u, new BitInputStream(ghostData).ReadUInt(13));
+		RaceEvent replay = UnityEngine.Object.Instantiate(race) as RaceEvent;
+		replay.m_humanMask = 0;
+		replay.m_aiMask = 1 << racer.ColourIndex;
+		replay.m_playerData = new RaceEvent.PlayerData[4];
+		replay.m_playerData[racer.ColourIndex].m_ghostData = ghostData;
+		replay.m_playerData[racer.ColourIndex].m_name = raceManager.GetPlayerName(0);
+		replay.m_playerData[racer.ColourIndex].m_localPlayer = true;
+		raceManager.PrepareToReplayRace();
+		Engine.Frame();
+		GhostScene.RunRace(raceManager, replay, 0f);
+		GhostVehicle ghost = raceManager.GetVehicle(0) as GhostVehicle;
+		Assert.NotNull(ghost.GetComponent<GhostPlayer>());
+
+		// Each fixed step, the ghost moves on along the recorded line (within centimetres of the track's centre line, even between
+		// the poses recorded every second step), round the lap; then it sends the lap it recorded.
+		List<Vector3> path = ghost.gameObject.AddComponent<GhostScene.Tracer>().m_path;
+		Assert.True(Engine.RunUntil(() => lapTimes.Count == 2, 200));
+		Assert.Equal(lapTimes[0], lapTimes[1]);
+		TrackSpline track = TrackSpline.All[0];
+		float[] steps = path.Skip(1).Select((_p, _i) => (_p - path[_i]).magnitude).Where(_d => _d > 0.01f).ToArray();
+		Assert.All(steps, _d => Assert.InRange(_d, 0.9f, 1.1f));
+		Assert.InRange(steps.Sum(), track.Length - 4f, track.Length);
+		Assert.All(path, _p => Assert.InRange((track.PointAtT(track.ClosestTTo(_p)) + Vector3.up - _p).magnitude, 0f, 0.1f));
+	}
+
+	[Fact]
+	public void GhostReplaysTheEventsItRecorded()
+	{
+		GhostRecorder recorder = StartRecording();
+		Vehicle vehicle = recorder.GetComponent<Vehicle>();
+		List<string> recorded = Listen(vehicle);
+		Action[] events =
+		{
+			() => vehicle.SendBoostEvent(),
+			() => { vehicle.SendSurroundCollisionEvent(true); vehicle.SendSurroundCollisionEvent(false); },
+			() => vehicle.SendTrackCollisionEvent(),
+			() => { vehicle.SendVehicleCollisionEvent(new Vector3(1f, 2f, 3f), Vector3.up, new Vector3(0.5f, 0f, 9f), true, false); vehicle.SendVehicleCollisionEvent(Vector3.one, Vector3.right, Vector3.zero, false, true); },
+			() => vehicle.SendDeployMiniRewardEvent(true),
+			() => vehicle.SendDeployMiniRewardEvent(false),
+			() => vehicle.SendDropMiniRewardEvent(),
+			() => vehicle.SendCollectMiniRewardEvent(),
+			() => vehicle.SendShieldEvent(),
+		};
+		foreach (Action fire in events)
+		{
+			fire();
+			Engine.Frames(2);
+		}
+		vehicle.SendDeathEvent();
+		byte[] data = recorder.ToByteArray();
+
+		GhostVehicle ghost = VehicleFactory.CreateGhost(1, 1, vehicle.Position, Quaternion.identity);
+		VehicleFactory.AddGhostController(ghost);
+		List<string> replayed = Listen(ghost);
+		Engine.Frame();
+		Assert.True(ghost.GetComponent<GhostPlayer>().Play(data));
+		Assert.True(Engine.RunUntil(() => !ghost.gameObject.activeSelf, 100));
+
+		// One surround collision a frame, major if any was; every vehicle collision of a frame, each with its contact.
+		Assert.Equal(new[] { "boost", "surround True", "surround False", "track" }, recorded.Take(4));
+		Assert.Equal(new[] { "boost", "surround True", "track" }, replayed.Take(3));
+		Assert.Equal(recorded.Skip(4), replayed.Skip(3));
+		Assert.Equal(11, replayed.Count);
+		Assert.True(ghost.IsDead);
+	}
+
+	// A ghost cut short: its player stops where the data ends, and the engine sees no exception.
+	[Theory]
+	[InlineData(4, false)]
+	[InlineData(40, true)]
+	public void GhostStopsWhereItsDataEnds(int _numBytes, bool _played)
+	{
+		GhostRecorder recorder = StartRecording();
+		Vehicle vehicle = recorder.GetComponent<Vehicle>();
+		Engine.Frames(30);
+		byte[] data = recorder.ToByteArray();
+		Assert.InRange(data.Length, 60, 400);	// 40 bytes cut it short
+
+		GhostVehicle ghost = VehicleFactory.CreateGhost(1, 1, vehicle.Position, Quaternion.identity);
+		VehicleFactory.AddGhostController(ghost);
+		Engine.Frame();
+		Vector3 start = ghost.Position;
+		Assert.Equal(_played, ghost.GetComponent<GhostPlayer>().Play(data.Take(_numBytes).ToArray()));
+		Engine.Frames(30);
+		Vector3 stopped = ghost.Position;
+		Engine.Frames(5);
+		Assert.Equal(stopped, ghost.Position);
+		Assert.Equal(_played, stopped != start);
+		Assert.DoesNotContain(Engine.Exceptions, _e => _e.StackTrace.Contains("GhostPlayer"));
+	}
+
+	//=== 3. turn-based match
+
+	[Fact]
+	public void LocalMatchTakesTurnsGivesPositionsAndReplaysTheRace()
+	{
+		RaceManager raceManager = GhostScene.Build();
+		TurnBasedMatchManager matches = raceManager.GetComponent<TurnBasedMatchManager>();
+		RaceCampaign campaign = GhostScene.MakeCampaign("Loop", "Loop2");
+		string[] ids = TurnBasedMatchManager.s_playerIDs;
+		matches.FindMatch();
+		Assert.True(matches.SetRaceSequence(new Sequence("Loop", "Loop2")));
+		float[] speeds = { 40f, 55f };
+		for (int turn = 0; turn < 2; ++turn)
+		{
+			Assert.Equal(ids[turn], matches.CurrentPlayerID);
+			RaceEvent race = TurnBasedUtils.CreateTurn(matches.CurrentMatchData.CurrentRace, campaign, true);
+			raceManager.PrepareToReplayRace();
+			Engine.Frame();
+			GhostScene.RunRace(raceManager, race, speeds[turn]);
+			Assert.True(GhostScene.RunToEnd(raceManager));
+		}
+
+		// Both have raced the first event (two laps, as the sequence set): the faster is first, the next event waits for player 1.
+		TurnBasedMatchData match = matches.CurrentMatchData;
+		TurnBasedMatchData.RaceEventData first = match.GetRaceData(0);
+		TurnBasedMatchData.PlayerResultsData result1 = first.FindResultsForPlayer(ids[0]);
+		TurnBasedMatchData.PlayerResultsData result2 = first.FindResultsForPlayer(ids[1]);
+		Assert.Equal(TurnBasedRaceState.CompleteWithGhost, first.RaceState);
+		Assert.Equal(TurnBasedRaceState.WaitingLocalPlayer, match.GetRaceData(1).RaceState);
+		Assert.Equal(2, match.Sequence);
+		Assert.Equal(ids[0], matches.CurrentPlayerID);
+		Assert.Equal(2, result1.Position);
+		Assert.Equal(1, result2.Position);
+		Assert.InRange(result2.RaceTime, 1f, result1.RaceTime * 0.8f);
+
+		// The replay races both recorded ghosts, which finish in their recorded order and times.
+		RaceEvent replay = TurnBasedUtils.CreateReplay(first, campaign, true);
+		List<string> finishers = new List<string>();
+		raceManager.OnAddRaceResult += (_position, _name, _player, _colour, _behind, _time, _best, _points) => finishers.Add(_name + " " + _best);
+		raceManager.PrepareToReplayRace();
+		Engine.Frame();
+		GhostScene.RunRace(raceManager, replay, 0f);
+		Assert.True(GhostScene.RunToEnd(raceManager));
+		Assert.Equal(new[] { "Player2 " + result2.BestLap, "Player1 " + result1.BestLap }, finishers);
+		Assert.InRange(result1.BestLap, result1.RaceTime * 0.4f, result1.RaceTime * 0.6f);
+	}
+
+	// The results of each turn as RaceManager hands them on (its OnGhostRecorded), without racing.
+	[Fact]
+	public void MatchSortsResultsByTimeAndRefusesWhatItCannotTake()
+	{
+		RaceManager raceManager = GhostScene.Build();
+		TurnBasedMatchManager matches = raceManager.GetComponent<TurnBasedMatchManager>();
+		RaceCampaign campaign = GhostScene.MakeCampaign("A", "B");
+		matches.FindMatch();
+		Assert.True(matches.SetRaceSequence(new Sequence("A", "A", "B")));
+		Assert.False(matches.SetRaceSequence(new Sequence("B")));
+		TurnBasedMatchData match = matches.CurrentMatchData;
+		Assert.Equal(2, match.NumRaces);
+		Assert.Contains("Error: Race event already exists", Engine.Logged);
+		Assert.Null(TurnBasedUtils.CreateReplay(match.CurrentRace, campaign, true));
+		Assert.Null(TurnBasedUtils.CreateTurn(new TurnBasedMatchData(matches, "x").AddRaceEventData("C"), campaign, true));
+
+		Action<Vehicle, RaceCampaignSave.RaceEventSaveData, byte[]> ghostRecorded = (Action<Vehicle, RaceCampaignSave.RaceEventSaveData, byte[]>)
+			typeof(RaceManager).GetField("OnGhostRecorded", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(raceManager);
+		float[] times = { 5f, 4f, 3f, 6f, 2f };
+		for (int i = 0; i < times.Length; ++i)
+		{
+			RaceCampaignSave.RaceEventSaveData saveData = new RaceCampaignSave.RaceEventSaveData();
+			saveData.InitSaveData(null, campaign.m_tours[0].m_races[0]);
+			saveData.UpdateSave(new RaceCampaignSave.VehicleRaceSummary { FinishPosition = 1, BestLap = times[i] / 2f, TotalTime = times[i] });
+			ghostRecorded(null, saveData, new byte[] { (byte)i });
+		}
+
+		match = matches.CurrentMatchData;
+		int[] positions = { 2, 1, 1, 2 };
+		for (int i = 0; i < 4; ++i)
+		{
+			TurnBasedMatchData.PlayerResultsData result = match.GetRaceData(i / 2).FindResultsForPlayer(TurnBasedMatchManager.s_playerIDs[i % 2]);
+			Assert.Equal(times[i], result.RaceTime);
+			Assert.Equal(positions[i], result.Position);
+			Assert.Equal((byte)i, result.GhostData[0]);
+		}
+		// All raced: the match has ended and takes no fifth result.
+		Assert.Null(match.CurrentRace);
+		Assert.Equal(TurnBasedMatchState.Ended, match.MatchState);
+		Assert.Equal(4, match.Sequence);
+		Assert.Contains("Error: Async: No race to add ghost data", Engine.Logged);
+		RaceEvent replay = TurnBasedUtils.CreateReplay(match.GetRaceData(1), campaign, true);
+		Assert.Equal(2, BitUtils.BitCount(replay.m_aiMask));
+		Assert.Equal(2, replay.m_playerData.Count(_p => _p.m_ghostData != null));
+	}
+
+	[Fact]
+	public void MatchDataWritesAndReadsItsByteForm()
+	{
+		TurnBasedMatchData match = MakeMatchData(40000, 30000);
+		byte[] bytes = match.ToByteArray();
+
+		Assert.Equal("TBMD", System.Text.Encoding.ASCII.GetString(bytes, 0, 4));
+		Assert.Equal(2, BitConverter.ToInt32(bytes, 4));
+		Assert.Equal(0xC4FEF00Du, BitConverter.ToUInt32(bytes, bytes.Length - 4));
+		TurnBasedMatchData read = TurnBasedMatchData.FromByteArray(match.Manager, bytes);
+		Assert.Equal("match-10", read.MatchID);
+		Assert.Equal(3, read.Sequence);
+		Assert.Equal(match.ToString(), read.ToString());
+		Assert.Equal(new[] { "00000001", "00000002" }, Enumerable.Range(0, read.NumPlayers).Select(_i => read.GetPlayer(_i).PlayerID));
+		Assert.Equal(5, read.FindPlayerData("00000002").VehicleStyleIndex);
+		// Over the 61440 byte cap, the first race's ghosts were dropped.
+		Assert.Null(read.GetRaceData(0).GetResultData(0).GhostData);
+		Assert.Equal(30000, read.GetRaceData(1).GetResultData(0).GhostDataSize);
+		Assert.Equal(7, read.GetRaceData(1).GetResultData(0).GhostData[29999]);
+	}
+
+	// Mistakes in the byte form: read nothing, and say why.
+	[Theory]
+	[InlineData("fourcc", "Error: TurnBasedMatchData: Bad header")]
+	[InlineData("version", "Error: TurnBasedMatchData: Invalid version")]
+	[InlineData("ghostsize", "Error: System.Exception: Ghost data size out of range")]
+	[InlineData("truncated", "Error: System.IO.EndOfStreamException")]
+	public void MatchDataRefusesBadBytes(string _mistake, string _logged)
+	{
+		byte[] bytes = MakeMatchData(4, 3).ToByteArray();
+		switch (_mistake)
+		{
+			case "fourcc": bytes[0] = (byte)'X'; break;
+			case "version": bytes[4] = 3; break;
+			case "ghostsize":
+				int at = Enumerable.Range(0, bytes.Length - 7).First(_i => BitConverter.ToInt32(bytes, _i) == 3 && bytes[_i + 4] == 7);
+				BitConverter.GetBytes(61441).CopyTo(bytes, at);
+				break;
+			case "truncated": bytes = bytes.Take(bytes.Length - 6).ToArray(); break;
+		}
+		Assert.Null(TurnBasedMatchData.FromByteArray(null, bytes));
+		Assert.Contains(Engine.Logged, _line => _line.StartsWith(_logged));
+	}
+
+	// A match as Game Center's would be: an ID, two players, two completed races with ghosts of these sizes (filled with 7s).
+	static TurnBasedMatchData MakeMatchData(int _ghostSize1, int _ghostSize2)
+	{
+		TurnBasedMatchManager manager = new GameObject("RaceControl").AddComponent<TurnBasedMatchManager>();
+		manager.FindMatch();
+		TurnBasedMatchData match = new TurnBasedMatchData(manager, "match-10");
+		for (int i = 0; i < 2; ++i)
+		{
+			TurnBasedMatchData.PlayerData player = match.AddPlayerData(TurnBasedMatchManager.s_playerIDs[i]);
+			player.Name = TurnBasedMatchManager.s_playerNames[i];
+			player.TBPlayerIndex = i;
+			player.VehicleStyleIndex = 4 + i;
+		}
+		int[] ghostSizes = { _ghostSize1, _ghostSize2 };
+		for (int race = 0; race < 2; ++race)
+		{
+			TurnBasedMatchData.RaceEventData raceData = match.AddRaceEventData("Race" + race);
+			raceData.NumLaps = 3;
+			raceData.Reversed = race == 1;
+			raceData.TBRaceState = TurnBasedMatchData.TBRaceState.Completed;
+			TurnBasedMatchData.PlayerResultsData result = raceData.AddPlayerResultsData(TurnBasedMatchManager.s_playerIDs[race]);
+			result.Position = 1;
+			result.RaceTime = 61.5f + race;
+			result.BestLap = 20.25f;
+			result.GhostData = Enumerable.Repeat((byte)7, ghostSizes[race]).ToArray();
+		}
+		match.IncrementSequence();
+		match.IncrementSequence();
+		match.IncrementSequence();
+		return match;
+	}
+
+	class Sequence : ITBRaceSequence
+	{
+		readonly string[] m_names;
+		public Sequence(params string[] _names) { m_names = _names; }
+		public int NumTurns { get { return m_names.Length; } }
+		public int MaxRetries { get { return 0; } }
+		public int NumEvents { get { return m_names.Length; } }
+		public ITBRaceEvent GetEvent(int _index) { return new Event(m_names[_index]); }
+
+		class Event : ITBRaceEvent
+		{
+			public Event(string _name) { RaceEventName = _name; }
+			public string RaceEventName { get; private set; }
+			public int NumLaps { get { return 2; } }
+			public bool Reversed { get { return false; } }
+			public RaceLayout.Variant Variant { get { return RaceLayout.Variant.Standard; } }
+		}
+	}
+
+	// A vehicle driving round the track, recording its ghost, as RaceManager sets one up and launches it.
+	static GhostRecorder StartRecording()
+	{
+		GhostScene.BuildTrack();
+		Vehicle vehicle = VehicleFactory.Create(VehicleFactory.Type.Default, 0, 0, TrackSpline.All[0].PointAtT(0.1f) + Vector3.up, Quaternion.identity);
+		VehicleFactory.AddGhostRecorder(vehicle);
+		vehicle.gameObject.AddComponent<GhostScene.Driver>().m_driving = true;
+		Engine.Frame();
+		GhostRecorder recorder = vehicle.GetComponent<GhostRecorder>();
+		recorder.BeginRecord();
+		return recorder;
+	}
+
+	static List<string> Listen(Vehicle _vehicle)
+	{
+		List<string> heard = new List<string>();
+		_vehicle.OnBoostEvent += () => heard.Add("boost");
+		_vehicle.OnSurroundCollisionEvent += _major => heard.Add("surround " + _major);
+		_vehicle.OnTrackCollisionEvent += () => heard.Add("track");
+		_vehicle.OnVehicleCollisionEvent += (_point, _normal, _velocity, _major, _audio) => heard.Add("vehicle " + _point + _normal + _velocity + _major + _audio);
+		_vehicle.OnDeployMiniReward += _all => heard.Add("deploy " + _all);
+		_vehicle.OnDropMiniReward += () => heard.Add("drop");
+		_vehicle.OnCollectMiniReward += () => heard.Add("collect");
+		_vehicle.OnShieldEvent += () => heard.Add("shield");
+		_vehicle.OnDeathEvent += _go => heard.Add("death");
+		return heard;
+	}
+}
+
+// The minimum scene a race needs, made in code: a closed loop track with a finish line, the prefabs that VehicleFactory and
+// the vehicles' visuals load, and the race control.
+static class GhostScene
+{
+	public const float c_radius = 15f;
+
+	// Stands in for the physics engine: after the scripts' fixed step, moves the body along the track at its speed.
+	public class Driver : MonoBehaviour
+	{
+		public float m_speed = 50f;
+		public bool m_driving;
+		public readonly List<Vector3> m_path = new List<Vector3>();
+		float m_t;
+
+		void Start() { m_t = TrackSpline.All[0].ClosestTTo(rigidbody.position); }
+
+		void RaceEvent_Launch()
+		{
+			m_driving = true;
+			Start();
+		}
+
+		void FixedUpdate()
+		{
+			if (!m_driving)
+				return;
+			TrackSpline spline = TrackSpline.All[0];
+			m_t += m_speed * Time.fixedDeltaTime / spline.DsDtAtT(m_t);
+			if (m_t > spline.MaxT)
+				m_t -= spline.MaxT;
+			Vector3 tangent = spline.TangentAtT(m_t).normalized;
+			rigidbody.position = spline.PointAtT(m_t) + Vector3.up;
+			rigidbody.rotation = Quaternion.LookRotation(tangent);
+			rigidbody.velocity = tangent * m_speed;
+			m_path.Add(rigidbody.position);
+		}
+	}
+
+	// Traces a vehicle's position each fixed step (after its scripts).
+	public class Tracer : MonoBehaviour
+	{
+		public readonly List<Vector3> m_path = new List<Vector3>();
+		void FixedUpdate() { m_path.Add(GetComponent<Vehicle>().Position); }
+	}
+
+	// The track, the finish line, the prefabs and the race control; the frame that starts them has run.
+	public static RaceManager Build()
+	{
+		BuildTrack();
+		GameObject raceControl = new GameObject("RaceControl");
+		raceControl.tag = "RaceControl";
+		TouchInputManager touch = raceControl.AddComponent<TouchInputManager>();
+		RaceManager raceManager = raceControl.AddComponent<RaceManager>();
+		raceManager.m_touchInputManager = touch;
+		raceManager.DynamicCamera = FinishLine.Get().DynamicCamera;
+		raceControl.AddComponent<TurnBasedMatchManager>();
+		new GameObject("UIController").tag = "UIController";
+		new GameObject("__MusicPlayer");
+		Engine.Frame();
+		return raceManager;
+	}
+
+	// The track with its finish line (and camera), and the prefabs the vehicles load.
+	public static void BuildTrack()
+	{
+		GameObject track = new GameObject("Track");
+		track.tag = "TrackSpline";
+		track.SetActive(false);
+		TrackSpline spline = track.AddComponent<TrackSpline>();
+		const int n = 4;
+		spline.nodes = new TrackNode[n + 1];
+		for (int i = 0; i <= n; ++i)
+		{
+			float a = 2f * Mathf.PI * i / n;
+			spline.nodes[i] = new TrackNode();
+			spline.nodes[i].position = new Vector3(Mathf.Sin(a), 0f, -Mathf.Cos(a)) * c_radius;
+			spline.nodes[i].forward = new Vector3(Mathf.Cos(a), 0f, Mathf.Sin(a));
+			spline.nodes[i].tangentScale = 1.657f * c_radius;
+			spline.nodes[i].width = 6f;
+		}
+		spline.disableRendering = true;
+		spline.rumbleAvoidProp = 0.8f;
+		track.SetActive(true);
+
+		GameObject finish = new GameObject("FinishLine");
+		finish.tag = "Finish";
+		finish.transform.position = new Vector3(0f, 0f, -c_radius);
+		FinishLine finishLine = finish.AddComponent<FinishLine>();
+		finishLine.m_disableRendering = true;
+		finishLine.m_spawnVehicles = false;
+		finish.AddComponent<StartGrid>();
+
+		GameObject camera = new GameObject("Main Camera");
+		camera.tag = "MainCamera";
+		camera.AddComponent<Camera>();
+		GameObject area = new GameObject("PlayableArea");
+		area.tag = "PlayableArea";
+		area.AddComponent<PlayableArea>();
+		GameObject dynamicCamera = Engine.CreateAsset("DynamicCamera");
+		dynamicCamera.tag = "MainCamera";
+		dynamicCamera.AddComponent<Camera>();
+		dynamicCamera.AddComponent<DynamicCamera>();
+		finishLine.DynamicCamera = dynamicCamera;
+
+		RegisterPrefabs();
+	}
+
+	static void RegisterPrefabs()
+	{
+		GameObject vehicle = Engine.CreateAsset("Default");
+		vehicle.AddComponent<Rigidbody>();
+		vehicle.AddComponent<PhysicsVehicle>();
+		Engine.RegisterResource("Prefabs/Vehicles/Default", vehicle);
+		GameObject ghost = Engine.CreateAsset("Ghost");
+		ghost.AddComponent<GhostVehicle>();
+		Engine.RegisterResource("Prefabs/Vehicles/Ghost", ghost);
+
+		GameObject visuals = Engine.CreateAsset("VehicleVisuals");
+		VehicleVisuals vehicleVisuals = visuals.AddComponent<VehicleVisuals>();
+		GameObject particles = Engine.CreateAsset("Particles");
+		particles.AddComponent<ParticleEmitter>();
+		particles.AddComponent<ParticleSys>();
+		vehicleVisuals.m_collisionPrefab = vehicleVisuals.m_sparksPrefab = vehicleVisuals.m_launchSteamPrefab = vehicleVisuals.m_snowBlastPrefab = particles;
+		vehicleVisuals.m_miniRewardSparksPrefab = vehicleVisuals.m_miniRewardSparksReversedPrefab = particles;
+		GameObject chassis = new GameObject("Chassis");
+		chassis.transform.parent = visuals.transform;
+		chassis.AddComponent<SendVisibilityUpwards>();
+		chassis.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Diffuse"));
+		foreach (string path in VehicleFactory.c_visualsPrefabPaths)
+			Engine.RegisterResource(path, visuals);
+
+		SimpleAtlas atlas = ScriptableObject.CreateInstance<SimpleAtlas>();
+		atlas.m_tilesX = atlas.m_tilesY = 1;
+		atlas.m_animations = new SimpleAtlas.Animation[] { new SimpleAtlas.Animation() };
+		Engine.RegisterResource("Atlases/SnowSprayAtlas", atlas);
+		GameObject skidMixerAsset = Engine.CreateAsset("SkidMixer");
+		SkidMixer skidMixer = skidMixerAsset.AddComponent<SkidMixer>();
+		skidMixer.m_speedVolumeCurve = skidMixer.m_speedPitchCurve = skidMixer.m_skidCurve = new AnimationCurve();
+		Engine.RegisterResource("Prefabs/Audio/SkidMixer", skidMixerAsset);
+		GameObject globalAI = Engine.CreateAsset("GlobalAI");
+		globalAI.AddComponent<GlobalAI>();
+		Engine.RegisterResource("Prefabs/AI/GlobalAI", globalAI);
+		Engine.RegisterResource("AI/AISettings", ScriptableObject.CreateInstance<AISettings>());
+		GameObject sceneSettings = Engine.CreateAsset("SceneSettings");
+		sceneSettings.AddComponent<SceneSettings>();
+		sceneSettings.AddComponent<RenderSettings>();
+		Engine.RegisterResource("Prefabs/SceneSettings", sceneSettings);
+		GameObject popup = Engine.CreateAsset("Popup");
+		popup.AddComponent<PositionPopup>();
+		foreach (string name in new[] { "LapPopup", "PositionPopup", "GrudgePopup" })
+			Engine.RegisterResource("Prefabs/Popups/" + name, popup);
+	}
+
+	// A turn-based campaign: one tour of one-lap time trials with these names.
+	public static RaceCampaign MakeCampaign(params string[] _names)
+	{
+		RaceTour tour = ScriptableObject.CreateInstance<RaceTour>();
+		tour.m_races = new RaceEvent[_names.Length];
+		for (int i = 0; i < _names.Length; ++i)
+		{
+			RaceEvent race = ScriptableObject.CreateInstance<RaceEvent>();
+			race.name = _names[i];
+			race.m_numLaps = 1;
+			race.m_numRacers = 1;
+			race.m_objective = RaceEvent.ObjectiveType.TimeTrial;
+			race.m_raceControlPrefabs = new GameObject[0];
+			race.m_times = new float[] { 2f, 3f, 4f };
+			tour.m_races[i] = race;
+		}
+		RaceCampaign campaign = ScriptableObject.CreateInstance<RaceCampaign>();
+		campaign.m_type = RaceCampaign.Type.TurnBased;
+		campaign.m_tours = new RaceTour[] { tour };
+		return campaign;
+	}
+
+	// What GameManager does to run a race: configure the touch regions, prepare with a fresh save, start it; the humans drive at this speed.
+	public static void RunRace(RaceManager _raceManager, RaceEvent _race, float _speed)
+	{
+		_raceManager.BroadcastMessage("Event_ConfigureForHumanPlayers", _race.m_humanMask, SendMessageOptions.DontRequireReceiver);
+		RaceCampaignSave.RaceEventSaveData saveData = new RaceCampaignSave.RaceEventSaveData();
+		saveData.InitSaveData(null, _race);
+		_raceManager.PrepareRace(_race, saveData, true);
+		for (int i = 0; i < _raceManager.NumHumans; ++i)
+			_raceManager.GetVehicle(i).gameObject.AddComponent<Driver>().m_speed = _speed;
+		Engine.Frame();
+		_raceManager.BroadcastMessage("RaceEvent_StartRace", true);
+	}
+
+	// Runs the race to the end of its end sequence (the ghosts have stopped recording, the replay data is ready).
+	public static bool RunToEnd(RaceManager _raceManager)
+	{
+		bool ready = false;
+		Action onReady = () => ready = true;
+		_raceManager.OnReplayDataReady += onReady;
+		bool ended = Engine.RunUntil(() => ready, 400, 0.05f);
+		_raceManager.OnReplayDataReady -= onReady;
+		return ended;
+	}
+}

@@ -1,4 +1,4 @@
-// Stand-in for EZ GUI's controls (UIButton, UIBtnWWW, UIButton3D, UIStateToggleBtn, UIRadioBtn, UISlider, UITextField): they keep their state, call value-changed delegates when it changes and react to TAP as EZ GUI does.
+// Stand-in for EZ GUI's controls (UIButton, UIBtnWWW, UIButton3D, UIStateToggleBtn, UIRadioBtn, UISlider, UITextField): they keep their state, call value-changed delegates (and a slider its methodToInvoke) when it changes and react to TAP as EZ GUI does.
 using UnityEngine;
 
 public class UIButton : AutoSpriteControlBase
@@ -185,10 +185,12 @@ public class UIRadioBtn : AutoSpriteControlBase
 public class UISlider : AutoSpriteControlBase
 {
 	public float defaultValue;
+	public MonoBehaviour scriptWithMethodToInvoke;
+	public string methodToInvoke = "";
 	protected float m_value;
 	protected bool m_valueSet;
 
-	// Clamped to 0..1 as EZ GUI does.
+	// Clamped to 0..1 as EZ GUI does; a change calls the value-changed delegates and methodToInvoke.
 	public float Value
 	{
 		get { return m_valueSet ? m_value : Clamp01(defaultValue); }
@@ -199,7 +201,10 @@ public class UISlider : AutoSpriteControlBase
 			m_value = newValue;
 			m_valueSet = true;
 			if (changed)
+			{
 				OnValueChanged();
+				EZInvoker.Invoke(scriptWithMethodToInvoke, methodToInvoke, 0f);
+			}
 		}
 	}
 

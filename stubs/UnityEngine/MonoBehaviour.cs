@@ -179,13 +179,14 @@ namespace UnityEngine
 				Engine.ReportException(e);
 				return;
 			}
-			if (_c.m_done)
-				return;
+			// A routine that ran to its end hands on to its waiters, also when it deactivated its own object on the way.
 			if (!more)
 			{
 				Finish(_c);
 				return;
 			}
+			if (_c.m_done)
+				return;
 			SetWait(_c, _c.m_routine.Current);
 		}
 

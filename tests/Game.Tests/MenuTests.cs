@@ -73,27 +73,35 @@ public class MenuTests : GameTest
 		return toggle;
 	}
 
-	// The first scene's RaceControl (tagged, kept across levels) with its GameManager and the load screen prefab it instantiates.
+	// The first scene's RaceControl (tagged, kept across levels) with its GameManager and the load screen prefab it
+	// instantiates, kept across levels: the screen (LoadscreenManager, its renderers and input blocker) and the busy icon.
 	static GameManager MakeRaceControl()
 	{
 		GameObject loadScreen = Engine.CreateAsset("LoadScreen");
-		LoadscreenManager loadscreenManager = loadScreen.AddComponent<LoadscreenManager>();
-		loadscreenManager.m_backgroundRenderer = AssetChild<MeshRenderer>("Background", loadScreen);
-		loadscreenManager.m_foregroundRenderer = AssetChild<MeshRenderer>("Foreground", loadScreen);
-		loadscreenManager.m_inputDisabler = AssetChild<Transform>("InputDisabler", loadScreen).gameObject;
+		loadScreen.AddComponent<PersistBetweenScenes>();
+		PersistentGUI persistentGUI = loadScreen.AddComponent<PersistentGUI>();
+		GameObject screen = AssetChild<Transform>("Screen", loadScreen).gameObject;
+		LoadscreenManager loadscreenManager = screen.AddComponent<LoadscreenManager>();
+		loadscreenManager.m_backgroundRenderer = AssetChild<MeshRenderer>("Background", screen);
+		loadscreenManager.m_foregroundRenderer = AssetChild<MeshRenderer>("Foreground", screen);
+		loadscreenManager.m_inputDisabler = AssetChild<Transform>("InputDisabler", screen).gameObject;
 		loadscreenManager.m_busyIcon = AssetChild<BusyIcon>("BusyIcon", loadScreen);
 		loadscreenManager.m_busyIcon.gameObject.AddComponent<MeshRenderer>();
+		loadscreenManager.m_busyIcon.m_colour = Color.white;
+		persistentGUI.m_loadscreen = loadscreenManager;
+		persistentGUI.m_busyIcon = loadscreenManager.m_busyIcon;
 		foreach (MeshRenderer renderer in loadScreen.GetComponentsInChildren<MeshRenderer>(true))
 			renderer.sharedMaterial = new Material(Shader.Find("Unlit/Transparent"));
 
 		GameObject raceControl = new GameObject("RaceControl");
 		raceControl.tag = "RaceControl";
 		raceControl.SetActive(false);
+		raceControl.AddComponent<PersistBetweenScenes>();
+		raceControl.AddComponent<SocialManager>();
 		GameManager gameManager = raceControl.AddComponent<GameManager>();
 		gameManager.m_loadScreenPrefab = loadScreen;
 		gameManager.m_blankScreenFadeTime = 0.1f;
 		gameManager.m_fadeOutDelay = 0f;
-		UnityEngine.Object.DontDestroyOnLoad(raceControl);
 		raceControl.SetActive(true);
 		return gameManager;
 	}
@@ -103,6 +111,65 @@ public class MenuTests : GameTest
 		GameObject go = new GameObject(_name);
 		go.transform.parent = _parent.transform;
 		return go.GetComponent<T>() ?? go.AddComponent<T>();
+	}
+
+	// A speech bubble (hidden at Start) with its text, its close prompt and the tap-to-close button.
+	static PipeGUI_InstructorSpeech Speech(string _name, Transform _parent, GameObject _speechObject = null)
+	{
+		GameObject go = _speechObject ?? new GameObject(_name);
+		go.transform.parent = _parent;
+		PipeGUI_InstructorSpeech speech = go.GetComponent<PipeGUI_InstructorSpeech>() ?? go.AddComponent<PipeGUI_InstructorSpeech>();
+		speech.m_text = Make<SpriteText>("Text", go.transform);
+		speech.m_closePrompt = Make<SpriteText>("ClosePrompt", go.transform);
+		Control<UIButton>("CloseButton", speech, "OnClicked", go.transform);
+		return speech;
+	}
+
+	static void Close(PipeGUI_InstructorSpeech _speech)
+	{
+		Tap(_speech.transform.Find("CloseButton").GetComponent<UIButton>());
+		Engine.Frames(10);
+	}
+
+	static RaceEvent Race(string _track, RaceEvent.ObjectiveType _objective)
+	{
+		RaceEvent race = ScriptableObject.CreateInstance<RaceEvent>();
+		race.name = _track + "_Event";
+		race.m_layout = ScriptableObject.CreateInstance<RaceLayout>();
+		race.m_layout.m_scenes = new string[] { _track };
+		race.m_objective = _objective;
+		race.m_numLaps = 3;
+		race.m_times = new float[] { 60f, 70f, 80f };
+		return race;
+	}
+
+	// A single player campaign, its tours unlocking at the points given, two races a tour.
+	static RaceCampaign Campaign(params int[] _pointsToUnlock)
+	{
+		RaceCampaign campaign = ScriptableObject.CreateInstance<RaceCampaign>();
+		campaign.name = "Campaign";
+		campaign.m_maxUnlockPointsInDemo = 1000;
+		campaign.m_tours = new RaceTour[_pointsToUnlock.Length];
+		for (int i = 0; i < _pointsToUnlock.Length; ++i)
+		{
+			RaceTour tour = campaign.m_tours[i] = ScriptableObject.CreateInstance<RaceTour>();
+			tour.name = "Tour" + (char)('A' + i);
+			tour.m_major = 1;
+			tour.m_minor = i + 1;
+			tour.m_pointsToUnlock = _pointsToUnlock[i];
+			tour.m_races = new RaceEvent[] { Race("Track" + i + "a", RaceEvent.ObjectiveType.RacePosition), Race("Track" + i + "b", RaceEvent.ObjectiveType.TimeTrial) };
+		}
+		return campaign;
+	}
+
+	static SaveManager MakeSaveManager(params RaceCampaign[] _campaigns)
+	{
+		GameObject go = new GameObject("SaveManager");
+		go.SetActive(false);
+		SaveManager saveManager = go.AddComponent<SaveManager>();
+		saveManager.m_campaigns = _campaigns;
+		go.SetActive(true);
+		return saveManager;
 	}
 
 	static void Press(string _button)
@@ -455,10 +522,11 @@ public class MenuTests : GameTest
 		Assert.StartsWith("ID_GameTitle 1.3.4.1\n", credits.m_creditsText.Text);
 
 		Tap(back);
+		Engine.Frames(3);
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType(typeof(LoadscreenManager)));		// fading out
 		Engine.Frames(30);
 		Assert.Equal(new string[] { "BlankScene", "OptionsScreen" }, levels);
-		LoadscreenManager loadScreen = gameManager.GetComponentInChildren<LoadscreenManager>();
-		Assert.True(loadScreen == null || !loadScreen.gameObject.activeSelf);
+		Assert.Null(UnityEngine.Object.FindObjectOfType(typeof(LoadscreenManager)));
 		Assert.Equal(1f, AudioListener.volume);
 	}
 
@@ -499,5 +567,214 @@ public class MenuTests : GameTest
 		Assert.True(Settings.DynamicCameraTrackAI);
 		Assert.True(Settings.DevFreeplay);
 		Assert.Equal(0.25f, PlayerPrefs.GetFloat("SoundVolume"));
+	}
+
+	//=== 5 tour and race selection
+
+	static GameObject UIController()
+	{
+		GameObject ui = new GameObject("UIController");
+		ui.tag = "UIController";
+		ui.SetActive(false);
+		return ui;
+	}
+
+	static T PlateButtons<T>(GameObject _plate) where T : PipeGUI_PlateWidget
+	{
+		T widget = _plate.AddComponent<T>();
+		widget.m_lock = AssetChild<Transform>("Lock", _plate).gameObject;
+		widget.m_button = AssetChild<UIButton>("Button", _plate);
+		widget.m_button.scriptWithMethodToInvoke = widget;
+		widget.m_button.methodToInvoke = "OnSelected";
+		widget.m_informationButton = AssetChild<UIButton>("Info", _plate);
+		widget.m_informationButton.scriptWithMethodToInvoke = widget;
+		widget.m_informationButton.methodToInvoke = "OnInformationSelected";
+		widget.m_plate = AssetChild<PackedSprite>("Plate", _plate);
+		widget.m_plate.animations = new UVAnimation[] { new UVAnimation("Plate1"), new UVAnimation("Track0a"), new UVAnimation("Track0b") };
+		widget.m_awards = new PackedSprite[] { AssetChild<PackedSprite>("Bronze", _plate), AssetChild<PackedSprite>("Silver", _plate), AssetChild<PackedSprite>("Gold", _plate) };
+		return widget;
+	}
+
+	// The instructor model: its base sprite, the talking stance and the moustache's talking transition.
+	static PipeGUI_Instructor Instructor(Transform _parent)
+	{
+		GameObject go = new GameObject("Instructor");
+		go.transform.parent = _parent;
+		go.AddComponent<PackedSprite>().animations = new UVAnimation[] { new UVAnimation("Idle"), new UVAnimation("Talking") };
+		GameObject talking = new GameObject("Talking");
+		talking.transform.parent = go.transform;
+		GameObject moustache = new GameObject("Moustache");
+		moustache.transform.parent = talking.transform;
+		moustache.AddComponent<TransitionPlayer>().m_transitions = new EZTransition[] { new EZTransition("Talking") };
+		return go.AddComponent<PipeGUI_Instructor>();
+	}
+
+	static PipeGUI_InstructorIAP IAP(Transform _parent)
+	{
+		GameObject go = new GameObject("IAP");
+		go.SetActive(false);
+		PipeGUI_InstructorIAP iap = go.AddComponent<PipeGUI_InstructorIAP>();
+		iap.m_productInfo = new ProductInfo[2];
+		iap.m_purchaseButton = Control<UIButton>("Purchase", iap, "OnIAPPurchased", go.transform);
+		Speech("IAP", _parent, go).m_optionalButton = iap.m_purchaseButton;
+		go.SetActive(true);
+		return iap;
+	}
+
+	// The TourSelection level: its UIController lists the tours on plates made from the tour plate prefab.
+	static void RegisterTourSelection(Action<PipeGUI_TourPlateSelection> _built)
+	{
+		GameObject tourPlate = Engine.CreateAsset("TourPlate");
+		tourPlate.AddComponent<UIListItemContainer>();
+		PipeGUI_TourPlateWidget tourWidget = PlateButtons<PipeGUI_TourPlateWidget>(tourPlate);
+		tourWidget.m_label = AssetChild<SpriteText>("Label", tourPlate);
+		tourWidget.m_unlockPoints = AssetChild<SpriteText>("UnlockPoints", tourPlate);
+		tourWidget.m_identifier = AssetChild<PackedSprite>("Identifier", tourPlate);
+		tourWidget.m_identifier.animations = new UVAnimation[] { new UVAnimation("1_1") };		// no "1_2": that plate keeps its sprite
+		tourWidget.m_transitions = AssetChild<TransitionStore>("Transitions", tourPlate);
+		tourWidget.m_transitions.m_transitions = new EZTransition[] { new EZTransition("AwardFanfare") { duration = 0.5f } };
+		tourWidget.m_stampEffectPrefab1 = Engine.CreateAsset("Stamp1");
+		tourWidget.m_stampEffectPrefab1.AddComponent<ParticleEmitter>();
+		tourWidget.m_stampEffectPrefab2 = Engine.CreateAsset("Stamp2");
+		tourWidget.m_stampEffectPrefab2.AddComponent<ParticleEmitter>();
+		tourWidget.m_stampParticleTime1 = 0.1f;
+		tourWidget.m_stampParticleTime2 = 0.2f;
+		Engine.RegisterLevel("TourSelection", () =>
+		{
+			GameObject ui = UIController();
+			PipeGUI_TourPlateSelection tours = ui.AddComponent<PipeGUI_TourPlateSelection>();
+			tours.m_tourList = Make<UIScrollList>("TourList", ui.transform).gameObject;
+			tours.m_listItemPrefab = tourPlate;
+			tours.m_tourInfo = Speech("TourInfo", ui.transform);
+			tours.m_IAP = IAP(ui.transform);
+			ui.SetActive(true);
+			_built(tours);
+		});
+	}
+
+	[Fact]
+	public void TourAndRaceSelectionShowLocksInformationAndLeadOn()
+	{
+		Languages();
+		RaceCampaign campaign = Campaign(0, 3);
+		MakeSaveManager(campaign);
+		GameManager gameManager = MakeRaceControl();
+		Engine.RegisterLevel("BlankScene", null);
+
+		PipeGUI_TourPlateSelection tours = null;
+		RegisterTourSelection(t => tours = t);
+
+		GameObject racePage = Engine.CreateAsset("RacePage");
+		racePage.AddComponent<UIListItemContainer>();
+		PipeGUI_RacePlateSelection page = racePage.AddComponent<PipeGUI_RacePlateSelection>();
+		page.m_raceInfo = Speech("RaceInfo", racePage.transform);
+		page.m_instructor = Instructor(racePage.transform);
+		page.m_raceName = AssetChild<SpriteText>("RaceName", racePage);
+		page.m_raceDescription = AssetChild<SpriteText>("RaceDescription", racePage);
+		page.m_raceTime = AssetChild<SpriteText>("RaceTime", racePage);
+		page.m_lapTime = AssetChild<SpriteText>("LapTime", racePage);
+		page.m_raceTimeLabel = AssetChild<Transform>("RaceTimeLabel", racePage).gameObject;
+		page.m_lapTimeLabel = AssetChild<Transform>("LapTimeLabel", racePage).gameObject;
+		page.m_IAP = IAP(racePage.transform);
+		page.m_plates = new PipeGUI_TrackPlateWidget[] { PlateButtons<PipeGUI_TrackPlateWidget>(AssetChild<Transform>("Race0", racePage).gameObject), PlateButtons<PipeGUI_TrackPlateWidget>(AssetChild<Transform>("Race1", racePage).gameObject), PlateButtons<PipeGUI_TrackPlateWidget>(AssetChild<Transform>("Race2", racePage).gameObject) };
+		PipeGUI_RaceSelectionUIController races = null;
+		Engine.RegisterLevel("RaceSelection", () =>
+		{
+			GameObject ui = UIController();
+			races = ui.AddComponent<PipeGUI_RaceSelectionUIController>();
+			races.m_scrollList = Make<UIScrollList>("RaceList", ui.transform);
+			races.m_listItemPrefab = racePage;
+			races.m_tourName = Make<SpriteText>("TourName", ui.transform);
+			ui.SetActive(true);
+		});
+
+		gameManager.OnCampaignSelected(campaign);
+		Engine.Frames(60);
+		UIScrollList tourList = tours.m_tourList.GetComponent<UIScrollList>();
+		Assert.Equal(2, tourList.Count);
+		PipeGUI_TourPlateWidget tourA = tourList.GetItem(0).gameObject.GetComponent<PipeGUI_TourPlateWidget>();
+		PipeGUI_TourPlateWidget tourB = tourList.GetItem(1).gameObject.GetComponent<PipeGUI_TourPlateWidget>();
+		Assert.Equal("ID_TOUR_TOURA", tourA.m_label.Text);
+		Assert.False(tourA.m_lock.activeSelf);
+		Assert.True(tourB.m_lock.activeSelf);
+		Assert.Equal("3", tourB.m_unlockPoints.Text);
+		Assert.Equal(0, tourA.m_identifier.defaultAnim);
+
+		// a locked tour says what unlocks it (no store product: the plain message)
+		Tap(tourB.m_button);
+		Engine.Frames(10);
+		PipeGUI_InstructorSpeech iapSpeech = tours.m_IAP.GetComponent<PipeGUI_InstructorSpeech>();
+		Assert.Equal("ID_Description_LockedTour", iapSpeech.m_text.Text);
+		Assert.False(tourA.m_button.controlIsEnabled);
+		Close(iapSpeech);
+		Assert.True(tourA.m_button.controlIsEnabled);
+		Tap(tourA.m_informationButton);
+		Engine.Frames(10);
+		Assert.Equal("1-1: ID_TOUR_TourA\n\n", tours.m_tourInfo.m_text.Text);
+		Close(tours.m_tourInfo);
+
+		Tap(tourA.m_button);
+		Engine.Frames(40);
+		Assert.NotNull(races);
+		Assert.Equal(2, races.m_scrollList.Count);
+		Assert.Equal("ID_TOUR_TOURA", races.m_tourName.Text);
+		PipeGUI_RacePlateSelection pageA = races.m_scrollList.GetItem(0).gameObject.GetComponent<PipeGUI_RacePlateSelection>();
+		PipeGUI_RacePlateSelection pageB = races.m_scrollList.GetItem(1).gameObject.GetComponent<PipeGUI_RacePlateSelection>();
+		Assert.Same(races.m_scrollList.GetItem(0), races.m_scrollList.SnappedItem);
+		Assert.Equal(new bool[] { true, true, false }, pageA.m_plates.Select(p => p.gameObject.activeSelf));
+		Assert.Equal(new bool[] { false, false }, pageA.m_plates.Take(2).Select(p => p.m_lock.activeSelf));
+		Assert.Equal(new bool[] { true, true }, pageB.m_plates.Take(2).Select(p => p.m_lock.activeSelf));
+		Assert.Equal(1, pageA.m_plates[0].m_plate.defaultAnim);
+
+		// a race's information: its name, type and best times (none yet)
+		Tap(pageA.m_plates[0].m_informationButton);
+		Engine.Frames(10);
+		Assert.Equal("ID_Track0a", pageA.m_raceName.Text);
+		Assert.Equal("ID_DescriptionRacePosition", pageA.m_raceDescription.Text);
+		Assert.Equal(new string[] { "--:--.---", "-.---" }, new string[] { pageA.m_raceTime.Text, pageA.m_lapTime.Text });
+		Assert.True(pageA.m_raceInfo.gameObject.activeSelf);
+		Assert.False(pageA.m_plates[1].m_button.controlIsEnabled);
+		Close(pageA.m_raceInfo);
+		Assert.True(pageA.m_plates[1].m_button.controlIsEnabled);
+		Assert.False(pageA.m_instructor.transform.Find("Talking").gameObject.activeSelf);
+
+		// a race of a locked tour
+		races.m_scrollList.ScrollToItem(1, 0f);
+		Assert.Equal("ID_TOUR_TOURB", races.m_tourName.Text);
+		Tap(pageB.m_plates[1].m_button);
+		Engine.Frames(10);
+		Assert.Equal("ID_Description_LockedTour", pageB.m_IAP.GetComponent<PipeGUI_InstructorSpeech>().m_text.Text);
+	}
+
+	[Fact]
+	public void ANewlyUnlockedTourPlaysItsFanfareBehindTheBusyIcon()
+	{
+		Languages();
+		RaceCampaign campaign = Campaign(0, 6, 50);
+		RaceCampaignSave save = MakeSaveManager(campaign).GetSave(campaign);
+		save.GetSaveData(campaign.m_tours[0], campaign.m_tours[0].m_races[0]).UpdateSave(new RaceCampaignSave.VehicleRaceSummary { FinishPosition = 1, BestLap = 20f, TotalTime = 65f });
+		save.GetSaveData(campaign.m_tours[0], campaign.m_tours[0].m_races[1]).UpdateSave(new RaceCampaignSave.VehicleRaceSummary { FinishPosition = 4, BestLap = 20f, TotalTime = 59f });
+		Assert.Equal(RaceCampaignSave.UnlockFlags.Tour, save.UpdateSaveData() & RaceCampaignSave.UnlockFlags.Tour);		// 6 points: tour B is new
+		GameManager gameManager = MakeRaceControl();
+		Engine.RegisterLevel("BlankScene", null);
+		PipeGUI_TourPlateSelection tours = null;
+		RegisterTourSelection(t => tours = t);
+
+		gameManager.OnCampaignSelected(campaign);
+		Assert.True(Engine.RunUntil(() => tours != null && UnityEngine.Object.FindObjectOfType(typeof(BusyIcon)) != null, 30));
+		UIScrollList list = tours.m_tourList.GetComponent<UIScrollList>();
+		PipeGUI_TourPlateWidget tourB = list.GetItem(1).gameObject.GetComponent<PipeGUI_TourPlateWidget>();
+		PipeGUI_TourPlateWidget tourC = list.GetItem(2).gameObject.GetComponent<PipeGUI_TourPlateWidget>();
+		Assert.True(tourB.m_lock.activeSelf);
+		Assert.False(tourB.m_button.controlIsEnabled);
+		Assert.True(Engine.RunUntil(() => !tourB.m_lock.activeSelf, 60));
+		Assert.Same(list.GetItem(1), list.SnappedItem);
+		Assert.True(tourB.m_plate.transform.localPosition.z < -2f);		// stamped forward while the fanfare runs
+		Assert.True(Engine.RunUntil(() => tourB.m_button.controlIsEnabled, 60));
+		Assert.Equal(0f, tourB.m_plate.transform.localPosition.z);
+		Assert.True(tourC.m_lock.activeSelf);
+		Assert.False(save.GetSaveData(campaign.m_tours[1]).NewUnlock);
+		Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType(typeof(BusyIcon)) == null, 30));
+		Assert.Empty(Engine.Exceptions);
 	}
 }

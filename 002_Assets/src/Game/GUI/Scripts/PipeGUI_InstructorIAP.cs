@@ -12,10 +12,14 @@ public class PipeGUI_InstructorIAP : MonoBehaviour
     public ProductInfo[] m_productInfo;
     public UIButton m_purchaseButton;
 
+    void Awake()
+    {
+        m_speech = GetComponent<PipeGUI_InstructorSpeech>();
+    }
+
     void Start()
     {
         m_iapManager = InAppPurchaseManager.Get;
-        m_speech = GetComponent<PipeGUI_InstructorSpeech>();
         GameObject persistent = GameObject.Find("PersistentGUI");
         if(persistent != null)
         {

@@ -1000,4 +1000,185 @@ public class MenuTests : GameTest
 		Engine.Frame();
 		Assert.Equal(2, PlayerPrefs.GetInt("Freeplay_AIDifficulty"));
 	}
+
+	//=== 7 in-race HUD
+
+	[Fact]
+	public void RaceTimerDigitsRollOverTheTimerNumbers()
+	{
+		// no RaceControl: the timer runs on its own from 1 s to 15 s
+		RaceTimer timer = Make<RaceTimer>("RaceTimer");
+		timer.gameObject.SetActive(false);
+		timer.m_visuals = Make<MeshRenderer>("Visuals", timer.transform).gameObject;
+		PipeGUI_TimerNumber[] numbers = new PipeGUI_TimerNumber[4];
+		for (int i = 0; i < 4; ++i)
+		{
+			numbers[i] = Make<PipeGUI_TimerNumber>("Digit" + i, timer.transform);
+			numbers[i].m_text = Make<SpriteText>("Text", numbers[i].transform);
+			numbers[i].m_static = Make<MeshRenderer>("Static", numbers[i].transform);
+			if (i != 3)
+				numbers[i].m_anim = Make<MeshRenderer>("Anim", numbers[i].transform);		// the tenths have no roll animation
+		}
+		timer.m_minutes = numbers[0];
+		timer.m_tens = numbers[1];
+		timer.m_seconds = numbers[2];
+		timer.m_tenths = numbers[3];
+		timer.gameObject.SetActive(true);
+		Engine.Frame();
+		Assert.False(timer.m_visuals.renderer.enabled);
+
+		Engine.Frames(30);		// started at 1 s
+		Assert.True(timer.m_visuals.renderer.enabled);
+		Assert.True(numbers[0].m_static.enabled);
+		Engine.Frames(350);		// 11.7 s on the clock (0:11.7)
+		Assert.Equal(new string[] { "0", "1", "1", "6" }, numbers.Select(n => n.m_text.Text));
+		// the seconds digit rolls: its animation shows for a quarter second, then the new digit lands
+		Assert.True(Engine.RunUntil(() => numbers[2].m_anim.enabled, 15));
+		Assert.Equal("1", numbers[2].m_text.Text);
+		Assert.True(Engine.RunUntil(() => !numbers[2].m_anim.enabled, 10));
+		Assert.Equal("2", numbers[2].m_text.Text);
+
+		Engine.Frames(80);		// stopped at 15 s: hidden
+		Assert.False(timer.m_visuals.renderer.enabled);
+		Assert.False(numbers[1].m_static.enabled);
+		Assert.Equal("0", numbers[1].m_text.Text);
+	}
+
+	[Fact]
+	public void InRaceHelpShowsTheRaceAndBringsInTheGradesOrTheChallenge()
+	{
+		Languages();
+		GameObject raceControl = new GameObject("RaceControl");
+		raceControl.tag = "RaceControl";
+		RaceManager raceManager = raceControl.AddComponent<RaceManager>();
+		GameObject ui = UIController();
+		InRaceHelp help = ui.AddComponent<InRaceHelp>();
+		help.m_instructorSpeech = Speech("HelpSpeech", ui.transform);
+		help.m_help = Make<PipeGUI_RaceHelp>("RaceHelp", ui.transform);
+		help.m_help.m_raceName = Make<SpriteText>("Name", ui.transform);
+		help.m_help.m_objectivesRoot = new GameObject("Objectives");
+		help.m_help.m_objectives = Enumerable.Range(0, 3).Select(i => Make<SpriteText>("Objective" + i, help.m_help.m_objectivesRoot.transform)).ToArray();
+		PipeGUI_RaceHelp_Grades grades = Make<PipeGUI_RaceHelp_Grades>("Grades", ui.transform);
+		grades.m_speech = help.m_instructorSpeech;
+		grades.m_panel = grades.gameObject.AddComponent<UIBistateInteractivePanel>();
+		PipeGUI_RaceHelp_Challenge challenge = Make<PipeGUI_RaceHelp_Challenge>("Challenge", ui.transform);
+		challenge.m_speech = help.m_instructorSpeech;
+		challenge.m_panel = challenge.gameObject.AddComponent<UIBistateInteractivePanel>();
+		ui.SetActive(true);
+		Engine.Frames(2);
+		Assert.False(grades.gameObject.activeSelf);		// both wait, hidden, for the help
+		Assert.False(challenge.gameObject.activeSelf);
+
+		// the race manager shows the help before the start: a time trial lists its medal times
+		RaceEvent race = Race("Track0a", RaceEvent.ObjectiveType.TimeTrial);
+		race.m_times = new float[] { 61.5f, 75f };
+		raceManager.StartCoroutine(help.DisplayHelp(race));
+		Engine.Frame();
+		Assert.Equal("ID_Track0a", help.m_help.m_raceName.Text);
+		Assert.Equal(new bool[] { true, true, false }, help.m_help.m_objectives.Select(o => o.gameObject.activeSelf));
+		Assert.Equal("ID_MedalPrefixGold1:01.50", help.m_help.m_objectives[0].Text);
+		Assert.Equal("ID_TapToRace", help.m_instructorSpeech.m_closePrompt.Text);
+		Assert.True(grades.m_panel.IsShowing);
+		Assert.False(challenge.gameObject.activeSelf);
+		Close(help.m_instructorSpeech);
+		Assert.False(grades.m_panel.IsShowing);
+
+		// racing a Game Center challenge: its panel instead of the grades; an aborted race hides it at once
+		raceManager.CurrentChallenge = new GameCenterChallenge { score = new GameCenterScore() };
+		raceManager.StartCoroutine(help.DisplayHelp(race));
+		Engine.Frame();
+		Assert.True(challenge.m_panel.IsShowing);
+		Assert.False(grades.m_panel.IsShowing);
+		help.HideImmediate();
+		Assert.False(challenge.m_panel.IsShowing);
+		Assert.False(help.m_instructorSpeech.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void RaceHudPiecesFollowTheRaceManager()
+	{
+		GameObject raceControl = new GameObject("RaceControl");
+		raceControl.tag = "RaceControl";
+		RaceManager raceManager = raceControl.AddComponent<RaceManager>();
+
+		// before the countdown the race button is in edit mode: a press picks the next upgrade
+		PipeGUI_InRaceButton raceButton = Make<PipeGUI_InRaceButton>("RaceButton");
+		raceButton.m_label = Make<SpriteText>("Label", raceButton.transform);
+		UIButton press = Control<UIButton>("Press", raceButton, "OnButtonPressed", raceButton.transform);
+
+		// the arrow over a racer fades in, idles, and goes when the race is replayed
+		GameObject arrow = new GameObject("Arrow");
+		Animation animation = arrow.AddComponent<Animation>();
+		foreach (string clipName in new string[] { "AnimatedArrow", "AnimatedArrowQuick", "AnimatedArrowFadeOut", "AnimatedArrowIdle" })
+		{
+			AnimationClip clip = new AnimationClip();
+			clip.SetCurve("", typeof(Transform), "localScale.x", AnimationCurve.Linear(0f, 0f, 0.5f, 1f));
+			animation.AddClip(clip, clipName);
+		}
+		RaceIdentifier identifier = arrow.AddComponent<RaceIdentifier>();
+
+		PipeGUI_SteamUVScroller steam = Make<PipeGUI_SteamUVScroller>("Steam");
+		steam.m_material = new Material(Shader.Find("Steam"));
+		steam.gameObject.AddComponent<MeshRenderer>().sharedMaterial = steam.m_material;
+		steam.m_scrollRate = new Vector2(0.75f, 0f);
+		steam.m_scrollRate2 = new Vector2(0f, 0.5f);
+		GameObject banner = Make<PipeGUI_DelayedDeactivate>("Banner").gameObject;
+		Engine.Frame();
+
+		identifier.Init(raceManager, false);
+		Assert.True(animation.IsPlaying("AnimatedArrow"));
+		Engine.Frames(20);
+		Assert.True(animation.IsPlaying("AnimatedArrowIdle"));
+		Assert.Equal("None", raceButton.m_label.Text);
+		Tap(press);
+		Tap(press);
+		Assert.Equal("Boost", raceButton.m_label.Text);
+		Assert.False(banner.activeSelf);
+		Material steamMaterial = steam.renderer.sharedMaterial;
+		Assert.NotSame(steam.m_material, steamMaterial);		// scrolls its own copy
+		Assert.Equal(Mathf.Repeat(0.75f * 21f / 30f, 1f), steamMaterial.mainTextureOffset.x, 3);
+		Assert.Equal(0.5f * 21f / 30f, steamMaterial.GetVector("_MainTex2_ST").w, 3);
+
+		raceManager.PrepareToReplayRace();
+		Engine.Frame();
+		Assert.True(arrow == null);
+	}
+
+	[Fact]
+	public void PlayerIdentifierMarksTheLocalHumanInItsColour()
+	{
+		Material material = new Material(Shader.Find("PlayerIdentifier"));
+		Engine.RegisterResource("Materials/PlayerIdentifier", material);
+		try
+		{
+			GameObject vehicle = new GameObject("Vehicle");
+			PlayerIdentifier identifier = vehicle.AddComponent<PlayerIdentifier>();
+			identifier.Index = 2;
+			Engine.Frame();
+			GameObject marker = GameObject.Find("PlayerIdentifier");
+			Assert.Same(material, marker.renderer.sharedMaterial);
+			Color colour = marker.GetComponent<MeshFilter>().sharedMesh.colors[0];
+			Assert.Equal(0.6666f, colour.a);
+			Assert.Equal(Vehicle.GetBrightColourForPlayer(2).r, colour.r);
+
+			identifier.SetData(new Vector3(1f, 2f, 3f), Vector3.up, Vector3.forward);
+			identifier.SetExtraData(0.5f, 10f, 20f);
+			Assert.Equal(new Vector3(1f, 2f, 3f), marker.transform.position);
+			Assert.Equal(new Vector4(0f, 0f, 0.5f, 0f), Shader.GetGlobalVector("g_playerIdentifierAlpha"));
+			Assert.Equal(20f, Shader.GetGlobalVector("g_playerIdentifierHeight").z);
+			identifier.enabled = false;
+			Assert.False(marker.activeSelf);
+			UnityEngine.Object.Destroy(vehicle);
+			Engine.Frame();
+			Assert.True(marker == null);
+		}
+		finally
+		{
+			foreach (string field in new string[] { "s_init", "s_material", "s_mesh", "s_data" })
+			{
+				FieldInfo info = typeof(PlayerIdentifier).GetField(field, BindingFlags.NonPublic | BindingFlags.Static);
+				info.SetValue(null, info.FieldType.IsValueType ? Activator.CreateInstance(info.FieldType) : null);
+			}
+		}
+	}
 }

@@ -1,0 +1,413 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// Issue 15 (continued from MenuTests, split for size): the freeplay and turn-based screens, the in-race HUD, the results
+// screens and the title screen's vehicle picker.
+public class HudTests : MenuTestBase
+{
+	//=== 6 freeplay and turn-based screens
+
+	static UIStateToggleBtn LabelledToggle(string _name, MonoBehaviour _script, string _method, Transform _parent, params string[] _states)
+	{
+		UIStateToggleBtn toggle = Control<UIStateToggleBtn>(_name, _script, _method, _parent);
+		toggle.states = _states.Select(n => new TextureAnim(n)).ToArray();
+		Make<SpriteText>(_name + "Text", toggle.transform);
+		return toggle;
+	}
+
+	// The track selection screen (freeplay, or the turn-based match's first page) with its track plate prefab.
+	static void RegisterTrackSelection(string _level, PipeGUI_TournamentTrackSelection.Mode _mode, Action<PipeGUI_TournamentTrackSelection> _built)
+	{
+		GameObject trackPlate = Engine.CreateAsset("TrackPlate");
+		trackPlate.AddComponent<UIListItemContainer>();
+		PipeGUI_FreeplayTrackWidget widget = trackPlate.AddComponent<PipeGUI_FreeplayTrackWidget>();
+		widget.m_plate = AssetChild<PackedSprite>("Plate", trackPlate);
+		widget.m_plate.animations = new UVAnimation[] { new UVAnimation("Track0a"), new UVAnimation("Track0b"), new UVAnimation("Track0c") };
+		widget.m_button = AssetChild<UIButton3D>("Button", trackPlate);
+		widget.m_button.scriptWithMethodToInvoke = widget;
+		widget.m_button.methodToInvoke = "OnSelected";
+		widget.m_indexPlate = AssetChild<PackedSprite>("IndexPlate", trackPlate);
+		widget.m_indexText = AssetChild<SpriteText>("IndexText", trackPlate);
+		widget.m_reversedSprite = AssetChild<PackedSprite>("Reversed", trackPlate);
+		trackPlate.AddComponent<PipeGUI_AsyncTrackWidget>().m_status = AssetChild<SpriteText>("Status", trackPlate);
+		Engine.RegisterLevel(_level, () =>
+		{
+			GameObject ui = UIController();
+			PipeGUI_TournamentTrackSelection tracks = ui.AddComponent<PipeGUI_TournamentTrackSelection>();
+			tracks.m_mode = _mode;
+			tracks.m_selectAllButton = Control<UIButton>("All", tracks, "OnSelectAll", ui.transform);
+			tracks.m_selectNoneButton = Control<UIButton>("None", tracks, "OnSelectNone", ui.transform);
+			tracks.m_randomiseButton = Control<UIButton>("Randomise", tracks, "OnRandomise", ui.transform);
+			tracks.m_nextButton = Control<UIButton>("Next", tracks, "OnNextSelected", ui.transform);
+			tracks.m_raceLengthButton = LabelledToggle("Length", tracks, "OnRaceLengthChanged", ui.transform, "Short", "Medium", "Long");
+			tracks.m_timeOfDayButton = LabelledToggle("TimeOfDay", tracks, "", ui.transform, "Random", "Day", "Night");
+			tracks.m_trackDirectionButton = LabelledToggle("Direction", tracks, "", ui.transform, "Random", "Forward", "Reverse");
+			tracks.m_trackList = Make<UIScrollList>("TrackList", ui.transform);
+			tracks.m_listItemPrefab = trackPlate;
+			tracks.m_lapCounts = new int[] { 2, 3, 5 };
+			tracks.m_instructor = Instructor(ui.transform);
+			tracks.m_instructorIAP = IAP(ui.transform);
+			ui.SetActive(true);
+			_built(tracks);
+		});
+	}
+
+	static PipeGUI_FreeplayTrackWidget TrackPlate(PipeGUI_TournamentTrackSelection _tracks, int _index)
+	{
+		return _tracks.m_trackList.GetItem(_index).gameObject.GetComponent<PipeGUI_FreeplayTrackWidget>();
+	}
+
+	[Fact]
+	public void FreeplayPlayersJoinByControllerThenPickTracksInOrder()
+	{
+		Languages();
+		RaceCampaign campaign = Campaign(0);
+		campaign.m_type = RaceCampaign.Type.Multiplayer;
+		campaign.m_tours[0].m_races = campaign.m_tours[0].m_races.Concat(new RaceEvent[] { Race("Track0c", RaceEvent.ObjectiveType.RacePosition) }).ToArray();
+		PlayerPrefs.SetString("Standard_TrackSelection", "12345,0,2");		// saved for another track set: not restored
+		MakeSaveManager(campaign);
+		GameManager gameManager = MakeRaceControl();
+		Engine.RegisterLevel("BlankScene", null);
+		PipeGUI_FreeplayPlayerSelectionGamepad players = null;
+		PipeGUI_PlayerSelectButtonGamepad[] pads = new PipeGUI_PlayerSelectButtonGamepad[4];
+		Engine.RegisterLevel("FreeplayPlayerSelectionGamepad", () =>
+		{
+			GameObject ui = UIController();
+			players = ui.AddComponent<PipeGUI_FreeplayPlayerSelectionGamepad>();
+			players.m_nextButton = Control<UIButton>("Next", players, "OnNextSelected", ui.transform);
+			players.m_aiDifficultyButton = Make<PipeGUI_AIDifficultyButtonGamepad>("AIDifficulty", ui.transform);
+			players.m_aiDifficultyButton.m_aiEnabledObjects = new GameObject("AIOn");
+			players.m_aiDifficultyButton.m_aiDisabledObjects = new GameObject("AIOff");
+			players.m_aiDifficultyButton.m_aiState = LabelledToggle("AIState", null, "", ui.transform, "Easy", "Medium", "Hard");
+			players.m_aiDifficultyButton.m_buttonName = "AIDifficulty";
+			for (int i = 0; i < 4; ++i)
+			{
+				pads[i] = Make<PipeGUI_PlayerSelectButtonGamepad>("PipeGUI_PlayerSelectButtonGamepad_P" + (i + 1), ui.transform);
+				pads[i].m_overlay = Toggle("Overlay", null, "", 2, pads[i].transform);
+				pads[i].m_colourSprite = Make<PackedSprite>("Colour", pads[i].transform);
+				pads[i].m_controllerIndex = i;
+			}
+			ui.SetActive(true);
+		});
+		PipeGUI_TournamentTrackSelection tracks = null;
+		RegisterTrackSelection("FreeplayTrackSelection", PipeGUI_TournamentTrackSelection.Mode.Freeplay, t => tracks = t);
+
+		gameManager.OnCampaignSelected(campaign);
+		Engine.Frames(20);
+		Assert.False(players.m_nextButton.controlIsEnabled);
+		Press("Grapple_P2");
+		Press("Grapple_P4");
+		Assert.Equal(new int[] { -1, 0, -1, 1 }, pads.Select(p => p.Colour));
+		Assert.True(players.m_nextButton.controlIsEnabled);
+		Press("Grapple_P2");		// the next free colour
+		Press("Back_P4");
+		Assert.Equal(new int[] { -1, 2, -1, -1 }, pads.Select(p => p.Colour));
+		Assert.Equal(Vehicle.GetBrightColourForPlayer(2), pads[1].m_colourSprite.Color);
+		Assert.True(pads[3].m_colourSprite.IsHidden());
+		Press("AIDifficulty");
+		Press("AIDifficulty");
+		Assert.Equal("ID_MediumAIDifficulty", players.m_aiDifficultyButton.m_aiState.GetComponentInChildren<SpriteText>().Text);
+		Tap(players.m_nextButton);
+		Assert.Equal(0x4, gameManager.FreeplayHumanPlayerMask);
+		Assert.Equal(0xb, gameManager.FreeplayAIPlayerMask);
+		Assert.Equal(new int[] { 1, 0, 0, 0 }, gameManager.FreeplayControllers);
+		Assert.Equal(AIDifficulty.Medium, gameManager.FreeplayAiDifficulty);
+
+		Engine.Frames(30);
+		Assert.Equal(3, tracks.m_trackList.Count);
+		Assert.Equal(new int[] { 0, 0, 0 }, Enumerable.Range(0, 3).Select(i => TrackPlate(tracks, i).Index));
+		Assert.False(tracks.m_nextButton.controlIsEnabled);
+		Tap(TrackPlate(tracks, 2).m_button);
+		Tap(TrackPlate(tracks, 0).m_button);
+		Tap(TrackPlate(tracks, 1).m_button);
+		Tap(TrackPlate(tracks, 2).m_button);		// deselected: the later picks move up
+		Assert.Equal(new int[] { 1, 2, 0 }, Enumerable.Range(0, 3).Select(i => TrackPlate(tracks, i).Index));
+		Assert.Equal("2", TrackPlate(tracks, 1).m_indexText.Text);
+		Assert.True(tracks.m_randomiseButton.controlIsEnabled);
+		Tap(tracks.m_raceLengthButton);
+		Assert.Equal("5ID_LapsButton", tracks.m_raceLengthButton.GetComponentInChildren<SpriteText>().Text);
+		Tap(tracks.m_nextButton);
+		Assert.Equal(5, campaign.m_tours[0].m_races[0].m_numLaps);		// the first of the sequence, handed to the race
+		Assert.EndsWith(",0,1", PlayerPrefs.GetString("Standard_TrackSelection"));
+		Assert.Equal(2, PlayerPrefs.GetInt("Standard_RaceLength"));
+	}
+
+	[Fact]
+	public void ATurnBasedMatchPicksItsRacesThenShowsWhoseTurnItIs()
+	{
+		Languages();
+		RaceCampaign campaign = Campaign(0);
+		campaign.m_type = RaceCampaign.Type.TurnBased;
+		MakeSaveManager(campaign);
+		GameManager gameManager = MakeRaceControl(typeof(TurnBasedMatchManager));
+		TurnBasedMatchManager matches = gameManager.GetComponent<TurnBasedMatchManager>();
+		List<string> levels = new List<string>();
+		Engine.RegisterLevel("BlankScene", null);
+		Engine.RegisterLevel("TitleScreen", () => levels.Add("TitleScreen"));
+		PipeGUI_TournamentTrackSelection tracks = null;
+		RegisterTrackSelection("AsyncMatchSelection", PipeGUI_TournamentTrackSelection.Mode.TurnBased, t => tracks = t);
+		PipeGUI_AsyncMatchView view = null;
+		TrackLeaderboard leaderboard = null;
+		Engine.RegisterLevel("AsyncMatchView", () =>
+		{
+			GameObject ui = UIController();
+			view = ui.AddComponent<PipeGUI_AsyncMatchView>();
+			view.m_campaign = campaign;
+			view.m_trackList = Make<UIScrollList>("TrackList", ui.transform);
+			view.m_listItemPrefab = tracks.m_listItemPrefab;
+			view.m_title = Make<SpriteText>("Title", ui.transform);
+			ui.AddComponent<PipeGUI_AsyncMatchDisconnection>();
+			leaderboard = ui.AddComponent<TrackLeaderboard>();
+			leaderboard.m_sliders = Enumerable.Range(0, 4).Select(i => Make<UISlider>("Slider" + i, ui.transform)).ToArray();
+			leaderboard.m_playerNames = Enumerable.Range(0, 4).Select(i => Make<SpriteText>("Name" + i, ui.transform)).ToArray();
+			ui.SetActive(true);
+		});
+
+		Engine.Frame();
+		matches.FindMatch();
+		gameManager.OnCampaignSelected(campaign);
+		Engine.Frames(30);
+		Tap(TrackPlate(tracks, 1).m_button);
+		Tap(TrackPlate(tracks, 0).m_button);
+		Tap(tracks.m_nextButton);
+		Assert.Equal(2, matches.CurrentMatchData.NumRaces);
+		Engine.Frames(30);
+		Assert.Equal(2, view.m_trackList.Count);
+		Assert.Equal(new string[] { "ID_AsyncRaceWaitingLocalPlayer", "ID_AsyncRaceInactive" }, Enumerable.Range(0, 2).Select(i => view.m_trackList.GetItem(i).gameObject.GetComponent<PipeGUI_AsyncTrackWidget>().m_status.Text));
+		Assert.Equal("Track0b_Event", view.m_trackList.GetItem(0).gameObject.GetComponent<PipeGUI_FreeplayTrackWidget>().RaceEvent.name);
+		Assert.Equal("ID_AsyncTitlePlayerTurn", view.m_title.Text);
+		Assert.Same(view.m_trackList.GetItem(0), view.m_trackList.SnappedItem);
+		Assert.Equal(new string[] { "", "", "", "" }, leaderboard.m_playerNames.Select(n => n.Text));
+
+		// the app comes back from the background: the match is dropped and the view goes back to the title screen
+		gameManager.gameObject.SendMessage("OnApplicationPause", false);
+		Engine.Frames(30);
+		Assert.Null(matches.CurrentMatchData);
+		Assert.Equal(new string[] { "TitleScreen" }, levels);
+	}
+
+	[Fact]
+	public void TouchFreeplaySelectionTogglesSeatsAndNeedsAHuman()
+	{
+		Languages();
+		GameManager gameManager = MakeRaceControl();
+		GameObject ui = UIController();
+		PipeGUI_FreeplayPlayerSelection players = ui.AddComponent<PipeGUI_FreeplayPlayerSelection>();
+		players.m_nextButton = Control<UIButton>("Next", players, "OnNextSelected", ui.transform);
+		players.m_aiDifficultyButton = LabelledToggle("AIDifficulty", players, "RefreshAIText", ui.transform, "Easy", "Medium", "Hard");
+		PipeGUI_FreeplayPlayerSelectButton[] seats = new string[] { "BL", "BR", "TL", "TR" }.Select(corner =>
+		{
+			PipeGUI_FreeplayPlayerSelectButton seat = Make<PipeGUI_FreeplayPlayerSelectButton>("PipeGUI_PlayerSelectButton_" + corner, ui.transform);
+			seat.gameObject.AddComponent<PackedSprite>().SetSize(80f, 60f);
+			seat.m_overlay = Toggle("Overlay", seat, "OnToggleActive", 3, seat.transform);
+			seat.m_overlay.gameObject.AddComponent<BoxCollider>();
+			return seat;
+		}).ToArray();
+		ui.SetActive(true);
+		Engine.Frame();
+		// the game manager's default: one human bottom left, AIs in the other corners
+		Assert.Equal(new int[] { 2, 1, 1, 1 }, seats.Select(s => s.StateNum));
+		Assert.Equal("ID_MediumAIDifficulty", players.m_aiDifficultyButton.GetComponentInChildren<SpriteText>().Text);
+		Assert.Equal(new Vector3(80f, 60f, 0f), seats[0].m_overlay.GetComponent<BoxCollider>().size);
+
+		Tap(seats[0].m_overlay);
+		Assert.False(players.m_nextButton.controlIsEnabled);		// nobody to race
+		Tap(seats[3].m_overlay);
+		Assert.True(players.m_nextButton.controlIsEnabled);
+		Tap(seats[1].m_overlay);
+		Tap(seats[1].m_overlay);
+		Tap(players.m_aiDifficultyButton);
+		Tap(players.m_nextButton);
+		Assert.Equal(0x8, gameManager.FreeplayHumanPlayerMask);
+		Assert.Equal(0x4, gameManager.FreeplayAIPlayerMask);
+		Assert.Equal(AIDifficulty.Hard, gameManager.FreeplayAiDifficulty);
+		UnityEngine.Object.Destroy(ui);
+		Engine.Frame();
+		Assert.Equal(2, PlayerPrefs.GetInt("Freeplay_AIDifficulty"));
+	}
+
+	//=== 7 in-race HUD
+
+	[Fact]
+	public void RaceTimerDigitsRollOverTheTimerNumbers()
+	{
+		// no RaceControl: the timer runs on its own from 1 s to 15 s
+		RaceTimer timer = Make<RaceTimer>("RaceTimer");
+		timer.gameObject.SetActive(false);
+		timer.m_visuals = Make<MeshRenderer>("Visuals", timer.transform).gameObject;
+		PipeGUI_TimerNumber[] numbers = new PipeGUI_TimerNumber[4];
+		for (int i = 0; i < 4; ++i)
+		{
+			numbers[i] = Make<PipeGUI_TimerNumber>("Digit" + i, timer.transform);
+			numbers[i].m_text = Make<SpriteText>("Text", numbers[i].transform);
+			numbers[i].m_static = Make<MeshRenderer>("Static", numbers[i].transform);
+			if (i != 3)
+				numbers[i].m_anim = Make<MeshRenderer>("Anim", numbers[i].transform);		// the tenths have no roll animation
+		}
+		timer.m_minutes = numbers[0];
+		timer.m_tens = numbers[1];
+		timer.m_seconds = numbers[2];
+		timer.m_tenths = numbers[3];
+		timer.gameObject.SetActive(true);
+		Engine.Frame();
+		Assert.False(timer.m_visuals.renderer.enabled);
+
+		Engine.Frames(30);		// started at 1 s
+		Assert.True(timer.m_visuals.renderer.enabled);
+		Assert.True(numbers[0].m_static.enabled);
+		Engine.Frames(350);		// 11.7 s on the clock (0:11.7)
+		Assert.Equal(new string[] { "0", "1", "1", "6" }, numbers.Select(n => n.m_text.Text));
+		// the seconds digit rolls: its animation shows for a quarter second, then the new digit lands
+		Assert.True(Engine.RunUntil(() => numbers[2].m_anim.enabled, 15));
+		Assert.Equal("1", numbers[2].m_text.Text);
+		Assert.True(Engine.RunUntil(() => !numbers[2].m_anim.enabled, 10));
+		Assert.Equal("2", numbers[2].m_text.Text);
+
+		Engine.Frames(80);		// stopped at 15 s: hidden
+		Assert.False(timer.m_visuals.renderer.enabled);
+		Assert.False(numbers[1].m_static.enabled);
+		Assert.Equal("0", numbers[1].m_text.Text);
+	}
+
+	[Fact]
+	public void InRaceHelpShowsTheRaceAndBringsInTheGradesOrTheChallenge()
+	{
+		Languages();
+		GameObject raceControl = new GameObject("RaceControl");
+		raceControl.tag = "RaceControl";
+		RaceManager raceManager = raceControl.AddComponent<RaceManager>();
+		GameObject ui = UIController();
+		InRaceHelp help = ui.AddComponent<InRaceHelp>();
+		help.m_instructorSpeech = Speech("HelpSpeech", ui.transform);
+		help.m_help = Make<PipeGUI_RaceHelp>("RaceHelp", ui.transform);
+		help.m_help.m_raceName = Make<SpriteText>("Name", ui.transform);
+		help.m_help.m_objectivesRoot = new GameObject("Objectives");
+		help.m_help.m_objectives = Enumerable.Range(0, 3).Select(i => Make<SpriteText>("Objective" + i, help.m_help.m_objectivesRoot.transform)).ToArray();
+		PipeGUI_RaceHelp_Grades grades = Make<PipeGUI_RaceHelp_Grades>("Grades", ui.transform);
+		grades.m_speech = help.m_instructorSpeech;
+		grades.m_panel = grades.gameObject.AddComponent<UIBistateInteractivePanel>();
+		PipeGUI_RaceHelp_Challenge challenge = Make<PipeGUI_RaceHelp_Challenge>("Challenge", ui.transform);
+		challenge.m_speech = help.m_instructorSpeech;
+		challenge.m_panel = challenge.gameObject.AddComponent<UIBistateInteractivePanel>();
+		ui.SetActive(true);
+		Engine.Frames(2);
+		Assert.False(grades.gameObject.activeSelf);		// both wait, hidden, for the help
+		Assert.False(challenge.gameObject.activeSelf);
+
+		// the race manager shows the help before the start: a time trial lists its medal times
+		RaceEvent race = Race("Track0a", RaceEvent.ObjectiveType.TimeTrial);
+		race.m_times = new float[] { 61.5f, 75f };
+		raceManager.StartCoroutine(help.DisplayHelp(race));
+		Engine.Frame();
+		Assert.Equal("ID_Track0a", help.m_help.m_raceName.Text);
+		Assert.Equal(new bool[] { true, true, false }, help.m_help.m_objectives.Select(o => o.gameObject.activeSelf));
+		Assert.Equal("ID_MedalPrefixGold1:01.50", help.m_help.m_objectives[0].Text);
+		Assert.Equal("ID_TapToRace", help.m_instructorSpeech.m_closePrompt.Text);
+		Assert.True(grades.m_panel.IsShowing);
+		Assert.False(challenge.gameObject.activeSelf);
+		Close(help.m_instructorSpeech);
+		Assert.False(grades.m_panel.IsShowing);
+
+		// racing a Game Center challenge: its panel instead of the grades; an aborted race hides it at once
+		raceManager.CurrentChallenge = new GameCenterChallenge { score = new GameCenterScore() };
+		raceManager.StartCoroutine(help.DisplayHelp(race));
+		Engine.Frame();
+		Assert.True(challenge.m_panel.IsShowing);
+		Assert.False(grades.m_panel.IsShowing);
+		help.HideImmediate();
+		Assert.False(challenge.m_panel.IsShowing);
+		Assert.False(help.m_instructorSpeech.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void RaceHudPiecesFollowTheRaceManager()
+	{
+		GameObject raceControl = new GameObject("RaceControl");
+		raceControl.tag = "RaceControl";
+		RaceManager raceManager = raceControl.AddComponent<RaceManager>();
+
+		// before the countdown the race button is in edit mode: a press picks the next upgrade
+		PipeGUI_InRaceButton raceButton = Make<PipeGUI_InRaceButton>("RaceButton");
+		raceButton.m_label = Make<SpriteText>("Label", raceButton.transform);
+		UIButton press = Control<UIButton>("Press", raceButton, "OnButtonPressed", raceButton.transform);
+
+		// the arrow over a racer fades in, idles, and goes when the race is replayed
+		GameObject arrow = new GameObject("Arrow");
+		Animation animation = arrow.AddComponent<Animation>();
+		foreach (string clipName in new string[] { "AnimatedArrow", "AnimatedArrowQuick", "AnimatedArrowFadeOut", "AnimatedArrowIdle" })
+		{
+			AnimationClip clip = new AnimationClip();
+			clip.SetCurve("", typeof(Transform), "localScale.x", AnimationCurve.Linear(0f, 0f, 0.5f, 1f));
+			animation.AddClip(clip, clipName);
+		}
+		RaceIdentifier identifier = arrow.AddComponent<RaceIdentifier>();
+
+		PipeGUI_SteamUVScroller steam = Make<PipeGUI_SteamUVScroller>("Steam");
+		steam.m_material = new Material(Shader.Find("Steam"));
+		steam.gameObject.AddComponent<MeshRenderer>().sharedMaterial = steam.m_material;
+		steam.m_scrollRate = new Vector2(0.75f, 0f);
+		steam.m_scrollRate2 = new Vector2(0f, 0.5f);
+		GameObject banner = Make<PipeGUI_DelayedDeactivate>("Banner").gameObject;
+		Engine.Frame();
+
+		identifier.Init(raceManager, false);
+		Assert.True(animation.IsPlaying("AnimatedArrow"));
+		Engine.Frames(20);
+		Assert.True(animation.IsPlaying("AnimatedArrowIdle"));
+		Assert.Equal("None", raceButton.m_label.Text);
+		Tap(press);
+		Tap(press);
+		Assert.Equal("Boost", raceButton.m_label.Text);
+		Assert.False(banner.activeSelf);
+		Material steamMaterial = steam.renderer.sharedMaterial;
+		Assert.NotSame(steam.m_material, steamMaterial);		// scrolls its own copy
+		Assert.Equal(Mathf.Repeat(0.75f * 21f / 30f, 1f), steamMaterial.mainTextureOffset.x, 3);
+		Assert.Equal(0.5f * 21f / 30f, steamMaterial.GetVector("_MainTex2_ST").w, 3);
+
+		raceManager.PrepareToReplayRace();
+		Engine.Frame();
+		Assert.True(arrow == null);
+	}
+
+	[Fact]
+	public void PlayerIdentifierMarksTheLocalHumanInItsColour()
+	{
+		Material material = new Material(Shader.Find("PlayerIdentifier"));
+		Engine.RegisterResource("Materials/PlayerIdentifier", material);
+		try
+		{
+			GameObject vehicle = new GameObject("Vehicle");
+			PlayerIdentifier identifier = vehicle.AddComponent<PlayerIdentifier>();
+			identifier.Index = 2;
+			Engine.Frame();
+			GameObject marker = GameObject.Find("PlayerIdentifier");
+			Assert.Same(material, marker.renderer.sharedMaterial);
+			Color colour = marker.GetComponent<MeshFilter>().sharedMesh.colors[0];
+			Assert.Equal(0.6666f, colour.a);
+			Assert.Equal(Vehicle.GetBrightColourForPlayer(2).r, colour.r);
+
+			identifier.SetData(new Vector3(1f, 2f, 3f), Vector3.up, Vector3.forward);
+			identifier.SetExtraData(0.5f, 10f, 20f);
+			Assert.Equal(new Vector3(1f, 2f, 3f), marker.transform.position);
+			Assert.Equal(new Vector4(0f, 0f, 0.5f, 0f), Shader.GetGlobalVector("g_playerIdentifierAlpha"));
+			Assert.Equal(20f, Shader.GetGlobalVector("g_playerIdentifierHeight").z);
+			identifier.enabled = false;
+			Assert.False(marker.activeSelf);
+			UnityEngine.Object.Destroy(vehicle);
+			Engine.Frame();
+			Assert.True(marker == null);
+		}
+		finally
+		{
+			foreach (string field in new string[] { "s_init", "s_material", "s_mesh", "s_data" })
+			{
+				FieldInfo info = typeof(PlayerIdentifier).GetField(field, BindingFlags.NonPublic | BindingFlags.Static);
+				info.SetValue(null, info.FieldType.IsValueType ? Activator.CreateInstance(info.FieldType) : null);
+			}
+		}
+	}
+}

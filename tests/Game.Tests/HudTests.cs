@@ -410,4 +410,134 @@ public class HudTests : MenuTestBase
 			}
 		}
 	}
+
+	//=== 8 results screens
+
+	static UIBistateInteractivePanel Panel(string _name, Transform _parent)
+	{
+		return Make<UIBistateInteractivePanel>(_name, _parent);
+	}
+
+	[Fact]
+	public void ResultRowsFormatTimesLapsBehindAndPoints()
+	{
+		Languages();
+		PipeGUI_NameTimeLapPoints[] rows = new PipeGUI_NameTimeLapPoints[3];
+		for (int i = 0; i < 3; ++i)
+		{
+			PipeGUI_NameTimeLapPoints row = rows[i] = Make<PipeGUI_NameTimeLapPoints>("Row" + i);
+			row.m_playerPlate = Make<PackedSprite>("Plate", row.transform);
+			row.m_playerName = Make<SpriteText>("Name", row.transform);
+			row.m_raceTime = new PipeGUI_NameTimeLapPoints.TextPlate { m_object = Make<SpriteText>("RaceTime", row.transform).gameObject };
+			row.m_bestLapTime = new PipeGUI_NameTimeLapPoints.TextPlate { m_object = Make<SpriteText>("BestLap", row.transform).gameObject };
+			row.m_points = new PipeGUI_NameTimeLapPoints.TextPlate { m_object = Make<SpriteText>("Points", row.transform).gameObject };
+			row.m_displayName = Panel("NamePanel", row.transform);
+			row.m_displayTimes = Panel("TimesPanel", row.transform);
+			row.m_displayPoints = Panel("PointsPanel", row.transform);
+		}
+		Engine.Frame();
+		rows[0].SetData("Ann", 2, -1, 83.456f, 27.5f, 3);		// the winner's own time
+		rows[1].SetData("Bob", 0, 0, 1.234f, 0f, 2);			// the gap, and no lap set
+		rows[2].SetData("Cat", 1, 2, 0f, 30f, 1);				// laps behind
+		Func<PipeGUI_NameTimeLapPoints, string, string> text = (row, name) => row.transform.Find(name).GetComponent<SpriteText>().Text;
+		Assert.Equal(new string[] { "1:23.456", "+1.234", "+2 ID_laps" }, rows.Select(r => text(r, "RaceTime")));
+		Assert.Equal(new string[] { "0:27.500", "--:--.---", "0:30.000" }, rows.Select(r => text(r, "BestLap")));
+		Assert.Equal("3", text(rows[0], "Points"));
+		Assert.Equal(2, rows[0].m_playerPlate.defaultAnim);
+
+		rows[0].ShowTimes();
+		Assert.True(rows[0].m_displayTimes.IsShowing && rows[0].m_displayName.IsShowing);
+		rows[0].ShowPoints();
+		Assert.True(rows[0].m_displayPoints.IsShowing);
+		Assert.False(rows[0].m_displayTimes.IsShowing);
+		rows[0].Hide();
+		Assert.False(rows[0].m_displayName.IsShowing || rows[0].m_displayPoints.IsShowing);
+		rows[1].Invalidate();
+		Assert.False(rows[1].IsValid);
+	}
+
+	[Fact]
+	public void StampEffectStampsAMedalAndTheResultParticlesClearUp()
+	{
+		GameObject raceControl = new GameObject("RaceControl");
+		raceControl.tag = "RaceControl";
+		raceControl.AddComponent<RaceManager>();
+		AudioBank bank = ScriptableObject.CreateInstance<AudioBank>();
+		AudioClip clip = AudioClip.Create("stamp", 100, 1, 100, false, false);
+		bank.m_clips = new AudioBank.Clip[] { new AudioBank.Clip { m_clip = clip, m_volumeScale = 1f } };
+		PipeGUI_StampEffect stamp = Make<PipeGUI_StampEffect>("Stamp");
+		stamp.m_transitions = stamp.gameObject.AddComponent<TransitionStore>();
+		stamp.m_transitions.m_transitions = new EZTransition[] { new EZTransition("AwardFanfare") { duration = 0.3f } };
+		stamp.m_awardFanfareAudioBank = bank;
+		stamp.m_stampEffectPrefab1 = Engine.CreateAsset("Dust");
+		stamp.m_stampEffectPrefab1.AddComponent<ParticleEmitter>();
+		stamp.m_stampEffectPrefab2 = Engine.CreateAsset("Sparks");
+		stamp.m_stampEffectPrefab2.AddComponent<ParticleEmitter>();
+		stamp.m_stampAudioTime = 0.1f;
+		stamp.m_stampParticleTime2 = 0.1f;
+		GameObject medal = Make<PackedSprite>("Gold").gameObject;
+		medal.SetActive(false);
+		Engine.Frame();
+
+		stamp.StartCoroutine(stamp.Play(medal));
+		Assert.True(medal.activeSelf);
+		Assert.Equal(-3f, medal.transform.position.z);
+		Engine.Frames(2);
+		Assert.Equal(1, stamp.transform.Find("Deleter").childCount);
+		Engine.Frames(12);
+		Assert.Equal(0f, medal.transform.position.z);
+		Assert.Equal(0, stamp.transform.Find("Deleter").childCount);
+		Assert.Contains(UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)).Cast<AudioSource>(), s => s.clip == clip);
+
+		// the trigger fires the results particles and clears them once spent
+		PipeGUI_Results_ParticleTrigger particles = Make<PipeGUI_Results_ParticleTrigger>("Particles");
+		particles.m_effectPrefab1 = stamp.m_stampEffectPrefab1;
+		particles.m_effectPrefab2 = Engine.CreateAsset("Burst");
+		particles.m_effectPrefab2.AddComponent<ParticleSystem>();
+		particles.m_effectPrefab3 = stamp.m_stampEffectPrefab2;
+		Engine.Frame();
+		particles.TriggerForCapture();
+		Engine.Frames(6);
+		Transform deleter = particles.transform.Find("ParticleDeleter");
+		Assert.True(deleter.childCount > 0);
+		Engine.Frames(25, 0.3f);		// the burst's particles live for five seconds
+		Assert.Equal(0, deleter.childCount);
+	}
+
+	[Fact]
+	public void ResultScreenButtonsAndPanelsFollowTheirControls()
+	{
+		GameObject raceControl = new GameObject("RaceControl");
+		raceControl.tag = "RaceControl";
+		raceControl.AddComponent<RaceManager>();
+		PipeGUI_NextButton next = Make<PipeGUI_NextButton>("Next");
+		next.m_button = Make<UIButton>("Button", next.transform);
+		next.m_objects = new GameObject("Arrows");
+		PipeGUI_OverlayButton overlay = Make<PipeGUI_OverlayButton>("Overlay");
+		overlay.gameObject.AddComponent<PackedSprite>().SetSize(120f, 40f);
+		BoxCollider box = Make<BoxCollider>("Hit", overlay.transform);
+		box.transform.localPosition = new Vector3(5f, 2f, 0f);
+		GameObject awardsObject = new GameObject("Awards");
+		awardsObject.SetActive(false);
+		PipeGUI_Awards awards = awardsObject.AddComponent<PipeGUI_Awards>();
+		awards.m_awards = new PackedSprite[] { Make<PackedSprite>("Bronze"), Make<PackedSprite>("Silver") };
+		awards.m_improvedResult = new GameObject("Improved");
+		awardsObject.SetActive(true);
+		PipeGUI_RaceResults_Panel promo = Make<PipeGUI_RaceResults_Panel>("Promo");
+		promo.m_delayedDeactivate = true;
+		PipeGUI_RaceLeaderboard leaderboard = Make<PipeGUI_RaceLeaderboard>("Leaderboard");
+		Engine.Frames(3);
+		Assert.Equal(new Vector3(120f, 40f, 0f), box.size);
+		Assert.Equal(new Vector3(-5f, -2f, 0f), box.center);
+		Assert.False(awards.m_awards[0].gameObject.activeSelf || awards.m_improvedResult.activeSelf);		// no race: no award
+		Assert.False(promo.gameObject.activeSelf);		// both wait hidden for the race's results
+		Assert.False(leaderboard.gameObject.activeSelf);
+
+		next.m_button.controlIsEnabled = false;
+		Engine.Frame();
+		Assert.False(next.m_objects.activeSelf);
+		next.m_button.controlIsEnabled = true;
+		Engine.Frame();
+		Assert.True(next.m_objects.activeSelf);
+	}
 }

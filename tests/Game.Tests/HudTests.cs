@@ -540,4 +540,118 @@ public class HudTests : MenuTestBase
 		Engine.Frame();
 		Assert.True(next.m_objects.activeSelf);
 	}
+
+	//=== 10 title-screen vehicle picker and paint
+
+	// A hoist: the vehicle of its style in its colour, the locked sign, four paint tins.
+	static GameObject HoistPrefab()
+	{
+		GameObject hoistPrefab = Engine.CreateAsset("Hoist");
+		hoistPrefab.AddComponent<Rigidbody>();
+		hoistPrefab.AddComponent<FrontendHoistSway>().m_forceRange.m_max = 1f;
+		FrontendHoist hoist = hoistPrefab.AddComponent<FrontendHoist>();
+		hoist.m_vehiclePrefabs = Enumerable.Range(0, 9).Select(i =>
+		{
+			GameObject vehicle = Engine.CreateAsset("Vehicle" + i);
+			vehicle.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Vehicle"));
+			GameObject gloop = AssetChild<MeshFilter>("Gloop", vehicle).gameObject;
+			gloop.GetComponent<MeshFilter>().sharedMesh = new Mesh();
+			gloop.AddComponent<PaintGloop>().m_material = vehicle.renderer.sharedMaterial;
+			for (int b = 0; b < 4; ++b)
+				AssetChild<Transform>("Bone" + b, gloop);
+			return vehicle;
+		}).ToArray();
+		hoist.m_unlockProducts = new ProductInfo[9];		// no style is for sale
+		hoist.m_iconAttach = AssetChild<Transform>("Icon", hoistPrefab);
+		hoist.m_mysteryPrefab = Engine.CreateAsset("Mystery");
+		hoist.m_reviewPrefab = Engine.CreateAsset("Review");
+		hoist.m_tins = new string[] { "OnRedSelected", "OnGreenSelected", "OnBlueSelected", "OnYellowSelected" }.Select(method =>
+		{
+			UIButton tin = AssetChild<UIButton>(method, hoistPrefab);
+			tin.scriptWithMethodToInvoke = hoist;
+			tin.methodToInvoke = method;
+			tin.gameObject.AddComponent<FrontendPaintTin>();
+			AnimationClip wobble = new AnimationClip();
+			wobble.SetCurve("", typeof(Transform), "localScale.y", AnimationCurve.Linear(0f, 1f, 1f, 1f));
+			tin.gameObject.AddComponent<Animation>().clip = wobble;
+			return tin.gameObject;
+		}).ToArray();
+		hoist.m_colourIndexedRenderers = new Renderer[] { AssetChild<MeshRenderer>("Hook", hoistPrefab) };
+		hoist.m_colourIndexedRenderers[0].sharedMaterial = new Material(Shader.Find("Hook"));
+		return hoistPrefab;
+	}
+
+	[Fact]
+	public void TheTitleRailPicksAndPaintsVehiclesAndALockedStyleStaysLocked()
+	{
+		Languages();
+		Make<UIGamepadManager>("GamepadManager");
+		GameObject bracePrefab = Engine.CreateAsset("Brace");
+		bracePrefab.AddComponent<FrontendBrace>().m_prefab = HoistPrefab();
+		AssetChild<Rigidbody>("Chain", bracePrefab).gameObject.AddComponent<ConfigurableJoint>();
+		GameObject itemPrefab = Engine.CreateAsset("RailItem");
+		itemPrefab.AddComponent<UIListItemContainer>();
+		itemPrefab.AddComponent<FrontendListItem>().m_prefab = bracePrefab;
+		GameObject title = new GameObject("TitleScreen");
+		GameObject railObject = new GameObject("Rail");
+		railObject.SetActive(false);
+		railObject.transform.parent = title.transform;
+		UIScrollList list = railObject.AddComponent<UIScrollList>();
+		FrontendVehicleList rail = railObject.AddComponent<FrontendVehicleList>();
+		rail.m_listItemPrefab = itemPrefab;
+		rail.m_vehicleOrder = new int[] { 0, 1, 2, 3, 4, 5, 6, 7, 8 };
+		rail.m_signRenderer = Make<MeshRenderer>("Sign", title.transform);
+		rail.m_instructor = Make<PipeGUI_InstructorWelcome>("Welcome", title.transform);
+		rail.m_instructor.m_speech = Speech("WelcomeSpeech", title.transform);
+		rail.m_instructor.m_messages = new LocString[] { Loc("ID_Welcome1"), Loc("ID_Welcome2") };
+		Settings.PlayedCount = 5;
+		rail.m_changeColourHotkey = new FrontendVehicleList.ButtonHandler { m_keyName = "Colour" };
+		railObject.SetActive(true);
+		Engine.Frames(5);
+
+		FrontendHoist[] hoists = title.GetComponentsInChildren<FrontendHoist>().OrderBy(h => h.VehicleIndex).ToArray();
+		Assert.Equal(Enumerable.Range(0, 9), hoists.Select(h => h.VehicleIndex));
+		// styles 4 to 7 are locked (8, the review reward, is the game's own unlock where reviews are not supported)
+		Assert.Equal(new int[] { 0, 0, 0, 0, 1, 1, 1, 1, 0 }, hoists.Select(h => h.m_iconAttach.childCount));
+		Assert.Equal(4, hoists[2].GetComponentsInChildren<SkinnedMeshRenderer>()[0].bones.Length);
+
+		list.ScrollToItem(2, 0f);
+		Assert.Equal(2, Settings.VehicleStyleIndex);
+		Press("Colour");		// the gamepad's colour button paints the picked vehicle the next colour
+		Engine.Frames(4);
+		Assert.Equal(3, Settings.GetVehicleColourIndex(2));
+		Assert.True(hoists[2].m_tins[3].animation.isPlaying);
+		Assert.Equal(0.75f, hoists[2].transform.GetChild(hoists[2].transform.childCount - 1).renderer.material.GetFloat("_UOffsetNext"));
+		Tap(hoists[2].m_tins[1].GetComponent<UIButton>());
+		Engine.Frames(4);
+		Assert.Equal(1, PlayerPrefs.GetInt("VehicleColourIndex2"));
+		Assert.Equal(0.25f, hoists[2].m_colourIndexedRenderers[0].material.GetFloat("_UOffset"));
+
+		// a locked style: picking it puts the settings back on the first style, and asking to unlock it unlocks nothing
+		list.ScrollToItem(5, 0f);
+		Assert.Equal(0, Settings.VehicleStyleIndex);
+		hoists[5].SendMessage("OnUnlockSelected");
+		Engine.Frames(30);
+		Assert.False(GlobalSave.IsVehicleStyleUnlocked(5));
+		Assert.Equal(1, hoists[5].m_iconAttach.childCount);
+	}
+
+	[Fact]
+	public void SpriteVariationsMoveOnTogether()
+	{
+		PipeGUI_SpriteVariationManager manager = Make<PipeGUI_SpriteVariationManager>("Variants");
+		PackedSprite[] sprites = Enumerable.Range(0, 2).Select(i => Make<PackedSprite>("Sprite" + i, manager.transform)).ToArray();
+		sprites[0].animations = new UVAnimation[] { new UVAnimation("A"), new UVAnimation("B"), new UVAnimation("C") };
+		sprites[1].animations = new UVAnimation[] { new UVAnimation("A"), new UVAnimation("B") };
+		foreach (PackedSprite sprite in sprites)
+			sprite.gameObject.AddComponent<PipeGUI_SpriteVariation>();
+		Engine.Frame();
+		manager.SelectNewVariant();
+		manager.SelectNewVariant();
+		Assert.Equal(new int[] { 2, 0 }, sprites.Select(s => s.defaultAnim));		// each wraps at its own count
+		sprites[1].gameObject.SetActive(false);
+		sprites[1].defaultAnim = 1;
+		sprites[1].gameObject.SetActive(true);
+		Assert.Equal(0, sprites[1].defaultAnim);
+	}
 }

@@ -263,8 +263,10 @@ public class HudTests : MenuTestBase
 		Assert.Equal(new string[] { "0", "1", "1", "6" }, numbers.Select(n => n.m_text.Text));
 		// the seconds digit rolls: its animation shows for a quarter second, then the new digit lands
 		Assert.True(Engine.RunUntil(() => numbers[2].m_anim.enabled, 15));
+		Engine.Frames(5);
+		Assert.True(numbers[2].m_anim.enabled);
 		Assert.Equal("1", numbers[2].m_text.Text);
-		Assert.True(Engine.RunUntil(() => !numbers[2].m_anim.enabled, 10));
+		Assert.True(Engine.RunUntil(() => !numbers[2].m_anim.enabled, 5));
 		Assert.Equal("2", numbers[2].m_text.Text);
 
 		Engine.Frames(80);		// stopped at 15 s: hidden

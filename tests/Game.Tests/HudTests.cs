@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 // Issue 15 (continued from MenuTests, split for size): the freeplay and turn-based screens, the in-race HUD, the results
-// screens and the title screen's vehicle picker.
+// screens, the instructor dialogs and the title screen's vehicle picker.
 public class HudTests : MenuTestBase
 {
 	//=== 6 freeplay and turn-based screens
@@ -541,6 +541,97 @@ public class HudTests : MenuTestBase
 		next.m_button.controlIsEnabled = true;
 		Engine.Frame();
 		Assert.True(next.m_objects.activeSelf);
+	}
+
+	//=== 9 instructor dialogs
+
+	[Fact]
+	public void ResetGameDataAsksYesOrNoWithTheGuiLayerOff()
+	{
+		Languages();
+		RaceCampaign campaign = Campaign(0);
+		RaceCampaignSave save = MakeSaveManager(campaign).GetSave(campaign);
+		save.GetSaveData(campaign.m_tours[0], campaign.m_tours[0].m_races[0]).UpdateSave(new RaceCampaignSave.VehicleRaceSummary { FinishPosition = 1 });
+		save.UpdateSaveData();
+		UIManager uiManager = Make<UIManager>("UIManager");
+		uiManager.uiCameras = new EZCameraSettings[] { new EZCameraSettings { camera = Make<Camera>("UICamera") } };
+		int guiLayer = 1 << LayerMask.NameToLayer("GUI");
+		PipeGUI_OptionsScreen options = Make<PipeGUI_OptionsScreen>("OptionsScreen");
+		options.m_soundVolume = Make<UISlider>("Sound");
+		options.m_musicVolume = Make<UISlider>("Music");
+		options.m_inRaceMusic = Toggle("InRaceMusic", null, "", 2);
+		GameObject dialog = new GameObject("YesNo");
+		dialog.SetActive(false);
+		PipeGUI_InstructorYesNo yesNo = options.m_confirmationDialog = dialog.AddComponent<PipeGUI_InstructorYesNo>();
+		Speech("YesNo", null, dialog);
+		UIButton yes = Control<UIButton>("Yes", yesNo, "OnConfirmSelected", dialog.transform);
+		UIButton no = Control<UIButton>("No", yesNo, "OnCancelSelected", dialog.transform);
+		yesNo.m_instructor = Instructor(null);
+		dialog.SetActive(true);
+		UIButton reset = Control<UIButton>("Reset", options, "OnResetGameSelected");
+		Engine.Frames(2);
+		Assert.False(dialog.activeSelf);
+
+		Tap(reset);
+		Engine.Frame();
+		Assert.Equal("ID_ConfirmReset", dialog.GetComponent<PipeGUI_InstructorSpeech>().m_text.Text);
+		Assert.Equal(0, uiManager.uiCameras[0].mask & guiLayer);
+		Assert.True(yesNo.m_instructor.transform.Find("Talking").gameObject.activeSelf);
+		Tap(no);
+		Engine.Frames(10);
+		Assert.Equal(guiLayer, uiManager.uiCameras[0].mask & guiLayer);
+		Assert.Equal(3, save.PointsScored);
+
+		Tap(reset);
+		Engine.Frame();
+		Tap(yes);
+		Engine.Frames(10);
+		Assert.Equal(0, save.PointsScored);
+		Assert.False(dialog.activeSelf);
+		Assert.False(yesNo.m_instructor.transform.Find("Talking").gameObject.activeSelf);
+		Assert.Equal(guiLayer, uiManager.uiCameras[0].mask & guiLayer);
+	}
+
+	[Fact]
+	public void TheWelcomeOpensOncePerSessionOnTheFirstPlays()
+	{
+		Languages();
+		FieldInfo opened = typeof(PipeGUI_InstructorWelcome).GetField("s_openedThisPlaythrough", BindingFlags.NonPublic | BindingFlags.Static);
+		try
+		{
+			PipeGUI_InstructorWelcome[] welcomes = new PipeGUI_InstructorWelcome[2];
+			for (int i = 0; i < 2; ++i)
+			{
+				welcomes[i] = Make<PipeGUI_InstructorWelcome>("Welcome" + i);
+				welcomes[i].m_speech = Speech("Speech" + i, null);
+				welcomes[i].m_messages = new LocString[] { Loc("ID_Welcome1"), Loc("ID_Welcome2") };
+			}
+			Settings.PlayedCount = 1;
+			Engine.Frames(20);
+			Assert.Equal("ID_Welcome1", welcomes[0].m_speech.m_text.Text);
+			Close(welcomes[0].m_speech);
+			Assert.Equal("ID_Welcome2_Gamepad", welcomes[0].m_speech.m_text.Text);		// the gamepad build's wording
+			Close(welcomes[0].m_speech);
+			Assert.False(welcomes[0].m_speech.gameObject.activeSelf);
+			Assert.Equal("", welcomes[1].m_speech.m_text.Text);		// once a session
+
+			welcomes[1].OpenDialog("ID_SelectVehicleHint");
+			Engine.Frame();
+			Assert.Equal("ID_SelectVehicleHint", welcomes[1].m_speech.m_text.Text);
+			Assert.Equal("Tap", welcomes[1].m_speech.m_closePrompt.Text);
+
+			// the summary panel's reveal shows its bubble with nothing but the close prompt
+			PipeGUI_InstructorSummary summary = Make<PipeGUI_InstructorSummary>("Summary");
+			summary.m_speech = Speech("SummarySpeech", null);
+			Engine.Frame();
+			summary.SendMessage("Reveal");
+			Assert.Equal("Tap to close", summary.m_speech.m_closePrompt.Text);
+			Assert.True(summary.m_speech.gameObject.activeSelf);
+		}
+		finally
+		{
+			opened.SetValue(null, false);
+		}
 	}
 
 	//=== 10 title-screen vehicle picker and paint

@@ -5,20 +5,23 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-static class SettingsDefaults
+// The statics that the menus change and that survive Engine.Reset (Settings' loaded values, the vehicle styles), as the
+// game initialises them: taken when the test assembly loads.
+static class StaticDefaults
 {
 	public static readonly Dictionary<FieldInfo, object> Values = new Dictionary<FieldInfo, object>();
 
 	[System.Runtime.CompilerServices.ModuleInitializer]
 	internal static void Take()
 	{
-		foreach (FieldInfo field in typeof(Settings).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
-			Values[field] = field.GetValue(null) is Array ? ((Array)field.GetValue(null)).Clone() : field.GetValue(null);
+		foreach (Type type in new Type[] { typeof(Settings), typeof(VehicleFactory) })
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+				Values[field] = field.GetValue(null) is Array ? ((Array)field.GetValue(null)).Clone() : field.GetValue(null);
 	}
 }
 
 // Issue 15: menus, gamepad and touch input, HUD and results screens, driven through the EZ GUI stand-in; the scenes and
-// prefabs they need are made here, a button press is the call the EZ control makes. Jobs 6, 7, 8 and 10 are in HudTests.
+// prefabs they need are made here, a button press is the call the EZ control makes. Jobs 6 to 10 are in HudTests.
 public abstract class MenuTestBase : GameTest
 {
 	protected MenuTestBase()
@@ -32,13 +35,10 @@ public abstract class MenuTestBase : GameTest
 		ResetStatics();
 	}
 
-	// Settings keeps what it loaded in statics (as first initialised, taken when the test assembly loads), the language
-	// and the listener volume survive Engine.Reset.
-	static readonly Dictionary<FieldInfo, object> s_settingsDefaults = SettingsDefaults.Values;
-
+	// Also the language and the listener volume survive Engine.Reset.
 	protected static void ResetStatics()
 	{
-		foreach (KeyValuePair<FieldInfo, object> field in s_settingsDefaults)
+		foreach (KeyValuePair<FieldInfo, object> field in StaticDefaults.Values)
 			field.Key.SetValue(null, field.Value is Array ? ((Array)field.Value).Clone() : field.Value);
 		Language.SwitchLanguage(LanguageCode.EN);
 		AudioListener.volume = 1f;
@@ -782,96 +782,5 @@ public class MenuTests : MenuTestBase
 		Assert.False(save.GetSaveData(campaign.m_tours[1]).NewUnlock);
 		Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType(typeof(BusyIcon)) == null, 30));
 		Assert.Empty(Engine.Exceptions);
-	}
-
-	//=== 9 instructor dialogs
-
-	[Fact]
-	public void ResetGameDataAsksYesOrNoWithTheGuiLayerOff()
-	{
-		Languages();
-		RaceCampaign campaign = Campaign(0);
-		RaceCampaignSave save = MakeSaveManager(campaign).GetSave(campaign);
-		save.GetSaveData(campaign.m_tours[0], campaign.m_tours[0].m_races[0]).UpdateSave(new RaceCampaignSave.VehicleRaceSummary { FinishPosition = 1 });
-		save.UpdateSaveData();
-		UIManager uiManager = Make<UIManager>("UIManager");
-		uiManager.uiCameras = new EZCameraSettings[] { new EZCameraSettings { camera = Make<Camera>("UICamera") } };
-		int guiLayer = 1 << LayerMask.NameToLayer("GUI");
-		PipeGUI_OptionsScreen options = Make<PipeGUI_OptionsScreen>("OptionsScreen");
-		options.m_soundVolume = Make<UISlider>("Sound");
-		options.m_musicVolume = Make<UISlider>("Music");
-		options.m_inRaceMusic = Toggle("InRaceMusic", null, "", 2);
-		GameObject dialog = new GameObject("YesNo");
-		dialog.SetActive(false);
-		PipeGUI_InstructorYesNo yesNo = options.m_confirmationDialog = dialog.AddComponent<PipeGUI_InstructorYesNo>();
-		Speech("YesNo", null, dialog);
-		UIButton yes = Control<UIButton>("Yes", yesNo, "OnConfirmSelected", dialog.transform);
-		UIButton no = Control<UIButton>("No", yesNo, "OnCancelSelected", dialog.transform);
-		yesNo.m_instructor = Instructor(null);
-		dialog.SetActive(true);
-		UIButton reset = Control<UIButton>("Reset", options, "OnResetGameSelected");
-		Engine.Frames(2);
-		Assert.False(dialog.activeSelf);
-
-		Tap(reset);
-		Engine.Frame();
-		Assert.Equal("ID_ConfirmReset", dialog.GetComponent<PipeGUI_InstructorSpeech>().m_text.Text);
-		Assert.Equal(0, uiManager.uiCameras[0].mask & guiLayer);
-		Assert.True(yesNo.m_instructor.transform.Find("Talking").gameObject.activeSelf);
-		Tap(no);
-		Engine.Frames(10);
-		Assert.Equal(guiLayer, uiManager.uiCameras[0].mask & guiLayer);
-		Assert.Equal(3, save.PointsScored);
-
-		Tap(reset);
-		Engine.Frame();
-		Tap(yes);
-		Engine.Frames(10);
-		Assert.Equal(0, save.PointsScored);
-		Assert.False(dialog.activeSelf);
-		Assert.False(yesNo.m_instructor.transform.Find("Talking").gameObject.activeSelf);
-		Assert.Equal(guiLayer, uiManager.uiCameras[0].mask & guiLayer);
-	}
-
-	[Fact]
-	public void TheWelcomeOpensOncePerSessionOnTheFirstPlays()
-	{
-		Languages();
-		FieldInfo opened = typeof(PipeGUI_InstructorWelcome).GetField("s_openedThisPlaythrough", BindingFlags.NonPublic | BindingFlags.Static);
-		try
-		{
-			PipeGUI_InstructorWelcome[] welcomes = new PipeGUI_InstructorWelcome[2];
-			for (int i = 0; i < 2; ++i)
-			{
-				welcomes[i] = Make<PipeGUI_InstructorWelcome>("Welcome" + i);
-				welcomes[i].m_speech = Speech("Speech" + i, null);
-				welcomes[i].m_messages = new LocString[] { Loc("ID_Welcome1"), Loc("ID_Welcome2") };
-			}
-			Settings.PlayedCount = 1;
-			Engine.Frames(20);
-			Assert.Equal("ID_Welcome1", welcomes[0].m_speech.m_text.Text);
-			Close(welcomes[0].m_speech);
-			Assert.Equal("ID_Welcome2_Gamepad", welcomes[0].m_speech.m_text.Text);		// the gamepad build's wording
-			Close(welcomes[0].m_speech);
-			Assert.False(welcomes[0].m_speech.gameObject.activeSelf);
-			Assert.Equal("", welcomes[1].m_speech.m_text.Text);		// once a session
-
-			welcomes[1].OpenDialog("ID_SelectVehicleHint");
-			Engine.Frame();
-			Assert.Equal("ID_SelectVehicleHint", welcomes[1].m_speech.m_text.Text);
-			Assert.Equal("Tap", welcomes[1].m_speech.m_closePrompt.Text);
-
-			// the summary panel's reveal shows its bubble with nothing but the close prompt
-			PipeGUI_InstructorSummary summary = Make<PipeGUI_InstructorSummary>("Summary");
-			summary.m_speech = Speech("SummarySpeech", null);
-			Engine.Frame();
-			summary.SendMessage("Reveal");
-			Assert.Equal("Tap to close", summary.m_speech.m_closePrompt.Text);
-			Assert.True(summary.m_speech.gameObject.activeSelf);
-		}
-		finally
-		{
-			opened.SetValue(null, false);
-		}
 	}
 }

@@ -274,10 +274,10 @@ public class Shadow : MonoBehaviour
         else
 		{
 			float myPositionY = myPosition.y;
-			shadowVertices[ cachedVertexCount   ] += shadowData.m_lightDir * ((vertShadowRay0.y - myPositionY) * -shadowData.m_lightDirCompRecip);
-			shadowVertices[ cachedVertexCount+1 ] += shadowData.m_lightDir * ((vertShadowRay1.y - myPositionY) * -shadowData.m_lightDirCompRecip);
-			shadowVertices[ cachedVertexCount+2 ] += shadowData.m_lightDir * ((vertShadowRay2.y - myPositionY) * -shadowData.m_lightDirCompRecip);
-			shadowVertices[ cachedVertexCount+3 ] += shadowData.m_lightDir * ((vertShadowRay3.y - myPositionY) * -shadowData.m_lightDirCompRecip);
+			shadowVertices[ cachedVertexCount   ] = vertShadowRay0 + shadowData.m_lightDir * ((vertShadowRay0.y - myPositionY) * -shadowData.m_lightDirCompRecip);
+			shadowVertices[ cachedVertexCount+1 ] = vertShadowRay1 + shadowData.m_lightDir * ((vertShadowRay1.y - myPositionY) * -shadowData.m_lightDirCompRecip);
+			shadowVertices[ cachedVertexCount+2 ] = vertShadowRay2 + shadowData.m_lightDir * ((vertShadowRay2.y - myPositionY) * -shadowData.m_lightDirCompRecip);
+			shadowVertices[ cachedVertexCount+3 ] = vertShadowRay3 + shadowData.m_lightDir * ((vertShadowRay3.y - myPositionY) * -shadowData.m_lightDirCompRecip);
 		}
 
 		// Measure the index to choose the correct quad to render

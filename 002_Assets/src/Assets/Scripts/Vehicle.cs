@@ -440,12 +440,13 @@ public abstract class Vehicle : MonoBehaviour, DynamicCamera.Vehicle
 
     public void SendDeathEvent()
     {
+        IsDead = true;
+
         if (OnDeathEvent != null)
         {
             OnDeathEvent(gameObject);
         }
 
-        IsDead = true;
         gameObject.SetActiveRecursively(false);
     }
 

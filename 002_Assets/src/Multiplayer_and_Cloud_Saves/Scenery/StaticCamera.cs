@@ -32,7 +32,7 @@ public class StaticCamera : MainCamera
 
 				tm.position = bounds.center + Vector3.up * distance;
 				tm.LookAt(bounds.center, Vector3.forward);
-				tm.RotateAround(Vector3.up, m_playableArea.transform.eulerAngles.y);
+				tm.RotateAround(Vector3.up, m_playableArea.transform.eulerAngles.y * Mathf.Deg2Rad);
 
 				m_lastAspect = camera.aspect;
 			}

@@ -9,6 +9,6 @@ namespace VehicleTypes
         FL,
         BR,
         BL,
-        Invalid = -1
+        Invalid = 0
     }
 }

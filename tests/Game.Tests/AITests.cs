@@ -58,8 +58,8 @@ public class AITests : GameTest
 		PhysicsVehicle v = FixedAI(AIDifficulty.Optimal, _aiPoint, out point);
 		int grapples = 0;
 		v.OnGrappleEvent += gp => grapples++;
-		RaceScene.Drive(v, 0.9f, 0f, _speed, 40);
-		Assert.True(v.CurrentT > 0.9f);
+		RaceScene.Drive(v, 1.2f, 0f, _speed, 40);
+		Assert.True(v.CurrentT > 1.2f);
 		Assert.Equal(0, grapples);
 		Assert.False(v.IsPressing);
 	}
@@ -179,6 +179,7 @@ public class AITests : GameTest
 		FleePursuer.s_replaySize = FleePursuer.s_replayIndex = 0;
 		FleePursuer.s_replayPositions = null;
 		base.Dispose();
+		RaceScene.ResetStatics();
 	}
 
 	// The flee race: the FleeManager comes with the race control prefabs, the pursuer (with its visuals) under it,

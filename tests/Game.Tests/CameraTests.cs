@@ -4,6 +4,12 @@ using Xunit;
 
 public class CameraTests : GameTest
 {
+	public override void Dispose()
+	{
+		base.Dispose();
+		RaceScene.ResetStatics();
+	}
+
 	//=== 9. cameras
 
 	[Theory]
@@ -64,6 +70,7 @@ public class CameraTests : GameTest
 		RaceScene.Drive(human, t, 0f, 30f, 60);
 		Assert.Equal(following, camera.transform.position);
 		Assert.False(camera.IsSphereInClipFrustum(human.Position, 2f));
+		Assert.Empty(Engine.Exceptions);
 	}
 
 	[Theory]

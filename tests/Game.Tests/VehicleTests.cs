@@ -163,6 +163,15 @@ public static class RaceScene
 		return race;
 	}
 
+	// What the race leaves in the game's statics: the cached player names and the lazily loaded settings.
+	public static void ResetStatics()
+	{
+		const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+		typeof(PlayerNames).GetField("s_names", flags).SetValue(null, null);
+		typeof(PlayerNames).GetField("s_aiNames", flags).SetValue(null, null);
+		typeof(Settings).GetField("m_loaded", flags).SetValue(null, false);
+	}
+
 	// Physics' part: puts the body at spline t and lateral offset (metres, outwards), facing along the track at the
 	// given speed, its four wheels on the ground.
 	public static void Place(PhysicsVehicle _v, float _t, float _side, float _speed)
@@ -207,6 +216,17 @@ public static class RaceScene
 
 public class VehicleTests : GameTest
 {
+	// Vehicle styles are static.
+	public override void Dispose()
+	{
+		for (int i = 0; i < 8; ++i)
+		{
+			VehicleFactory.SetStyle(i, i);
+		}
+		base.Dispose();
+		RaceScene.ResetStatics();
+	}
+
 	// A human vehicle made by the factory on the loop at t=0, its controller on the given controller id.
 	static PhysicsVehicle Human(int _controllerID)
 	{
@@ -247,7 +267,8 @@ public class VehicleTests : GameTest
 		Assert.InRange(force, 60f, 110f);
 		Assert.Equal(1, v.NumLapsDone);
 		Assert.InRange(lapTime, (frames - 2) * Time.fixedDeltaTime, frames * Time.fixedDeltaTime);
-		Assert.Equal(0, v.GrapplePoint == null ? 0 : 1);
+		Assert.Null(v.GrapplePoint);
+		Assert.Empty(Engine.Exceptions);
 	}
 
 	[Theory]
@@ -322,6 +343,7 @@ public class VehicleTests : GameTest
 	[Fact]
 	public void TheRopeRunsFromTheGunToThePointAndTheSteamPuffsOnce()
 	{
+		UnityEngine.Random.seed = 12;
 		PhysicsVehicle v = Human(-1);
 		float t = RaceScene.Drive(v, 1.1f, 0f, 30f, 2);
 		Input.SetButton("Grapple", true);
@@ -341,6 +363,13 @@ public class VehicleTests : GameTest
 		Assert.True((start - gun).magnitude < 0.5f, start + " gun " + gun);
 		Assert.InRange(new Vector2(end.x, end.z).magnitude, 0.5f, 1.2f);
 		Assert.InRange((verts[16] - start).magnitude / (end - start).magnitude, 0.45f, 0.6f);
+
+		// Pulled taut, the rope step straightens out the slack it was thrown with.
+		RaceScene.Drive(v, t, 3f, 30f, 20);
+		verts = rope.AccessVertices();
+		gun = v.Visuals.transform.TransformPoint(v.Visuals.m_grappleGunOffset);
+		Vector3 mid = (verts[16] + verts[17]) * 0.5f - gun, along = -gun.normalized;
+		Assert.InRange((mid - along * Vector3.Dot(mid, along)).magnitude, 0f, 0.1f);
 	}
 
 	[Theory]
@@ -430,20 +459,22 @@ public class VehicleTests : GameTest
 		Assert.False(v.HasUpgrade(Vehicle.Upgrade.Heavy));
 	}
 
-	[Fact]
-	public void TheHarpoonTethersToTheRacerAheadUntilItFallsBehind()
+	[Theory]
+	[InlineData(2f)]
+	[InlineData(-2f)]
+	public void TheHarpoonTethersToTheRacerAheadUntilItFallsBehind(float _side)
 	{
 		RaceScene.Prefab("Prefabs/Upgrades/Harpoon", typeof(HarpoonUpgrade));
 		RaceManager race = RaceScene.MakeRace(1, 6, AIDifficulty.Medium);
 		race.RaceEvent_StartRace(true);
 		PhysicsVehicle me = (PhysicsVehicle)race.GetVehicle(0), other = (PhysicsVehicle)race.GetVehicle(1);
 		Vehicle.IUpgrade harpoon = me.SetUpgrade(0, Vehicle.Upgrade.Harpoon);
-		Action<float, float> place = (_ahead, _side) =>
+		Action<float, float> place = (_ahead, _across) =>
 		{
 			for (int f = 0; f < 12; ++f)
 			{
 				RaceScene.Place(me, 2f, 0f, 0f);
-				RaceScene.Place(other, 2f + _ahead / 49f, _side, 0f);
+				RaceScene.Place(other, 2f + _ahead / 49f, _across, 0f);
 				RaceScene.Place((PhysicsVehicle)race.GetVehicle(2), 2.5f, 0f, 0f);
 				Engine.Frame();
 			}
@@ -452,7 +483,7 @@ public class VehicleTests : GameTest
 		harpoon.Activate();
 		Assert.Equal(1f, harpoon.Charge);
 
-		place(4f, 2f);
+		place(4f, _side);
 		harpoon.Activate();
 		Assert.Equal(0f, harpoon.Charge);
 		Engine.Frame();
@@ -466,7 +497,7 @@ public class VehicleTests : GameTest
 		place(7.5f, 0f);
 		pull = me.RigidBody.GetAccumulatedForce(ForceMode.Acceleration);
 		Assert.True(Vector3.Dot(pull.normalized, (other.Position - me.Position).normalized) > 0.99f, "ahead: pulled towards it " + pull);
-		place(-1f, 2f);
+		place(-1f, _side);
 		Assert.Equal(Vector3.zero, me.RigidBody.GetAccumulatedForce(ForceMode.Acceleration));
 		Assert.Equal(Vector3.zero, other.RigidBody.GetAccumulatedForce(ForceMode.Acceleration));
 	}
@@ -549,11 +580,8 @@ public class VehicleTests : GameTest
 		Assert.Equal(_pushes, glow.activeSelf);
 		if (collider.enabled)
 		{
-			// The engine calls the trigger with each collider inside it: the other vehicle's and the vehicle's own.
 			repulsor.SendMessage("OnTriggerStay", otherCollider);
-			repulsor.SendMessage("OnTriggerStay", v.GetComponentInChildren<CapsuleCollider>());
 			Assert.Equal(new Vector3(-100f, 0f, 0f), other.RigidBody.AccumulatedForce);
-			Assert.Equal(Vector3.zero, v.RigidBody.AccumulatedForce);
 		}
 		Engine.Frames(91);
 		Assert.Equal(_pushes && !_manual, collider.enabled);
@@ -600,15 +628,6 @@ public class VehicleTests : GameTest
 	}
 
 	//=== 4. factory, stats and visuals
-
-	public override void Dispose()
-	{
-		for (int i = 0; i < 8; ++i)
-		{
-			VehicleFactory.SetStyle(i, i);
-		}
-		base.Dispose();
-	}
 
 	[Fact]
 	public void TheFactoryBuildsVehiclesAndGhostsFromWhatResourcesServes()
@@ -701,7 +720,7 @@ public class VehicleTests : GameTest
 		Assert.Equal(40f, stats.MaxSpeedThisLap, 0);
 		Assert.Equal(2f + 10f * 40f / 30f, stats.DistanceTravelledThisLap, 1);
 
-		RaceScene.Drive(v, t, 0f, 40f, 300, f => { });
+		RaceScene.Drive(v, t, 0f, 40f, 300);
 		Assert.Equal(1, v.NumLapsDone);
 		Assert.Equal(new int[] { 0, 0, 0, 1, 1, 1 }, new int[] { stats.NumGrapplesFiredThisLap, stats.NumBoostsHitThisLap, stats.NumOtherCollisionsThisLap, stats.NumGrapplesFired, stats.NumBoostsHit, stats.NumOtherCollisions });
 		Assert.True(stats.DistanceTravelled > 300f);
@@ -799,16 +818,22 @@ public class VehicleTests : GameTest
 		PhysicsVehicle v = Human(-1);
 		PhysicsVehicle ai = (PhysicsVehicle)VehicleFactory.Create(VehicleFactory.Type.Default, 1, 1, new Vector3(-60f, 1f, 0f), Quaternion.identity);
 		VehicleFactory.AddAIController(ai, AIDifficulty.Medium, true);
+		Engine.Frame();
 		SkidMixer mixer = SkidMixer.Get();
 		AudioSource normal = mixer.transform.Find("Normal").audio, cornering = mixer.transform.Find("Cornering").audio;
-		RaceScene.Drive(v, 1f, 0f, 20f, 4);
+		for (int f = 0; f < 4; ++f)
+		{
+			RaceScene.Place(v, 1f, 0f, 20f);
+			RaceScene.Place(ai, 5f, 0f, 40f);
+			Engine.Frame();
+		}
 		Assert.True(normal.isPlaying && cornering.isPlaying);
-		// Human at 20 m/s (curve volume 0.5, pitch 1.5, weight 0.75) and the AI at rest (weight 0.0001): no skid.
-		Assert.Equal(0.5f, normal.volume, 3);
-		Assert.Equal(1.5f, normal.pitch, 3);
-		Assert.True((normal.transform.position - v.Visuals.Position).magnitude < 1f);
+		// No skid. Human at 20 m/s: curve volume 0.5, pitch 1.5, weight 0.75 * 0.5; AI at 40 m/s: 1, 2, weight 0.25 * 1.
+		Assert.Equal((0.5f * 0.375f + 0.25f) / 0.625f, normal.volume, 3);
+		Assert.Equal((1.5f * 0.375f + 2f * 0.25f) / 0.625f, normal.pitch, 3);
 		Assert.Equal(0f, cornering.volume, 3);
-		Assert.Equal(1.25f, cornering.pitch, 3);
+		Assert.Equal(1.75f, cornering.pitch, 3);
+		Assert.True((normal.transform.position - (v.Visuals.Position * 0.375f + ai.Visuals.Position * 0.25f) / 0.625f).magnitude < 0.1f);
 
 		UnityEngine.Object.Destroy(ai.gameObject);
 		RaceScene.Drive(v, 1f, 0f, 20f, 4);

@@ -115,6 +115,7 @@ namespace UnityEngine
 			Screen.ResetState();
 			LayerMask.ResetState();
 			Graphics.ResetState();
+			Random.seed = 0;
 			LastOpenedURL = null;
 			LastScreenshot = null;
 			QuitRequested = false;

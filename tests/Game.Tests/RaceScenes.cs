@@ -191,7 +191,7 @@ public static class RaceScenes
 
 	//=========================================================================
 	// The in-race GUI level: the UIController with the pause menu (pause and restart buttons, the options panel) and
-	// TimeEx, the race timer (disabled until a TimeTrialManager enables it) and, for the tutorial, RaceTutorial with its
+	// TimeEx, the race timer (disabled until a TimeTrialManager enables it), the HUD and results pieces and, for the tutorial, RaceTutorial with its
 	// grapple indicators, targets and the TutorialTriggers placed along the track.
 	static void BuildInRaceGUI(bool _tutorial)
 	{
@@ -228,7 +228,87 @@ public static class RaceScenes
 		timer.m_tens = MakeTimerNumber(timerGO, "Tens");
 		timer.m_seconds = MakeTimerNumber(timerGO, "Seconds");
 		timer.m_tenths = MakeTimerNumber(timerGO, "Tenths");
+		BuildHudAndResults(uiGO, pause);
 		uiGO.SetActive(true);
+	}
+
+	// The in-race GUI's HUD and results pieces: the race title, the identifier arrows (InRaceIdentifiers on the
+	// UIController, as RaceManager finds it), the race button, the grade and timing plates, the leaderboard (four rows
+	// and its panels beside it: the leaderboard hides its own object, Unity 3 style) and the end-race options.
+	static void BuildHudAndResults(GameObject _ui, InRacePause _pause)
+	{
+		PipeGUI_RaceTitle title = AddChild(_ui, "RaceTitle").AddComponent<PipeGUI_RaceTitle>();
+		title.m_text = AddChild(title.gameObject, "Text").AddComponent<SpriteText>();
+		GameObject identifier = Engine.CreateAsset("Identifier");
+		GameObject arrow = AddChild(identifier, "Arrow");
+		Animation animation = arrow.AddComponent<Animation>();
+		foreach (string clipName in new string[] { "AnimatedArrow", "AnimatedArrowQuick", "AnimatedArrowFadeOut", "AnimatedArrowIdle" })
+			animation.AddClip(new AnimationClip(), clipName);
+		arrow.AddComponent<MeshFilter>().mesh = new Mesh();
+		arrow.AddComponent<AddColourToMesh>();
+		arrow.AddComponent<RaceIdentifier>();
+		_ui.AddComponent<InRaceIdentifiers>().m_identifierPrefab = identifier;
+		PipeGUI_InRaceButton raceButton = AddChild(_ui, "RaceButton").AddComponent<PipeGUI_InRaceButton>();
+		raceButton.m_label = AddChild(raceButton.gameObject, "Label").AddComponent<SpriteText>();
+		raceButton.m_chargeText = AddChild(raceButton.gameObject, "Charge").AddComponent<SpriteText>();
+
+		PipeGUI_Results_GradePlate grade = AddChild(_ui, "GradePlate").AddComponent<PipeGUI_Results_GradePlate>();
+		grade.m_awards = new PackedSprite[3];
+		for (int i = 0; i < 3; ++i)
+			grade.m_awards[i] = Sprite(grade.gameObject, "Award" + i);
+		grade.m_position = Sprite(grade.gameObject, "Position");
+		grade.m_defaultGUI = AddChild(grade.gameObject, "Default");
+		grade.m_challengesGUI = AddChild(grade.gameObject, "Challenges");
+		PipeGUI_Results_TimingPlate timing = AddChild(_ui, "TimingPlate").AddComponent<PipeGUI_Results_TimingPlate>();
+		timing.m_totalTimeGUI = Timing(timing.gameObject, "Total");
+		timing.m_bestLapTimeGUI = Timing(timing.gameObject, "BestLap");
+		timing.m_lapIcon = Sprite(timing.gameObject, "LapIcon");
+
+		PipeGUI_RaceLeaderboard leaderboard = AddChild(_ui, "Leaderboard").AddComponent<PipeGUI_RaceLeaderboard>();
+		leaderboard.m_icons = AddChild(_ui, "LeaderboardIcons").AddComponent<UIBistateInteractivePanel>();
+		leaderboard.m_eventNumber = AddChild(_ui, "EventNumber").AddComponent<UIBistateInteractivePanel>();
+		leaderboard.m_entries = new PipeGUI_NameTimeLapPoints[4];
+		for (int i = 0; i < 4; ++i)
+		{
+			PipeGUI_NameTimeLapPoints row = leaderboard.m_entries[i] = AddChild(_ui, "LeaderboardRow" + i).AddComponent<PipeGUI_NameTimeLapPoints>();
+			row.m_playerPlate = Sprite(row.gameObject, "Plate");
+			row.m_playerName = AddChild(row.gameObject, "Name").AddComponent<SpriteText>();
+			row.m_raceTime = new PipeGUI_NameTimeLapPoints.TextPlate { m_object = AddChild(row.gameObject, "RaceTime") };
+			row.m_bestLapTime = new PipeGUI_NameTimeLapPoints.TextPlate { m_object = AddChild(row.gameObject, "BestLap") };
+			row.m_points = new PipeGUI_NameTimeLapPoints.TextPlate { m_object = AddChild(row.gameObject, "Points") };
+			foreach (GameObject plate in new GameObject[] { row.m_raceTime.m_object, row.m_bestLapTime.m_object, row.m_points.m_object })
+			{
+				plate.AddComponent<MeshRenderer>();
+				plate.AddComponent<SpriteText>();
+			}
+			row.m_displayName = AddChild(row.gameObject, "NamePanel").AddComponent<UIBistateInteractivePanel>();
+			row.m_displayTimes = AddChild(row.gameObject, "TimesPanel").AddComponent<UIBistateInteractivePanel>();
+			row.m_displayPoints = AddChild(row.gameObject, "PointsPanel").AddComponent<UIBistateInteractivePanel>();
+		}
+
+		PipeGUI_EndRaceOptions options = AddChild(_ui, "EndRaceOptions").AddComponent<PipeGUI_EndRaceOptions>();
+		options.m_pause = _pause;
+		options.m_panel = AddChild(options.gameObject, "Panel").AddComponent<UIBistateInteractivePanel>();
+		options.m_replayPanel = AddChild(options.gameObject, "ReplayPanel").AddComponent<UIBistateInteractivePanel>();
+		options.m_replayButton = AddChild(options.m_panel.gameObject, "Replay");
+		options.m_showReplayBusy = AddChild(options.m_replayPanel.gameObject, "Busy");
+		options.m_showReplayButton = AddChild(options.m_replayPanel.gameObject, "ShowReplay").AddComponent<UIButton>();
+	}
+
+	static PackedSprite Sprite(GameObject _parent, string _name)
+	{
+		GameObject spriteGO = AddChild(_parent, _name);
+		spriteGO.AddComponent<MeshRenderer>();
+		return spriteGO.AddComponent<PackedSprite>();
+	}
+
+	static PipeGUI_Results_TimingPlate.Timing Timing(GameObject _parent, string _name)
+	{
+		PipeGUI_Results_TimingPlate.Timing timing = new PipeGUI_Results_TimingPlate.Timing();
+		timing.m_text = AddChild(_parent, _name).AddComponent<SpriteText>();
+		timing.m_improved = AddChild(_parent, _name + "Improved");
+		timing.m_improved.AddComponent<MeshRenderer>();
+		return timing;
 	}
 
 	static PipeGUI_TimerNumber MakeTimerNumber(GameObject _parent, string _name)

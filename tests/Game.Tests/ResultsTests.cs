@@ -166,6 +166,37 @@ public class ResultsTests : GameTest
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// Job 8: a time trial is graded by time: the timing plate's second line is the gap to the medal time that the award
+	// asks (gold's when won, the last medal's when missed, "-" under it), the position stays hidden, the lap icon
+	// shows the time variant. Replay on the end-race options hides the results and runs the race again.
+	[Theory]
+	[InlineData(60.0f, RaceCampaignSave.AwardType.Gold, 10.0f)]
+	[InlineData(20.0f, RaceCampaignSave.AwardType.None, 20.0f)]
+	public void TimeTrialResultsShowTheGapToTheMedalTimeAndReplay(float _speed, RaceCampaignSave.AwardType _award, float _awardTime)
+	{
+		RaceEvent race = StartRace(RaceEvent.ObjectiveType.TimeTrial, 1, 0);
+		race.m_times = new float[] { 10.0f, 15.0f, 20.0f };
+		int replays = 0;
+		m_race.OnRaceReplayEvent += delegate { ++replays; };
+		Launch();
+		PipeGUI_EndRaceOptions options = Gui<PipeGUI_EndRaceOptions>("EndRaceOptions");
+		Assert.True(Drive(new float[] { _speed }, () => options.m_panel.IsShowing && options.m_showReplayButton.controlIsEnabled, 1200));
+		Assert.Equal(_award, m_stats.m_award);
+		float gap = m_stats.m_raceTime - _awardTime;
+		PipeGUI_Results_TimingPlate timing = Gui<PipeGUI_Results_TimingPlate>("TimingPlate");
+		Assert.Equal(string.Format("{0}{1:0.000}", gap < 0 ? "-" : "+", Mathf.Abs(gap)), timing.m_bestLapTimeGUI.m_text.Text);
+		Assert.Equal(1, timing.m_lapIcon.defaultAnim);
+		Assert.False(Gui<PipeGUI_Results_GradePlate>("GradePlate").m_position.renderer.enabled);
+		Assert.True(options.m_replayButton.activeSelf);
+
+		options.SendMessage("OnReplaySelected");
+		Engine.Frame();
+		Assert.Equal(RaceManager.DisplayResults.Hide, m_displays[m_displays.Count - 1]);
+		Assert.False(options.m_panel.IsShowing);
+		Assert.True(Engine.RunUntil(() => replays > 0, 60));
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	//=========================================================================
 	// The game's statics that these tests set and Engine.Reset does not touch (as RaceFlowTests).
 	public override void Dispose()

@@ -122,13 +122,15 @@ public class ResultsTests : GameTest
 	// Job 8: a race won (position race, four racers): the grade plate shows the position, the timing plate the times
 	// and the lap icon, the leaderboard the rows; Continue on the end-race options steps the pages (medals, times,
 	// then hidden) and the awards stand on the grade plate; then back to the race selection.
+	static readonly float[] c_speeds = { 60.0f, 30.0f, 50.0f, 40.0f };		// finishing order 0, 2, 3, 1
+
 	[Fact]
 	public void ResultsShowPlatesLeaderboardAndStepThroughThePages()
 	{
 		StartRace(RaceEvent.ObjectiveType.RacePosition, 4, 0);
 		Launch();
 		PipeGUI_EndRaceOptions options = Gui<PipeGUI_EndRaceOptions>("EndRaceOptions");
-		Assert.True(Drive(new float[] { 60.0f, 50.0f, 40.0f, 30.0f }, () => options.m_panel.IsShowing, 900));
+		Assert.True(Drive(c_speeds, () => options.m_panel.IsShowing, 900));
 		Engine.Frame();
 		Assert.Equal(new[] { RaceManager.DisplayResults.Medals }, m_displays);
 		PipeGUI_Results_GradePlate grade = Gui<PipeGUI_Results_GradePlate>("GradePlate");
@@ -147,9 +149,9 @@ public class ResultsTests : GameTest
 		Assert.True(options.m_replayPanel.IsShowing);
 		Assert.False(options.m_showReplayButton.controlIsEnabled);		// the replay waits for the others to finish
 		Assert.True(options.m_showReplayBusy.activeSelf);
-		Assert.True(Drive(new float[] { 60.0f, 50.0f, 40.0f, 30.0f }, () => options.m_showReplayButton.controlIsEnabled, 900));
+		Assert.True(Drive(c_speeds, () => options.m_showReplayButton.controlIsEnabled, 900));
 		Assert.False(options.m_showReplayBusy.activeSelf);
-		Assert.Equal("ID_PlayerName_0 0:08.386|ID_PlayerName_Easy1 +1.274|ID_PlayerName_Medium2 +3.686|ID_PlayerName_Medium3 +7.851",
+		Assert.Equal("ID_PlayerName_0 0:08.386|ID_PlayerName_Medium2 +1.184|ID_PlayerName_Medium3 +3.686|ID_PlayerName_Easy1 +1 ID_laps",
 			string.Join("|", System.Array.ConvertAll(leaderboard.m_entries, e => e.m_playerName.Text + " " + e.m_raceTime.m_object.GetComponent<SpriteText>().Text)));
 
 		options.SendMessage("OnContinueSelected");

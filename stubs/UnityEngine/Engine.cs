@@ -116,6 +116,7 @@ namespace UnityEngine
 			LayerMask.ResetState();
 			Graphics.ResetState();
 			Random.seed = 0;
+			AudioListener.volume = 1.0f;
 			LastOpenedURL = null;
 			LastScreenshot = null;
 			QuitRequested = false;

@@ -172,16 +172,6 @@ public class AITests : GameTest
 
 	//=== 8. flee mode
 
-	// The pursuer's replay record is static.
-	public override void Dispose()
-	{
-		FleePursuer.s_replayPlay = false;
-		FleePursuer.s_replaySize = FleePursuer.s_replayIndex = 0;
-		FleePursuer.s_replayPositions = null;
-		base.Dispose();
-		RaceScene.ResetStatics();
-	}
-
 	// The flee race: the FleeManager comes with the race control prefabs, the pursuer (with its visuals) under it,
 	// starting at t 7.2, behind the grid.
 	static FleePursuer FleeRace(out RaceManager o_race, SpeedSchedule _schedule = null)

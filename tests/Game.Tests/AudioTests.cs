@@ -7,14 +7,6 @@ using Xunit;
 // (MusicPlayer, Playlist, MusicTrack, BackgroundAudio).
 public class AudioTests : GameTest
 {
-	public override void Dispose()
-	{
-		base.Dispose();
-		Settings.SoundVolume = 1.0f;
-		Settings.MusicVolume = 1.0f;
-		Settings.InRaceMusic = true;
-	}
-
 	//=== helpers
 
 	static AudioClip Clip(string _name, float _seconds) { return AudioClip.Create(_name, (int)(_seconds * 44100), 2, 44100, false, false); }

@@ -75,13 +75,4 @@ public class BootTests : GameTest
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// The game's statics that the boot sets and Engine.Reset does not touch.
-	public override void Dispose()
-	{
-		base.Dispose();
-		typeof(Settings).GetField("m_loaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		typeof(PlatformSettings).GetField("s_init", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		BackButton.Disabled = false;
-		AudioListener.volume = 1.0f;
-	}
 }

@@ -4,12 +4,6 @@ using Xunit;
 
 public class CameraTests : GameTest
 {
-	public override void Dispose()
-	{
-		base.Dispose();
-		RaceScene.ResetStatics();
-	}
-
 	//=== 9. cameras
 
 	[Theory]

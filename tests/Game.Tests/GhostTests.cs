@@ -7,13 +7,6 @@ using Xunit;
 // Issue 10: bit encoding, ghost recording and replay, the turn-based match (the LAN race is in NetworkTests.cs).
 public class GhostTests : GameTest
 {
-	public override void Dispose()
-	{
-		for (int i = 0; i < 8; ++i)
-			VehicleFactory.SetStyle(i, i);
-		base.Dispose();
-	}
-
 	//=== 1. bit encoding
 
 	[Fact]

@@ -5,45 +5,10 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// The statics that the menus change and that survive Engine.Reset (Settings' loaded values, the vehicle styles), as the
-// game initialises them: taken when the test assembly loads.
-static class StaticDefaults
-{
-	public static readonly Dictionary<FieldInfo, object> Values = new Dictionary<FieldInfo, object>();
-
-	[System.Runtime.CompilerServices.ModuleInitializer]
-	internal static void Take()
-	{
-		foreach (Type type in new Type[] { typeof(Settings), typeof(VehicleFactory) })
-			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic))
-				Values[field] = field.GetValue(null) is Array ? ((Array)field.GetValue(null)).Clone() : field.GetValue(null);
-	}
-}
-
 // Issue 15: menus, gamepad and touch input, HUD and results screens, driven through the EZ GUI stand-in; the scenes and
 // prefabs they need are made here, a button press is the call the EZ control makes. Jobs 6 to 10 are in HudTests.
 public abstract class MenuTestBase : GameTest
 {
-	protected MenuTestBase()
-	{
-		ResetStatics();
-	}
-
-	public override void Dispose()
-	{
-		base.Dispose();
-		ResetStatics();
-	}
-
-	// Also the language and the listener volume survive Engine.Reset.
-	protected static void ResetStatics()
-	{
-		foreach (KeyValuePair<FieldInfo, object> field in StaticDefaults.Values)
-			field.Key.SetValue(null, field.Value is Array ? ((Array)field.Value).Clone() : field.Value);
-		Language.SwitchLanguage(LanguageCode.EN);
-		AudioListener.volume = 1f;
-	}
-
 	//=== helpers
 
 	protected static T Make<T>(string _name, Transform _parent = null) where T : Component

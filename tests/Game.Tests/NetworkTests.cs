@@ -10,12 +10,6 @@ public class NetworkTests : GameTest
 	NetworkServer m_server;
 	readonly List<Vehicle> m_vehicles = new List<Vehicle>();
 
-	public override void Dispose()
-	{
-		NetworkClient.s_server = null;
-		base.Dispose();
-	}
-
 	// As NetworkManager's buttons do: "Start Server", then, as the client, "Connect" to the address it shows.
 	NetworkManager StartServerAndClient()
 	{

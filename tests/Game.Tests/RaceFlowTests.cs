@@ -607,22 +607,4 @@ public class RaceFlowTests : GameTest
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	//=========================================================================
-	// The game's statics that these tests set and Engine.Reset does not touch.
-	public override void Dispose()
-	{
-		base.Dispose();
-		typeof(Settings).GetField("m_loaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		typeof(PlatformSettings).GetField("s_init", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		BackButton.Disabled = false;
-		AudioListener.volume = 1.0f;
-		for (int i = 0; i < 8; ++i)
-			VehicleFactory.SetStyle(i, i);
-		System.Type timeEx = typeof(TimeEx);
-		FieldInfo pauseData = timeEx.GetField("s_pauseData", BindingFlags.NonPublic | BindingFlags.Static);
-		pauseData.SetValue(null, System.Array.CreateInstance(pauseData.FieldType.GetElementType(), ((System.Array)pauseData.GetValue(null)).Length));
-		timeEx.GetField("s_paused", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		timeEx.GetField("s_timeScale", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 1.0f);
-		timeEx.GetField("s_valid", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-	}
 }

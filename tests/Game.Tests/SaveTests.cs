@@ -10,40 +10,6 @@ using Xunit;
 // Issue 9: campaign saves (SaveManager, RaceCampaignSave), GlobalSave, Settings/GameObserver, PlatformSettings and cloud saves.
 public class SaveTests : GameTest
 {
-	// Game statics that these jobs change and that outlive Engine.Reset: kept before each test and put back after it.
-	static readonly Type[] s_touchedTypes =
-	{
-		typeof(Settings), typeof(PlatformSettings), typeof(GPCloudStore), typeof(RaceCampaignSave), typeof(VehicleVisuals), typeof(WindSnow),
-		typeof(StaticLightFlare), typeof(StaticSpotlightFan), typeof(LightAttachment), typeof(GrappleSteamRenderer), typeof(Platform),
-		typeof(TimeManager), typeof(ScreenSettings)
-	};
-
-	readonly List<KeyValuePair<FieldInfo, object>> m_statics = new List<KeyValuePair<FieldInfo, object>>();
-
-	public SaveTests()
-	{
-		foreach (Type type in s_touchedTypes)
-			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-				if (!field.IsLiteral && !field.IsInitOnly)
-					m_statics.Add(new KeyValuePair<FieldInfo, object>(field, CopyOf(field.GetValue(null))));
-	}
-
-	public override void Dispose()
-	{
-		base.Dispose();
-		PlayGameServices.signOut();
-		GPCloudStore.Shutdown();
-		PlayGameServices.cloudData.Clear();
-		foreach (KeyValuePair<FieldInfo, object> item in m_statics)
-			item.Key.SetValue(null, CopyOf(item.Value));
-	}
-
-	static object CopyOf(object _value)
-	{
-		Array array = _value as Array;
-		return array != null ? array.Clone() : _value;
-	}
-
 	// A new launch of the game for a static class: it loads or initialises again on first use.
 	static void Relaunch(Type _staticClass, string _flag)
 	{

@@ -10,36 +10,6 @@ public class SocialTests : GameTest
 {
 	const string c_testDeviceId = "test-device-0001";
 
-	public override void Dispose()
-	{
-		SetStatic(typeof(SocialManager), "s_twitterInitialised", false);
-		SetStatic(typeof(SocialManager), "s_facebookInitialised", false);
-		SetStatic(typeof(GameCenterBinding), "s_authenticated", false);
-		SetStatic(typeof(PlayGameServices), "s_signedIn", false);
-		PlayGameServices.submittedScores.Clear();
-		PlayGameServices.unlockedAchievements.Clear();
-		PlayGameServices.lastShownView = null;
-		GameCenterBinding.reportedScores.Clear();
-		GameCenterBinding.reportedAchievements.Clear();
-		GameCenterBinding.lastShownView = null;
-		TwitterAndroid.isInitialized = false;
-		TwitterAndroid.loggedIn = false;
-		TwitterAndroid.posts.Clear();
-		FacebookAndroid.sessionValid = false;
-		Facebook.posts.Clear();
-		EtceteraAndroid.askForReviewCount = 0;
-		Settings.Rated = Settings.RatedType.NotYetRated;
-		Settings.TimeSinceReviewPrompt = 0f;
-		Settings.ReviewOffered = false;
-		Settings.KamcordEnabled = true;
-		base.Dispose();
-	}
-
-	static void SetStatic(Type _type, string _field, object _value)
-	{
-		_type.GetField(_field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, _value);
-	}
-
 	// A GameObject made inactive, so that the test fills its components' fields (as the inspector would) before Awake.
 	static GameObject Inactive(string _name)
 	{

@@ -163,15 +163,6 @@ public static class RaceScene
 		return race;
 	}
 
-	// What the race leaves in the game's statics: the cached player names and the lazily loaded settings.
-	public static void ResetStatics()
-	{
-		const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
-		typeof(PlayerNames).GetField("s_names", flags).SetValue(null, null);
-		typeof(PlayerNames).GetField("s_aiNames", flags).SetValue(null, null);
-		typeof(Settings).GetField("m_loaded", flags).SetValue(null, false);
-	}
-
 	// Physics' part: puts the body at spline t and lateral offset (metres, outwards), facing along the track at the
 	// given speed, its four wheels on the ground.
 	public static void Place(PhysicsVehicle _v, float _t, float _side, float _speed)
@@ -216,17 +207,6 @@ public static class RaceScene
 
 public class VehicleTests : GameTest
 {
-	// Vehicle styles are static.
-	public override void Dispose()
-	{
-		for (int i = 0; i < 8; ++i)
-		{
-			VehicleFactory.SetStyle(i, i);
-		}
-		base.Dispose();
-		RaceScene.ResetStatics();
-	}
-
 	// A human vehicle made by the factory on the loop at t=0, its controller on the given controller id.
 	static PhysicsVehicle Human(int _controllerID)
 	{

@@ -89,6 +89,9 @@ public static class Boot
 			RaceEvent race = ScriptableObject.CreateInstance<RaceEvent>();
 			race.name = _races[ii];
 			race.m_layout = layout;
+			race.m_extraScenes = new string[0];
+			race.m_raceControlPrefabs = new GameObject[0];
+			race.m_bonusObjectives = new BonusObjective[0];
 			race.m_numLaps = 3;
 			race.m_numRacers = 4;
 			race.m_objective = RaceEvent.ObjectiveType.RacePosition;
@@ -101,6 +104,8 @@ public static class Boot
 	//=========================================================================
 	// The race control prefab, tagged "RaceControl": it persists between scenes and carries the game's managers.
 	// GameManager instantiates its load screen (PersistentGUI with the load screen and busy icon under it) and music player.
+	// GameObserver counts plays; the review prompt watches the races; the store (Google Play, as IAPHandler names it)
+	// answers unpaid, its products sent to IAPHandler's handlers.
 	static GameObject MakeRaceControlPrefab()
 	{
 		GameObject prefab = Engine.CreateAsset("RaceControl");
@@ -117,7 +122,33 @@ public static class Boot
 		gameManager.m_menuPlaylist = MakePlaylist("MenuPlaylist", "MenuTheme");
 		gameManager.m_loadScreenFadeTime = 0.5f;
 		gameManager.m_blankScreenFadeTime = 0.25f;
+		prefab.AddComponent<GameObserver>();
+		prefab.AddComponent<RateAppPrompt>().m_reviewContext = "Race";
+		RateAppRacePrompt racePrompt = prefab.AddComponent<RateAppRacePrompt>();
+		racePrompt.m_minTimeBetweenPrompts = 600.0f;
+		racePrompt.m_maxTimeBetweenPrompts = 1800.0f;
+		racePrompt.m_minEarnedBolts = 9;
+		racePrompt.m_dialogDelayTime = 1.0f;
+		prefab.AddComponent<InAppPurchaseManager_GooglePlay>().m_products = new ProductInfo[]
+		{
+			MakeProduct("AccessAllAreas", "RevokeAccessAllAreas"), MakeProduct("UnlockFullVersion", "RevokeUnlockFullVersion"),
+			MakeProduct("UnlockVehicleE", "RevokeVehicleE"), MakeProduct("UnlockVehicleF", "RevokeVehicleF"),
+			MakeProduct("UnlockVehicleG", "RevokeVehicleG"), MakeProduct("UnlockVehicleH", "RevokeVehicleH"),
+			MakeProduct("UnlockPickupsStrategyGuide", ""), MakeProduct("UnlockTimeTrialStrategyGuide", ""),
+		};
+		prefab.AddComponent<IAPHandler>().m_singlePlayerCampaigns = new RaceCampaign[] { s_singlePlayerCampaign, s_bonusCampaign };
 		return prefab;
+	}
+
+	// A store product, its id named after the IAPHandler method that a purchase calls.
+	static ProductInfo MakeProduct(string _handlerMethod, string _revokeMethod)
+	{
+		ProductInfo product = ScriptableObject.CreateInstance<ProductInfo>();
+		product.name = _handlerMethod;
+		product.m_storeKitID = _handlerMethod;
+		product.m_handlerMethod = _handlerMethod;
+		product.m_revokeMethod = _revokeMethod;
+		return product;
 	}
 
 	// The race's camera, which takes the place of the track's main camera.

@@ -75,4 +75,41 @@ public class BootTests : GameTest
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// The race control carries the play counter, the review prompt and the store. The store answers unpaid for every
+	// product that IAPHandler handles; a second launch on the same data folder counts one more play.
+	[Fact]
+	public void RaceControlCountsPlaysAndItsStoreAnswersUnpaid()
+	{
+		string dataPath = Path.Combine(Path.GetTempPath(), "grappleracer-boot-" + System.Guid.NewGuid().ToString("N"));
+		Engine.PersistentDataPath = dataPath;
+		try
+		{
+			Assert.True(RunBoot(new List<string>(), new List<GameManager>()));
+			GameObject raceControl = GameObject.FindGameObjectWithTag("RaceControl");
+			Assert.NotNull(raceControl.GetComponent<GameObserver>());
+			Assert.NotNull(raceControl.GetComponent<RateAppRacePrompt>());
+			Assert.NotNull(raceControl.GetComponent<IAPHandler>());
+			InAppPurchaseManager store = InAppPurchaseManager.Get;
+			Assert.Same(raceControl.GetComponent<InAppPurchaseManager>(), store);
+			Assert.NotEmpty(store.m_products);
+			foreach (ProductInfo product in store.m_products)
+			{
+				Assert.NotNull(typeof(IAPHandler).GetMethod(product.m_handlerMethod, BindingFlags.Instance | BindingFlags.NonPublic));
+				Assert.False(store.IsProductAvailable(product));
+				Assert.False(store.IsPurchased(product));
+				Assert.False(store.Purchase(product, null));
+			}
+			Assert.Equal(0, Settings.PlayedCount);
+
+			Relaunch();
+			Assert.True(RunBoot(new List<string>(), new List<GameManager>()));
+			Assert.Equal(1, Settings.PlayedCount);
+			Assert.Empty(Engine.Exceptions);
+		}
+		finally
+		{
+			Engine.Reset();
+			Directory.Delete(dataPath, true);
+		}
+	}
 }

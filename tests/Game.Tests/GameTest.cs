@@ -26,6 +26,16 @@ public abstract class GameTest : IDisposable
 		Engine.Reset();
 	}
 
+	// A new launch of the game on the same data folder (one the test has set: Engine.Reset deletes its own temporary one):
+	// a fresh engine and the static fields as at launch.
+	protected static void Relaunch()
+	{
+		string dataPath = Engine.PersistentDataPath;
+		Engine.Reset();
+		RestoreStatics();
+		Engine.PersistentDataPath = dataPath;
+	}
+
 	static void RestoreStatics()
 	{
 		if (s_statics == null)

@@ -26,7 +26,7 @@ public class RaceFlowTests : GameTest
 	{
 		Boot.Start();
 		Assert.True(Engine.RunUntil(Boot.IsTitleScreenUp, 200));
-		RaceScenes.Register(c_track);
+		RaceScenes.Register(c_track, "Race1", "Race2");
 		m_title = Object.FindObjectOfType(typeof(TitleScreenGUI)) as TitleScreenGUI;
 		GameObject raceControl = GameObject.FindGameObjectWithTag("RaceControl");
 		m_game = raceControl.GetComponent<GameManager>();
@@ -607,4 +607,46 @@ public class RaceFlowTests : GameTest
 		Assert.Empty(Engine.Exceptions);
 	}
 
+
+	//=========================================================================
+	// Job 8: a turn-based match on the boot's own TurnBased campaign. The title screen's TurnBased button finds a match;
+	// the first race is picked on the track selection and Next sets the match's sequence and shows the match view.
+	PipeGUI_AsyncMatchView StartTurnBasedMatch()
+	{
+		BootToTitle();
+		m_title.SendMessage("OnTurnBasedFreeplaySelected");
+		Assert.True(RunToLevel("AsyncMatchSelection", 200));
+		Engine.Frames(5);
+		PipeGUI_TournamentTrackSelection tracks = Object.FindObjectOfType(typeof(PipeGUI_TournamentTrackSelection)) as PipeGUI_TournamentTrackSelection;
+		tracks.m_trackList.GetItem(0).gameObject.GetComponent<PipeGUI_FreeplayTrackWidget>().OnSelected();
+		tracks.SendMessage("OnNextSelected");
+		Assert.True(RunToLevel("AsyncMatchView", 200));
+		Engine.Frames(5);
+		return Object.FindObjectOfType(typeof(PipeGUI_AsyncMatchView)) as PipeGUI_AsyncMatchView;
+	}
+
+	// The player's turn, picked on the match view, is raced from the grid to its result; the match records the player's
+	// time and passes the turn on, the view comes back showing it, and the race counts towards the review prompt.
+	[Fact]
+	public void TurnBasedMatchRacesAPlayersTurnToItsResult()
+	{
+		PipeGUI_AsyncMatchView view = StartTurnBasedMatch();
+		TurnBasedMatchManager matches = m_game.GetComponent<TurnBasedMatchManager>();
+		Assert.Equal("ID_AsyncTitlePlayerTurn", view.m_title.Text);
+		view.m_trackList.GetItem(0).gameObject.GetComponent<PipeGUI_FreeplayTrackWidget>().OnSelected();
+		WaitForLaunch(1);
+		Assert.Equal("Race1", m_race.CurrentRace.name);
+		Assert.Equal(1, m_race.NumRacers);
+		bool recorded = false;
+		matches.OnMatchDataUpdatedEvent += delegate { recorded = true; };
+		Assert.True(Drive(new[] { 50.0f }, () => recorded, 900));
+		PressNextUntilHidden();
+		Assert.True(RunToLevel("AsyncMatchView", 300));
+
+		TurnBasedMatchData.RaceEventData race = matches.CurrentMatchData.GetRaceData(0);
+		Assert.Equal(m_stats.m_raceTime, race.FindResultsForPlayer(TurnBasedMatchManager.s_playerIDs[0]).RaceTime, 3);
+		Assert.Equal(TurnBasedMatchManager.s_playerIDs[1], matches.CurrentPlayerID);
+		Assert.InRange(Settings.TimeSinceReviewPrompt, 1.0f, Time.time);
+		Assert.Empty(Engine.Exceptions);
+	}
 }

@@ -66,6 +66,7 @@ public static class RaceScenes
 		Level("FreeplayPlayerSelectionGamepad", BuildPlayerSelection);
 		Level("FreeplayTrackSelection", delegate { BuildTrackSelection(PipeGUI_TournamentTrackSelection.Mode.Freeplay); });
 		Level("AsyncMatchSelection", delegate { BuildTrackSelection(PipeGUI_TournamentTrackSelection.Mode.TurnBased); });
+		Level("AsyncMatchView", BuildAsyncMatchView);
 		foreach (string track in _tracks)
 		{
 			Level(track + "_Blockout", BuildTrack);
@@ -528,7 +529,13 @@ public static class RaceScenes
 		gui.m_lapCounts = new int[] { 1, 2, 3 };
 		gui.m_instructor = MakeInstructor(uiGO);
 		gui.m_instructorIAP = MakeInstructorIAP(uiGO);
+		gui.m_listItemPrefab = MakeTrackWidget();
+		uiGO.SetActive(true);
+	}
 
+	// The track widget prefab of the track selection and the match view: the track plate and its turn-based status.
+	static GameObject MakeTrackWidget()
+	{
 		GameObject widgetPrefab = Engine.CreateAsset("TrackWidget");
 		widgetPrefab.AddComponent<UIListItemContainer>();
 		PipeGUI_FreeplayTrackWidget widget = widgetPrefab.AddComponent<PipeGUI_FreeplayTrackWidget>();
@@ -536,7 +543,24 @@ public static class RaceScenes
 		widget.m_indexPlate = AddChild(widgetPrefab, "IndexPlate").AddComponent<PackedSprite>();
 		widget.m_indexText = AddChild(widget.m_indexPlate.gameObject, "Index").AddComponent<SpriteText>();
 		widget.m_reversedSprite = AddChild(widgetPrefab, "Reversed").AddComponent<PackedSprite>();
-		gui.m_listItemPrefab = widgetPrefab;
+		widgetPrefab.AddComponent<PipeGUI_AsyncTrackWidget>().m_status = AddChild(widgetPrefab, "Status").AddComponent<SpriteText>();
+		return widgetPrefab;
+	}
+
+	// AsyncMatchView: the UIController with PipeGUI_AsyncMatchView for the campaign being played (the turn-based campaign
+	// that the scene's inspector names), its race list, title and resign/delete button.
+	static void BuildAsyncMatchView()
+	{
+		GameObject uiGO = new GameObject("PipeGUI_AsyncMatchView");
+		uiGO.tag = "UIController";
+		uiGO.SetActive(false);
+		PipeGUI_AsyncMatchView gui = uiGO.AddComponent<PipeGUI_AsyncMatchView>();
+		gui.m_campaign = GameObject.FindGameObjectWithTag("RaceControl").GetComponent<GameManager>().CurrentCampaign;
+		gui.m_trackList = AddChild(uiGO, "TrackList").AddComponent<UIScrollList>();
+		gui.m_listItemPrefab = MakeTrackWidget();
+		gui.m_title = AddChild(uiGO, "Title").AddComponent<SpriteText>();
+		gui.m_resignDeleteSprite = AddChild(uiGO, "ResignDelete").AddComponent<PackedSprite>();
+		gui.m_resignDeleteSprite.animations = new UVAnimation[] { new UVAnimation("Resign"), new UVAnimation("Delete") };
 		uiGO.SetActive(true);
 	}
 

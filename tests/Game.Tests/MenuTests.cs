@@ -228,14 +228,16 @@ public abstract class MenuTestBase : GameTest
 		tourWidget.m_unlockPoints = AssetChild<SpriteText>("UnlockPoints", tourPlate);
 		tourWidget.m_identifier = AssetChild<PackedSprite>("Identifier", tourPlate);
 		tourWidget.m_identifier.animations = new UVAnimation[] { new UVAnimation("1_1") };		// no "1_2": that plate keeps its sprite
-		tourWidget.m_transitions = AssetChild<TransitionStore>("Transitions", tourPlate);
-		tourWidget.m_transitions.m_transitions = new EZTransition[] { new EZTransition("AwardFanfare") { duration = 0.5f } };
-		tourWidget.m_stampEffectPrefab1 = Engine.CreateAsset("Stamp1");
-		tourWidget.m_stampEffectPrefab1.AddComponent<ParticleEmitter>();
-		tourWidget.m_stampEffectPrefab2 = Engine.CreateAsset("Stamp2");
-		tourWidget.m_stampEffectPrefab2.AddComponent<ParticleEmitter>();
-		tourWidget.m_stampParticleTime1 = 0.1f;
-		tourWidget.m_stampParticleTime2 = 0.2f;
+		PipeGUI_StampEffect stamp = AssetChild<PipeGUI_StampEffect>("Stamp", tourPlate);
+		stamp.m_transitions = stamp.gameObject.AddComponent<TransitionStore>();
+		stamp.m_transitions.m_transitions = new EZTransition[] { new EZTransition("AwardFanfare") { duration = 0.5f } };
+		stamp.m_stampEffectPrefab1 = Engine.CreateAsset("Stamp1");
+		stamp.m_stampEffectPrefab1.AddComponent<ParticleEmitter>();
+		stamp.m_stampEffectPrefab2 = Engine.CreateAsset("Stamp2");
+		stamp.m_stampEffectPrefab2.AddComponent<ParticleEmitter>();
+		stamp.m_stampParticleTime1 = 0.1f;
+		stamp.m_stampParticleTime2 = 0.2f;
+		tourWidget.m_stampEffect = stamp;
 		Engine.RegisterLevel("TourSelection", () =>
 		{
 			GameObject ui = UIController();

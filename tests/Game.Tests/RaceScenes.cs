@@ -456,14 +456,19 @@ public static class RaceScenes
 		platesPrefab.AddComponent<UIListItemContainer>();
 		PipeGUI_RacePlateSelection plates = platesPrefab.AddComponent<PipeGUI_RacePlateSelection>();
 		plates.m_plates = new PipeGUI_TrackPlateWidget[3];
+		GameObject stampParticles = Engine.CreateAsset("StampParticles");
+		stampParticles.AddComponent<ParticleEmitter>();
 		for (int i = 0; i < plates.m_plates.Length; ++i)
 		{
 			GameObject plateGO = AddChild(platesPrefab, "Plate" + i);
-			TransitionStore transitions = plateGO.AddComponent<TransitionStore>();
-			transitions.m_transitions = new EZTransition[] { new EZTransition("AwardFanfare") };
-			transitions.m_transitions[0].duration = 0.25f;
+			PipeGUI_StampEffect stamp = plateGO.AddComponent<PipeGUI_StampEffect>();
+			stamp.m_transitions = plateGO.AddComponent<TransitionStore>();
+			stamp.m_transitions.m_transitions = new EZTransition[] { new EZTransition("AwardFanfare") };
+			stamp.m_transitions.m_transitions[0].duration = 0.25f;
+			stamp.m_stampEffectPrefab1 = stampParticles;
+			stamp.m_stampEffectPrefab2 = stampParticles;
 			plates.m_plates[i] = plateGO.AddComponent<PipeGUI_TrackPlateWidget>();
-			plates.m_plates[i].m_transitions = transitions;
+			plates.m_plates[i].m_stampEffect = stamp;
 			plates.m_plates[i].m_lock = AddChild(plateGO, "Lock");
 			plates.m_plates[i].m_raceType = AddChild(plateGO, "RaceType").AddComponent<PackedSprite>();
 		}

@@ -26,20 +26,13 @@ public abstract class PipeGUI_PlateWidget : MonoBehaviour
 	public float				m_autoScrollTime = 0.5f;
 
 	//--------------- Fanfare ----------------------------------
-	public TransitionStore		m_transitions;
-	public AudioBank			m_awardFanfareAudioBank;
-	public GameObject			m_stampEffectPrefab1;
-	public GameObject			m_stampEffectPrefab2;
-	public float				m_stampAudioTime;
-	public float				m_stampParticleTime1;
-	public float				m_stampParticleTime2;
+	public PipeGUI_StampEffect	m_stampEffect;
 
 	//============================================================
 	// Variables
 	//============================================================
 	protected EZTransition		m_awardFanfare;
 
-	GameObject					m_deleter;
 	UIListItemContainer			m_listItem;
 	UIScrollList				m_scrollList;
 	bool						m_enableInput = true;
@@ -55,17 +48,10 @@ public abstract class PipeGUI_PlateWidget : MonoBehaviour
 
 	void Awake()
 	{
-		if (m_transitions != null)
+		if (m_stampEffect != null && m_stampEffect.m_transitions != null)
 		{
-			m_awardFanfare = m_transitions.FindTransition("AwardFanfare");
+			m_awardFanfare = m_stampEffect.m_transitions.FindTransition("AwardFanfare");
 		}
-
-		m_deleter = new GameObject();
-		m_deleter.name = "Deleter";
-		m_deleter.transform.parent = transform;
-		m_deleter.transform.localPosition = Vector3.zero;
-		m_deleter.transform.localRotation = Quaternion.identity;
-		m_deleter.transform.localScale = Vector3.one;
 	}
 
 	void Start()
@@ -234,7 +220,7 @@ public abstract class PipeGUI_PlateWidget : MonoBehaviour
 			{
 				if (m_awards[i] != null)
 				{
-					yield return StartCoroutine(PlayAwardFanfare(m_awards[i].gameObject));
+					yield return StartCoroutine(m_stampEffect.Play(m_awards[i].gameObject));
 				}
 			}
 		}
@@ -246,119 +232,13 @@ public abstract class PipeGUI_PlateWidget : MonoBehaviour
 	{
 		if (m_plate != null && m_awardFanfare != null)
 		{
-			yield return StartCoroutine(PlayAwardFanfare(m_plate.gameObject));
+			yield return StartCoroutine(m_stampEffect.Play(m_plate.gameObject));
 		}
 	}
 
-	IEnumerator PlayAwardFanfare(GameObject _gameObject)
-	{
-		_gameObject.active = true;
-		Transform goTransform = _gameObject.transform;
-		Vector3 originalPosition = goTransform.localPosition;
-		Vector3 fanfarePosition = originalPosition;
-		fanfarePosition.z -= 3.0f;
-		goTransform.localPosition = fanfarePosition;
-		m_awardFanfare.MainSubject = _gameObject;
-		m_awardFanfare.Start();
-		Coroutine effects = StartCoroutine(StampEffect(goTransform));
-		while (m_awardFanfare.IsRunning())
-		{
-			yield return null;
-		}
-		yield return effects;
-		goTransform.localPosition = originalPosition;
-		m_awardFanfare.MainSubject = null;
-	}
-
+	// Only the stamp effect's particles and audio at _transform, for subclasses that move the stamped object themselves
 	protected IEnumerator StampEffect(Transform _transform)
 	{
-		GameObject stampEffectGO = null;
-		GameObject stampEffect2GO = null;
-		bool firstFrame = true;
-		bool firstFrame2 = true;
-		bool finished = m_stampEffectPrefab1 == null;
-		bool finished2 = m_stampEffectPrefab2 == null;
-		bool playedAudio = m_awardFanfareAudioBank == null;
-
-		AudioPlayer ap = GetComponent<AudioPlayer>();
-		if (ap == null)
-		{
-			ap = gameObject.AddComponent<AudioPlayer>();
-		}
-
-		float timeSpent = 0.0f;
-
-		while (!finished || !finished2 || !playedAudio)
-		{
-			timeSpent += Time.deltaTime;
-
-			if (timeSpent >= m_stampAudioTime && !playedAudio)
-			{
-				ap.PlayRandomGUIClip(m_awardFanfareAudioBank, 1.0f, 1.0f);
-				playedAudio = true;
-			}
-
-			if (timeSpent >= m_stampParticleTime1 && stampEffectGO == null && !finished)
-			{
-				Vector3 stampEffectPos = _transform.position;
-				stampEffectPos.z += 0.05f;
-				stampEffectGO = Instantiate(m_stampEffectPrefab1, stampEffectPos, Quaternion.identity) as GameObject;
-				stampEffectGO.transform.parent = m_deleter.transform;
-			}
-
-			if (timeSpent >= m_stampParticleTime2 && stampEffect2GO == null && !finished2)
-			{
-				Vector3 stampEffectPos = _transform.position;
-				stampEffectPos.z += 0.05f;
-				stampEffect2GO = Instantiate(m_stampEffectPrefab2, stampEffectPos, Quaternion.identity) as GameObject;
-				stampEffect2GO.transform.parent = m_deleter.transform;
-			}
-
-			if (stampEffectGO != null)
-			{
-				if (!firstFrame)
-				{
-					ParticleEmitter emitter = stampEffectGO.GetComponent<ParticleEmitter>();
-					emitter.emit = false;
-
-					Vector3 stampEffectPos = _transform.position;
-					stampEffectPos.z += 0.15f;
-					stampEffectGO.transform.position = stampEffectPos;
-
-					if (emitter.particleCount <= 0)
-					{
-						Destroy(stampEffectGO);
-						stampEffectGO = null;
-						finished = true;
-					}
-				}
-				firstFrame = false;
-			}
-
-			if (stampEffect2GO != null)
-			{
-				if (!firstFrame2)
-				{
-					ParticleEmitter emitter = stampEffect2GO.GetComponent<ParticleEmitter>();
-					emitter.emit = false;
-
-					Vector3 stampEffectPos = _transform.position;
-					stampEffectPos.z += 0.10f;
-					stampEffect2GO.transform.position = stampEffectPos;
-
-					if (emitter.particleCount <= 0)
-					{
-						Destroy(stampEffect2GO);
-						stampEffect2GO = null;
-						finished2 = true;
-					}
-				}
-				firstFrame2 = false;
-			}
-
-			yield return null;
-		}
-
-		yield return null;
+		yield return m_stampEffect.StartCoroutine("StampEffect", _transform);
 	}
 }

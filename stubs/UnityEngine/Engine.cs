@@ -433,7 +433,7 @@ namespace UnityEngine
 				load.m_operation.m_isDone = true;
 				foreach (MonoBehaviour b in s_behaviours.ToArray())
 					if (b.m_awoken && !b.m_destroyed && b.Life.m_onLevelWasLoaded != null && b.m_gameObject.IsLive)
-						CallLife(b, b.Life.m_onLevelWasLoaded, load.m_index);
+						CallLife(b, b.Life.m_onLevelWasLoaded, b.Life.m_onLevelWasLoaded.GetParameters().Length == 0 ? new object[0] : new object[] { load.m_index });
 			}
 		}
 

@@ -112,7 +112,7 @@ namespace UnityEngine
 			info.m_onDisable = Find(_type, "OnDisable");
 			info.m_onDestroy = Find(_type, "OnDestroy");
 			info.m_onApplicationQuit = Find(_type, "OnApplicationQuit");
-			info.m_onLevelWasLoaded = Find(_type, "OnLevelWasLoaded", typeof(int));
+			info.m_onLevelWasLoaded = Find(_type, "OnLevelWasLoaded", typeof(int)) ?? Find(_type, "OnLevelWasLoaded");
 			s_cache[_type] = info;
 			return info;
 		}

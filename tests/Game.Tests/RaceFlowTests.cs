@@ -610,7 +610,8 @@ public class RaceFlowTests : GameTest
 
 	//=========================================================================
 	// Job 8: a turn-based match on the boot's own TurnBased campaign. The title screen's TurnBased button finds a match;
-	// the first race is picked on the track selection and Next sets the match's sequence and shows the match view.
+	// the first race is picked on the track selection, driven forwards, and Next sets the match's sequence and shows the
+	// match view.
 	PipeGUI_AsyncMatchView StartTurnBasedMatch()
 	{
 		BootToTitle();
@@ -619,8 +620,30 @@ public class RaceFlowTests : GameTest
 		Engine.Frames(5);
 		PipeGUI_TournamentTrackSelection tracks = Object.FindObjectOfType(typeof(PipeGUI_TournamentTrackSelection)) as PipeGUI_TournamentTrackSelection;
 		tracks.m_trackList.GetItem(0).gameObject.GetComponent<PipeGUI_FreeplayTrackWidget>().OnSelected();
+		tracks.m_trackDirectionButton.SetToggleState(1);
 		tracks.SendMessage("OnNextSelected");
 		Assert.True(RunToLevel("AsyncMatchView", 200));
+		Engine.Frames(5);
+		return Object.FindObjectOfType(typeof(PipeGUI_AsyncMatchView)) as PipeGUI_AsyncMatchView;
+	}
+
+	// Races the turn waiting on the match view (its first race) until the match has recorded it, then leaves the results
+	// for the match view again, which it returns.
+	PipeGUI_AsyncMatchView RaceTurn(PipeGUI_AsyncMatchView _view, int _launch)
+	{
+		TurnBasedMatchManager matches = m_game.GetComponent<TurnBasedMatchManager>();
+		bool recorded = false;
+		System.Action onRecorded = delegate { recorded = true; };
+		matches.OnMatchDataUpdatedEvent += onRecorded;
+		m_displays.Clear();
+		_view.m_trackList.GetItem(0).gameObject.GetComponent<PipeGUI_FreeplayTrackWidget>().OnSelected();
+		WaitForLaunch(_launch);
+		Assert.Equal("Race1", m_race.CurrentRace.name);
+		Assert.Equal(1, m_race.NumRacers);
+		Assert.True(Drive(new[] { 50.0f }, () => recorded, 900));
+		matches.OnMatchDataUpdatedEvent -= onRecorded;
+		PressNextUntilHidden();
+		Assert.True(RunToLevel("AsyncMatchView", 300));
 		Engine.Frames(5);
 		return Object.FindObjectOfType(typeof(PipeGUI_AsyncMatchView)) as PipeGUI_AsyncMatchView;
 	}
@@ -633,20 +656,45 @@ public class RaceFlowTests : GameTest
 		PipeGUI_AsyncMatchView view = StartTurnBasedMatch();
 		TurnBasedMatchManager matches = m_game.GetComponent<TurnBasedMatchManager>();
 		Assert.Equal("ID_AsyncTitlePlayerTurn", view.m_title.Text);
-		view.m_trackList.GetItem(0).gameObject.GetComponent<PipeGUI_FreeplayTrackWidget>().OnSelected();
-		WaitForLaunch(1);
-		Assert.Equal("Race1", m_race.CurrentRace.name);
-		Assert.Equal(1, m_race.NumRacers);
-		bool recorded = false;
-		matches.OnMatchDataUpdatedEvent += delegate { recorded = true; };
-		Assert.True(Drive(new[] { 50.0f }, () => recorded, 900));
-		PressNextUntilHidden();
-		Assert.True(RunToLevel("AsyncMatchView", 300));
+		view = RaceTurn(view, 1);
 
 		TurnBasedMatchData.RaceEventData race = matches.CurrentMatchData.GetRaceData(0);
+		Assert.Equal(RaceManager.DisplayResults.Hide, m_displays[m_displays.Count - 1]);
 		Assert.Equal(m_stats.m_raceTime, race.FindResultsForPlayer(TurnBasedMatchManager.s_playerIDs[0]).RaceTime, 3);
 		Assert.Equal(TurnBasedMatchManager.s_playerIDs[1], matches.CurrentPlayerID);
+		Assert.Equal("ID_AsyncTitlePlayerTurn", view.m_title.Text);
 		Assert.InRange(Settings.TimeSinceReviewPrompt, 1.0f, Time.time);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// The match view's resign button (the player is in the match) and, once both players have raced, its delete button
+	// ask the device's dialog. Confirmed, resign runs the game's OnResignMatch (the button goes; the local match manager
+	// keeps the match, as it records no resignation) and delete removes the match and returns to the title screen;
+	// cancelled, both leave the match as it was.
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void TurnBasedMatchResignsAndDeletesOnlyWhenConfirmed(bool _confirm)
+	{
+		PipeGUI_AsyncMatchView view = StartTurnBasedMatch();
+		TurnBasedMatchManager matches = m_game.GetComponent<TurnBasedMatchManager>();
+		TurnBasedMatchData match = matches.CurrentMatchData;
+		Platform.s_dialogAnswer = _confirm;
+		view.SendMessage("OnResignDeleteSelected");
+		Assert.Equal(!_confirm, view.m_resignDeleteSprite.gameObject.activeSelf);
+		Assert.Same(match, matches.CurrentMatchData);
+		Assert.True(matches.CurrentLocalPlayerInMatch);
+
+		view = RaceTurn(RaceTurn(view, 1), 2);
+		Assert.Equal(TurnBasedMatchState.Ended, matches.CurrentMatchData.MatchState);
+		Assert.Equal(view.m_resignDeleteSprite.GetAnim("Delete").index, view.m_resignDeleteSprite.defaultAnim);
+		match = matches.CurrentMatchData;
+		view.SendMessage("OnResignDeleteSelected");
+		RunToLevel("TitleScreen", 200);
+		Assert.Equal(_confirm ? "TitleScreen" : "AsyncMatchView", Application.loadedLevelName);
+		Assert.Same(_confirm ? null : match, matches.CurrentMatchData);
+		Assert.Contains(Engine.Logged, l => l.StartsWith("Platform.ShowDialog: \"ID_AsyncDeleteTitle\""));
+		Assert.DoesNotContain(Engine.Logged, l => l.StartsWith("Error"));
 		Assert.Empty(Engine.Exceptions);
 	}
 }

@@ -1,4 +1,5 @@
-// The TripleDES key (24 bytes) and IV (8 bytes) that cloud saves are encrypted with.
+// Stand-in for the shipped game's cloud-save key: the TripleDES key (24 bytes) and IV (8 bytes) that cloud saves are
+// encrypted with. They are not the shipped game's, so cloud files of the shipped game don't read.
 public static class Crypto
 {
 	public static byte[] s_key = new byte[]

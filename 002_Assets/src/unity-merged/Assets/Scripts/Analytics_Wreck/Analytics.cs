@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 
-// The game's analytics: screens entered (states) and events with key/value details.
-// There is no analytics service here, so each one is written to the log.
+// Stand-in for the game's analytics service: screens entered (states) and events with key/value details.
+// There is no analytics service here, so each one is only written to the log.
 public static class Analytics
 {
 	public static void LogState(string _state)

@@ -3,8 +3,6 @@ using UnityEngine;
 
 public abstract class ControlBase : MonoBehaviour, IUIObject
 {
-	public string text = "";
-	public SpriteText spriteText;
 	protected bool m_controlIsEnabled = true;
 	protected IUIContainer m_container;
 	protected EZValueChangedDelegate changeDelegate;
@@ -21,22 +19,6 @@ public abstract class ControlBase : MonoBehaviour, IUIObject
 		set { m_container = value; }
 	}
 
-	public virtual string Text
-	{
-		get
-		{
-			SpriteText label = FindSpriteText();
-			return label != null ? label.Text : text;
-		}
-		set
-		{
-			text = value ?? "";
-			SpriteText label = FindSpriteText();
-			if (label != null)
-				label.Text = text;
-		}
-	}
-
 	public virtual void OnInput(POINTER_INFO ptr)
 	{
 	}
@@ -46,27 +28,10 @@ public abstract class ControlBase : MonoBehaviour, IUIObject
 		changeDelegate += del;
 	}
 
-	public virtual void RemoveValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate -= del;
-	}
-
-	public virtual void SetValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate = del;
-	}
-
 	protected void OnValueChanged()
 	{
 		if (changeDelegate != null)
 			changeDelegate(this);
-	}
-
-	protected SpriteText FindSpriteText()
-	{
-		if (spriteText == null)
-			spriteText = GetComponentInChildren<SpriteText>();
-		return spriteText;
 	}
 
 	GameObject IUIObject.gameObject
@@ -85,19 +50,12 @@ public abstract class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 	public string text = "";
 	public SpriteText spriteText;
 	protected bool m_controlIsEnabled = true;
-	protected IUIContainer m_container;
 	protected EZValueChangedDelegate changeDelegate;
 
 	public virtual bool controlIsEnabled
 	{
 		get { return m_controlIsEnabled; }
 		set { m_controlIsEnabled = value; }
-	}
-
-	public virtual IUIContainer Container
-	{
-		get { return m_container; }
-		set { m_container = value; }
 	}
 
 	public virtual string Text
@@ -128,11 +86,6 @@ public abstract class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 	public virtual void RemoveValueChangedDelegate(EZValueChangedDelegate del)
 	{
 		changeDelegate -= del;
-	}
-
-	public virtual void SetValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate = del;
 	}
 
 	protected void OnValueChanged()

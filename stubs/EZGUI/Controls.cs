@@ -95,20 +95,6 @@ public class UIStateToggleBtn : AutoSpriteControlBase
 			OnValueChanged();
 	}
 
-	public void SetToggleState(string stateName)
-	{
-		if (states == null)
-			return;
-		for (int i = 0; i < states.Length; ++i)
-		{
-			if (states[i] != null && states[i].name == stateName)
-			{
-				SetToggleState(i);
-				return;
-			}
-		}
-	}
-
 	public void ToggleState()
 	{
 		int count = (states != null && states.Length > 1) ? states.Length : 2;

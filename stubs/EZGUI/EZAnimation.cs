@@ -32,11 +32,6 @@ public abstract class EZAnimation
 
 	protected abstract void Apply();
 
-	public static float linear(float time, float start, float delta, float duration)
-	{
-		return delta * time / duration + start;
-	}
-
 	public static float cubicOut(float time, float start, float delta, float duration)
 	{
 		time = time / duration - 1f;
@@ -168,11 +163,6 @@ public class EZTransition
 		if (m_running && Time.time >= m_endTime)
 			m_running = false;
 		return m_running;
-	}
-
-	public void End()
-	{
-		m_running = false;
 	}
 
 	public void StopSafe()

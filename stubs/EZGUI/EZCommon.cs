@@ -18,10 +18,6 @@ public struct POINTER_INFO
 	}
 
 	public INPUT_EVENT evt;
-	public IUIObject targetObj;
-	public Vector3 devicePos;
-	public int id;
-	public bool active;
 }
 
 public delegate void EZValueChangedDelegate(IUIObject obj);
@@ -29,12 +25,9 @@ public delegate void EZValueChangedDelegate(IUIObject obj);
 public interface IUIObject
 {
 	bool controlIsEnabled { get; set; }
-	IUIContainer Container { get; set; }
 	GameObject gameObject { get; }
 	Transform transform { get; }
 	void OnInput(POINTER_INFO ptr);
-	void AddValueChangedDelegate(EZValueChangedDelegate del);
-	void RemoveValueChangedDelegate(EZValueChangedDelegate del);
 }
 
 public interface IUIContainer : IUIObject
@@ -45,7 +38,6 @@ public interface IUIListObject : IUIObject
 {
 	int Index { get; set; }
 	void SetList(UIScrollList list);
-	UIScrollList GetScrollList();
 }
 
 // Calls a control's scriptWithMethodToInvoke.methodToInvoke as EZ GUI does (by name, any access, no argument).

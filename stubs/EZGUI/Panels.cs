@@ -7,7 +7,6 @@ public abstract class UIPanelBase : MonoBehaviour, IUIContainer
 	protected bool m_showing;
 	protected bool m_stateSet;
 	protected bool m_controlIsEnabled = true;
-	protected IUIContainer m_container;
 	protected EZValueChangedDelegate changeDelegate;
 
 	protected virtual bool InitialShowing
@@ -54,24 +53,8 @@ public abstract class UIPanelBase : MonoBehaviour, IUIContainer
 		set { m_controlIsEnabled = value; }
 	}
 
-	public IUIContainer Container
-	{
-		get { return m_container; }
-		set { m_container = value; }
-	}
-
 	public void OnInput(POINTER_INFO ptr)
 	{
-	}
-
-	public void AddValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate += del;
-	}
-
-	public void RemoveValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate -= del;
 	}
 
 	GameObject IUIObject.gameObject

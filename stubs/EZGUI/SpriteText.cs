@@ -6,7 +6,6 @@ public class SpriteText : MonoBehaviour
 	public string text = "";
 	public Color color = Color.white;
 	public Camera renderCamera;
-	protected bool m_hidden;
 
 	public string Text
 	{
@@ -37,15 +36,5 @@ public class SpriteText : MonoBehaviour
 
 	public void UpdateCamera()
 	{
-	}
-
-	public void Hide(bool tf)
-	{
-		m_hidden = tf;
-	}
-
-	public bool IsHidden()
-	{
-		return m_hidden;
 	}
 }

@@ -5,8 +5,6 @@ public class UVAnimation
 {
 	public string name;
 	public int index;
-	public int loopCycles;
-	public float framerate = 15f;
 
 	public UVAnimation()
 	{
@@ -70,15 +68,12 @@ public abstract class SpriteRoot : MonoBehaviour
 public abstract class SpriteBase : SpriteRoot
 {
 	public int defaultAnim;
-	public bool playAnimOnStart;
 }
 
 public abstract class AutoSpriteBase : SpriteBase
 {
 	public UVAnimation[] animations = new UVAnimation[0];
-	protected UVAnimation m_curAnim;
 	protected int m_curAnimIndex = -1;
-	protected bool m_animating;
 
 	public UVAnimation GetAnim(string _name)
 	{
@@ -90,8 +85,6 @@ public abstract class AutoSpriteBase : SpriteBase
 	{
 		UpdateIndices();
 		m_curAnimIndex = index;
-		m_curAnim = (animations != null && index >= 0 && index < animations.Length) ? animations[index] : null;
-		m_animating = true;
 	}
 
 	public void PlayAnim(string _name)
@@ -112,24 +105,11 @@ public abstract class AutoSpriteBase : SpriteBase
 		if (anim == null)
 			return;
 		UpdateIndices();
-		m_curAnim = anim;
 		m_curAnimIndex = anim.index;
-		m_animating = true;
 	}
 
 	public void StopAnim()
 	{
-		m_animating = false;
-	}
-
-	public UVAnimation GetCurAnim()
-	{
-		return m_curAnim;
-	}
-
-	public bool IsAnimating()
-	{
-		return m_animating;
 	}
 
 	// Stand-in only: the index last passed to PlayAnim (also when no such animation exists), -1 before any.

@@ -5,7 +5,6 @@ public class EZCameraSettings
 {
 	public Camera camera;
 	public LayerMask mask = -1;
-	public float rayDepth = float.PositiveInfinity;
 }
 
 public class UIManager : MonoBehaviour
@@ -14,7 +13,6 @@ public class UIManager : MonoBehaviour
 
 	public EZCameraSettings[] uiCameras = new EZCameraSettings[0];
 	public bool blockInput;
-	protected int m_inputLockCount;
 
 	public static UIManager instance
 	{
@@ -34,12 +32,6 @@ public class UIManager : MonoBehaviour
 		return s_instance != null;
 	}
 
-	// Stand-in only: whether LockInput was called more often than UnlockInput.
-	public bool IsInputLocked
-	{
-		get { return m_inputLockCount > 0; }
-	}
-
 	void Awake()
 	{
 		if (s_instance == null)
@@ -54,13 +46,10 @@ public class UIManager : MonoBehaviour
 
 	public void LockInput()
 	{
-		++m_inputLockCount;
 	}
 
 	public void UnlockInput()
 	{
-		if (m_inputLockCount > 0)
-			--m_inputLockCount;
 	}
 
 	public void ReplaceCamera(int index, Camera cam)
@@ -99,7 +88,6 @@ public class EZScreenPlacement : MonoBehaviour
 		public VERTICAL_ALIGN vertical = VERTICAL_ALIGN.SCREEN_TOP;
 	}
 
-	public Camera renderCamera;
 	public Vector3 screenPos = Vector3.zero;
 	public RelativeTo relativeTo = new RelativeTo();
 

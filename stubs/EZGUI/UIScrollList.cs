@@ -5,7 +5,6 @@ using UnityEngine;
 public class PrefabListItem
 {
 	public GameObject item;
-	public string itemText = "";
 }
 
 public class UIListItemContainer : ControlBase, IUIListObject, IUIContainer
@@ -47,9 +46,7 @@ public class UIScrollList : MonoBehaviour, IUIObject
 	protected IUIListObject m_snappedItem;
 	protected float m_scrollPos;
 	protected bool m_controlIsEnabled = true;
-	protected IUIContainer m_container;
 	protected ItemSnappedDelegate m_itemSnappedDel;
-	protected EZValueChangedDelegate changeDelegate;
 
 	public int Count
 	{
@@ -72,12 +69,6 @@ public class UIScrollList : MonoBehaviour, IUIObject
 	{
 		get { return m_controlIsEnabled; }
 		set { m_controlIsEnabled = value; }
-	}
-
-	public IUIContainer Container
-	{
-		get { return m_container; }
-		set { m_container = value; }
 	}
 
 	public IUIListObject CreateItem(GameObject prefab)
@@ -122,11 +113,6 @@ public class UIScrollList : MonoBehaviour, IUIObject
 		PositionItems();
 	}
 
-	public void RemoveItem(IUIListObject item, bool destroy)
-	{
-		RemoveItem(m_items.IndexOf(item), destroy);
-	}
-
 	public void ClearList(bool destroy)
 	{
 		while (m_items.Count > 0)
@@ -165,16 +151,6 @@ public class UIScrollList : MonoBehaviour, IUIObject
 
 	public void OnInput(POINTER_INFO ptr)
 	{
-	}
-
-	public void AddValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate += del;
-	}
-
-	public void RemoveValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate -= del;
 	}
 
 	// Lays the items out one after another along the list, itemSpacing apart, and renumbers them.

@@ -38,16 +38,6 @@ public class MiniJSON
 		return SerializeValue(json, builder) ? builder.ToString() : null;
 	}
 
-	public static bool lastDecodeSuccessful()
-	{
-		return s_lastErrorIndex == -1;
-	}
-
-	public static int getLastErrorIndex()
-	{
-		return s_lastErrorIndex;
-	}
-
 	// The text around the place where the last jsonDecode failed ("" after a successful one).
 	public static string getLastErrorSnippet()
 	{

@@ -36,13 +36,9 @@ public class EtceteraAndroid
 	// Stand-in only: what the game asked for, for tests.
 	public static ReviewAnswer reviewAnswer = ReviewAnswer.RemindMeLater;
 	public static int askForReviewCount;
-	public static string lastReviewTitle;
-	public static string lastReviewMessage;
-	public static bool lowProfile;
 
 	public static void setSystemUiVisibilityToLowProfile(bool useLowProfile)
 	{
-		lowProfile = useLowProfile;
 	}
 
 	public static void resetAskForReview()
@@ -52,8 +48,6 @@ public class EtceteraAndroid
 	public static void askForReviewNow(string title, string message, bool isAmazonAppStore)
 	{
 		++askForReviewCount;
-		lastReviewTitle = title;
-		lastReviewMessage = message;
 		EtceteraAndroidManager.RaiseReviewAnswer(reviewAnswer);
 	}
 }

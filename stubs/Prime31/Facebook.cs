@@ -1,4 +1,4 @@
-// Stand-in for Prime31's Facebook Android plugin (FacebookAndroid, FacebookManager, Facebook): one local user signs in; posted images are kept in Facebook.posts; each call answers at once; nothing reaches a network.
+// Stand-in for Prime31's Facebook Android plugin (FacebookAndroid, FacebookManager, Facebook): one local user signs in; posts are kept in Facebook.posts; each call answers at once; nothing reaches a network.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,7 +11,6 @@ public class FacebookManager : MonoBehaviour
 	public static event Action loggedOutEvent;
 
 	internal static void RaiseLoginSucceeded() { if (loginSucceededEvent != null) loginSucceededEvent(); }
-	internal static void RaiseLoginFailed(string _error) { if (loginFailedEvent != null) loginFailedEvent(_error); }
 	internal static void RaiseLoggedOut() { if (loggedOutEvent != null) loggedOutEvent(); }
 }
 
@@ -20,10 +19,6 @@ public class FacebookAndroid
 	// Stand-in only: the session state and the permissions asked for, for tests.
 	public static bool sessionValid;
 	public static string[] grantedPermissions = new string[0];
-
-	public static void init()
-	{
-	}
 
 	public static bool isSessionValid()
 	{
@@ -49,7 +44,6 @@ public class Facebook
 	public class Post
 	{
 		public string message;
-		public byte[] image;
 	}
 
 	private static Facebook s_instance;
@@ -78,7 +72,6 @@ public class Facebook
 		}
 		Post post = new Post();
 		post.message = message;
-		post.image = image;
 		posts.Add(post);
 		Hashtable result = new Hashtable();
 		result["id"] = posts.Count.ToString();

@@ -22,10 +22,6 @@ public class GameCenterScore
 {
 	public string category;
 	public long value;
-	public string formattedValue;
-	public string playerId;
-	public string alias;
-	public int rank;
 
 	public GameCenterScore()
 	{
@@ -35,15 +31,12 @@ public class GameCenterScore
 	{
 		category = _category;
 		value = _value;
-		formattedValue = _value.ToString();
 	}
 }
 
 public class GameCenterChallenge
 {
 	public GameCenterScore score;
-	public string issuingPlayerID;
-	public string message;
 }
 
 public class GameCenterManager : MonoBehaviour
@@ -54,19 +47,11 @@ public class GameCenterManager : MonoBehaviour
 
 	internal static void RaisePlayerAuthenticated() { if (playerAuthenticated != null) playerAuthenticated(); }
 	internal static void RaiseReportScoreFinished(string _category) { if (reportScoreFinished != null) reportScoreFinished(_category); }
-
-	// Stand-in only: acts as if the local player picked a challenge in the Game Center UI.
-	public static void selectChallenge(GameCenterChallenge challenge)
-	{
-		if (localPlayerDidSelectChallengeEvent != null)
-			localPlayerDidSelectChallengeEvent(challenge);
-	}
 }
 
 public class GameCenterBinding
 {
 	// Stand-in only: the local player, what was reported and the last view shown, for tests.
-	public static string localPlayerId = "G:0001";
 	public static string localPlayerAlias = "LocalPlayer";
 	public static readonly List<GameCenterScore> reportedScores = new List<GameCenterScore>();
 	public static readonly Dictionary<string, float> reportedAchievements = new Dictionary<string, float>();
@@ -93,8 +78,6 @@ public class GameCenterBinding
 	public static void reportScore(long score, string leaderboardId)
 	{
 		GameCenterScore entry = new GameCenterScore(leaderboardId, score);
-		entry.playerId = localPlayerId;
-		entry.alias = localPlayerAlias;
 		reportedScores.Add(entry);
 		GameCenterManager.RaiseReportScoreFinished(leaderboardId);
 	}

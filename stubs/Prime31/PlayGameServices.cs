@@ -24,13 +24,6 @@ public class GPGManager : MonoBehaviour
 	internal static void RaiseLoadCloudDataSucceeded(int _key, string _data) { if (loadCloudDataForKeySucceededEvent != null) loadCloudDataForKeySucceededEvent(_key, _data); }
 	internal static void RaiseDeleteCloudDataSucceeded(string _param) { if (deleteCloudDataForKeySucceededEvent != null) deleteCloudDataForKeySucceededEvent(_param); }
 	internal static void RaiseSubmitScoreSucceeded(string _id, Dictionary<string, object> _report) { if (submitScoreSucceededEvent != null) submitScoreSucceededEvent(_id, _report); }
-
-	// Stand-in only: raises authenticationFailedEvent, as when the player cancels the sign-in.
-	public static void failAuthentication(string error)
-	{
-		if (authenticationFailedEvent != null)
-			authenticationFailedEvent(error);
-	}
 }
 
 public enum GPGLeaderboardTimeScope
@@ -43,7 +36,6 @@ public enum GPGLeaderboardTimeScope
 
 public class GPGPlayerInfo
 {
-	public string playerId;
 	public string name;
 }
 
@@ -83,7 +75,6 @@ public class PlayGameServices
 		if (!s_signedIn)
 			return null;
 		GPGPlayerInfo info = new GPGPlayerInfo();
-		info.playerId = localPlayerId;
 		info.name = localPlayerName;
 		return info;
 	}

@@ -31,12 +31,10 @@ public class TwitterAndroid
 	public static string localUserName = "LocalPlayer";
 	public static bool isInitialized;
 	public static bool loggedIn;
-	public static string consumerKey;
 	public static readonly List<Post> posts = new List<Post>();
 
 	public static void init(string consumerKey, string consumerSecret)
 	{
-		TwitterAndroid.consumerKey = consumerKey;
 		isInitialized = true;
 		TwitterAndroidManager.RaiseInitialized();
 	}

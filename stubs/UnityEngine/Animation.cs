@@ -5,22 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum PlayMode
-	{
-		StopSameLayer = 0,
-		StopAll = 4,
-	}
-
-	public enum WrapMode
-	{
-		Default = 0,
-		Once = 1,
-		Clamp = 1,
-		Loop = 2,
-		PingPong = 4,
-		ClampForever = 8,
-	}
-
 	public enum AnimationPlayMode
 	{
 		Stop = 0,
@@ -31,8 +15,6 @@ namespace UnityEngine
 	public sealed class AnimationClip : Object
 	{
 		float m_length;
-		float m_frameRate = 60.0f;
-		WrapMode m_wrapMode;
 
 		public AnimationClip()
 		{
@@ -40,8 +22,6 @@ namespace UnityEngine
 		}
 
 		public float length { get { return m_length; } }
-		public float frameRate { get { return m_frameRate; } set { m_frameRate = value; } }
-		public WrapMode wrapMode { get { return m_wrapMode; } set { m_wrapMode = value; } }
 
 		// The clip lasts as long as its longest curve, as in Unity.
 		public void SetCurve(string _relativePath, Type _type, string _propertyName, AnimationCurve _curve)
@@ -50,11 +30,6 @@ namespace UnityEngine
 				return;
 			foreach (Keyframe key in _curve.keys)
 				m_length = Math.Max(m_length, key.time);
-		}
-
-		public void ClearCurves()
-		{
-			m_length = 0.0f;
 		}
 	}
 
@@ -67,7 +42,6 @@ namespace UnityEngine
 		float m_speed = 1.0f;
 		float m_weight;
 		int m_layer;
-		WrapMode m_wrapMode;
 		internal Animation m_owner;
 
 		internal AnimationState(AnimationClip _clip, string _name, Animation _owner)
@@ -75,7 +49,6 @@ namespace UnityEngine
 			m_clip = _clip;
 			m_name = _name;
 			m_owner = _owner;
-			m_wrapMode = _clip != null ? _clip.wrapMode : WrapMode.Default;
 		}
 
 		internal AnimationState CopyFor(Animation _owner)
@@ -92,32 +65,14 @@ namespace UnityEngine
 		public float speed { get { return m_speed; } set { m_speed = value; } }
 		public float weight { get { return m_weight; } set { m_weight = value; } }
 		public int layer { get { return m_layer; } set { m_layer = value; } }
-		public WrapMode wrapMode { get { return m_wrapMode; } set { m_wrapMode = value; } }
-		public float length { get { return m_clip != null ? m_clip.length : 0.0f; } }
-
-		public float normalizedTime
-		{
-			get { return length > 0.0f ? m_time / length : 0.0f; }
-			set { m_time = value * length; }
-		}
-
-		public float normalizedSpeed
-		{
-			get { return length > 0.0f ? m_speed / length : 0.0f; }
-			set { m_speed = value * length; }
-		}
 	}
 
 	public sealed class Animation : Behaviour, IEnumerable
 	{
 		AnimationClip m_clip;
-		bool m_playAutomatically = true;
-		WrapMode m_wrapMode;
 		AnimationState[] m_states = new AnimationState[0];
 
 		public AnimationClip clip { get { return m_clip; } set { m_clip = value; } }
-		public bool playAutomatically { get { return m_playAutomatically; } set { m_playAutomatically = value; } }
-		public WrapMode wrapMode { get { return m_wrapMode; } set { m_wrapMode = value; } }
 
 		public AnimationState this[string _name] { get { return Find(_name); } }
 
@@ -148,11 +103,6 @@ namespace UnityEngine
 		public IEnumerator GetEnumerator()
 		{
 			return ((AnimationState[])States.Clone()).GetEnumerator();
-		}
-
-		public int GetClipCount()
-		{
-			return States.Length;
 		}
 
 		public void AddClip(AnimationClip _clip, string _newName)
@@ -220,24 +170,8 @@ namespace UnityEngine
 		}
 
 		public bool Play() { return Start(DefaultState(), true); }
-		public bool Play(PlayMode _mode) { return Start(DefaultState(), true); }
 		public bool Play(string _animation) { return Start(Find(_animation), true); }
-		public bool Play(string _animation, PlayMode _mode) { return Start(Find(_animation), true); }
 		public bool Play(string _animation, AnimationPlayMode _mode) { return Start(Find(_animation), _mode != AnimationPlayMode.Mix); }
-
-		public void CrossFade(string _animation) { Start(Find(_animation), true); }
-		public void CrossFade(string _animation, float _fadeLength) { Start(Find(_animation), true); }
-		public void CrossFade(string _animation, float _fadeLength, PlayMode _mode) { Start(Find(_animation), true); }
-
-		public void Blend(string _animation) { Start(Find(_animation), false); }
-		public void Blend(string _animation, float _targetWeight) { Blend(_animation, _targetWeight, 0.3f); }
-
-		public void Blend(string _animation, float _targetWeight, float _fadeLength)
-		{
-			AnimationState state = Find(_animation);
-			if (Start(state, false))
-				state.weight = _targetWeight;
-		}
 
 		static void Stop(AnimationState _state)
 		{
@@ -250,30 +184,6 @@ namespace UnityEngine
 		{
 			foreach (AnimationState state in States)
 				Stop(state);
-		}
-
-		public void Stop(string _name)
-		{
-			AnimationState state = Find(_name);
-			if (state != null)
-				Stop(state);
-		}
-
-		public void Rewind()
-		{
-			foreach (AnimationState state in States)
-				state.time = 0.0f;
-		}
-
-		public void Rewind(string _name)
-		{
-			AnimationState state = Find(_name);
-			if (state != null)
-				state.time = 0.0f;
-		}
-
-		public void Sample()
-		{
 		}
 	}
 }

@@ -10,16 +10,6 @@ namespace UnityEngine
 		private float m_Value;
 		private float m_InTangent;
 		private float m_OutTangent;
-		private int m_TangentMode;
-
-		public Keyframe(float time, float value)
-		{
-			m_Time = time;
-			m_Value = value;
-			m_InTangent = 0f;
-			m_OutTangent = 0f;
-			m_TangentMode = 0;
-		}
 
 		public Keyframe(float time, float value, float inTangent, float outTangent)
 		{
@@ -27,14 +17,12 @@ namespace UnityEngine
 			m_Value = value;
 			m_InTangent = inTangent;
 			m_OutTangent = outTangent;
-			m_TangentMode = 0;
 		}
 
 		public float time { get { return m_Time; } set { m_Time = value; } }
 		public float value { get { return m_Value; } set { m_Value = value; } }
 		public float inTangent { get { return m_InTangent; } set { m_InTangent = value; } }
 		public float outTangent { get { return m_OutTangent; } set { m_OutTangent = value; } }
-		public int tangentMode { get { return m_TangentMode; } set { m_TangentMode = value; } }
 	}
 
 	[Serializable]
@@ -55,34 +43,7 @@ namespace UnityEngine
 			}
 		}
 
-		public Keyframe this[int index] { get { return m_keys[index]; } }
 		public int length { get { return m_keys.Count; } }
-
-		public int AddKey(float time, float value) { return AddKey(new Keyframe(time, value)); }
-
-		public int AddKey(Keyframe key)
-		{
-			for (int i = 0; i < m_keys.Count; i++)
-			{
-				if (m_keys[i].time == key.time)
-					return -1;
-				if (m_keys[i].time > key.time)
-				{
-					m_keys.Insert(i, key);
-					return i;
-				}
-			}
-			m_keys.Add(key);
-			return m_keys.Count - 1;
-		}
-
-		public int MoveKey(int index, Keyframe key)
-		{
-			m_keys.RemoveAt(index);
-			return AddKey(key);
-		}
-
-		public void RemoveKey(int index) { m_keys.RemoveAt(index); }
 
 		public float Evaluate(float time)
 		{
@@ -112,11 +73,6 @@ namespace UnityEngine
 		{
 			float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
 			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-		}
-
-		public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
 		}
 	}
 }

@@ -41,7 +41,6 @@ namespace UnityEngine
 		}
 
 		public static bool isPlaying { get { return true; } }
-		public static bool isEditor { get { return false; } }
 		public static RuntimePlatform platform { get { return Engine.Platform; } }
 		public static NetworkReachability internetReachability { get { return Engine.InternetReachability; } }
 		public static string persistentDataPath { get { return Engine.PersistentDataPath; } }
@@ -64,11 +63,8 @@ namespace UnityEngine
 
 		public static void LoadLevel(int _index) { Engine.RequestLoad(Engine.LevelName(_index), _index, false); }
 		public static void LoadLevel(string _name) { Engine.RequestLoad(_name, Engine.LevelIndex(_name), false); }
-		public static void LoadLevelAdditive(int _index) { Engine.RequestLoad(Engine.LevelName(_index), _index, true); }
 		public static void LoadLevelAdditive(string _name) { Engine.RequestLoad(_name, Engine.LevelIndex(_name), true); }
-		public static AsyncOperation LoadLevelAsync(int _index) { return Engine.RequestLoad(Engine.LevelName(_index), _index, false); }
 		public static AsyncOperation LoadLevelAsync(string _name) { return Engine.RequestLoad(_name, Engine.LevelIndex(_name), false); }
-		public static AsyncOperation LoadLevelAdditiveAsync(int _index) { return Engine.RequestLoad(Engine.LevelName(_index), _index, true); }
 		public static AsyncOperation LoadLevelAdditiveAsync(string _name) { return Engine.RequestLoad(_name, Engine.LevelIndex(_name), true); }
 
 		public static void OpenURL(string _url) { Engine.LastOpenedURL = _url; }
@@ -95,9 +91,6 @@ namespace UnityEngine
 		internal bool m_isDone;
 
 		public bool isDone { get { return m_isDone; } }
-		public float progress { get { return m_isDone ? 1f : 0f; } }
-		public int priority { get; set; }
-		public bool allowSceneActivation { get; set; } = true;
 
 		internal static AsyncOperation Done() { return new AsyncOperation { m_isDone = true }; }
 	}
@@ -105,30 +98,24 @@ namespace UnityEngine
 	public sealed class Screen
 	{
 		static int s_width = 1280, s_height = 720;
-		static bool s_fullScreen = true;
 		static int s_sleepTimeout = SleepTimeout.SystemSetting;
 
 		internal static void ResetState()
 		{
 			s_width = 1280;
 			s_height = 720;
-			s_fullScreen = true;
 			s_sleepTimeout = SleepTimeout.SystemSetting;
 		}
 
 		public static int width { get { return s_width; } }
 		public static int height { get { return s_height; } }
-		public static bool fullScreen { get { return s_fullScreen; } set { s_fullScreen = value; } }
 		public static int sleepTimeout { get { return s_sleepTimeout; } set { s_sleepTimeout = value; } }
 
 		public static void SetResolution(int _width, int _height, bool _fullscreen)
 		{
 			s_width = _width;
 			s_height = _height;
-			s_fullScreen = _fullscreen;
 		}
-
-		public static void SetResolution(int _width, int _height, bool _fullscreen, int _preferredRefreshRate) { SetResolution(_width, _height, _fullscreen); }
 	}
 
 	public sealed class SleepTimeout
@@ -160,8 +147,6 @@ namespace UnityEngine
 
 		int m_Mask;
 
-		public int value { get { return m_Mask; } set { m_Mask = value; } }
-
 		public static implicit operator int(LayerMask _mask) { return _mask.m_Mask; }
 		public static implicit operator LayerMask(int _intVal) { LayerMask m = new LayerMask(); m.m_Mask = _intVal; return m; }
 
@@ -184,14 +169,6 @@ namespace UnityEngine
 			return c_firstUserLayer + i;
 		}
 
-		public static string LayerToName(int _layer)
-		{
-			if (_layer >= 0 && _layer < s_builtIn.Length)
-				return s_builtIn[_layer];
-			int i = _layer - c_firstUserLayer;
-			return i >= 0 && i < s_custom.Count ? s_custom[i] : "";
-		}
-
 		internal static void ResetState() { s_custom.Clear(); }
 	}
 
@@ -206,9 +183,7 @@ namespace UnityEngine
 		public AndroidJavaObject(string _className, params object[] _args) { }
 
 		public T Call<T>(string _methodName, params object[] _args) { return default(T); }
-		public void Call(string _methodName, params object[] _args) { }
 		public T CallStatic<T>(string _methodName, params object[] _args) { return default(T); }
-		public void CallStatic(string _methodName, params object[] _args) { }
 		public void Dispose() { }
 	}
 
@@ -220,16 +195,11 @@ namespace UnityEngine
 	// Never connects: the request is over at once, with an error.
 	public sealed class WWW : IDisposable
 	{
-		readonly string m_url;
+		public WWW(string _url) { }
 
-		public WWW(string _url) { m_url = _url; }
-
-		public string url { get { return m_url; } }
 		public bool isDone { get { return true; } }
-		public float progress { get { return 1f; } }
 		public string error { get { return "Could not resolve host: no network in the stand-in engine"; } }
 		public string text { get { return ""; } }
-		public byte[] bytes { get { return new byte[0]; } }
 		public void Dispose() { }
 	}
 

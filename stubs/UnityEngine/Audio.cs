@@ -6,21 +6,17 @@ namespace UnityEngine
 	public sealed class AudioClip : Object
 	{
 		int m_samples;
-		int m_channels;
 		int m_frequency;
 
 		public int samples { get { return m_samples; } }
-		public int channels { get { return m_channels; } }
 		public int frequency { get { return m_frequency; } }
 		public float length { get { return m_frequency > 0 ? (float)m_samples / m_frequency : 0f; } }
-		public bool isReadyToPlay { get { return true; } }
 
 		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool _3D, bool stream)
 		{
 			AudioClip clip = new AudioClip();
 			clip.name = name;
 			clip.m_samples = lengthSamples;
-			clip.m_channels = channels;
 			clip.m_frequency = frequency;
 			return clip;
 		}
@@ -31,7 +27,6 @@ namespace UnityEngine
 		static float s_volume = 1f;
 
 		public static float volume { get { return s_volume; } set { s_volume = value; } }
-		public static bool pause { get; set; }
 	}
 
 	public sealed class AudioSource : Behaviour
@@ -49,21 +44,14 @@ namespace UnityEngine
 		float m_pendingOffset;
 
 		public float volume = 1f;
-		public bool mute;
 		public int priority = 128;
 		public float panLevel = 1f;
-		public float pan;
-		public float spread;
-		public float dopplerLevel = 1f;
 		public float minDistance = 1f;
 		public float maxDistance = 500f;
 		public AudioRolloffMode rolloffMode = AudioRolloffMode.Logarithmic;
 		public bool playOnAwake = true;
 		public bool ignoreListenerVolume;
-		public bool ignoreListenerPause;
 		public bool bypassEffects;
-		public bool bypassListenerEffects;
-		public bool bypassReverbZones;
 
 		public AudioClip clip
 		{
@@ -131,34 +119,14 @@ namespace UnityEngine
 
 		public void Play() { PlayAfter(0f); }
 		public void Play(ulong delay) { PlayAfter(delay / c_delaySampleRate); }
-		public void PlayDelayed(float delay) { PlayAfter(delay); }
 
-		public void PlayOneShot(AudioClip clip) { }
-		public void PlayOneShot(AudioClip clip, float volumeScale) { }
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
-		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
 
 		public void Stop()
 		{
 			m_playing = false;
 			m_paused = false;
 			m_pendingOffset = 0f;
-		}
-
-		public void Pause()
-		{
-			Refresh();
-			if (m_playing && !m_paused)
-			{
-				m_pausedPosition = RawPosition();
-				m_paused = true;
-			}
-		}
-
-		public void UnPause()
-		{
-			if (m_playing && m_paused)
-				PlayAfter(0f);
 		}
 
 		void PlayAfter(float _delay)

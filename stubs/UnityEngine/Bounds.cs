@@ -1,6 +1,4 @@
 // Stand-in for the Unity engine (UnityEngine, Unity 4 API): Bounds (axis-aligned box).
-using System;
-
 namespace UnityEngine
 {
 	public struct Bounds
@@ -28,24 +26,10 @@ namespace UnityEngine
 
 		public void Encapsulate(Vector3 point) { SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point)); }
 
-		public void Encapsulate(Bounds bounds)
-		{
-			Encapsulate(bounds.m_Center - bounds.m_Extents);
-			Encapsulate(bounds.m_Center + bounds.m_Extents);
-		}
-
 		public void Expand(float amount)
 		{
 			amount *= 0.5f;
 			m_Extents += new Vector3(amount, amount, amount);
-		}
-
-		public void Expand(Vector3 amount) { m_Extents += amount * 0.5f; }
-
-		public bool Intersects(Bounds bounds)
-		{
-			Vector3 aMin = min, aMax = max, bMin = bounds.min, bMax = bounds.max;
-			return aMin.x <= bMax.x && aMax.x >= bMin.x && aMin.y <= bMax.y && aMax.y >= bMin.y && aMin.z <= bMax.z && aMax.z >= bMin.z;
 		}
 
 		public bool Contains(Vector3 point)
@@ -53,58 +37,6 @@ namespace UnityEngine
 			Vector3 aMin = min, aMax = max;
 			return point.x >= aMin.x && point.x <= aMax.x && point.y >= aMin.y && point.y <= aMax.y && point.z >= aMin.z && point.z <= aMax.z;
 		}
-
-		public Vector3 ClosestPoint(Vector3 point) { return Vector3.Max(min, Vector3.Min(max, point)); }
-
-		public float SqrDistance(Vector3 point) { return (ClosestPoint(point) - point).sqrMagnitude; }
-
-		public bool IntersectRay(Ray ray)
-		{
-			float distance;
-			return IntersectRay(ray, out distance);
-		}
-
-		public bool IntersectRay(Ray ray, out float distance)
-		{
-			Vector3 o = ray.origin, d = ray.direction, bMin = min, bMax = max;
-			float tMin = float.NegativeInfinity, tMax = float.PositiveInfinity;
-			for (int i = 0; i < 3; i++)
-			{
-				if (Math.Abs(d[i]) < 1E-12f)
-				{
-					if (o[i] < bMin[i] || o[i] > bMax[i])
-					{
-						distance = 0f;
-						return false;
-					}
-					continue;
-				}
-				float t1 = (bMin[i] - o[i]) / d[i], t2 = (bMax[i] - o[i]) / d[i];
-				if (t1 > t2)
-				{
-					float t = t1;
-					t1 = t2;
-					t2 = t;
-				}
-				tMin = Math.Max(tMin, t1);
-				tMax = Math.Min(tMax, t2);
-				if (tMin > tMax)
-				{
-					distance = 0f;
-					return false;
-				}
-			}
-			if (tMax < 0f)
-			{
-				distance = 0f;
-				return false;
-			}
-			distance = Math.Max(tMin, 0f);
-			return true;
-		}
-
-		public static bool operator ==(Bounds lhs, Bounds rhs) { return lhs.m_Center == rhs.m_Center && lhs.m_Extents == rhs.m_Extents; }
-		public static bool operator !=(Bounds lhs, Bounds rhs) { return !(lhs == rhs); }
 
 		public override bool Equals(object other)
 		{

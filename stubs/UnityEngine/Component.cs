@@ -20,7 +20,6 @@ namespace UnityEngine
 		}
 
 		public string tag { get { return m_gameObject.tag; } set { m_gameObject.tag = value; } }
-		public bool CompareTag(string _tag) { return m_gameObject.CompareTag(_tag); }
 
 		public Animation animation { get { return GetComponent<Animation>(); } }
 		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
@@ -33,29 +32,18 @@ namespace UnityEngine
 
 		public Component GetComponent(Type _type) { return m_gameObject.GetComponent(_type); }
 		public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
-		public Component GetComponent(string _type) { return m_gameObject.GetComponent(_type); }
-		public Component[] GetComponents(Type _type) { return m_gameObject.GetComponents(_type); }
 		public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
-		public Component GetComponentInChildren(Type _type) { return m_gameObject.GetComponentInChildren(_type); }
 		public T GetComponentInChildren<T>() { return m_gameObject.GetComponentInChildren<T>(); }
-		public Component[] GetComponentsInChildren(Type _type) { return m_gameObject.GetComponentsInChildren(_type, false); }
-		public Component[] GetComponentsInChildren(Type _type, bool _includeInactive) { return m_gameObject.GetComponentsInChildren(_type, _includeInactive); }
 		public T[] GetComponentsInChildren<T>() { return m_gameObject.GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool _includeInactive) { return m_gameObject.GetComponentsInChildren<T>(_includeInactive); }
-		public Component GetComponentInParent(Type _type) { return m_gameObject.GetComponentInParent(_type); }
-		public T GetComponentInParent<T>() { return m_gameObject.GetComponentInParent<T>(); }
 
 		public void SendMessage(string _methodName) { m_gameObject.SendMessage(_methodName); }
 		public void SendMessage(string _methodName, object _value) { m_gameObject.SendMessage(_methodName, _value); }
-		public void SendMessage(string _methodName, SendMessageOptions _options) { m_gameObject.SendMessage(_methodName, _options); }
 		public void SendMessage(string _methodName, object _value, SendMessageOptions _options) { m_gameObject.SendMessage(_methodName, _value, _options); }
 		public void BroadcastMessage(string _methodName) { m_gameObject.BroadcastMessage(_methodName); }
 		public void BroadcastMessage(string _methodName, object _value) { m_gameObject.BroadcastMessage(_methodName, _value); }
 		public void BroadcastMessage(string _methodName, SendMessageOptions _options) { m_gameObject.BroadcastMessage(_methodName, _options); }
 		public void BroadcastMessage(string _methodName, object _value, SendMessageOptions _options) { m_gameObject.BroadcastMessage(_methodName, _value, _options); }
-		public void SendMessageUpwards(string _methodName) { m_gameObject.SendMessageUpwards(_methodName); }
-		public void SendMessageUpwards(string _methodName, object _value) { m_gameObject.SendMessageUpwards(_methodName, _value); }
-		public void SendMessageUpwards(string _methodName, SendMessageOptions _options) { m_gameObject.SendMessageUpwards(_methodName, _options); }
 		public void SendMessageUpwards(string _methodName, object _value, SendMessageOptions _options) { m_gameObject.SendMessageUpwards(_methodName, _value, _options); }
 	}
 

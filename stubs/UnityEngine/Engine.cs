@@ -52,8 +52,6 @@ namespace UnityEngine
 		public static NetworkReachability InternetReachability = NetworkReachability.NotReachable;
 		public static string DeviceUniqueIdentifier = DefaultDeviceId();
 
-		public static bool InFrame { get { return s_inFrame; } }
-
 		public static string PersistentDataPath
 		{
 			get

@@ -33,10 +33,8 @@ namespace UnityEngine
 		}
 
 		public Transform transform { get { return m_transform; } }
-		public GameObject gameObject { get { return this; } }
 		public string tag { get { return m_tag; } set { m_tag = value ?? "Untagged"; } }
 		public int layer { get { return m_layer; } set { m_layer = value; } }
-		public bool CompareTag(string _tag) { return m_tag == _tag; }
 
 		public bool activeSelf { get { return m_activeSelf; } }
 		public bool activeInHierarchy
@@ -113,9 +111,9 @@ namespace UnityEngine
 			{
 				foreach (RequireComponent req in t.GetCustomAttributes(typeof(RequireComponent), false))
 				{
-					foreach (Type needed in new Type[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-						if (needed != null && !needed.IsAbstract && GetComponent(needed) == null)
-							AddComponent(needed);
+					Type needed = req.m_Type0;
+					if (needed != null && !needed.IsAbstract && GetComponent(needed) == null)
+						AddComponent(needed);
 				}
 			}
 			Component c = (Component)Cloner.CreateBlank(_type);
@@ -142,24 +140,6 @@ namespace UnityEngine
 				if (c is T)
 					return (T)(object)c;
 			return default(T);
-		}
-
-		public Component GetComponent(string _type)
-		{
-			foreach (Component c in m_components)
-				for (Type t = c.GetType(); t != null; t = t.BaseType)
-					if (t.Name == _type)
-						return c;
-			return null;
-		}
-
-		public Component[] GetComponents(Type _type)
-		{
-			List<Component> found = new List<Component>();
-			foreach (Component c in m_components)
-				if (_type.IsInstanceOfType(c))
-					found.Add(c);
-			return found.ToArray();
 		}
 
 		public T[] GetComponents<T>()
@@ -190,8 +170,6 @@ namespace UnityEngine
 
 		public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T)); }
 
-		public Component[] GetComponentsInChildren(Type _type) { return GetComponentsInChildren(_type, false); }
-
 		public Component[] GetComponentsInChildren(Type _type, bool _includeInactive)
 		{
 			List<Component> found = new List<Component>();
@@ -221,21 +199,7 @@ namespace UnityEngine
 				child.m_gameObject.CollectInChildren(_type, _includeInactive, _found);
 		}
 
-		public Component GetComponentInParent(Type _type)
-		{
-			for (Transform t = m_transform; t != null; t = t.m_parent)
-			{
-				Component c = t.m_gameObject.GetComponent(_type);
-				if (c != null)
-					return c;
-			}
-			return null;
-		}
-
-		public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
-
 		public Animation animation { get { return GetComponent<Animation>(); } }
-		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
 		public Camera camera { get { return GetComponent<Camera>(); } }
 		public Collider collider { get { return GetComponent<Collider>(); } }
 		public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
@@ -247,7 +211,6 @@ namespace UnityEngine
 
 		public void SendMessage(string _methodName) { Engine.SendMessage(this, _methodName, null, false, SendMessageOptions.RequireReceiver, 0); }
 		public void SendMessage(string _methodName, object _value) { Engine.SendMessage(this, _methodName, _value, true, SendMessageOptions.RequireReceiver, 0); }
-		public void SendMessage(string _methodName, SendMessageOptions _options) { Engine.SendMessage(this, _methodName, null, false, _options, 0); }
 		public void SendMessage(string _methodName, object _value, SendMessageOptions _options) { Engine.SendMessage(this, _methodName, _value, true, _options, 0); }
 
 		public void BroadcastMessage(string _methodName) { Engine.SendMessage(this, _methodName, null, false, SendMessageOptions.RequireReceiver, 1); }
@@ -255,9 +218,6 @@ namespace UnityEngine
 		public void BroadcastMessage(string _methodName, SendMessageOptions _options) { Engine.SendMessage(this, _methodName, null, false, _options, 1); }
 		public void BroadcastMessage(string _methodName, object _value, SendMessageOptions _options) { Engine.SendMessage(this, _methodName, _value, true, _options, 1); }
 
-		public void SendMessageUpwards(string _methodName) { Engine.SendMessage(this, _methodName, null, false, SendMessageOptions.RequireReceiver, -1); }
-		public void SendMessageUpwards(string _methodName, object _value) { Engine.SendMessage(this, _methodName, _value, true, SendMessageOptions.RequireReceiver, -1); }
-		public void SendMessageUpwards(string _methodName, SendMessageOptions _options) { Engine.SendMessage(this, _methodName, null, false, _options, -1); }
 		public void SendMessageUpwards(string _methodName, object _value, SendMessageOptions _options) { Engine.SendMessage(this, _methodName, _value, true, _options, -1); }
 
 		//=== finding scene objects (active ones only)

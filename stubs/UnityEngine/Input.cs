@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine, Unity 4 API): Input (keys, buttons, axes, mouse and touches that the host or a test sets), KeyCode, Touch, TouchPhase.
-using System;
+// Stand-in for the Unity engine (UnityEngine, Unity 4 API): Input (keys, buttons, axes and touches that the host or a test sets), KeyCode, Touch, TouchPhase.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -43,8 +42,6 @@ namespace UnityEngine
 
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
-		public float deltaTime { get; set; }
 		public int tapCount { get; set; }
 		public TouchPhase phase { get; set; }
 	}
@@ -59,16 +56,11 @@ namespace UnityEngine
 		static readonly HashSet<string> s_buttonsDown = new HashSet<string>(), s_buttonsUp = new HashSet<string>();
 		static readonly Dictionary<string, float> s_axes = new Dictionary<string, float>();
 		static Touch[] s_touches = new Touch[0];
-		static Vector3 s_mousePosition;
-		static Vector3 s_acceleration = new Vector3(0f, 0f, -1f);
 
 		public static void SetKey(KeyCode _key, bool _held) { if (_held) s_keys.Add(_key); else s_keys.Remove(_key); }
 		public static void SetButton(string _name, bool _held) { if (_held) s_buttons.Add(_name); else s_buttons.Remove(_name); }
 		public static void SetAxis(string _name, float _value) { s_axes[_name] = _value; }
 		public static void SetTouches(params Touch[] _touches) { s_touches = _touches != null ? (Touch[])_touches.Clone() : new Touch[0]; }
-		public static void SetMousePosition(Vector3 _position) { s_mousePosition = _position; }
-		public static void SetMouseButton(int _button, bool _held) { SetKey(KeyCode.Mouse0 + _button, _held); }
-		public static void SetAcceleration(Vector3 _acceleration) { s_acceleration = _acceleration; }
 
 		internal static void BeginFrame()
 		{
@@ -96,61 +88,17 @@ namespace UnityEngine
 			s_buttons.Clear(); s_buttonsLast.Clear(); s_buttonsDown.Clear(); s_buttonsUp.Clear();
 			s_axes.Clear();
 			s_touches = new Touch[0];
-			s_mousePosition = Vector3.zero;
-			s_acceleration = new Vector3(0f, 0f, -1f);
 		}
 
 		public static bool GetKey(KeyCode _key) { return s_keys.Contains(_key); }
 		public static bool GetKeyDown(KeyCode _key) { return s_keysDown.Contains(_key); }
-		public static bool GetKeyUp(KeyCode _key) { return s_keysUp.Contains(_key); }
-		public static bool GetKey(string _name) { return GetKey(KeyFromName(_name)); }
-		public static bool GetKeyDown(string _name) { return GetKeyDown(KeyFromName(_name)); }
-		public static bool GetKeyUp(string _name) { return GetKeyUp(KeyFromName(_name)); }
-		public static bool anyKey { get { return s_keys.Count > 0 || s_buttons.Count > 0; } }
-		public static bool anyKeyDown { get { return s_keysDown.Count > 0 || s_buttonsDown.Count > 0; } }
 
-		public static bool GetButton(string _name) { return s_buttons.Contains(_name); }
 		public static bool GetButtonDown(string _name) { return s_buttonsDown.Contains(_name); }
 		public static bool GetButtonUp(string _name) { return s_buttonsUp.Contains(_name); }
 
 		public static float GetAxis(string _name) { float v; return s_axes.TryGetValue(_name, out v) ? v : 0f; }
-		public static float GetAxisRaw(string _name) { return GetAxis(_name); }
-
-		public static bool GetMouseButton(int _button) { return GetKey(KeyCode.Mouse0 + _button); }
-		public static bool GetMouseButtonDown(int _button) { return GetKeyDown(KeyCode.Mouse0 + _button); }
-		public static bool GetMouseButtonUp(int _button) { return GetKeyUp(KeyCode.Mouse0 + _button); }
-		public static Vector3 mousePosition { get { return s_mousePosition; } }
 
 		public static int touchCount { get { return s_touches.Length; } }
 		public static Touch GetTouch(int _index) { return s_touches[_index]; }
-		public static Touch[] touches { get { return (Touch[])s_touches.Clone(); } }
-
-		public static Vector3 acceleration { get { return s_acceleration; } }
-
-		// Unity's key names: "a", "1", "left shift", "escape", "up", "[1]" (keypad) ...
-		static KeyCode KeyFromName(string _name)
-		{
-			string n = _name.Trim().ToLowerInvariant();
-			if (n.Length == 1 && n[0] >= '0' && n[0] <= '9')
-				return KeyCode.Alpha0 + (n[0] - '0');
-			if (n.Length == 3 && n[0] == '[' && n[2] == ']' && n[1] >= '0' && n[1] <= '9')
-				return KeyCode.Keypad0 + (n[1] - '0');
-			switch (n)
-			{
-				case "up": return KeyCode.UpArrow;
-				case "down": return KeyCode.DownArrow;
-				case "left": return KeyCode.LeftArrow;
-				case "right": return KeyCode.RightArrow;
-				case "enter": return KeyCode.Return;
-				case "left ctrl": return KeyCode.LeftControl;
-				case "right ctrl": return KeyCode.RightControl;
-				case "left cmd": return KeyCode.LeftCommand;
-				case "right cmd": return KeyCode.RightCommand;
-			}
-			KeyCode key;
-			if (Enum.TryParse(n.Replace(" ", ""), true, out key))
-				return key;
-			throw new ArgumentException("Input Key named: " + _name + " is unknown");
-		}
 	}
 }

@@ -12,8 +12,6 @@ namespace UnityEngine
 		static readonly HashSet<string> s_keywords = new HashSet<string>();
 		static int s_globalMaximumLOD = int.MaxValue;
 
-		int m_maximumLOD = int.MaxValue;
-
 		Shader()
 		{
 		}
@@ -42,7 +40,6 @@ namespace UnityEngine
 
 		public bool isSupported { get { return true; } }
 		public int renderQueue { get { return 2000; } }
-		public int maximumLOD { get { return m_maximumLOD; } set { m_maximumLOD = value; } }
 
 		public static int globalMaximumLOD { get { return s_globalMaximumLOD; } set { s_globalMaximumLOD = value; } }
 
@@ -56,27 +53,11 @@ namespace UnityEngine
 
 		public static void SetGlobalColor(string _propertyName, Color _color) { s_globalVectors[_propertyName] = Material.ToVector(_color); }
 		public static void SetGlobalVector(string _propertyName, Vector4 _vec) { s_globalVectors[_propertyName] = _vec; }
-		public static void SetGlobalFloat(string _propertyName, float _value) { s_globalFloats[_propertyName] = _value; }
-		public static void SetGlobalTexture(string _propertyName, Texture _tex) { s_globalTextures[_propertyName] = _tex; }
-
-		public static Color GetGlobalColor(string _propertyName) { return Material.ToColor(GetGlobalVector(_propertyName)); }
 
 		public static Vector4 GetGlobalVector(string _propertyName)
 		{
 			Vector4 v;
 			return s_globalVectors.TryGetValue(_propertyName, out v) ? v : new Vector4(0, 0, 0, 0);
-		}
-
-		public static float GetGlobalFloat(string _propertyName)
-		{
-			float f;
-			return s_globalFloats.TryGetValue(_propertyName, out f) ? f : 0.0f;
-		}
-
-		public static Texture GetGlobalTexture(string _propertyName)
-		{
-			Texture t;
-			return s_globalTextures.TryGetValue(_propertyName, out t) ? t : null;
 		}
 	}
 
@@ -124,7 +105,6 @@ namespace UnityEngine
 
 		public Texture mainTexture { get { return GetTexture(c_mainTex); } set { SetTexture(c_mainTex, value); } }
 		public Vector2 mainTextureOffset { get { return GetTextureOffset(c_mainTex); } set { SetTextureOffset(c_mainTex, value); } }
-		public Vector2 mainTextureScale { get { return GetTextureScale(c_mainTex); } set { SetTextureScale(c_mainTex, value); } }
 
 		public bool HasProperty(string _propertyName)
 		{
@@ -173,18 +153,6 @@ namespace UnityEngine
 		{
 			Vector4 v = GetScaleOffset(_propertyName);
 			return new Vector2(v.z, v.w);
-		}
-
-		public void SetTextureScale(string _propertyName, Vector2 _scale)
-		{
-			Vector4 v = GetScaleOffset(_propertyName);
-			m_textureScaleOffsets[_propertyName] = new Vector4(_scale.x, _scale.y, v.z, v.w);
-		}
-
-		public Vector2 GetTextureScale(string _propertyName)
-		{
-			Vector4 v = GetScaleOffset(_propertyName);
-			return new Vector2(v.x, v.y);
 		}
 
 		public bool SetPass(int _pass)

@@ -57,18 +57,6 @@ namespace UnityEngine
 
 		public int vertexCount { get { return m_vertices.Length; } }
 
-		public int subMeshCount
-		{
-			get { return m_subMeshes.Length; }
-			set
-			{
-				int[][] subMeshes = new int[Math.Max(value, 0)][];
-				for (int i = 0; i < subMeshes.Length; ++i)
-					subMeshes[i] = i < m_subMeshes.Length ? m_subMeshes[i] : new int[0];
-				m_subMeshes = subMeshes;
-			}
-		}
-
 		public int[] triangles
 		{
 			get
@@ -86,21 +74,6 @@ namespace UnityEngine
 				return result;
 			}
 			set { m_subMeshes = new int[][] { Copy(value) }; RecalculateBounds(); }
-		}
-
-		public int[] GetTriangles(int _submesh)
-		{
-			return Copy(m_subMeshes[_submesh]);
-		}
-
-		public void SetTriangles(int[] _triangles, int _submesh)
-		{
-			if (_submesh >= m_subMeshes.Length)
-				subMeshCount = _submesh + 1;
-			int[][] subMeshes = (int[][])m_subMeshes.Clone();
-			subMeshes[_submesh] = Copy(_triangles);
-			m_subMeshes = subMeshes;
-			RecalculateBounds();
 		}
 
 		public Bounds bounds { get { return m_bounds; } set { m_bounds = value; } }
@@ -163,10 +136,6 @@ namespace UnityEngine
 		}
 
 		public void Optimize()
-		{
-		}
-
-		public void MarkDynamic()
 		{
 		}
 

@@ -48,12 +48,9 @@ namespace UnityEngine
 			}
 		}
 
-		public static void print(object _message) { Debug.Log(_message); }
-
 		//=== coroutines
 
 		public Coroutine StartCoroutine(IEnumerator _routine) { return Coroutines.Start(this, _routine, null); }
-		public Coroutine StartCoroutine_Auto(IEnumerator _routine) { return Coroutines.Start(this, _routine, null); }
 		public Coroutine StartCoroutine(string _methodName) { return StartCoroutine(_methodName, null, false); }
 		public Coroutine StartCoroutine(string _methodName, object _value) { return StartCoroutine(_methodName, _value, true); }
 
@@ -76,8 +73,6 @@ namespace UnityEngine
 		}
 
 		public void StopCoroutine(string _methodName) { Coroutines.Stop(this, c => c.m_methodName == _methodName); }
-		public void StopCoroutine(IEnumerator _routine) { Coroutines.Stop(this, c => c.m_routine == _routine); }
-		public void StopCoroutine(Coroutine _routine) { Coroutines.Stop(this, c => c == _routine); }
 		public void StopAllCoroutines() { Coroutines.StopAll(this); }
 
 		//=== Invoke
@@ -86,7 +81,6 @@ namespace UnityEngine
 		public void InvokeRepeating(string _methodName, float _time, float _repeatRate) { Invokes.Add(this, _methodName, _time, Math.Max(_repeatRate, 0f)); }
 		public void CancelInvoke() { Invokes.Cancel(this, null); }
 		public void CancelInvoke(string _methodName) { Invokes.Cancel(this, _methodName); }
-		public bool IsInvoking() { return Invokes.IsInvoking(this, null); }
 		public bool IsInvoking(string _methodName) { return Invokes.IsInvoking(this, _methodName); }
 	}
 

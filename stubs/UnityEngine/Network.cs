@@ -34,7 +34,6 @@ namespace UnityEngine
 		public int port { get { return this == Network.player ? Network.s_port : 0; } }
 		public string externalIP { get { return ipAddress; } }
 		public int externalPort { get { return port; } }
-		public string guid { get { return m_index.ToString(); } }
 
 		public static bool operator ==(NetworkPlayer lhs, NetworkPlayer rhs) { return lhs.m_index == rhs.m_index; }
 		public static bool operator !=(NetworkPlayer lhs, NetworkPlayer rhs) { return lhs.m_index != rhs.m_index; }
@@ -49,8 +48,6 @@ namespace UnityEngine
 		readonly NetworkPlayer m_owner;
 
 		internal NetworkViewID(int id, NetworkPlayer owner) { m_id = id; m_owner = owner; }
-
-		internal int id { get { return m_id; } }
 
 		public static NetworkViewID unassigned { get { return default(NetworkViewID); } }
 
@@ -113,48 +110,10 @@ namespace UnityEngine
 		public bool isWriting { get { return m_isWriting; } }
 		public bool isReading { get { return !m_isWriting; } }
 
-		public void Serialize(ref bool value) { if (m_isWriting) m_writer.Write(value); else value = Read().ReadBoolean(); }
-		public void Serialize(ref char value) { if (m_isWriting) m_writer.Write((ushort)value); else value = (char)Read().ReadUInt16(); }
 		public void Serialize(ref short value) { if (m_isWriting) m_writer.Write(value); else value = Read().ReadInt16(); }
 		public void Serialize(ref int value) { if (m_isWriting) m_writer.Write(value); else value = Read().ReadInt32(); }
 		public void Serialize(ref float value) { Serialize(ref value, 0.00001f); }
 		public void Serialize(ref float value, float maxDelta) { if (m_isWriting) m_writer.Write(value); else value = Read().ReadSingle(); }
-		public void Serialize(ref Quaternion value) { Serialize(ref value, 0.00001f); }
-
-		public void Serialize(ref Quaternion value, float maxDelta)
-		{
-			Serialize(ref value.x);
-			Serialize(ref value.y);
-			Serialize(ref value.z);
-			Serialize(ref value.w);
-		}
-
-		public void Serialize(ref Vector3 value) { Serialize(ref value, 0.00001f); }
-
-		public void Serialize(ref Vector3 value, float maxDelta)
-		{
-			Serialize(ref value.x);
-			Serialize(ref value.y);
-			Serialize(ref value.z);
-		}
-
-		public void Serialize(ref NetworkPlayer value)
-		{
-			int index = value.index;
-			Serialize(ref index);
-			if (!m_isWriting)
-				value = new NetworkPlayer(index);
-		}
-
-		public void Serialize(ref NetworkViewID viewID)
-		{
-			int id = viewID.id;
-			NetworkPlayer owner = viewID.owner;
-			Serialize(ref id);
-			Serialize(ref owner);
-			if (!m_isWriting)
-				viewID = new NetworkViewID(id, owner);
-		}
 
 		BinaryReader Read()
 		{
@@ -175,7 +134,6 @@ namespace UnityEngine
 		internal int m_peer = Network.s_local;
 
 		public NetworkPlayer owner { get { return viewID.owner; } }
-		public bool isMine { get { return viewID.isMine; } }
 
 		public static NetworkView Find(NetworkViewID viewID) { return Network.FindView(viewID, Network.s_local); }
 
@@ -187,15 +145,6 @@ namespace UnityEngine
 			foreach (int peer in Network.Receivers(mode, m_peer))
 				Network.DeliverRPC(viewID, peer, name, args, m_peer);
 		}
-
-		public void RPC(string name, NetworkPlayer target, params object[] args)
-		{
-			foreach (int peer in Network.Receivers(RPCMode.All, m_peer))
-				if (peer == target.index)
-					Network.DeliverRPC(viewID, peer, name, args, m_peer);
-		}
-
-		public bool SetScope(NetworkPlayer player, bool relevancy) { return true; }
 
 		// Stand-in only: runs the observed script's OnSerializeNetworkView with the stream, as a send (writing) or a receive (reading) would.
 		public void SerializeObserved(BitStream stream)
@@ -252,7 +201,6 @@ namespace UnityEngine
 
 		public static NetworkPeerType peerType { get { return s_peerTypes[s_local]; } }
 		public static bool isServer { get { return peerType == NetworkPeerType.Server; } }
-		public static bool isClient { get { return peerType == NetworkPeerType.Client; } }
 		public static NetworkPlayer player { get { return new NetworkPlayer(s_local); } }
 		public static NetworkPlayer[] connections
 		{
@@ -266,9 +214,6 @@ namespace UnityEngine
 		}
 		public static int maxConnections { get; set; }
 		public static float sendRate { get; set; } = 15f;
-		public static bool isMessageQueueRunning { get; set; } = true;
-		public static int minimumAllocatableViewIDs { get; set; } = 100;
-		public static string incomingPassword { get; set; } = "";
 		public static double time { get { return Time.time; } }
 
 		internal static void ResetState()
@@ -293,8 +238,6 @@ namespace UnityEngine
 			NetworkMessages.SendToAll("OnServerInitialized");
 			return NetworkConnectionError.NoError;
 		}
-
-		public static NetworkConnectionError InitializeServer(int connections, int listenPort) { return InitializeServer(connections, listenPort, false); }
 
 		// Loopback only: any other address fails and connects nothing. With the server of this process running, the client of
 		// this process joins it: it gets what was buffered, then OnConnectedToServer, and the server OnPlayerConnected.
@@ -331,16 +274,6 @@ namespace UnityEngine
 			});
 			NetworkMessages.SendToAll("OnPlayerConnected", new NetworkPlayer(c_clientIndex));
 			return NetworkConnectionError.NoError;
-		}
-
-		public static NetworkConnectionError Connect(string[] IPs, int remotePort, string password = "")
-		{
-			for (int i = 0; IPs != null && i < IPs.Length; i++)
-			{
-				if (IsLoopback(IPs[i]))
-					return Connect(IPs[i], remotePort, password);
-			}
-			return Connect(IPs != null && IPs.Length > 0 ? IPs[0] : null, remotePort, password);
 		}
 
 		public static void Disconnect(int timeout = 200)
@@ -415,19 +348,6 @@ namespace UnityEngine
 			return copy;
 		}
 
-		public static void Destroy(NetworkViewID viewID)
-		{
-			NetworkView view = NetworkView.Find(viewID);
-			if (view != null)
-				Object.Destroy(view.gameObject);
-		}
-
-		public static void Destroy(GameObject gameObject)
-		{
-			if (gameObject != null)
-				Object.Destroy(gameObject);
-		}
-
 		public static void DestroyPlayerObjects(NetworkPlayer playerID)
 		{
 			foreach (Object found in Object.FindObjectsOfType(typeof(NetworkView)))
@@ -439,23 +359,7 @@ namespace UnityEngine
 		}
 
 		public static void RemoveRPCs(NetworkPlayer playerID) { s_bufferedRPCs.RemoveAll(r => r.viewID.owner == playerID); }
-		public static void RemoveRPCs(NetworkPlayer playerID, int group) { s_bufferedRPCs.RemoveAll(r => r.viewID.owner == playerID && r.group == group); }
 		public static void RemoveRPCs(NetworkViewID viewID) { s_bufferedRPCs.RemoveAll(r => r.viewID == viewID); }
-		public static void RemoveRPCsInGroup(int group) { s_bufferedRPCs.RemoveAll(r => r.group == group); }
-
-		public static void SetSendingEnabled(int group, bool enabled)
-		{
-			if (enabled)
-				s_sendingDisabledGroups.Remove(group);
-			else
-				s_sendingDisabledGroups.Add(group);
-		}
-
-		public static void SetSendingEnabled(NetworkPlayer player, int group, bool enabled) { }
-		public static void SetReceivingEnabled(NetworkPlayer player, int group, bool enabled) { }
-		public static void SetLevelPrefix(int prefix) { }
-		public static int GetAveragePing(NetworkPlayer player) { return 0; }
-		public static int GetLastPing(NetworkPlayer player) { return 0; }
 
 		// Stand-in only: one send of the synchronized state, as Unity makes sendRate times a second: each view whose state is
 		// synchronized (not Off) serializes its observed script on its owner's peer, and its copies on the other peers read it.

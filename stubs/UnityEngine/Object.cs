@@ -64,9 +64,6 @@ namespace UnityEngine
 		public static void Destroy(Object _obj) { Destroy(_obj, 0f); }
 		public static void Destroy(Object _obj, float _t) { Engine.QueueDestroy(_obj, _t); }
 		public static void DestroyImmediate(Object _obj) { Engine.DestroyNow(_obj); }
-		public static void DestroyImmediate(Object _obj, bool _allowDestroyingAssets) { Engine.DestroyNow(_obj); }
-		public static void DestroyObject(Object _obj) { Destroy(_obj, 0f); }
-		public static void DestroyObject(Object _obj, float _t) { Destroy(_obj, _t); }
 
 		public static void DontDestroyOnLoad(Object _target)
 		{

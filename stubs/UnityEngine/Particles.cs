@@ -42,7 +42,6 @@ namespace UnityEngine
 		Vector3 m_rndVelocity;
 		bool m_useWorldSpace = true;
 		bool m_rndRotation;
-		float m_angularVelocity;
 		float m_rndAngularVelocity;
 		Particle[] m_particles = new Particle[0];
 		float m_ageTime;
@@ -61,7 +60,6 @@ namespace UnityEngine
 		public Vector3 rndVelocity { get { return m_rndVelocity; } set { m_rndVelocity = value; } }
 		public bool useWorldSpace { get { return m_useWorldSpace; } set { m_useWorldSpace = value; } }
 		public bool rndRotation { get { return m_rndRotation; } set { m_rndRotation = value; } }
-		public float angularVelocity { get { return m_angularVelocity; } set { m_angularVelocity = value; } }
 		public float rndAngularVelocity { get { return m_rndAngularVelocity; } set { m_rndAngularVelocity = value; } }
 
 		public int particleCount
@@ -128,35 +126,6 @@ namespace UnityEngine
 			m_ageTime = Time.time;
 		}
 
-		public void Emit()
-		{
-			Emit((int)Math.Round(Random.Range(m_minEmission, m_maxEmission)));
-		}
-
-		public void Emit(int _count)
-		{
-			if (_count <= 0)
-				return;
-			Particle[] emitted = new Particle[_count];
-			for (int i = 0; i < _count; ++i)
-			{
-				Vector3 velocity = m_worldVelocity + transform.TransformDirection(m_localVelocity);
-				velocity += new Vector3(Random.Range(-1.0f, 1.0f) * m_rndVelocity.x, Random.Range(-1.0f, 1.0f) * m_rndVelocity.y, Random.Range(-1.0f, 1.0f) * m_rndVelocity.z);
-				float energy = Random.Range(m_minEnergy, m_maxEnergy);
-				Particle p = new Particle();
-				p.position = m_useWorldSpace ? transform.position : Vector3.zero;
-				p.velocity = velocity;
-				p.size = Random.Range(m_minSize, m_maxSize);
-				p.energy = energy;
-				p.startEnergy = energy;
-				p.rotation = m_rndRotation ? Random.Range(0.0f, 360.0f) : 0.0f;
-				p.angularVelocity = m_angularVelocity + Random.Range(-m_rndAngularVelocity, m_rndAngularVelocity);
-				p.color = Color.white;
-				emitted[i] = p;
-			}
-			Add(emitted);
-		}
-
 		public void Emit(Vector3 _pos, Vector3 _velocity, float _size, float _energy, Color _color)
 		{
 			Emit(_pos, _velocity, _size, _energy, _color, 0.0f, 0.0f);
@@ -184,20 +153,12 @@ namespace UnityEngine
 		float m_damping = 1.0f;
 		float m_sizeGrow;
 		Vector3 m_force;
-		Vector3 m_rndForce;
-		Vector3 m_worldRotationAxis;
-		Vector3 m_localRotationAxis;
-		bool m_autodestruct;
 
 		public bool doesAnimateColor { get { return m_doesAnimateColor; } set { m_doesAnimateColor = value; } }
 		public Color[] colorAnimation { get { return (Color[])m_colorAnimation.Clone(); } set { m_colorAnimation = value == null ? new Color[0] : (Color[])value.Clone(); } }
 		public float damping { get { return m_damping; } set { m_damping = value; } }
 		public float sizeGrow { get { return m_sizeGrow; } set { m_sizeGrow = value; } }
 		public Vector3 force { get { return m_force; } set { m_force = value; } }
-		public Vector3 rndForce { get { return m_rndForce; } set { m_rndForce = value; } }
-		public Vector3 worldRotationAxis { get { return m_worldRotationAxis; } set { m_worldRotationAxis = value; } }
-		public Vector3 localRotationAxis { get { return m_localRotationAxis; } set { m_localRotationAxis = value; } }
-		public bool autodestruct { get { return m_autodestruct; } set { m_autodestruct = value; } }
 	}
 
 	public enum ParticleRenderMode
@@ -214,8 +175,6 @@ namespace UnityEngine
 		ParticleRenderMode m_particleRenderMode = ParticleRenderMode.Billboard;
 		float m_lengthScale = 2.0f;
 		float m_velocityScale;
-		float m_cameraVelocityScale;
-		float m_maxParticleSize = 0.25f;
 		int m_uvAnimationXTile = 1;
 		int m_uvAnimationYTile = 1;
 		float m_uvAnimationCycles = 1.0f;
@@ -223,8 +182,6 @@ namespace UnityEngine
 		public ParticleRenderMode particleRenderMode { get { return m_particleRenderMode; } set { m_particleRenderMode = value; } }
 		public float lengthScale { get { return m_lengthScale; } set { m_lengthScale = value; } }
 		public float velocityScale { get { return m_velocityScale; } set { m_velocityScale = value; } }
-		public float cameraVelocityScale { get { return m_cameraVelocityScale; } set { m_cameraVelocityScale = value; } }
-		public float maxParticleSize { get { return m_maxParticleSize; } set { m_maxParticleSize = value; } }
 		public int uvAnimationXTile { get { return m_uvAnimationXTile; } set { m_uvAnimationXTile = value; } }
 		public int uvAnimationYTile { get { return m_uvAnimationYTile; } set { m_uvAnimationYTile = value; } }
 		public float uvAnimationCycles { get { return m_uvAnimationCycles; } set { m_uvAnimationCycles = value; } }
@@ -236,39 +193,19 @@ namespace UnityEngine
 		bool m_playOnAwake = true;
 		bool m_started;
 		bool m_playing;
-		bool m_paused;
-		bool m_loop = true;
 		float m_duration = 5.0f;
-		float m_startDelay;
-		float m_playbackSpeed = 1.0f;
-		bool m_enableEmission = true;
 		float m_emissionRate = 10.0f;
-		float m_startSpeed = 5.0f;
-		float m_startSize = 1.0f;
 		Color m_startColor = Color.white;
-		float m_startRotation;
 		float m_startLifetime = 5.0f;
-		float m_gravityModifier;
 		int m_maxParticles = 1000;
 		float[] m_deathTimes = new float[0];
 
 		public bool playOnAwake { get { return m_playOnAwake; } set { m_playOnAwake = value; } }
 		public bool isPlaying { get { return m_started ? m_playing : m_playOnAwake; } }
-		public bool isPaused { get { return m_paused; } }
-		public bool isStopped { get { return !isPlaying && !m_paused; } }
-		public bool loop { get { return m_loop; } set { m_loop = value; } }
 		public float duration { get { return m_duration; } }
-		public float startDelay { get { return m_startDelay; } set { m_startDelay = value; } }
-		public float playbackSpeed { get { return m_playbackSpeed; } set { m_playbackSpeed = value; } }
-		public bool enableEmission { get { return m_enableEmission; } set { m_enableEmission = value; } }
 		public float emissionRate { get { return m_emissionRate; } set { m_emissionRate = value; } }
-		public float startSpeed { get { return m_startSpeed; } set { m_startSpeed = value; } }
-		public float startSize { get { return m_startSize; } set { m_startSize = value; } }
 		public Color startColor { get { return m_startColor; } set { m_startColor = value; } }
-		public float startRotation { get { return m_startRotation; } set { m_startRotation = value; } }
 		public float startLifetime { get { return m_startLifetime; } set { m_startLifetime = value; } }
-		public float gravityModifier { get { return m_gravityModifier; } set { m_gravityModifier = value; } }
-		public int maxParticles { get { return m_maxParticles; } set { m_maxParticles = value; } }
 
 		public int particleCount
 		{
@@ -305,7 +242,6 @@ namespace UnityEngine
 			{
 				system.m_started = true;
 				system.m_playing = true;
-				system.m_paused = false;
 			}
 		}
 
@@ -317,48 +253,12 @@ namespace UnityEngine
 			{
 				system.m_started = true;
 				system.m_playing = false;
-				system.m_paused = false;
 			}
-		}
-
-		public void Pause() { Pause(true); }
-
-		public void Pause(bool _withChildren)
-		{
-			foreach (ParticleSystem system in Systems(_withChildren))
-			{
-				system.m_started = true;
-				system.m_playing = false;
-				system.m_paused = true;
-			}
-		}
-
-		public void Clear() { Clear(true); }
-
-		public void Clear(bool _withChildren)
-		{
-			foreach (ParticleSystem system in Systems(_withChildren))
-				system.m_deathTimes = new float[0];
-		}
-
-		public bool IsAlive() { return IsAlive(true); }
-
-		public bool IsAlive(bool _withChildren)
-		{
-			foreach (ParticleSystem system in Systems(_withChildren))
-				if (system.isPlaying || system.particleCount > 0)
-					return true;
-			return false;
 		}
 
 		public void Emit(int _count)
 		{
 			EmitFor(_count, m_startLifetime);
-		}
-
-		public void Emit(Vector3 _position, Vector3 _velocity, float _size, float _lifetime, Color32 _color)
-		{
-			EmitFor(1, _lifetime);
 		}
 
 		void EmitFor(int _count, float _lifetime)

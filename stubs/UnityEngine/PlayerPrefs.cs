@@ -95,7 +95,5 @@ namespace UnityEngine
 		public static string GetString(string _key, string _defaultValue) { object v; return Values.TryGetValue(_key, out v) && v is string ? (string)v : _defaultValue; }
 
 		public static bool HasKey(string _key) { return Values.ContainsKey(_key); }
-		public static void DeleteKey(string _key) { Values.Remove(_key); }
-		public static void DeleteAll() { Values.Clear(); }
 	}
 }

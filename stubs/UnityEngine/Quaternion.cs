@@ -18,35 +18,7 @@ namespace UnityEngine
 
 		public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 
-		public float this[int index]
-		{
-			get
-			{
-				switch (index)
-				{
-					case 0: return x;
-					case 1: return y;
-					case 2: return z;
-					case 3: return w;
-					default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-				}
-			}
-			set
-			{
-				switch (index)
-				{
-					case 0: x = value; break;
-					case 1: y = value; break;
-					case 2: z = value; break;
-					case 3: w = value; break;
-					default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-				}
-			}
-		}
-
 		public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
-
-		public void Set(float new_x, float new_y, float new_z, float new_w) { x = new_x; y = new_y; z = new_z; w = new_w; }
 
 		public static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
 
@@ -177,9 +149,6 @@ namespace UnityEngine
 			return new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
 		}
 
-		public void Normalize() { this = Normalize(this); }
-		public Quaternion normalized { get { return Normalize(this); } }
-
 		public static Quaternion Lerp(Quaternion from, Quaternion to, float t) { return LerpUnclamped(from, to, Mathf.Clamp01(t)); }
 
 		public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
@@ -208,14 +177,6 @@ namespace UnityEngine
 			return Normalize(new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb));
 		}
 
-		public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-		{
-			float angle = Angle(from, to);
-			if (angle == 0f)
-				return to;
-			return SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
-		}
-
 		public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
 
 		public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
@@ -232,9 +193,6 @@ namespace UnityEngine
 			Vector3 yAxis = Vector3.Cross(zAxis, xAxis);
 			return FromBasis(xAxis, yAxis, zAxis);
 		}
-
-		public void SetLookRotation(Vector3 view) { this = LookRotation(view); }
-		public void SetLookRotation(Vector3 view, Vector3 up) { this = LookRotation(view, up); }
 
 		public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
 		{
@@ -254,8 +212,6 @@ namespace UnityEngine
 			}
 			return AngleAxis((float)Math.Acos(dot) * Mathf.Rad2Deg, Vector3.Cross(from, to));
 		}
-
-		public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection) { this = FromToRotation(fromDirection, toDirection); }
 
 		// Rotation whose matrix has the columns _x, _y, _z.
 		internal static Quaternion FromBasis(Vector3 _x, Vector3 _y, Vector3 _z)

@@ -60,17 +60,5 @@ namespace UnityEngine
 				return new Vector2(r * (float)Math.Cos(angle), r * (float)Math.Sin(angle));
 			}
 		}
-
-		public static Quaternion rotation
-		{
-			get
-			{
-				double u1 = value, u2 = value * 2.0 * Math.PI, u3 = value * 2.0 * Math.PI;
-				double a = Math.Sqrt(1.0 - u1), b = Math.Sqrt(u1);
-				return new Quaternion((float)(a * Math.Sin(u2)), (float)(a * Math.Cos(u2)), (float)(b * Math.Sin(u3)), (float)(b * Math.Cos(u3)));
-			}
-		}
-
-		public static Quaternion rotationUniform { get { return rotation; } }
 	}
 }

@@ -7,16 +7,6 @@ namespace UnityEngine
 	{
 		internal bool m_enabledState;
 
-		public static ScriptableObject CreateInstance(string _className)
-		{
-			foreach (System.Reflection.Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-				foreach (Type t in a.GetTypes())
-					if (t.Name == _className && typeof(ScriptableObject).IsAssignableFrom(t))
-						return CreateInstance(t);
-			Debug.LogError("Instance of " + _className + " couldn't be created because there is no script with that name.");
-			return null;
-		}
-
 		public static ScriptableObject CreateInstance(Type _type)
 		{
 			ScriptableObject so = (ScriptableObject)Cloner.CreateBlank(_type);

@@ -26,24 +26,13 @@ namespace UnityEngine
 		Clamp = 1,
 	}
 
-	public enum FilterMode
-	{
-		Point = 0,
-		Bilinear = 1,
-		Trilinear = 2,
-	}
-
 	public class Texture : Object
 	{
 		TextureWrapMode m_wrapMode = TextureWrapMode.Repeat;
-		FilterMode m_filterMode = FilterMode.Bilinear;
-		int m_anisoLevel = 1;
 
 		public virtual int width { get { return 0; } set { } }
 		public virtual int height { get { return 0; } set { } }
 		public TextureWrapMode wrapMode { get { return m_wrapMode; } set { m_wrapMode = value; } }
-		public FilterMode filterMode { get { return m_filterMode; } set { m_filterMode = value; } }
-		public int anisoLevel { get { return m_anisoLevel; } set { m_anisoLevel = value; } }
 	}
 
 	public sealed class Texture2D : Texture
@@ -51,7 +40,6 @@ namespace UnityEngine
 		int m_width;
 		int m_height;
 		TextureFormat m_format;
-		bool m_mipmap;
 		Color[] m_pixels;
 
 		public Texture2D(int _width, int _height) : this(_width, _height, TextureFormat.ARGB32, true)
@@ -63,7 +51,6 @@ namespace UnityEngine
 			m_width = Math.Max(_width, 0);
 			m_height = Math.Max(_height, 0);
 			m_format = _format;
-			m_mipmap = _mipmap;
 			m_pixels = new Color[m_width * m_height];
 			name = "";
 		}
@@ -71,7 +58,6 @@ namespace UnityEngine
 		public override int width { get { return m_width; } set { } }
 		public override int height { get { return m_height; } set { } }
 		public TextureFormat format { get { return m_format; } }
-		public int mipmapCount { get { return m_mipmap ? 1 + (int)Math.Floor(Math.Log(Math.Max(Math.Max(m_width, m_height), 1), 2)) : 1; } }
 
 		internal static Color32 ToColor32(Color _c)
 		{
@@ -127,32 +113,6 @@ namespace UnityEngine
 			return new Color(_a.r + (_b.r - _a.r) * _t, _a.g + (_b.g - _a.g) * _t, _a.b + (_b.b - _a.b) * _t, _a.a + (_b.a - _a.a) * _t);
 		}
 
-		public Color[] GetPixels()
-		{
-			return (Color[])m_pixels.Clone();
-		}
-
-		public Color[] GetPixels(int _x, int _y, int _blockWidth, int _blockHeight)
-		{
-			Color[] result = new Color[_blockWidth * _blockHeight];
-			for (int y = 0; y < _blockHeight; ++y)
-				for (int x = 0; x < _blockWidth; ++x)
-					result[y * _blockWidth + x] = GetPixel(_x + x, _y + y);
-			return result;
-		}
-
-		public void SetPixels(Color[] _colors)
-		{
-			SetPixels(0, 0, m_width, m_height, _colors);
-		}
-
-		public void SetPixels(int _x, int _y, int _blockWidth, int _blockHeight, Color[] _colors)
-		{
-			for (int y = 0; y < _blockHeight; ++y)
-				for (int x = 0; x < _blockWidth; ++x)
-					SetPixel(_x + x, _y + y, _colors[y * _blockWidth + x]);
-		}
-
 		public Color32[] GetPixels32()
 		{
 			Color32[] result = new Color32[m_pixels.Length];
@@ -171,27 +131,12 @@ namespace UnityEngine
 		{
 		}
 
-		public void Apply(bool _updateMipmaps)
-		{
-		}
-
-		public void Apply(bool _updateMipmaps, bool _makeNoLongerReadable)
-		{
-		}
-
 		public bool Resize(int _width, int _height)
 		{
 			m_width = Math.Max(_width, 0);
 			m_height = Math.Max(_height, 0);
 			m_pixels = new Color[m_width * m_height];
 			return true;
-		}
-
-		public bool Resize(int _width, int _height, TextureFormat _format, bool _hasMipMap)
-		{
-			m_format = _format;
-			m_mipmap = _hasMipMap;
-			return Resize(_width, _height);
 		}
 
 		// Nothing is rendered, so the screen (or the active render texture) reads as opaque black.
@@ -224,11 +169,6 @@ namespace UnityEngine
 			SetPixels32(pixels);
 			return true;
 		}
-
-		public byte[] EncodeToPNG()
-		{
-			return Png.Encode(GetPixels32(), m_width, m_height);
-		}
 	}
 
 	public sealed class RenderTexture : Texture
@@ -239,7 +179,6 @@ namespace UnityEngine
 		int m_width;
 		int m_height;
 		int m_depth;
-		bool m_created;
 
 		public RenderTexture(int _width, int _height, int _depth)
 		{
@@ -285,25 +224,9 @@ namespace UnityEngine
 			if (_temp != null && !s_temporaries.Contains(_temp))
 				s_temporaries.Add(_temp);
 		}
-
-		public bool Create()
-		{
-			m_created = true;
-			return true;
-		}
-
-		public void Release()
-		{
-			m_created = false;
-		}
-
-		public bool IsCreated()
-		{
-			return m_created;
-		}
 	}
 
-	// Minimal PNG codec (8-bit, non-interlaced) behind Texture2D.LoadImage/EncodeToPNG; rows are bottom-up as in Unity.
+	// Minimal PNG codec (8-bit, non-interlaced) behind Texture2D.LoadImage and Application.CaptureScreenshot; rows are bottom-up as in Unity.
 	static class Png
 	{
 		static readonly byte[] c_signature = { 137, 80, 78, 71, 13, 10, 26, 10 };

@@ -20,8 +20,6 @@ namespace UnityEngine
 
 		public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
 
-		public void SetParent(Transform _parent) { SetParent(_parent, true); }
-
 		public void SetParent(Transform _parent, bool _worldPositionStays)
 		{
 			if (!IsAlive(_parent))
@@ -95,12 +93,6 @@ namespace UnityEngine
 
 		public Transform FindChild(string _name) { return Find(_name); }
 
-		public void DetachChildren()
-		{
-			foreach (Transform child in m_children.ToArray())
-				child.parent = null;
-		}
-
 		public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
 
 		//=== local and world space
@@ -136,20 +128,14 @@ namespace UnityEngine
 			return m_parent == null ? p : m_parent.TransformPoint(p);
 		}
 
-		public Vector3 TransformPoint(float _x, float _y, float _z) { return TransformPoint(new Vector3(_x, _y, _z)); }
-
 		public Vector3 InverseTransformPoint(Vector3 _position)
 		{
 			Vector3 p = m_parent == null ? _position : m_parent.InverseTransformPoint(_position);
 			return Divide(Quaternion.Inverse(m_localRotation) * (p - m_localPosition), m_localScale);
 		}
 
-		public Vector3 InverseTransformPoint(float _x, float _y, float _z) { return InverseTransformPoint(new Vector3(_x, _y, _z)); }
-
 		public Vector3 TransformDirection(Vector3 _direction) { return rotation * _direction; }
-		public Vector3 TransformDirection(float _x, float _y, float _z) { return TransformDirection(new Vector3(_x, _y, _z)); }
 		public Vector3 InverseTransformDirection(Vector3 _direction) { return Quaternion.Inverse(rotation) * _direction; }
-		public Vector3 InverseTransformDirection(float _x, float _y, float _z) { return InverseTransformDirection(new Vector3(_x, _y, _z)); }
 
 		static Vector3 Divide(Vector3 _a, Vector3 _b)
 		{
@@ -158,20 +144,9 @@ namespace UnityEngine
 
 		//=== moving
 
-		public void Translate(Vector3 _translation) { Translate(_translation, Space.Self); }
-
-		public void Translate(Vector3 _translation, Space _relativeTo)
-		{
-			position += _relativeTo == Space.World ? _translation : TransformDirection(_translation);
-		}
-
-		public void Translate(float _x, float _y, float _z) { Translate(new Vector3(_x, _y, _z), Space.Self); }
-
 		public void Rotate(Vector3 _eulerAngles) { Rotate(_eulerAngles, Space.Self); }
 
 		public void Rotate(Vector3 _eulerAngles, Space _relativeTo) { ApplyRotation(Quaternion.Euler(_eulerAngles), _relativeTo); }
-
-		public void Rotate(float _xAngle, float _yAngle, float _zAngle) { Rotate(new Vector3(_xAngle, _yAngle, _zAngle), Space.Self); }
 
 		public void Rotate(Vector3 _axis, float _angle) { Rotate(_axis, _angle, Space.Self); }
 
@@ -188,17 +163,6 @@ namespace UnityEngine
 		// Unity 4's obsolete RotateAround(axis, angle): turns about a world axis through the object's own position; the
 		// angle goes straight to the native call, which takes radians (the 3-argument form converts its degrees).
 		public void RotateAround(Vector3 _axis, float _angle) { rotation = Quaternion.AngleAxis(_angle * Mathf.Rad2Deg, _axis) * rotation; }
-
-		public void RotateAround(Vector3 _point, Vector3 _axis, float _angle)
-		{
-			Quaternion q = Quaternion.AngleAxis(_angle, _axis);
-			position = _point + q * (position - _point);
-			rotation = q * rotation;
-		}
-
-		public void LookAt(Transform _target) { LookAt(_target.position, Vector3.up); }
-		public void LookAt(Transform _target, Vector3 _worldUp) { LookAt(_target.position, _worldUp); }
-		public void LookAt(Vector3 _worldPosition) { LookAt(_worldPosition, Vector3.up); }
 
 		public void LookAt(Vector3 _worldPosition, Vector3 _worldUp)
 		{

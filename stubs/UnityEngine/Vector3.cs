@@ -48,15 +48,12 @@ namespace UnityEngine
 		public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
 		public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
 		public static Vector3 down { get { return new Vector3(0f, -1f, 0f); } }
-		public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
 		public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
 
 		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
 		public float sqrMagnitude { get { return x * x + y * y + z * z; } }
 		public Vector3 normalized { get { return Normalize(this); } }
 
-		public void Set(float new_x, float new_y, float new_z) { x = new_x; y = new_y; z = new_z; }
-		public void Scale(Vector3 scale) { x *= scale.x; y *= scale.y; z *= scale.z; }
 		public void Normalize() { this = Normalize(this); }
 
 		public static Vector3 Normalize(Vector3 value)
@@ -83,76 +80,6 @@ namespace UnityEngine
 			return new Vector3(from.x + (to.x - from.x) * t, from.y + (to.y - from.y) * t, from.z + (to.z - from.z) * t);
 		}
 
-		public static Vector3 Slerp(Vector3 from, Vector3 to, float t)
-		{
-			t = Mathf.Clamp01(t);
-			float fromMag = from.magnitude, toMag = to.magnitude;
-			if (fromMag < kEpsilon || toMag < kEpsilon)
-				return Lerp(from, to, t);
-			float mag = fromMag + (toMag - fromMag) * t;
-			Vector3 a = from / fromMag, b = to / toMag;
-			float dot = Mathf.Clamp(Dot(a, b), -1f, 1f);
-			if (dot > 1f - kEpsilon)
-				return Lerp(a, b, t).normalized * mag;
-			float theta = (float)Math.Acos(dot);
-			Vector3 axis;
-			if (dot < -1f + kEpsilon)
-			{
-				axis = Cross(a, Math.Abs(a.x) < 0.9f ? right : up).normalized;
-				theta = Mathf.PI;
-			}
-			else
-				axis = Cross(a, b).normalized;
-			return (Quaternion.AngleAxis(theta * t * Mathf.Rad2Deg, axis) * a) * mag;
-		}
-
-		public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
-		{
-			Vector3 a = target - current;
-			float mag = a.magnitude;
-			if (mag <= maxDistanceDelta || mag == 0f)
-				return target;
-			return current + a / mag * maxDistanceDelta;
-		}
-
-		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
-		{
-			return SmoothDamp(current, target, ref currentVelocity, smoothTime, float.PositiveInfinity, Time.deltaTime);
-		}
-
-		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed)
-		{
-			return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-		}
-
-		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-		{
-			smoothTime = Math.Max(0.0001f, smoothTime);
-			float num = 2f / smoothTime;
-			float num2 = num * deltaTime;
-			float d = 1f / (1f + num2 + 0.48f * num2 * num2 + 0.235f * num2 * num2 * num2);
-			Vector3 change = current - target;
-			Vector3 originalTo = target;
-			change = ClampMagnitude(change, maxSpeed * smoothTime);
-			target = current - change;
-			Vector3 temp = (currentVelocity + num * change) * deltaTime;
-			currentVelocity = (currentVelocity - num * temp) * d;
-			Vector3 output = target + (change + temp) * d;
-			if (Dot(originalTo - current, output - originalTo) > 0f)
-			{
-				output = originalTo;
-				currentVelocity = (output - originalTo) / deltaTime;
-			}
-			return output;
-		}
-
-		public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
-		{
-			if (vector.sqrMagnitude > maxLength * maxLength)
-				return vector.normalized * maxLength;
-			return vector;
-		}
-
 		public static float Angle(Vector3 from, Vector3 to)
 		{
 			return (float)Math.Acos(Mathf.Clamp(Dot(from.normalized, to.normalized), -1f, 1f)) * Mathf.Rad2Deg;
@@ -164,30 +91,6 @@ namespace UnityEngine
 			if (num < float.Epsilon)
 				return zero;
 			return onNormal * Dot(vector, onNormal) / num;
-		}
-
-		public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal) { return vector - Project(vector, planeNormal); }
-
-		public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal) { return -2f * Dot(inNormal, inDirection) * inNormal + inDirection; }
-
-		public static void OrthoNormalize(ref Vector3 normal, ref Vector3 tangent)
-		{
-			normal = AnyNormalized(normal, right);
-			tangent = tangent - Project(tangent, normal);
-			tangent = AnyNormalized(tangent, Cross(normal, Math.Abs(normal.x) < 0.9f ? right : up));
-		}
-
-		public static void OrthoNormalize(ref Vector3 normal, ref Vector3 tangent, ref Vector3 binormal)
-		{
-			OrthoNormalize(ref normal, ref tangent);
-			binormal = binormal - Project(binormal, normal) - Project(binormal, tangent);
-			binormal = AnyNormalized(binormal, Cross(normal, tangent));
-		}
-
-		static Vector3 AnyNormalized(Vector3 _v, Vector3 _fallback)
-		{
-			float mag = _v.magnitude;
-			return mag > kEpsilon ? _v / mag : _fallback.normalized;
 		}
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }

@@ -1,8 +1,11 @@
-// Stand-in for the classic MiniJSON script (class MiniJSON): JSON decoding to Hashtable, ArrayList, string, double, bool and null, and encoding of those (and of other dictionaries, lists and numbers) back to JSON.
+// Stand-in for the classic MiniJSON script (class MiniJSON): JSON decoding to Hashtable, ArrayList, string, double, bool and null, and encoding of those (and of other dictionaries, lists and numbers) back to JSON, both done by System.Text.Json.
 using System;
 using System.Collections;
 using System.Globalization;
+using System.IO;
 using System.Text;
+using System.Text.Encodings.Web;
+using System.Text.Json;
 
 public class MiniJSON
 {
@@ -16,26 +19,38 @@ public class MiniJSON
 		s_lastErrorIndex = -1;
 		if (json == null)
 			return null;
-		Parser parser = new Parser(json);
 		try
 		{
-			object value = parser.ParseValue();
-			parser.SkipWhitespace();
-			if (parser.m_index != json.Length)
-				throw new FormatException("trailing characters");
-			return value;
+			using (JsonDocument document = JsonDocument.Parse(json))
+				return ToValue(document.RootElement);
 		}
-		catch (FormatException)
+		catch (JsonException e)
 		{
-			s_lastErrorIndex = parser.m_index;
-			return null;
+			// JsonException tells the line and the byte within it; the index counts characters from the start.
+			int index = 0;
+			for (long line = 0; line < e.LineNumber.GetValueOrDefault(); ++line)
+				index = json.IndexOf('\n', index) + 1;
+			s_lastErrorIndex = Math.Min(json.Length, index + (int)e.BytePositionInLine.GetValueOrDefault());
 		}
+		catch (InvalidOperationException)
+		{
+			// A string escape holding half of a surrogate pair, which System.Text.Json does not read.
+			s_lastErrorIndex = 0;
+		}
+		return null;
 	}
 
 	public static string jsonEncode(object json)
 	{
-		StringBuilder builder = new StringBuilder();
-		return SerializeValue(json, builder) ? builder.ToString() : null;
+		using (MemoryStream stream = new MemoryStream())
+		{
+			using (Utf8JsonWriter writer = new Utf8JsonWriter(stream, new JsonWriterOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
+			{
+				if (!Write(writer, json))
+					return null;
+			}
+			return Encoding.UTF8.GetString(stream.ToArray());
+		}
 	}
 
 	// The text around the place where the last jsonDecode failed ("" after a successful one).
@@ -48,272 +63,84 @@ public class MiniJSON
 		return s_lastDecode.Substring(start, end - start);
 	}
 
-	//===========================================================================
-	private class Parser
+	private static object ToValue(JsonElement _element)
 	{
-		private readonly string m_json;
-		public int m_index;
-
-		public Parser(string _json)
+		switch (_element.ValueKind)
 		{
-			m_json = _json;
-		}
-
-		public void SkipWhitespace()
-		{
-			while (m_index < m_json.Length && char.IsWhiteSpace(m_json[m_index]))
-				++m_index;
-		}
-
-		public object ParseValue()
-		{
-			SkipWhitespace();
-			if (m_index >= m_json.Length)
-				throw new FormatException("unexpected end");
-			char c = m_json[m_index];
-			switch (c)
-			{
-				case '{': return ParseObject();
-				case '[': return ParseArray();
-				case '"': return ParseString();
-				case 't': ExpectWord("true"); return true;
-				case 'f': ExpectWord("false"); return false;
-				case 'n': ExpectWord("null"); return null;
-			}
-			if (c == '-' || (c >= '0' && c <= '9'))
-				return ParseNumber();
-			throw new FormatException("unexpected character");
-		}
-
-		private Hashtable ParseObject()
-		{
-			Hashtable table = new Hashtable();
-			++m_index;
-			SkipWhitespace();
-			if (Peek() == '}')
-			{
-				++m_index;
+			case JsonValueKind.Object:
+				Hashtable table = new Hashtable();
+				foreach (JsonProperty property in _element.EnumerateObject())
+					table[property.Name] = ToValue(property.Value);
 				return table;
-			}
-			while (true)
-			{
-				SkipWhitespace();
-				if (Peek() != '"')
-					throw new FormatException("expected a key");
-				string key = ParseString();
-				SkipWhitespace();
-				Expect(':');
-				table[key] = ParseValue();
-				SkipWhitespace();
-				char c = Peek();
-				++m_index;
-				if (c == '}')
-					return table;
-				if (c != ',')
-				{
-					--m_index;
-					throw new FormatException("expected , or }");
-				}
-			}
-		}
-
-		private ArrayList ParseArray()
-		{
-			ArrayList list = new ArrayList();
-			++m_index;
-			SkipWhitespace();
-			if (Peek() == ']')
-			{
-				++m_index;
+			case JsonValueKind.Array:
+				ArrayList list = new ArrayList();
+				foreach (JsonElement item in _element.EnumerateArray())
+					list.Add(ToValue(item));
 				return list;
-			}
-			while (true)
-			{
-				list.Add(ParseValue());
-				SkipWhitespace();
-				char c = Peek();
-				++m_index;
-				if (c == ']')
-					return list;
-				if (c != ',')
-				{
-					--m_index;
-					throw new FormatException("expected , or ]");
-				}
-			}
-		}
-
-		private string ParseString()
-		{
-			Expect('"');
-			StringBuilder builder = new StringBuilder();
-			while (true)
-			{
-				if (m_index >= m_json.Length)
-					throw new FormatException("unterminated string");
-				char c = m_json[m_index++];
-				if (c == '"')
-					return builder.ToString();
-				if (c != '\\')
-				{
-					builder.Append(c);
-					continue;
-				}
-				if (m_index >= m_json.Length)
-					throw new FormatException("unterminated escape");
-				char e = m_json[m_index++];
-				switch (e)
-				{
-					case '"': builder.Append('"'); break;
-					case '\\': builder.Append('\\'); break;
-					case '/': builder.Append('/'); break;
-					case 'b': builder.Append('\b'); break;
-					case 'f': builder.Append('\f'); break;
-					case 'n': builder.Append('\n'); break;
-					case 'r': builder.Append('\r'); break;
-					case 't': builder.Append('\t'); break;
-					case 'u':
-						if (m_index + 4 > m_json.Length)
-							throw new FormatException("bad unicode escape");
-						int code;
-						if (!int.TryParse(m_json.Substring(m_index, 4), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out code))
-							throw new FormatException("bad unicode escape");
-						builder.Append((char)code);
-						m_index += 4;
-						break;
-					default:
-						--m_index;
-						throw new FormatException("bad escape");
-				}
-			}
-		}
-
-		private double ParseNumber()
-		{
-			int start = m_index;
-			if (Peek() == '-')
-				++m_index;
-			while (m_index < m_json.Length && "0123456789+-.eE".IndexOf(m_json[m_index]) >= 0)
-				++m_index;
-			double value;
-			if (!double.TryParse(m_json.Substring(start, m_index - start), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
-			{
-				m_index = start;
-				throw new FormatException("bad number");
-			}
-			return value;
-		}
-
-		private void ExpectWord(string _word)
-		{
-			if (string.CompareOrdinal(m_json, m_index, _word, 0, _word.Length) != 0)
-				throw new FormatException("unexpected word");
-			m_index += _word.Length;
-		}
-
-		private void Expect(char _c)
-		{
-			if (Peek() != _c)
-				throw new FormatException("expected " + _c);
-			++m_index;
-		}
-
-		private char Peek()
-		{
-			return m_index < m_json.Length ? m_json[m_index] : '\0';
+			case JsonValueKind.String:
+				return _element.GetString();
+			case JsonValueKind.Number:
+				return double.Parse(_element.GetRawText(), NumberStyles.Float, CultureInfo.InvariantCulture);
+			case JsonValueKind.True:
+				return true;
+			case JsonValueKind.False:
+				return false;
+			default:
+				return null;
 		}
 	}
 
-	//===========================================================================
-	private static bool SerializeValue(object _value, StringBuilder _builder)
+	// False for what JSON cannot hold (NaN, infinities, other types).
+	private static bool Write(Utf8JsonWriter _writer, object _value)
 	{
 		if (_value == null)
 		{
-			_builder.Append("null");
+			_writer.WriteNullValue();
 		}
-		else if (_value is string || _value is char)
+		else if (_value is string || _value is char || _value is Enum)
 		{
-			SerializeString(_value.ToString(), _builder);
+			_writer.WriteStringValue(_value.ToString());
 		}
 		else if (_value is bool)
 		{
-			_builder.Append((bool)_value ? "true" : "false");
+			_writer.WriteBooleanValue((bool)_value);
 		}
 		else if (_value is IDictionary)
 		{
-			IDictionary dictionary = (IDictionary)_value;
-			_builder.Append('{');
-			bool first = true;
-			foreach (DictionaryEntry entry in dictionary)
+			_writer.WriteStartObject();
+			foreach (DictionaryEntry entry in (IDictionary)_value)
 			{
-				if (!first)
-					_builder.Append(',');
-				first = false;
-				SerializeString(entry.Key.ToString(), _builder);
-				_builder.Append(':');
-				if (!SerializeValue(entry.Value, _builder))
+				_writer.WritePropertyName(entry.Key.ToString());
+				if (!Write(_writer, entry.Value))
 					return false;
 			}
-			_builder.Append('}');
+			_writer.WriteEndObject();
 		}
 		else if (_value is IList)
 		{
-			_builder.Append('[');
-			bool first = true;
+			_writer.WriteStartArray();
 			foreach (object item in (IList)_value)
 			{
-				if (!first)
-					_builder.Append(',');
-				first = false;
-				if (!SerializeValue(item, _builder))
+				if (!Write(_writer, item))
 					return false;
 			}
-			_builder.Append(']');
+			_writer.WriteEndArray();
 		}
 		else if (_value is sbyte || _value is byte || _value is short || _value is ushort || _value is int || _value is uint || _value is long || _value is ulong)
 		{
-			_builder.Append(Convert.ToString(_value, CultureInfo.InvariantCulture));
+			_writer.WriteNumberValue(Convert.ToDecimal(_value, CultureInfo.InvariantCulture));
 		}
 		else if (_value is float || _value is double || _value is decimal)
 		{
 			double number = Convert.ToDouble(_value, CultureInfo.InvariantCulture);
 			if (double.IsNaN(number) || double.IsInfinity(number))
 				return false;
-			_builder.Append(number.ToString("R", CultureInfo.InvariantCulture));
-		}
-		else if (_value is Enum)
-		{
-			SerializeString(_value.ToString(), _builder);
+			_writer.WriteNumberValue(number);
 		}
 		else
 		{
 			return false;
 		}
 		return true;
-	}
-
-	private static void SerializeString(string _str, StringBuilder _builder)
-	{
-		_builder.Append('"');
-		foreach (char c in _str)
-		{
-			switch (c)
-			{
-				case '"': _builder.Append("\\\""); break;
-				case '\\': _builder.Append("\\\\"); break;
-				case '\b': _builder.Append("\\b"); break;
-				case '\f': _builder.Append("\\f"); break;
-				case '\n': _builder.Append("\\n"); break;
-				case '\r': _builder.Append("\\r"); break;
-				case '\t': _builder.Append("\\t"); break;
-				default:
-					if (c < ' ' || c > '~')
-						_builder.Append("\\u").Append(((int)c).ToString("x4", CultureInfo.InvariantCulture));
-					else
-						_builder.Append(c);
-					break;
-			}
-		}
-		_builder.Append('"');
 	}
 }

@@ -15,19 +15,17 @@ public abstract class EZAnimation
 	public delegate void CompletionDelegate(EZAnimation anim);
 
 	public ANIM_MODE mode;
-	public float duration;
-	public float delay;
-	public bool running;
 
-	protected void Run(CompletionDelegate _startDel, CompletionDelegate _endDel)
+	// Runs the animation at once in the given mode: the start delegate, the end value, the end delegate.
+	protected static T Run<T>(T _anim, ANIM_MODE _mode, CompletionDelegate _startDel, CompletionDelegate _endDel) where T : EZAnimation
 	{
-		running = true;
+		_anim.mode = _mode;
 		if (_startDel != null)
-			_startDel(this);
-		Apply();
-		running = false;
+			_startDel(_anim);
+		_anim.Apply();
 		if (_endDel != null)
-			_endDel(this);
+			_endDel(_anim);
+		return _anim;
 	}
 
 	protected abstract void Apply();
@@ -60,26 +58,11 @@ public abstract class EZAnimation
 public class FadeSpriteAlpha : EZAnimation
 {
 	public SpriteRoot sprite;
-	public Color start;
 	public Color end;
 
 	public static FadeSpriteAlpha Do(SpriteRoot sprite, ANIM_MODE mode, Color dest, Interpolator interp, float dur, float delay = 0f, CompletionDelegate startDel = null, CompletionDelegate del = null)
 	{
-		Color begin = (sprite != null) ? sprite.Color : dest;
-		return Do(sprite, mode, begin, dest, interp, dur, delay, startDel, del);
-	}
-
-	public static FadeSpriteAlpha Do(SpriteRoot sprite, ANIM_MODE mode, Color begin, Color dest, Interpolator interp, float dur, float delay = 0f, CompletionDelegate startDel = null, CompletionDelegate del = null)
-	{
-		FadeSpriteAlpha anim = new FadeSpriteAlpha();
-		anim.sprite = sprite;
-		anim.mode = mode;
-		anim.duration = dur;
-		anim.delay = delay;
-		anim.start = begin;
-		anim.end = dest;
-		anim.Run(startDel, del);
-		return anim;
+		return Run(new FadeSpriteAlpha { sprite = sprite, end = dest }, mode, startDel, del);
 	}
 
 	protected override void Apply()
@@ -106,15 +89,7 @@ public class AnimateScale : EZAnimation
 
 	public static AnimateScale Do(GameObject sub, ANIM_MODE mode, Vector3 begin, Vector3 dest, Interpolator interp, float dur, float delay = 0f, CompletionDelegate startDel = null, CompletionDelegate del = null)
 	{
-		AnimateScale anim = new AnimateScale();
-		anim.subject = sub;
-		anim.mode = mode;
-		anim.duration = dur;
-		anim.delay = delay;
-		anim.start = begin;
-		anim.end = dest;
-		anim.Run(startDel, del);
-		return anim;
+		return Run(new AnimateScale { subject = sub, start = begin, end = dest }, mode, startDel, del);
 	}
 
 	protected override void Apply()

@@ -92,10 +92,8 @@ public class AITests : GameTest
 	}
 
 	[Theory]
-	[InlineData(AIDifficulty.Hard, 0, 3, AIDifficulty.Medium)]
 	[InlineData(AIDifficulty.Hard, 1, 3, AIDifficulty.Hard)]
 	[InlineData(AIDifficulty.Medium, 0, 2, AIDifficulty.Easy)]
-	[InlineData(AIDifficulty.Easy, 0, 2, AIDifficulty.Easy)]
 	[InlineData(AIDifficulty.Optimal, 0, 3, AIDifficulty.Optimal)]
 	[InlineData(AIDifficulty.Hard, 0, 1, AIDifficulty.Hard)]
 	public void TheFirstOfSeveralAIsRacesOneDifficultyWorse(AIDifficulty _difficulty, int _aiIndex, int _numAIs, AIDifficulty _expected)

@@ -249,6 +249,16 @@ public class AudioTests : GameTest
 			Engine.Frame(Mathf.Min(0.1f, _time - Time.time));
 	}
 
+	// Silence at _silentAt (the track has ended), the next track's first clip playing at _nextAt
+	static AudioSource NextTrackPlays(MusicPlayer _player, float _silentAt, float _nextAt)
+	{
+		RunTo(_silentAt);
+		Assert.Null(Audible(_player));
+		RunTo(_nextAt);
+		Assert.Equal("clip0", Audible(_player).clip.name);
+		return Audible(_player);
+	}
+
 	[Fact]
 	public void MusicPlaysATracksClipsBackToBackThenTheNextTrack()
 	{
@@ -273,11 +283,7 @@ public class AudioTests : GameTest
 		Assert.Equal(0.05f, Audible(player).time, 3);
 
 		// 4 s of track, half a second of silence, then the next track (the same one, alone in its list)
-		RunTo(4.4f);
-		Assert.Null(Audible(player));
-		RunTo(4.7f);
-		Assert.Equal("clip0", Audible(player).clip.name);
-		Assert.InRange(Audible(player).time, 0.09f, 0.21f);
+		Assert.InRange(NextTrackPlays(player, 4.4f, 4.7f).time, 0.09f, 0.21f);
 	}
 
 	[Fact]
@@ -359,10 +365,7 @@ public class AudioTests : GameTest
 		Assert.Equal("fanfare", Audible(player).clip.name);
 		Assert.Equal(0.8f, Audible(player).volume, 5);
 		// 3 s of fanfare from 1.2 s, then 0.1 s: the next track
-		RunTo(4.2f);
-		Assert.Null(Audible(player));
-		RunTo(4.5f);
-		Assert.Equal("clip0", Audible(player).clip.name);
+		NextTrackPlays(player, 4.2f, 4.5f);
 	}
 
 	[Fact]
@@ -384,10 +387,7 @@ public class AudioTests : GameTest
 		AudioSource source = Audible(player);
 		Assert.Equal("clip1", source.clip.name);
 		Assert.Equal(0.6f, source.time, 2);
-		RunTo(6.75f);
-		Assert.Null(Audible(player));
-		RunTo(7.3f);
-		Assert.Equal("clip0", Audible(player).clip.name);
+		NextTrackPlays(player, 6.75f, 7.3f);
 	}
 
 	[Fact]

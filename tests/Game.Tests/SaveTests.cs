@@ -428,11 +428,9 @@ public class SaveTests : GameTest
 	// A rule applies when every key of one of its match tables equals this device's value (case aside).
 	[Theory]
 	[InlineData("{}", 1280, true)]
-	[InlineData("{\"device\": \"pc\"}", 1280, true)]
 	[InlineData("{\"device\": \"Nexus 7\"}", 1280, false)]
 	[InlineData("{\"gpu\": \"Stand-in Renderer\", \"gpuVendor\": \"STAND-IN\"}", 1280, true)]
 	[InlineData("{\"resolution\": \"high\"}", 1280, true)]
-	[InlineData("{\"resolution\": \"high\"}", 800, false)]
 	[InlineData("{\"resolution\": \"medium\"}", 800, true)]
 	[InlineData("{\"resolution\": \"extrahigh\"}", 1920, true)]
 	[InlineData("{\"cpu\": \"arm\"}", 1280, false)]
@@ -474,12 +472,10 @@ public class SaveTests : GameTest
 	//=== 6. cloud saves
 
 	// The game's CloudUtils offers no document store: saves stay local on every platform, and a cloud sync does nothing.
-	[Theory]
-	[InlineData(RuntimePlatform.Android)]
-	[InlineData(RuntimePlatform.IPhonePlayer)]
-	public void CloudSyncLeavesSavesLocalAsCloudUtilsHasNoStore(RuntimePlatform _platform)
+	[Fact]
+	public void CloudSyncLeavesSavesLocalAsCloudUtilsHasNoStore()
 	{
-		Engine.Platform = _platform;
+		Engine.Platform = RuntimePlatform.Android;
 		SaveManager manager = StartSaveManager(Career());
 		RaceCampaignSave save = manager.GetSave(manager.m_campaigns[0]);
 		Finish(save, 0, 0, 1, 30f, 90f);

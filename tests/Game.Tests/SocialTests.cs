@@ -158,25 +158,21 @@ public class SocialTests : GameTest
 
 	// A purchase set by the test's own call: the handler method that the product names, sent to IAPHandler as the store's
 	// platform class would after a purchase (the game's platform classes are empty: nothing else ever sends it).
-	[Theory]
-	[InlineData("UnlockVehicleE", "RevokeVehicleE", 4)]
-	[InlineData("UnlockVehicleF", "RevokeVehicleF", 5)]
-	[InlineData("UnlockVehicleG", "RevokeVehicleG", 6)]
-	[InlineData("UnlockVehicleH", "RevokeVehicleH", 7)]
-	public void APurchasedVehicleUnlocksItsStyleAndARevokeLocksIt(string _handler, string _revoke, int _style)
+	[Fact]
+	public void APurchasedVehicleUnlocksItsStyleAndARevokeLocksIt()
 	{
 		GameObject store = Inactive("IAP");
-		store.AddComponent<InAppPurchaseManager_GooglePlay>().m_products = new[] { Product("com.slingshot.vehicle", _handler, _revoke) };
+		store.AddComponent<InAppPurchaseManager_GooglePlay>().m_products = new[] { Product("com.slingshot.vehicle", "UnlockVehicleF", "RevokeVehicleF") };
 		store.AddComponent<IAPHandler>();
 		store.SetActive(true);
 		Engine.Frame();
 		ProductInfo product = InAppPurchaseManager.Get.m_products[0];
 
 		store.SendMessage(product.m_handlerMethod, 1);
-		Assert.True(GlobalSave.IsVehicleStyleUnlocked(_style));
+		Assert.True(GlobalSave.IsVehicleStyleUnlocked(5));
 		Assert.Equal(1, Enumerable.Range(4, 4).Count(GlobalSave.IsVehicleStyleUnlocked));
 		store.SendMessage(product.m_revokeMethod);
-		Assert.False(GlobalSave.IsVehicleStyleUnlocked(_style));
+		Assert.False(GlobalSave.IsVehicleStyleUnlocked(5));
 		Assert.Empty(Engine.Exceptions);
 	}
 

@@ -43,7 +43,7 @@ public class AITests : GameTest
 		v.OnGrappleEvent += gp => pressT = v.CurrentT;
 		v.OnGrappleReleaseEvent += gp => releaseT = v.CurrentT;
 		// On the inner edge of the track the window runs from the inner start to the inner end.
-		RaceScene.Drive(v, 0.1f, -8f, 30f, 350);
+		RaceScenes.Drive(v, 0.1f, -8f, 30f, 350);
 		Assert.InRange(pressT, _innerStart, _innerStart + 0.08f);
 		Assert.InRange(releaseT, _innerEnd, _innerEnd + 0.08f);
 		Assert.Equal(12f * (_difficulty == AIDifficulty.Easy ? 0.85f : _difficulty == AIDifficulty.Medium ? 0.925f : 1f), v.m_forwardForce, 3);
@@ -58,7 +58,7 @@ public class AITests : GameTest
 		PhysicsVehicle v = FixedAI(AIDifficulty.Optimal, _aiPoint, out point);
 		int grapples = 0;
 		v.OnGrappleEvent += gp => grapples++;
-		RaceScene.Drive(v, 1.2f, 0f, _speed, 40);
+		RaceScenes.Drive(v, 1.2f, 0f, _speed, 40);
 		Assert.True(v.CurrentT > 1.2f);
 		Assert.Equal(0, grapples);
 		Assert.False(v.IsPressing);
@@ -78,7 +78,7 @@ public class AITests : GameTest
 		int releases = 0;
 		v.OnGrappleEvent += gp => pressT = v.CurrentT;
 		v.OnGrappleReleaseEvent += gp => releases++;
-		float t = RaceScene.Drive(v, 0.1f, -8f, 30f, 30);
+		float t = RaceScenes.Drive(v, 0.1f, -8f, 30f, 30);
 		Assert.InRange(pressT, 0.5f, 0.58f);
 		Assert.True(v.IsGrappling);
 
@@ -86,7 +86,7 @@ public class AITests : GameTest
 		bump.rigidbody = other.RigidBody;
 		bump.relativeVelocity = new Vector3(5f, 0f, 0f);
 		v.SendMessage("OnCollisionEnter", bump);
-		RaceScene.Drive(v, t, -8f, 30f, 2);
+		RaceScenes.Drive(v, t, -8f, 30f, 2);
 		Assert.False(v.IsGrappling);
 		Assert.Equal(1, releases);
 	}
@@ -129,7 +129,7 @@ public class AITests : GameTest
 			// Leading: the human laps first and is more than two 60 m segments ahead while the AIs race.
 			// Trailing: the human just crosses the line (on the grid behind it, it counts as a lap ahead).
 			PhysicsVehicle human = (PhysicsVehicle)race.GetVehicle(0);
-			RaceScene.Drive(human, 0.45f, 0f, 40f, _human > 0 ? 400 : 10);
+			RaceScenes.Drive(human, 0.45f, 0f, 40f, _human > 0 ? 400 : 10);
 			Assert.Equal(_human > 0 ? 1 : 0, human.NumLapsDone);
 		}
 		int grapples = 0;
@@ -140,7 +140,7 @@ public class AITests : GameTest
 			for (int i = 0; i < 2; ++i)
 			{
 				t[i] = Mathf.Repeat(t[i] + 30f * Time.fixedDeltaTime / ais[i].CurrentTrackSpline.DsDtAtT(t[i]), 8f);
-				RaceScene.Place(ais[i], t[i], i * 3f - 1.5f, 30f);
+				RaceScenes.Place(ais[i], t[i], i * 3f - 1.5f, 30f);
 			}
 			Engine.Frame();
 		}
@@ -201,7 +201,7 @@ public class AITests : GameTest
 				PhysicsVehicle v = (PhysicsVehicle)_race.GetVehicle(i);
 				if (!v.IsDead)
 				{
-					RaceScene.Place(v, 1f + i * 0.5f, 0f, 0f);
+					RaceScenes.Place(v, 1f + i * 0.5f, 0f, 0f);
 				}
 			}
 			Engine.Frame();
@@ -261,7 +261,7 @@ public class AITests : GameTest
 		Collider collider = human.GetComponentInChildren<CapsuleCollider>();
 		while ((human.Position - pursuer.Position).magnitude > 6f)
 		{
-			RaceScene.Place(human, 1f, 0f, 0f);
+			RaceScenes.Place(human, 1f, 0f, 0f);
 			Engine.Frame();
 		}
 		float speed = pursuer.TrackForwardSpeed;
@@ -275,7 +275,7 @@ public class AITests : GameTest
 
 		Action<float> placeAndTouch = _metres =>
 		{
-			RaceScene.Place(human, pursuer.CurrentT + _metres / 49f, 0f, 0f);
+			RaceScenes.Place(human, pursuer.CurrentT + _metres / 49f, 0f, 0f);
 			Engine.Frames(3);
 			pursuer.SendMessage("OnTriggerEnter", collider);
 		};

@@ -31,7 +31,7 @@ public class CameraTests : GameTest
 			for (int i = 0; i < humans; ++i)
 			{
 				t[i] = Mathf.Repeat(t[i] + 30f * Time.fixedDeltaTime / v[i].CurrentTrackSpline.DsDtAtT(t[i]), 8f);
-				RaceScene.Place(v[i], t[i], 0f, 30f);
+				RaceScenes.Place(v[i], t[i], 0f, 30f);
 			}
 			Engine.Frame();
 			if (f % 30 == 29)
@@ -57,11 +57,11 @@ public class CameraTests : GameTest
 		PhysicsVehicle human = (PhysicsVehicle)race.GetVehicle(0);
 		DynamicCamera camera = DynamicCamera.Get;
 		camera.UntrackObject(race.GetVehicle(1));
-		float t = RaceScene.Drive(human, 0.45f, 0f, 30f, 60);
+		float t = RaceScenes.Drive(human, 0.45f, 0f, 30f, 60);
 		Vector3 following = camera.transform.position;
 		Assert.True(camera.IsSphereInClipFrustum(human.Position, 2f));
 		camera.UntrackObject(human);
-		RaceScene.Drive(human, t, 0f, 30f, 60);
+		RaceScenes.Drive(human, t, 0f, 30f, 60);
 		Assert.Equal(following, camera.transform.position);
 		Assert.False(camera.IsSphereInClipFrustum(human.Position, 2f));
 		Assert.Empty(Engine.Exceptions);

@@ -171,9 +171,9 @@ public class GhostTests : GameTest
 		race.m_humanMask = 1 << Settings.PlayerColour;
 		List<float> lapTimes = new List<float>();
 		raceManager.OnAddRaceResult += (_position, _name, _player, _colour, _behind, _time, _best, _points) => lapTimes.Add(_best);
-		GhostScene.RunRace(raceManager, race, 50f);
+		Assert.True(GhostScene.RunRace(raceManager, race));
 		Vehicle racer = raceManager.GetVehicle(0);
-		Assert.True(GhostScene.RunToEnd(raceManager));
+		Assert.True(GhostScene.RunToEnd(raceManager, 30f));
 		Assert.Single(lapTimes);
 
 		// What GameManager hands on to show the replay.
@@ -188,19 +188,19 @@ public class GhostTests : GameTest
 		replay.m_playerData[racer.ColourIndex].m_localPlayer = true;
 		raceManager.PrepareToReplayRace();
 		Engine.Frame();
-		GhostScene.RunRace(raceManager, replay, 0f);
+		Assert.True(GhostScene.RunRace(raceManager, replay));
 		GhostVehicle ghost = raceManager.GetVehicle(0) as GhostVehicle;
 		Assert.NotNull(ghost.GetComponent<GhostPlayer>());
 
 		// Each fixed step, the ghost moves on along the recorded line (within centimetres of the track's centre line, even between
 		// the poses recorded every second step), round the lap; then it sends the lap it recorded.
 		List<Vector3> path = ghost.gameObject.AddComponent<GhostScene.Tracer>().m_path;
-		Assert.True(Engine.RunUntil(() => lapTimes.Count == 2, 200));
+		Assert.True(Engine.RunUntil(() => lapTimes.Count == 2, 300));
 		Assert.Equal(lapTimes[0], lapTimes[1]);
 		TrackSpline track = TrackSpline.All[0];
 		float[] steps = path.Skip(1).Select((_p, _i) => (_p - path[_i]).magnitude).Where(_d => _d > 0.01f).ToArray();
 		Assert.All(steps, _d => Assert.InRange(_d, 0.9f, 1.1f));
-		Assert.InRange(steps.Sum(), track.Length - 4f, track.Length);
+		Assert.InRange(steps.Sum(), 2f * Mathf.PI * RaceScenes.c_trackRadius - 4f, 2f * Mathf.PI * RaceScenes.c_trackRadius);
 		Assert.All(path, _p => Assert.InRange((track.PointAtT(track.ClosestTTo(_p)) + Vector3.up - _p).magnitude, 0f, 0.1f));
 	}
 
@@ -210,6 +210,7 @@ public class GhostTests : GameTest
 		GhostRecorder recorder = StartRecording();
 		Vehicle vehicle = recorder.GetComponent<Vehicle>();
 		List<string> recorded = Listen(vehicle);
+		float t = 0.1f;
 		Action[] events =
 		{
 			() => vehicle.SendBoostEvent(),
@@ -225,7 +226,7 @@ public class GhostTests : GameTest
 		foreach (Action fire in events)
 		{
 			fire();
-			Engine.Frames(2);
+			t = RaceScenes.Drive(vehicle, t, 0f, 30f, 2);
 		}
 		vehicle.SendDeathEvent();
 		byte[] data = recorder.ToByteArray();
@@ -253,7 +254,7 @@ public class GhostTests : GameTest
 	{
 		GhostRecorder recorder = StartRecording();
 		Vehicle vehicle = recorder.GetComponent<Vehicle>();
-		Engine.Frames(30);
+		RaceScenes.Drive(vehicle, 0.1f, 0f, 50f, 50);
 		byte[] data = recorder.ToByteArray();
 		Assert.InRange(data.Length, 60, 400);	// 40 bytes cut it short
 
@@ -288,8 +289,8 @@ public class GhostTests : GameTest
 			RaceEvent race = TurnBasedUtils.CreateTurn(matches.CurrentMatchData.CurrentRace, campaign, true);
 			raceManager.PrepareToReplayRace();
 			Engine.Frame();
-			GhostScene.RunRace(raceManager, race, speeds[turn]);
-			Assert.True(GhostScene.RunToEnd(raceManager));
+			Assert.True(GhostScene.RunRace(raceManager, race));
+			Assert.True(GhostScene.RunToEnd(raceManager, speeds[turn]));
 		}
 
 		// Both have raced the first event (two laps, as the sequence set): the faster is first, the next event waits for player 1.
@@ -311,8 +312,8 @@ public class GhostTests : GameTest
 		raceManager.OnAddRaceResult += (_position, _name, _player, _colour, _behind, _time, _best, _points) => finishers.Add(_name + " " + _best);
 		raceManager.PrepareToReplayRace();
 		Engine.Frame();
-		GhostScene.RunRace(raceManager, replay, 0f);
-		Assert.True(GhostScene.RunToEnd(raceManager));
+		Assert.True(GhostScene.RunRace(raceManager, replay));
+		Assert.True(GhostScene.RunToEnd(raceManager, 0f));
 		Assert.Equal(new[] { "Player2 " + result2.BestLap, "Player1 " + result1.BestLap }, finishers);
 		Assert.InRange(result1.BestLap, result1.RaceTime * 0.4f, result1.RaceTime * 0.6f);
 	}
@@ -458,13 +459,12 @@ public class GhostTests : GameTest
 		}
 	}
 
-	// A vehicle driving round the track, recording its ghost, as RaceManager sets one up and launches it.
+	// A vehicle on the track at t 0.1, recording its ghost, as RaceManager sets one up and launches it.
 	static GhostRecorder StartRecording()
 	{
 		GhostScene.BuildTrack();
 		Vehicle vehicle = VehicleFactory.Create(VehicleFactory.Type.Default, 0, 0, TrackSpline.All[0].PointAtT(0.1f) + Vector3.up, Quaternion.identity);
 		VehicleFactory.AddGhostRecorder(vehicle);
-		vehicle.gameObject.AddComponent<GhostScene.Driver>().m_driving = true;
 		Engine.Frame();
 		GhostRecorder recorder = vehicle.GetComponent<GhostRecorder>();
 		recorder.BeginRecord();
@@ -487,44 +487,11 @@ public class GhostTests : GameTest
 	}
 }
 
-// The minimum scene a race needs, made in code: a closed loop track with a finish line, the prefabs that VehicleFactory and
-// the vehicles' visuals load, and the race control.
+// The minimum scene a race needs, made in code: RaceScenes' loop with its finish line, the prefabs that VehicleFactory
+// and the vehicles' visuals load, and the race control. A fixed step a frame, as RaceScenes.Drive moves a vehicle once a
+// frame.
 static class GhostScene
 {
-	public const float c_radius = 15f;
-
-	// Stands in for the physics engine: after the scripts' fixed step, moves the body along the track at its speed.
-	public class Driver : MonoBehaviour
-	{
-		public float m_speed = 50f;
-		public bool m_driving;
-		public readonly List<Vector3> m_path = new List<Vector3>();
-		float m_t;
-
-		void Start() { m_t = TrackSpline.All[0].ClosestTTo(rigidbody.position); }
-
-		void RaceEvent_Launch()
-		{
-			m_driving = true;
-			Start();
-		}
-
-		void FixedUpdate()
-		{
-			if (!m_driving)
-				return;
-			TrackSpline spline = TrackSpline.All[0];
-			m_t += m_speed * Time.fixedDeltaTime / spline.DsDtAtT(m_t);
-			if (m_t > spline.MaxT)
-				m_t -= spline.MaxT;
-			Vector3 tangent = spline.TangentAtT(m_t).normalized;
-			rigidbody.position = spline.PointAtT(m_t) + Vector3.up;
-			rigidbody.rotation = Quaternion.LookRotation(tangent);
-			rigidbody.velocity = tangent * m_speed;
-			m_path.Add(rigidbody.position);
-		}
-	}
-
 	// Traces a vehicle's position each fixed step (after its scripts).
 	public class Tracer : MonoBehaviour
 	{
@@ -549,48 +516,16 @@ static class GhostScene
 		return raceManager;
 	}
 
-	// The track with its finish line (and camera), and the prefabs the vehicles load.
+	// The track with its finish line (and the finish line's dynamic camera), and the prefabs the vehicles load.
 	public static void BuildTrack()
 	{
-		GameObject track = new GameObject("Track");
-		track.tag = "TrackSpline";
-		track.SetActive(false);
-		TrackSpline spline = track.AddComponent<TrackSpline>();
-		const int n = 4;
-		spline.nodes = new TrackNode[n + 1];
-		for (int i = 0; i <= n; ++i)
-		{
-			float a = 2f * Mathf.PI * i / n;
-			spline.nodes[i] = new TrackNode();
-			spline.nodes[i].position = new Vector3(Mathf.Sin(a), 0f, -Mathf.Cos(a)) * c_radius;
-			spline.nodes[i].forward = new Vector3(Mathf.Cos(a), 0f, Mathf.Sin(a));
-			spline.nodes[i].tangentScale = 1.657f * c_radius;
-			spline.nodes[i].width = 6f;
-		}
-		spline.disableRendering = true;
-		spline.rumbleAvoidProp = 0.8f;
-		track.SetActive(true);
-
-		GameObject finish = new GameObject("FinishLine");
-		finish.tag = "Finish";
-		finish.transform.position = new Vector3(0f, 0f, -c_radius);
-		FinishLine finishLine = finish.AddComponent<FinishLine>();
-		finishLine.m_disableRendering = true;
-		finishLine.m_spawnVehicles = false;
-		finish.AddComponent<StartGrid>();
-
-		GameObject camera = new GameObject("Main Camera");
-		camera.tag = "MainCamera";
-		camera.AddComponent<Camera>();
-		GameObject area = new GameObject("PlayableArea");
-		area.tag = "PlayableArea";
-		area.AddComponent<PlayableArea>();
+		Time.fixedDeltaTime = Engine.DefaultDeltaTime;
+		RaceScenes.BuildTrack();
 		GameObject dynamicCamera = Engine.CreateAsset("DynamicCamera");
 		dynamicCamera.tag = "MainCamera";
 		dynamicCamera.AddComponent<Camera>();
 		dynamicCamera.AddComponent<DynamicCamera>();
-		finishLine.DynamicCamera = dynamicCamera;
-
+		FinishLine.Get().DynamicCamera = dynamicCamera;
 		RegisterPrefabs();
 	}
 
@@ -630,10 +565,6 @@ static class GhostScene
 		globalAI.AddComponent<GlobalAI>();
 		Engine.RegisterResource("Prefabs/AI/GlobalAI", globalAI);
 		Engine.RegisterResource("AI/AISettings", ScriptableObject.CreateInstance<AISettings>());
-		GameObject sceneSettings = Engine.CreateAsset("SceneSettings");
-		sceneSettings.AddComponent<SceneSettings>();
-		sceneSettings.AddComponent<RenderSettings>();
-		Engine.RegisterResource("Prefabs/SceneSettings", sceneSettings);
 		GameObject popup = Engine.CreateAsset("Popup");
 		popup.AddComponent<PositionPopup>();
 		foreach (string name in new[] { "LapPopup", "PositionPopup", "GrudgePopup" })
@@ -662,27 +593,34 @@ static class GhostScene
 		return campaign;
 	}
 
-	// What GameManager does to run a race: configure the touch regions, prepare with a fresh save, start it; the humans drive at this speed.
-	public static void RunRace(RaceManager _raceManager, RaceEvent _race, float _speed)
+	// What GameManager does to run a race: configure the touch regions, prepare with a fresh save, start it; runs to its launch.
+	public static bool RunRace(RaceManager _raceManager, RaceEvent _race)
 	{
 		_raceManager.BroadcastMessage("Event_ConfigureForHumanPlayers", _race.m_humanMask, SendMessageOptions.DontRequireReceiver);
 		RaceCampaignSave.RaceEventSaveData saveData = new RaceCampaignSave.RaceEventSaveData();
 		saveData.InitSaveData(null, _race);
 		_raceManager.PrepareRace(_race, saveData, true);
-		for (int i = 0; i < _raceManager.NumHumans; ++i)
-			_raceManager.GetVehicle(i).gameObject.AddComponent<Driver>().m_speed = _speed;
 		Engine.Frame();
+		bool launched = false;
+		EventHandler onLaunch = (_sender, _arguments) => launched = true;
+		_raceManager.OnRaceLaunchEvent += onLaunch;
 		_raceManager.BroadcastMessage("RaceEvent_StartRace", true);
+		Engine.RunUntil(() => launched, 400);
+		_raceManager.OnRaceLaunchEvent -= onLaunch;
+		return launched;
 	}
 
-	// Runs the race to the end of its end sequence (the ghosts have stopped recording, the replay data is ready).
-	public static bool RunToEnd(RaceManager _raceManager)
+	// Drives the humans at this speed to the end of the race's end sequence (the ghosts have stopped recording, the
+	// replay data is ready).
+	public static bool RunToEnd(RaceManager _raceManager, float _speed)
 	{
 		bool ready = false;
 		Action onReady = () => ready = true;
 		_raceManager.OnReplayDataReady += onReady;
-		bool ended = Engine.RunUntil(() => ready, 400, 0.05f);
+		float[] speeds = Enumerable.Repeat(_speed, _raceManager.NumHumans).ToArray();
+		for (int frame = 0; frame < 1200 && !ready; ++frame)
+			RaceScenes.Drive(_raceManager, speeds);
 		_raceManager.OnReplayDataReady -= onReady;
-		return ended;
+		return ready;
 	}
 }

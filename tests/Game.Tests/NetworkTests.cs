@@ -9,6 +9,8 @@ public class NetworkTests : GameTest
 {
 	NetworkServer m_server;
 	readonly List<Vehicle> m_vehicles = new List<Vehicle>();
+	Vehicle[] m_driven = new Vehicle[0];
+	float[] m_speeds;
 
 	// As NetworkManager's buttons do: "Start Server", then, as the client, "Connect" to the address it shows.
 	NetworkManager StartServerAndClient()
@@ -32,11 +34,20 @@ public class NetworkTests : GameTest
 
 	static NetworkView View(Vehicle _vehicle) { return _vehicle.GetComponent<NetworkView>(); }
 
+	// From now on Run drives these vehicles round the track at these speeds, each tracing the line it drives.
+	void Drive(Vehicle[] _vehicles, params float[] _speeds)
+	{
+		m_driven = _vehicles;
+		m_speeds = _speeds;
+		foreach (Vehicle vehicle in _vehicles)
+			vehicle.gameObject.AddComponent<GhostScene.Tracer>();
+	}
+
 	void Run(int _frames, bool _send)
 	{
 		for (int i = 0; i < _frames; ++i)
 		{
-			Engine.Frame();
+			RaceScenes.Drive(m_driven, m_speeds);
 			if (_send)
 				Network.SendStates();
 		}
@@ -75,7 +86,7 @@ public class NetworkTests : GameTest
 	// How far the ghost is from the nearest of the last poses its vehicle drove through.
 	static float OffPath(Vehicle _ghost, Vehicle _vehicle)
 	{
-		List<Vector3> path = _vehicle.GetComponent<GhostScene.Driver>().m_path;
+		List<Vector3> path = _vehicle.GetComponent<GhostScene.Tracer>().m_path;
 		return path.Skip(path.Count - 12).Min(_p => (_p - _ghost.Position).magnitude);
 	}
 
@@ -98,10 +109,7 @@ public class NetworkTests : GameTest
 		Assert.Equal(Network.player, View(serverVehicle).owner);
 		Assert.Equal(Network.connections.Single(), View(clientVehicle).owner);
 
-		serverVehicle.gameObject.AddComponent<GhostScene.Driver>().m_driving = true;
-		GhostScene.Driver client = clientVehicle.gameObject.AddComponent<GhostScene.Driver>();
-		client.m_driving = true;
-		client.m_speed = 30f;
+		Drive(new[] { serverVehicle, clientVehicle }, 30f, 20f);
 		List<Vector3> path = serverGhost.gameObject.AddComponent<GhostScene.Tracer>().m_path;
 		Run(60, true);
 
@@ -110,7 +118,7 @@ public class NetworkTests : GameTest
 		Assert.InRange(OffPath(clientGhost, clientVehicle), 0f, 0.05f);
 		Assert.InRange((serverGhost.Position - serverVehicle.Position).magnitude, 2f, 12f);
 		Assert.Equal(TrackSpline.All[0], clientGhost.CurrentTrackSpline);
-		// Once its buffer has filled, it moves on by its vehicle's step every fixed step, though states come one or two steps apart.
+		// Once its buffer has filled, it moves on by its vehicle's step every fixed step.
 		Assert.All(path.Skip(6).Select((_p, _i) => (_p - path[_i + 5]).magnitude), _d => Assert.InRange(_d, 0.95f, 1.05f));
 	}
 
@@ -119,7 +127,7 @@ public class NetworkTests : GameTest
 	{
 		StartServerAndClient();
 		Vehicle serverVehicle = m_vehicles[0], serverGhost = m_vehicles[1];
-		serverVehicle.gameObject.AddComponent<GhostScene.Driver>().m_driving = true;
+		Drive(new[] { serverVehicle }, 30f);
 		Run(30, true);
 
 		// Nothing arrives: the ghost plays what it has buffered, then carries on in a straight line, then holds.
@@ -144,7 +152,7 @@ public class NetworkTests : GameTest
 		held = serverGhost.Position;
 		Run(3, true);
 		Assert.Equal(held, serverGhost.Position);
-		Run(10, true);
+		Run(20, true);
 		Assert.InRange(OffPath(serverGhost, serverVehicle), 0f, 0.05f);
 	}
 
@@ -154,14 +162,14 @@ public class NetworkTests : GameTest
 	{
 		StartServerAndClient();
 		Vehicle serverVehicle = m_vehicles[0], serverGhost = m_vehicles[1];
-		serverVehicle.gameObject.AddComponent<GhostScene.Driver>().m_driving = true;
+		Drive(new[] { serverVehicle }, 30f);
 		Run(20, true);
 		List<Vector3> path = serverGhost.gameObject.AddComponent<GhostScene.Tracer>().m_path;
 		int[] delays = { 0, 1, 0, 0, 2, 0, 1, 0 };
 		List<KeyValuePair<int, BitStream>> inFlight = new List<KeyValuePair<int, BitStream>>();
 		for (int frame = 0; frame < 44; ++frame)
 		{
-			Engine.Frame();
+			Run(1, false);
 			BitStream sent = new BitStream(true);
 			View(serverVehicle).SerializeObserved(sent);
 			inFlight.Add(new KeyValuePair<int, BitStream>(frame + delays[frame % delays.Length], sent));
@@ -171,7 +179,7 @@ public class NetworkTests : GameTest
 		// The jitter buffer puts them in order (a late one replaces the guess made without it): the ghost moves on by its
 		// vehicle's step every fixed step, along its line (within the chord of a curve between the states it has).
 		Assert.All(path.Skip(1).Select((_p, _i) => (_p - path[_i]).magnitude), _d => Assert.InRange(_d, 0.95f, 1.05f));
-		List<Vector3> driven = serverVehicle.GetComponent<GhostScene.Driver>().m_path;
+		List<Vector3> driven = serverVehicle.GetComponent<GhostScene.Tracer>().m_path;
 		Assert.All(path, _p => Assert.InRange(driven.Min(_d => (_d - _p).magnitude), 0f, 0.12f));
 	}
 
@@ -184,7 +192,7 @@ public class NetworkTests : GameTest
 	{
 		StartServerAndClient();
 		Vehicle serverVehicle = m_vehicles[0], serverGhost = m_vehicles[1];
-		serverVehicle.gameObject.AddComponent<GhostScene.Driver>().m_driving = true;
+		Drive(new[] { serverVehicle }, 30f);
 		Run(20, true);
 
 		View(serverGhost).SerializeObserved(State(FrameIndex(View(serverVehicle)) + 2, new Vector3(100f, 1f, 100f), _grapplePointIndex, _trackSplineIndex));

@@ -570,7 +570,6 @@ public class RaceFlowTests : GameTest
 		Engine.RegisterLevel("RaceControlTest", delegate
 		{
 			RaceScenes.BuildTrack();
-			((FinishLine)Object.FindObjectOfType(typeof(FinishLine))).m_spawnVehicles = false;
 			RaceControlTest test = new GameObject("RaceControlTest").AddComponent<RaceControlTest>();
 			test.m_raceControlPrefab = raceControlPrefab;
 			test.m_testEvent = race;

@@ -1,6 +1,8 @@
 // The scenes, prefabs and resources that a race implies, made in code (there are no scene files): the campaign data, the
 // tour and race selection screens, the freeplay screens, the track levels (a closed spline loop with its finish line and
-// start grid), the in-race GUI levels, the vehicle and popup prefabs served by Resources. Used by RaceFlowTests.
+// start grid), the in-race GUI levels, the vehicle and popup prefabs served by Resources, and the physics' part of
+// driving round the loop. Used by RaceFlowTests, and the loop and the driving by the vehicle, AI, camera, ghost and
+// network tests.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -69,8 +71,8 @@ public static class RaceScenes
 		Level("AsyncMatchView", BuildAsyncMatchView);
 		foreach (string track in _tracks)
 		{
-			Level(track + "_Blockout", BuildTrack);
-			Level(track + "_Night", BuildTrack);
+			Level(track + "_Blockout", delegate { BuildTrack(); });
+			Level(track + "_Night", delegate { BuildTrack(); });
 		}
 		Level("InRaceGUI", delegate { BuildInRaceGUI(false); });
 		Level("InRaceGUI_Simple", delegate { BuildInRaceGUI(false); });
@@ -91,11 +93,12 @@ public static class RaceScenes
 	}
 
 	//=========================================================================
-	// A track level: one closed spline loop (a circle, counter-clockwise seen from above) with the finish line a quarter
-	// of the way round and its start grid, the playable area, the scene settings and the main camera.
-	public static void BuildTrack()
+	// A track level: one closed spline loop (a circle of radius _radius, counter-clockwise seen from above; t runs 0 to 8
+	// round it and wraps) with the finish line at t _finishT and its start grid (the race control brings the vehicles),
+	// the playable area (_areaSize across), the scene settings and the main camera.
+	public static TrackSpline BuildTrack(float _radius = c_trackRadius, float _finishT = 2.0f, float _areaSize = 120.0f)
 	{
-		GameObject splineGO = new GameObject("TrackSpline");
+		GameObject splineGO = new GameObject("Loop");
 		splineGO.tag = "TrackSpline";
 		splineGO.SetActive(false);
 		TrackSpline spline = splineGO.AddComponent<TrackSpline>();
@@ -108,10 +111,10 @@ public static class RaceScenes
 		{
 			float angle = i * step;
 			TrackNode node = new TrackNode();
-			node.position = new Vector3(c_trackRadius * Mathf.Cos(angle), 0.0f, c_trackRadius * Mathf.Sin(angle));
+			node.position = new Vector3(_radius * Mathf.Cos(angle), 0.0f, _radius * Mathf.Sin(angle));
 			node.forward = new Vector3(-Mathf.Sin(angle), 0.0f, Mathf.Cos(angle));
 			node.width = 8.0f;
-			node.tangentScale = c_trackRadius * step;
+			node.tangentScale = _radius * step;
 			spline.nodes[i] = node;
 		}
 		splineGO.SetActive(true);
@@ -119,15 +122,16 @@ public static class RaceScenes
 		GameObject finishGO = new GameObject("FinishLine");
 		finishGO.tag = "Finish";
 		finishGO.SetActive(false);
-		finishGO.transform.position = PointOnTrack(0.25f);
+		finishGO.transform.position = spline.PointAtT(_finishT);
 		FinishLine finishLine = finishGO.AddComponent<FinishLine>();
 		finishLine.m_disableRendering = true;
+		finishLine.m_spawnVehicles = false;
 		finishGO.AddComponent<StartGrid>();
 		finishGO.SetActive(true);
 
 		GameObject playableAreaGO = new GameObject("PlayableArea");
 		playableAreaGO.tag = "PlayableArea";
-		playableAreaGO.transform.localScale = new Vector3(120.0f, 1.0f, 120.0f);
+		playableAreaGO.transform.localScale = new Vector3(_areaSize, 1.0f, _areaSize);
 		playableAreaGO.AddComponent<PlayableArea>();
 
 		GameObject settingsGO = new GameObject("SceneSettings");
@@ -137,6 +141,7 @@ public static class RaceScenes
 		GameObject cameraGO = new GameObject("Main Camera");
 		cameraGO.tag = "MainCamera";
 		cameraGO.AddComponent<Camera>();
+		return spline;
 	}
 
 	// The point a fraction of the way round the loop, from its first node.
@@ -147,26 +152,71 @@ public static class RaceScenes
 	}
 
 	//=========================================================================
-	// Moves the race's vehicles round the loop for one frame, as the engine's physics would move their rigidbodies:
-	// vehicle i at _speeds[i] metres a second (none past the end of the array), facing along the track.
-	public static void Drive(RaceManager _raceManager, float[] _speeds)
+	// Physics' part: puts the vehicle's body at spline t _t, _side metres out from the centre line (outwards), facing
+	// along the track at _speed metres a second, its wheels (if it has made them) on the ground.
+	public static void Place(Vehicle _vehicle, float _t, float _side, float _speed)
 	{
-		float deltaTime = Engine.DefaultDeltaTime;
-		for (int i = 0; i < _raceManager.NumRacers && i < _speeds.Length; ++i)
+		Vector3 point, tangent, normal;
+		float width;
+		TrackSpline.All[0].InfoAtT(_t, out point, out tangent, out normal, out width);
+		tangent.Normalize();
+		Rigidbody body = _vehicle.rigidbody;
+		body.position = point + normal * _side + Vector3.up;
+		body.rotation = Quaternion.LookRotation(tangent);
+		body.velocity = tangent * _speed;
+		foreach (WheelCollider wheel in _vehicle.GetComponentsInChildren<WheelCollider>())
 		{
-			Vehicle vehicle = _raceManager.GetVehicle(i);
+			WheelHit hit = new WheelHit();
+			hit.point = wheel.transform.TransformPoint(wheel.center) - Vector3.up * 0.5f;
+			hit.normal = Vector3.up;
+			wheel.SetGroundHit(hit);
+		}
+	}
+
+	// Drives the vehicle round the loop for some frames from spline t _t, as the engine's physics would move its
+	// rigidbody; after each frame, _eachFrame (if any) is called with its number. Returns the t reached.
+	public static float Drive(Vehicle _vehicle, float _t, float _side, float _speed, int _frames, System.Action<int> _eachFrame = null)
+	{
+		for (int frame = 0; frame < _frames; ++frame)
+		{
+			_t = Along(_t, _speed);
+			Place(_vehicle, _t, _side, _speed);
+			Engine.Frame();
+			if (_eachFrame != null)
+				_eachFrame(frame);
+		}
+		return _t;
+	}
+
+	// Drives vehicles round the loop for one frame, each from where it is, on the centre line: vehicle i at _speeds[i]
+	// metres a second (none past the end of the array). One that is gone, or has no rigidbody, stays.
+	public static void Drive(Vehicle[] _vehicles, float[] _speeds)
+	{
+		for (int i = 0; i < _vehicles.Length && i < _speeds.Length; ++i)
+		{
+			Vehicle vehicle = _vehicles[i];
 			if (vehicle == null || vehicle.rigidbody == null)
 				continue;
-			Rigidbody body = vehicle.rigidbody;
-			Vector3 position = body.position;
-			float angle = Mathf.Atan2(position.z, position.x) + _speeds[i] * deltaTime / c_trackRadius;
-			Vector3 onTrack = new Vector3(c_trackRadius * Mathf.Cos(angle), position.y, c_trackRadius * Mathf.Sin(angle));
-			body.position = onTrack;
-			body.rotation = Quaternion.LookRotation(new Vector3(-Mathf.Sin(angle), 0.0f, Mathf.Cos(angle)));
-			body.velocity = body.rotation * Vector3.forward * _speeds[i];
+			Place(vehicle, Along(TrackSpline.All[0].ClosestTTo(vehicle.rigidbody.position), _speeds[i]), 0.0f, _speeds[i]);
 			TouchTriggers(vehicle);
 		}
-		Engine.Frame(deltaTime);
+		Engine.Frame();
+	}
+
+	// The race's vehicles, for one frame.
+	public static void Drive(RaceManager _raceManager, float[] _speeds)
+	{
+		Vehicle[] vehicles = new Vehicle[_raceManager.NumRacers];
+		for (int i = 0; i < vehicles.Length; ++i)
+			vehicles[i] = _raceManager.GetVehicle(i);
+		Drive(vehicles, _speeds);
+	}
+
+	// The spline t a frame's way further round the loop at _speed metres a second.
+	static float Along(float _t, float _speed)
+	{
+		TrackSpline spline = TrackSpline.All[0];
+		return Mathf.Repeat(_t + _speed * Engine.DefaultDeltaTime / spline.DsDtAtT(_t), spline.MaxT);
 	}
 
 	// The physics engine's trigger callback: OnTriggerEnter on a trigger collider that a vehicle's trigger capsule has

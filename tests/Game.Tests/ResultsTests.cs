@@ -151,7 +151,7 @@ public class ResultsTests : GameTest
 		Assert.True(options.m_showReplayBusy.activeSelf);
 		Assert.True(Drive(c_speeds, () => options.m_showReplayButton.controlIsEnabled, 900));
 		Assert.False(options.m_showReplayBusy.activeSelf);
-		Assert.Equal("ID_PlayerName_0 0:08.386|ID_PlayerName_Medium2 +1.184|ID_PlayerName_Medium3 +3.686|ID_PlayerName_Easy1 +1 ID_laps",
+		Assert.Equal("ID_PlayerName_0 0:08.383|ID_PlayerName_Medium2 +1.185|ID_PlayerName_Medium3 +3.685|ID_PlayerName_Easy1 +1 ID_laps",
 			string.Join("|", System.Array.ConvertAll(leaderboard.m_entries, e => e.m_playerName.Text + " " + e.m_raceTime.m_object.GetComponent<SpriteText>().Text)));
 
 		options.SendMessage("OnContinueSelected");

@@ -3,38 +3,12 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// The minimum race world built in code, as the level and the prefabs would hold it: a closed loop of track
-// (circle of radius 60 seen from above, counter-clockwise; t runs 0..8 and wraps), a grapple point at its centre,
-// a finish line with a start grid, the prefabs and assets Resources serves, and a race run by the game's RaceManager.
+// The minimum race world built in code, as the level and the prefabs would hold it: RaceScenes' loop of track (radius
+// 60; t runs 0..8 and wraps) with a grapple point at its centre and the finish line at t 0.5, the prefabs and assets
+// Resources serves, and a race run by the game's RaceManager.
 public static class RaceScene
 {
 	public const float c_radius = 60f;
-	public const int c_segments = 8;
-
-	public static TrackSpline MakeLoop()
-	{
-		GameObject go = new GameObject("Loop");
-		go.tag = "TrackSpline";
-		go.SetActive(false);
-		TrackSpline spline = go.AddComponent<TrackSpline>();
-		spline.disableRendering = true;
-		spline.rumbleAreaProp = 0.8f;
-		spline.rumbleAvoidProp = 0.7f;
-		spline.nodes = new TrackNode[c_segments + 1];
-		float step = 2f * Mathf.PI / c_segments;
-		for (int i = 0; i <= c_segments; ++i)
-		{
-			float a = step * i;
-			TrackNode n = new TrackNode();
-			n.position = new Vector3(c_radius * Mathf.Cos(a), 0f, c_radius * Mathf.Sin(a));
-			n.forward = new Vector3(-Mathf.Sin(a), 0f, Mathf.Cos(a));
-			n.tangentScale = c_radius * step;
-			n.width = 8f;
-			spline.nodes[i] = n;
-		}
-		go.SetActive(true);
-		return spline;
-	}
 
 	// A grapple point at the loop's centre as the level holds one: GrapplePoint and AIGrapplePoint awoken together.
 	public static AIGrapplePoint AddGrapplePoint(TrackSpline _spline, float _start, float _end, float _aiMinT, float _aiMaxT)
@@ -73,10 +47,9 @@ public static class RaceScene
 		return go;
 	}
 
-	// What Resources serves a race: scene settings, skid mixer, snow-spray atlas, AI settings and prefabs.
+	// What Resources serves a race: skid mixer, snow-spray atlas, AI settings and prefabs.
 	public static void RegisterResources()
 	{
-		Prefab("Prefabs/SceneSettings", typeof(RenderSettings), typeof(SceneSettings));
 		SkidMixer skid = Prefab("Prefabs/Audio/SkidMixer", typeof(SkidMixer)).GetComponent<SkidMixer>();
 		skid.m_speedVolumeCurve = AnimationCurve.Linear(0f, 0f, 40f, 1f);
 		skid.m_speedPitchCurve = AnimationCurve.Linear(0f, 1f, 40f, 2f);
@@ -121,19 +94,8 @@ public static class RaceScene
 	{
 		Time.fixedDeltaTime = Engine.DefaultDeltaTime;
 		RegisterResources();
-		TrackSpline spline = MakeLoop();
+		TrackSpline spline = RaceScenes.BuildTrack(c_radius, 0.5f, _areaSize);
 		AddGrapplePoint(spline, 1f, 7.5f, 1f, 7.5f);
-		GameObject finish = new GameObject("Finish");
-		finish.tag = "Finish";
-		finish.transform.position = spline.PointAtT(0.5f);
-		FinishLine line = finish.AddComponent<FinishLine>();
-		line.m_disableRendering = true;
-		line.m_spawnVehicles = false;
-		finish.AddComponent<StartGrid>();
-		GameObject area = new GameObject("PlayableArea", typeof(PlayableArea));
-		area.tag = "PlayableArea";
-		area.transform.localScale = new Vector3(_areaSize, 1f, _areaSize);
-		new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
 		return spline;
 	}
 
@@ -161,47 +123,6 @@ public static class RaceScene
 		race.PrepareRace(evt, null, true);
 		Engine.Frames(5);
 		return race;
-	}
-
-	// Physics' part: puts the body at spline t and lateral offset (metres, outwards), facing along the track at the
-	// given speed, its four wheels on the ground.
-	public static void Place(PhysicsVehicle _v, float _t, float _side, float _speed)
-	{
-		TrackSpline s = _v.CurrentTrackSpline ?? TrackSpline.FindClosestToPoint(_v.Position);
-		Vector3 point, tangent, normal;
-		float width;
-		s.InfoAtT(_t, out point, out tangent, out normal, out width);
-		tangent.Normalize();
-		Rigidbody rb = _v.RigidBody;
-		rb.position = point + normal * _side + Vector3.up;
-		rb.rotation = Quaternion.LookRotation(tangent);
-		rb.velocity = tangent * _speed;
-		for (int w = 0; w < 4; ++w)
-		{
-			WheelCollider wheel = _v.GetWheel((VehicleTypes.Wheel)w);
-			WheelHit hit = new WheelHit();
-			hit.point = wheel.transform.TransformPoint(wheel.center) - Vector3.up * 0.5f;
-			hit.normal = Vector3.up;
-			wheel.SetGroundHit(hit);
-		}
-	}
-
-	// Drives along the track for some frames at a speed (m/s) from spline t; returns the t reached (wrapped).
-	public static float Drive(PhysicsVehicle _v, float _t, float _side, float _speed, int _frames, Action<int> _eachFrame = null)
-	{
-		for (int f = 0; f < _frames; ++f)
-		{
-			TrackSpline s = _v.CurrentTrackSpline;
-			_t += _speed * Time.fixedDeltaTime / s.DsDtAtT(_t);
-			_t = Mathf.Repeat(_t, s.MaxT);
-			Place(_v, _t, _side, _speed);
-			Engine.Frame();
-			if (_eachFrame != null)
-			{
-				_eachFrame(f);
-			}
-		}
-		return _t;
 	}
 }
 
@@ -235,11 +156,11 @@ public class VehicleTests : GameTest
 
 		// Pressed before the grapple area (t 1..7.5): it latches on entering the area.
 		Input.SetButton("Grapple", true);
-		float t = RaceScene.Drive(v, v.CurrentTrackSpline.ClosestTTo(v.Position), 0f, 30f, 35);
-		t = RaceScene.Drive(v, t, 3f, 30f, 10, f => force = Mathf.Max(force, v.GrappleForce));
+		float t = RaceScenes.Drive(v, v.CurrentTrackSpline.ClosestTTo(v.Position), 0f, 30f, 35);
+		t = RaceScenes.Drive(v, t, 3f, 30f, 10, f => force = Mathf.Max(force, v.GrappleForce));
 		Input.SetButton("Grapple", false);
 		int frames = 46;
-		RaceScene.Drive(v, t, 0f, 30f, 400, f => { if (!events.Contains("lap")) frames++; });
+		RaceScenes.Drive(v, t, 0f, 30f, 400, f => { if (!events.Contains("lap")) frames++; });
 
 		Assert.True(startT < 1f, "grid behind the grapple area: " + startT);
 		Assert.Equal(new string[] { "grapple GrapplePoint", "release", "lap" }, events);
@@ -279,7 +200,7 @@ public class VehicleTests : GameTest
 	{
 		PhysicsVehicle v = Human(-1);
 		v.HandbrakeOn = true;
-		RaceScene.Place(v, 1f, 0f, 0f);
+		RaceScenes.Place(v, 1f, 0f, 0f);
 		v.ButtonDown();
 		Engine.Frame();
 		Assert.Equal(Vector3.zero, v.RigidBody.AccumulatedForce);
@@ -302,7 +223,7 @@ public class VehicleTests : GameTest
 	public void DrivingBackwardsLosesWaypointsAndFacingBackwardsRespawns()
 	{
 		PhysicsVehicle v = Human(-1);
-		RaceScene.Drive(v, 1f, 0f, -30f, 60);
+		RaceScenes.Drive(v, 1f, 0f, -30f, 60);
 		Assert.Equal(-2, v.LastWaypoint);
 		Assert.InRange(v.CurrentT, 7f, 8f);
 		Assert.Equal(0, v.NumLapsDone);
@@ -325,13 +246,13 @@ public class VehicleTests : GameTest
 	{
 		UnityEngine.Random.seed = 12;
 		PhysicsVehicle v = Human(-1);
-		float t = RaceScene.Drive(v, 1.1f, 0f, 30f, 2);
+		float t = RaceScenes.Drive(v, 1.1f, 0f, 30f, 2);
 		Input.SetButton("Grapple", true);
-		t = RaceScene.Drive(v, t, 0f, 30f, 2);
+		t = RaceScenes.Drive(v, t, 0f, 30f, 2);
 		GrappleSteamRenderer steam = GrappleSteamRenderer.Get();
 		Assert.True(v.IsGrappling);
 		Assert.True(steam.IsActive(0));
-		t = RaceScene.Drive(v, t, 0f, 30f, 5);
+		t = RaceScenes.Drive(v, t, 0f, 30f, 5);
 		Assert.False(steam.IsActive(0));
 		Assert.False(steam.enabled);
 		Assert.NotNull(Camera.main.GetComponent<BypassRenderer>());
@@ -345,7 +266,7 @@ public class VehicleTests : GameTest
 		Assert.InRange((verts[16] - start).magnitude / (end - start).magnitude, 0.45f, 0.6f);
 
 		// Pulled taut, the rope step straightens out the slack it was thrown with.
-		RaceScene.Drive(v, t, 3f, 30f, 20);
+		RaceScenes.Drive(v, t, 3f, 30f, 20);
 		verts = rope.AccessVertices();
 		gun = v.Visuals.transform.TransformPoint(v.Visuals.m_grappleGunOffset);
 		Vector3 mid = (verts[16] + verts[17]) * 0.5f - gun, along = -gun.normalized;
@@ -365,10 +286,10 @@ public class VehicleTests : GameTest
 		gp.grappleForceRadius = _forceRadius;
 		gp.windRate = _windRate;
 		gp.minGrappleLength = _minLength;
-		float t = RaceScene.Drive(v, 1.1f, 0f, 30f, 2);
+		float t = RaceScenes.Drive(v, 1.1f, 0f, 30f, 2);
 		Input.SetButton("Grapple", true);
-		t = RaceScene.Drive(v, t, 0f, 30f, 2);
-		t = RaceScene.Drive(v, t, 2f, 30f, 10);
+		t = RaceScenes.Drive(v, t, 0f, 30f, 2);
+		t = RaceScenes.Drive(v, t, 2f, 30f, 10);
 		Assert.True(v.IsGrappling);
 		Assert.InRange(v.GrappleDistOverride, _ropeMin, _ropeMax);
 		Assert.InRange(v.GrappleForce, _forceMin, _forceMax);
@@ -386,12 +307,12 @@ public class VehicleTests : GameTest
 		gp.m_noEnd = _noEnd;
 		int releases = 0;
 		v.OnGrappleReleaseEvent += p => releases++;
-		float t = RaceScene.Drive(v, 1.1f, 0f, 30f, 2);
+		float t = RaceScenes.Drive(v, 1.1f, 0f, 30f, 2);
 		Input.SetButton("Grapple", true);
-		t = RaceScene.Drive(v, t, 0f, 30f, 2);
+		t = RaceScenes.Drive(v, t, 0f, 30f, 2);
 		Assert.True(v.IsGrappling);
 		Assert.Equal(1, gp.NumGrapplingObjects);
-		RaceScene.Drive(v, t, 0f, _speedAfter, 30);
+		RaceScenes.Drive(v, t, 0f, _speedAfter, 30);
 		Assert.Equal(_grappling, v.IsGrappling);
 		Assert.Equal(_grappling ? 0 : 1, releases);
 		Assert.Equal(_grappling ? 1 : 0, gp.NumGrapplingObjects);
@@ -453,9 +374,9 @@ public class VehicleTests : GameTest
 		{
 			for (int f = 0; f < 12; ++f)
 			{
-				RaceScene.Place(me, 2f, 0f, 0f);
-				RaceScene.Place(other, 2f + _ahead / 49f, _across, 0f);
-				RaceScene.Place((PhysicsVehicle)race.GetVehicle(2), 2.5f, 0f, 0f);
+				RaceScenes.Place(me, 2f, 0f, 0f);
+				RaceScenes.Place(other, 2f + _ahead / 49f, _across, 0f);
+				RaceScenes.Place((PhysicsVehicle)race.GetVehicle(2), 2.5f, 0f, 0f);
 				Engine.Frame();
 			}
 		};
@@ -499,7 +420,7 @@ public class VehicleTests : GameTest
 		GameObject magnetPrefab = RaceScene.Prefab("Prefabs/Upgrades/ActivatedMagnet", typeof(SphereCollider), typeof(MagnetUpgrade));
 		magnetPrefab.GetComponent<MagnetUpgrade>().m_manualActivation = true;
 		PhysicsVehicle v = Human(-1);
-		RaceScene.Place(v, 2f, 0f, 0f);
+		RaceScenes.Place(v, 2f, 0f, 0f);
 		MagnetUpgrade magnet = (MagnetUpgrade)v.SetUpgrade(0, Vehicle.Upgrade.ActivatedMagnet);
 		Collider magnetCollider = magnet.GetComponent<Collider>();
 		Vector3 pos = v.Position;
@@ -685,22 +606,22 @@ public class VehicleTests : GameTest
 		RaceScene.Prefab("Prefabs/Upgrades/Boost", typeof(BoostUpgrade));
 		PhysicsVehicle v = Human(-1);
 		GrapplePoint gp = (GrapplePoint)UnityEngine.Object.FindObjectOfType(typeof(GrapplePoint));
-		float t = RaceScene.Drive(v, 1.1f, 0f, 30f, 2);
+		float t = RaceScenes.Drive(v, 1.1f, 0f, 30f, 2);
 		VehicleStats stats = v.gameObject.AddComponent<VehicleStats>();
 		Input.SetButton("Grapple", true);
-		t = RaceScene.Drive(v, t, 0f, 30f, 2);
+		t = RaceScenes.Drive(v, t, 0f, 30f, 2);
 		Input.SetButton("Grapple", false);
 		v.SetUpgrade(0, Vehicle.Upgrade.Boost).Activate();
 		Collision wall = new Collision();
 		wall.gameObject = new GameObject("Wall");
 		v.SendMessage("OnCollisionEnter", wall);
-		t = RaceScene.Drive(v, t, 0f, 40f, 10);
+		t = RaceScenes.Drive(v, t, 0f, 40f, 10);
 		Assert.Equal(new int[] { 1, 1, 1, 1 }, new int[] { stats.NumGrapplesFiredThisLap, stats.NumBoostsHitThisLap, stats.NumOtherCollisionsThisLap, stats.NumGrapplePointsUsedThisLap });
 		Assert.Equal(1 << gp.GlobalIndex, stats.GrapplePointsUsedMask);
 		Assert.Equal(40f, stats.MaxSpeedThisLap, 0);
 		Assert.Equal(2f + 10f * 40f / 30f, stats.DistanceTravelledThisLap, 1);
 
-		RaceScene.Drive(v, t, 0f, 40f, 300);
+		RaceScenes.Drive(v, t, 0f, 40f, 300);
 		Assert.Equal(1, v.NumLapsDone);
 		Assert.Equal(new int[] { 0, 0, 0, 1, 1, 1 }, new int[] { stats.NumGrapplesFiredThisLap, stats.NumBoostsHitThisLap, stats.NumOtherCollisionsThisLap, stats.NumGrapplesFired, stats.NumBoostsHit, stats.NumOtherCollisions });
 		Assert.True(stats.DistanceTravelled > 300f);
@@ -772,14 +693,14 @@ public class VehicleTests : GameTest
 		PhysicsVehicle v = Human(-1);
 		v.Visuals.GetComponentInChildren<SendVisibilityUpwards>().SendMessage("OnBecameVisible");
 		Assert.True(v.Visuals.IsVisible);
-		float t = RaceScene.Drive(v, 1.1f, 0f, 30f, 2);
+		float t = RaceScenes.Drive(v, 1.1f, 0f, 30f, 2);
 		Input.SetButton("Grapple", true);
-		t = RaceScene.Drive(v, t, 0f, 30f, 10);
+		t = RaceScenes.Drive(v, t, 0f, 30f, 10);
 		Func<int> activeMarks = () => Array.FindAll(UnityEngine.Object.FindObjectsOfType(typeof(SkidMark)) as SkidMark[], m => m.IsActive).Length;
 		List<int> marks = new List<int>();
-		t = RaceScene.Drive(v, t, 3f, 30f, 20, f => marks.Add(activeMarks()));
+		t = RaceScenes.Drive(v, t, 3f, 30f, 20, f => marks.Add(activeMarks()));
 		Input.SetButton("Grapple", false);
-		RaceScene.Drive(v, t, 0f, 30f, 20, f => marks.Add(activeMarks()));
+		RaceScenes.Drive(v, t, 0f, 30f, 20, f => marks.Add(activeMarks()));
 		Assert.Equal(new int[] { 0, 0, 0, 0, 1 }, marks.GetRange(0, 5).ToArray());
 		Assert.Equal(36, marks.FindAll(m => m == 1).Count);
 		Engine.Frames(160);
@@ -803,8 +724,8 @@ public class VehicleTests : GameTest
 		AudioSource normal = mixer.transform.Find("Normal").audio, cornering = mixer.transform.Find("Cornering").audio;
 		for (int f = 0; f < 4; ++f)
 		{
-			RaceScene.Place(v, 1f, 0f, 20f);
-			RaceScene.Place(ai, 5f, 0f, 40f);
+			RaceScenes.Place(v, 1f, 0f, 20f);
+			RaceScenes.Place(ai, 5f, 0f, 40f);
 			Engine.Frame();
 		}
 		Assert.True(normal.isPlaying && cornering.isPlaying);
@@ -816,7 +737,7 @@ public class VehicleTests : GameTest
 		Assert.True((normal.transform.position - (v.Visuals.Position * 0.375f + ai.Visuals.Position * 0.25f) / 0.625f).magnitude < 0.1f);
 
 		UnityEngine.Object.Destroy(ai.gameObject);
-		RaceScene.Drive(v, 1f, 0f, 20f, 4);
+		RaceScenes.Drive(v, 1f, 0f, 20f, 4);
 		Assert.Equal(1.5f, cornering.pitch, 3);
 		UnityEngine.Object.Destroy(v.gameObject);
 		Engine.Frame();

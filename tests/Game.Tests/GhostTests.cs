@@ -273,15 +273,36 @@ public class GhostTests : GameTest
 
 	//=== 3. turn-based match
 
+	// The turn-based match as the game starts one, from the title screen of the booted game: its turn-based button finds a
+	// match and opens the track selection (AsyncMatchSelection, in TurnBased mode) with the campaign's tour; these races
+	// are picked in order, and Next sets the match's race sequence and goes on to the match view (an empty level here).
+	static TurnBasedMatchManager StartMatch(RaceCampaign _campaign, params int[] _picks)
+	{
+		Boot.Start();
+		Assert.True(Engine.RunUntil(Boot.IsTitleScreenUp, 200));
+		RaceScenes.Register();
+		TitleScreenGUI title = UnityEngine.Object.FindObjectOfType(typeof(TitleScreenGUI)) as TitleScreenGUI;
+		title.m_turnBasedCampaign = _campaign;
+		title.SendMessage("OnTurnBasedFreeplaySelected");
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "AsyncMatchSelection", 200));
+		Engine.Frames(30);
+		PipeGUI_TournamentTrackSelection tracks = UnityEngine.Object.FindObjectOfType(typeof(PipeGUI_TournamentTrackSelection)) as PipeGUI_TournamentTrackSelection;
+		foreach (int pick in _picks)
+			tracks.m_trackList.GetItem(pick).gameObject.GetComponent<PipeGUI_FreeplayTrackWidget>().OnSelected();
+		tracks.SendMessage("OnNextSelected");
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "AsyncMatchView", 200));
+		Engine.Frames(30);
+		return GameObject.FindWithTag("RaceControl").GetComponent<TurnBasedMatchManager>();
+	}
+
 	[Fact]
 	public void LocalMatchTakesTurnsGivesPositionsAndReplaysTheRace()
 	{
-		RaceManager raceManager = GhostScene.Build();
-		TurnBasedMatchManager matches = raceManager.GetComponent<TurnBasedMatchManager>();
 		RaceCampaign campaign = GhostScene.MakeCampaign("Loop", "Loop2");
+		TurnBasedMatchManager matches = StartMatch(campaign, 0, 1);
+		RaceManager raceManager = matches.GetComponent<RaceManager>();
+		GhostScene.BuildTrack();
 		string[] ids = TurnBasedMatchManager.s_playerIDs;
-		matches.FindMatch();
-		Assert.True(matches.SetRaceSequence(new Sequence("Loop", "Loop2")));
 		float[] speeds = { 40f, 55f };
 		for (int turn = 0; turn < 2; ++turn)
 		{
@@ -293,7 +314,7 @@ public class GhostTests : GameTest
 			Assert.True(GhostScene.RunToEnd(raceManager, speeds[turn]));
 		}
 
-		// Both have raced the first event (two laps, as the sequence set): the faster is first, the next event waits for player 1.
+		// Both have raced the first event (two laps, the track selection's medium race length): the faster is first, the next event waits for player 1.
 		TurnBasedMatchData match = matches.CurrentMatchData;
 		TurnBasedMatchData.RaceEventData first = match.GetRaceData(0);
 		TurnBasedMatchData.PlayerResultsData result1 = first.FindResultsForPlayer(ids[0]);
@@ -322,15 +343,21 @@ public class GhostTests : GameTest
 	[Fact]
 	public void MatchSortsResultsByTimeAndRefusesWhatItCannotTake()
 	{
-		RaceManager raceManager = GhostScene.Build();
-		TurnBasedMatchManager matches = raceManager.GetComponent<TurnBasedMatchManager>();
-		RaceCampaign campaign = GhostScene.MakeCampaign("A", "B");
-		matches.FindMatch();
-		Assert.True(matches.SetRaceSequence(new Sequence("A", "A", "B")));
-		Assert.False(matches.SetRaceSequence(new Sequence("B")));
+		RaceCampaign campaign = GhostScene.MakeCampaign("A", "A", "B");
+		TurnBasedMatchManager matches = StartMatch(campaign, 0, 1, 2);
+		RaceManager raceManager = matches.GetComponent<RaceManager>();
 		TurnBasedMatchData match = matches.CurrentMatchData;
 		Assert.Equal(2, match.NumRaces);
 		Assert.Contains("Error: Race event already exists", Engine.Logged);
+		// The track selection once more: a match that has its races takes no other sequence.
+		Application.LoadLevel("AsyncMatchSelection");
+		Engine.Frames(2);
+		PipeGUI_TournamentTrackSelection tracks = UnityEngine.Object.FindObjectOfType(typeof(PipeGUI_TournamentTrackSelection)) as PipeGUI_TournamentTrackSelection;
+		tracks.SetTour(campaign.m_tours[0]);
+		tracks.m_trackList.GetItem(2).gameObject.GetComponent<PipeGUI_FreeplayTrackWidget>().OnSelected();
+		tracks.SendMessage("OnNextSelected");
+		Assert.Contains("Error: Unable to set race sequence", Engine.Logged);
+		Assert.Equal(2, match.NumRaces);
 		Assert.Null(TurnBasedUtils.CreateReplay(match.CurrentRace, campaign, true));
 		Assert.Null(TurnBasedUtils.CreateTurn(new TurnBasedMatchData(matches, "x").AddRaceEventData("C"), campaign, true));
 
@@ -440,25 +467,6 @@ public class GhostTests : GameTest
 		return match;
 	}
 
-	class Sequence : ITBRaceSequence
-	{
-		readonly string[] m_names;
-		public Sequence(params string[] _names) { m_names = _names; }
-		public int NumTurns { get { return m_names.Length; } }
-		public int MaxRetries { get { return 0; } }
-		public int NumEvents { get { return m_names.Length; } }
-		public ITBRaceEvent GetEvent(int _index) { return new Event(m_names[_index]); }
-
-		class Event : ITBRaceEvent
-		{
-			public Event(string _name) { RaceEventName = _name; }
-			public string RaceEventName { get; private set; }
-			public int NumLaps { get { return 2; } }
-			public bool Reversed { get { return false; } }
-			public RaceLayout.Variant Variant { get { return RaceLayout.Variant.Standard; } }
-		}
-	}
-
 	// A vehicle on the track at t 0.1, recording its ghost, as RaceManager sets one up and launches it.
 	static GhostRecorder StartRecording()
 	{
@@ -510,13 +518,12 @@ static class GhostScene
 		raceManager.m_touchInputManager = touch;
 		raceManager.DynamicCamera = FinishLine.Get().DynamicCamera;
 		raceControl.AddComponent<TurnBasedMatchManager>();
-		new GameObject("UIController").tag = "UIController";
-		new GameObject("__MusicPlayer");
 		Engine.Frame();
 		return raceManager;
 	}
 
-	// The track with its finish line (and the finish line's dynamic camera), and the prefabs the vehicles load.
+	// The track with its finish line (and the finish line's dynamic camera), the UIController and music player that a race
+	// looks for, and the prefabs the vehicles load.
 	public static void BuildTrack()
 	{
 		Time.fixedDeltaTime = Engine.DefaultDeltaTime;
@@ -526,6 +533,8 @@ static class GhostScene
 		dynamicCamera.AddComponent<Camera>();
 		dynamicCamera.AddComponent<DynamicCamera>();
 		FinishLine.Get().DynamicCamera = dynamicCamera;
+		new GameObject("UIController").tag = "UIController";
+		new GameObject("__MusicPlayer");
 		RegisterPrefabs();
 	}
 
@@ -571,26 +580,11 @@ static class GhostScene
 			Engine.RegisterResource("Prefabs/Popups/" + name, popup);
 	}
 
-	// A turn-based campaign: one tour of one-lap time trials with these names.
+	// A turn-based campaign: one tour of one-lap time trials on the loop, with these names.
 	public static RaceCampaign MakeCampaign(params string[] _names)
 	{
-		RaceTour tour = ScriptableObject.CreateInstance<RaceTour>();
-		tour.m_races = new RaceEvent[_names.Length];
-		for (int i = 0; i < _names.Length; ++i)
-		{
-			RaceEvent race = ScriptableObject.CreateInstance<RaceEvent>();
-			race.name = _names[i];
-			race.m_numLaps = 1;
-			race.m_numRacers = 1;
-			race.m_objective = RaceEvent.ObjectiveType.TimeTrial;
-			race.m_raceControlPrefabs = new GameObject[0];
-			race.m_times = new float[] { 2f, 3f, 4f };
-			tour.m_races[i] = race;
-		}
-		RaceCampaign campaign = ScriptableObject.CreateInstance<RaceCampaign>();
-		campaign.m_type = RaceCampaign.Type.TurnBased;
-		campaign.m_tours = new RaceTour[] { tour };
-		return campaign;
+		RaceEvent[] races = Array.ConvertAll(_names, _name => RaceScenes.MakeRace(_name, "Loop", RaceEvent.ObjectiveType.TimeTrial, 1, 1));
+		return RaceScenes.MakeCampaign("TurnBased", RaceCampaign.Type.TurnBased, RaceCampaign.EventUnlockType.None, RaceScenes.MakeTour("Tour", 0, races));
 	}
 
 	// What GameManager does to run a race: configure the touch regions, prepare with a fresh save, start it; runs to its launch.

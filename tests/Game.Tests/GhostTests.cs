@@ -496,8 +496,8 @@ public class GhostTests : GameTest
 }
 
 // The minimum scene a race needs, made in code: RaceScenes' loop with its finish line, the prefabs that VehicleFactory
-// and the vehicles' visuals load, and the race control. A fixed step a frame, as RaceScenes.Drive moves a vehicle once a
-// frame.
+// and the vehicles' visuals load (the vehicle tests' RaceScene, and the ghost), and the race control. A fixed step a
+// frame, as RaceScenes.Drive moves a vehicle once a frame.
 static class GhostScene
 {
 	// Traces a vehicle's position each fixed step (after its scripts).
@@ -528,56 +528,12 @@ static class GhostScene
 	{
 		Time.fixedDeltaTime = Engine.DefaultDeltaTime;
 		RaceScenes.BuildTrack();
-		GameObject dynamicCamera = Engine.CreateAsset("DynamicCamera");
-		dynamicCamera.tag = "MainCamera";
-		dynamicCamera.AddComponent<Camera>();
-		dynamicCamera.AddComponent<DynamicCamera>();
-		FinishLine.Get().DynamicCamera = dynamicCamera;
+		FinishLine.Get().DynamicCamera = RaceScene.Prefab("DynamicCamera", typeof(Camera), typeof(DynamicCamera));
+		FinishLine.Get().DynamicCamera.tag = "MainCamera";
 		new GameObject("UIController").tag = "UIController";
 		new GameObject("__MusicPlayer");
-		RegisterPrefabs();
-	}
-
-	static void RegisterPrefabs()
-	{
-		GameObject vehicle = Engine.CreateAsset("Default");
-		vehicle.AddComponent<Rigidbody>();
-		vehicle.AddComponent<PhysicsVehicle>();
-		Engine.RegisterResource("Prefabs/Vehicles/Default", vehicle);
-		GameObject ghost = Engine.CreateAsset("Ghost");
-		ghost.AddComponent<GhostVehicle>();
-		Engine.RegisterResource("Prefabs/Vehicles/Ghost", ghost);
-
-		GameObject visuals = Engine.CreateAsset("VehicleVisuals");
-		VehicleVisuals vehicleVisuals = visuals.AddComponent<VehicleVisuals>();
-		GameObject particles = Engine.CreateAsset("Particles");
-		particles.AddComponent<ParticleEmitter>();
-		particles.AddComponent<ParticleSys>();
-		vehicleVisuals.m_collisionPrefab = vehicleVisuals.m_sparksPrefab = vehicleVisuals.m_launchSteamPrefab = vehicleVisuals.m_snowBlastPrefab = particles;
-		vehicleVisuals.m_miniRewardSparksPrefab = vehicleVisuals.m_miniRewardSparksReversedPrefab = particles;
-		GameObject chassis = new GameObject("Chassis");
-		chassis.transform.parent = visuals.transform;
-		chassis.AddComponent<SendVisibilityUpwards>();
-		chassis.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Diffuse"));
-		foreach (string path in VehicleFactory.c_visualsPrefabPaths)
-			Engine.RegisterResource(path, visuals);
-
-		SimpleAtlas atlas = ScriptableObject.CreateInstance<SimpleAtlas>();
-		atlas.m_tilesX = atlas.m_tilesY = 1;
-		atlas.m_animations = new SimpleAtlas.Animation[] { new SimpleAtlas.Animation() };
-		Engine.RegisterResource("Atlases/SnowSprayAtlas", atlas);
-		GameObject skidMixerAsset = Engine.CreateAsset("SkidMixer");
-		SkidMixer skidMixer = skidMixerAsset.AddComponent<SkidMixer>();
-		skidMixer.m_speedVolumeCurve = skidMixer.m_speedPitchCurve = skidMixer.m_skidCurve = new AnimationCurve();
-		Engine.RegisterResource("Prefabs/Audio/SkidMixer", skidMixerAsset);
-		GameObject globalAI = Engine.CreateAsset("GlobalAI");
-		globalAI.AddComponent<GlobalAI>();
-		Engine.RegisterResource("Prefabs/AI/GlobalAI", globalAI);
-		Engine.RegisterResource("AI/AISettings", ScriptableObject.CreateInstance<AISettings>());
-		GameObject popup = Engine.CreateAsset("Popup");
-		popup.AddComponent<PositionPopup>();
-		foreach (string name in new[] { "LapPopup", "PositionPopup", "GrudgePopup" })
-			Engine.RegisterResource("Prefabs/Popups/" + name, popup);
+		RaceScene.RegisterResources();
+		RaceScene.Prefab("Prefabs/Vehicles/Ghost", typeof(GhostVehicle));
 	}
 
 	// A turn-based campaign: one tour of one-lap time trials on the loop, with these names.

@@ -77,6 +77,7 @@ public static class RaceScene
 		VehicleVisuals vv = visuals.GetComponent<VehicleVisuals>();
 		vv.m_launchSteamPrefab = EmitterPrefab("LaunchSteam");
 		vv.m_snowBlastPrefab = EmitterPrefab("SnowBlast");
+		vv.m_collisionPrefab = vv.m_sparksPrefab = vv.m_miniRewardSparksPrefab = vv.m_miniRewardSparksReversedPrefab = EmitterPrefab("Sparks");
 		vv.m_grappleGunOffset = new Vector3(0.5f, 0.3f, 1f);
 		vv.m_ghostShader = Shader.Find("Ghost");
 		vv.m_alphaShader = Shader.Find("Alpha");

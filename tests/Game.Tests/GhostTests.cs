@@ -193,7 +193,7 @@ public class GhostTests : GameTest
 		Assert.NotNull(ghost.GetComponent<GhostPlayer>());
 
 		// Each fixed step, the ghost moves on along the recorded line (within centimetres of the track's centre line, even between
-		// the poses recorded every second step), round the lap; then it sends the lap it recorded.
+		// the poses recorded every second step), round the lap (the loop's circle); then it sends the lap it recorded.
 		List<Vector3> path = ghost.gameObject.AddComponent<GhostScene.Tracer>().m_path;
 		Assert.True(Engine.RunUntil(() => lapTimes.Count == 2, 300));
 		Assert.Equal(lapTimes[0], lapTimes[1]);
@@ -275,7 +275,7 @@ public class GhostTests : GameTest
 
 	// The turn-based match as the game starts one, from the title screen of the booted game: its turn-based button finds a
 	// match and opens the track selection (AsyncMatchSelection, in TurnBased mode) with the campaign's tour; these races
-	// are picked in order, and Next sets the match's race sequence and goes on to the match view (an empty level here).
+	// are picked in order, and Next sets the match's race sequence and goes on to the match view.
 	static TurnBasedMatchManager StartMatch(RaceCampaign _campaign, params int[] _picks)
 	{
 		Boot.Start();

@@ -420,7 +420,7 @@ public static class RaceScenes
 
 	//=========================================================================
 	// What Resources serves to a race: the vehicle prefab, its visuals in each style, the lap and position popups.
-	static void RegisterVehicles()
+	public static void RegisterVehicles()
 	{
 		GameObject vehicle = Engine.CreateAsset("Default");
 		vehicle.AddComponent<Rigidbody>();

@@ -47,9 +47,11 @@ public static class RaceScene
 		return go;
 	}
 
-	// What Resources serves a race: skid mixer, snow-spray atlas, AI settings and prefabs.
+	// What Resources serves a race (RaceScenes' vehicle prefab, popups, AI and snow-spray atlas) with the skid mixer's
+	// sounds and curves, the grapple steam and the visuals' grapple gun, shaders and particles that these tests look at.
 	public static void RegisterResources()
 	{
+		RaceScenes.RegisterVehicles();
 		SkidMixer skid = Prefab("Prefabs/Audio/SkidMixer", typeof(SkidMixer)).GetComponent<SkidMixer>();
 		skid.m_speedVolumeCurve = AnimationCurve.Linear(0f, 0f, 40f, 1f);
 		skid.m_speedPitchCurve = AnimationCurve.Linear(0f, 1f, 40f, 2f);
@@ -58,21 +60,7 @@ public static class RaceScene
 		skid.m_normal = AudioClip.Create("Normal", 44100, 1, 44100, true, false);
 		skid.m_cornering = AudioClip.Create("Cornering", 44100, 1, 44100, true, false);
 		skid.m_normalVolumeScale = skid.m_normalPitchScale = skid.m_corneringVolumeScale = skid.m_corneringPitchScale = 1f;
-		SimpleAtlas atlas = ScriptableObject.CreateInstance<SimpleAtlas>();
-		atlas.m_atlasResolution = 256;
-		atlas.m_tileWidth = atlas.m_tileHeight = 64;
-		atlas.m_tilesX = atlas.m_tilesY = 4;
-		atlas.m_animations = new SimpleAtlas.Animation[] { new SimpleAtlas.Animation { m_endFrame = 3, m_frameRate = 10 } };
-		Engine.RegisterResource("Atlases/SnowSprayAtlas", atlas);
 		Engine.RegisterResource("Materials/GrappleSteam", new Material(Shader.Find("Steam")));
-		Engine.RegisterResource("AI/AISettings", ScriptableObject.CreateInstance<AISettings>());
-		Prefab("Prefabs/AI/GlobalAI", typeof(GlobalAI));
-		foreach (string p in new string[] { "Prefabs/Popups/LapPopup", "Prefabs/Popups/PositionPopup", "Prefabs/Popups/GrudgePopup" })
-		{
-			Prefab(p, typeof(PositionPopup));
-		}
-
-		Prefab("Prefabs/Vehicles/Default", typeof(Rigidbody), typeof(PhysicsVehicle));
 		GameObject visuals = Prefab("Prefabs/VehicleVisualsA", typeof(VehicleVisuals));
 		VehicleVisuals vv = visuals.GetComponent<VehicleVisuals>();
 		vv.m_launchSteamPrefab = EmitterPrefab("LaunchSteam");
@@ -543,7 +531,7 @@ public class VehicleTests : GameTest
 
 		Vehicle v = VehicleFactory.Create("Sport", 2, 3, new Vector3(60f, 1f, 0f), Quaternion.identity);
 		Assert.Contains("Error: No such vehicle type 'Sport'", Engine.Logged);
-		Assert.Equal("Prefabs/Vehicles/Default(Clone)", v.name);
+		Assert.Equal("Default(Clone)", v.name);
 		Assert.Equal(new int[] { 2, 3 }, new int[] { v.PlayerIndex, v.ColourIndex });
 		Assert.Equal("Prefabs/VehicleVisualsE(Clone)", v.Visuals.name);
 		Assert.Equal(v.transform, v.Visuals.transform.parent);

@@ -273,9 +273,7 @@ public class GhostTests : GameTest
 
 	//=== 3. turn-based match
 
-	// The turn-based match as the game starts one, from the title screen of the booted game: its turn-based button finds a
-	// match and opens the track selection (AsyncMatchSelection, in TurnBased mode) with the campaign's tour; these races
-	// are picked in order, and Next sets the match's race sequence and goes on to the match view.
+	// The turn-based match as the game starts one, from the title screen of the booted game, with these races picked.
 	static TurnBasedMatchManager StartMatch(RaceCampaign _campaign, params int[] _picks)
 	{
 		Boot.Start();
@@ -283,15 +281,7 @@ public class GhostTests : GameTest
 		RaceScenes.Register();
 		TitleScreenGUI title = UnityEngine.Object.FindObjectOfType(typeof(TitleScreenGUI)) as TitleScreenGUI;
 		title.m_turnBasedCampaign = _campaign;
-		title.SendMessage("OnTurnBasedFreeplaySelected");
-		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "AsyncMatchSelection", 200));
-		Engine.Frames(30);
-		PipeGUI_TournamentTrackSelection tracks = UnityEngine.Object.FindObjectOfType(typeof(PipeGUI_TournamentTrackSelection)) as PipeGUI_TournamentTrackSelection;
-		foreach (int pick in _picks)
-			tracks.m_trackList.GetItem(pick).gameObject.GetComponent<PipeGUI_FreeplayTrackWidget>().OnSelected();
-		tracks.SendMessage("OnNextSelected");
-		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "AsyncMatchView", 200));
-		Engine.Frames(30);
+		RaceScenes.StartTurnBasedMatch(title, _picks);
 		return GameObject.FindWithTag("RaceControl").GetComponent<TurnBasedMatchManager>();
 	}
 

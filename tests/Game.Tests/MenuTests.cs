@@ -41,7 +41,7 @@ public abstract class MenuTestBase : GameTest
 
 	// The first scene's RaceControl (tagged, kept across levels) with its GameManager and the load screen prefab it
 	// instantiates, kept across levels: the screen (LoadscreenManager, its renderers and input blocker) and the busy icon.
-	protected static GameManager MakeRaceControl(params Type[] _components)
+	protected static GameManager MakeRaceControl()
 	{
 		GameObject loadScreen = Engine.CreateAsset("LoadScreen");
 		loadScreen.AddComponent<PersistBetweenScenes>();
@@ -64,8 +64,6 @@ public abstract class MenuTestBase : GameTest
 		raceControl.SetActive(false);
 		raceControl.AddComponent<PersistBetweenScenes>();
 		raceControl.AddComponent<SocialManager>();
-		foreach (Type component in _components)
-			raceControl.AddComponent(component);
 		GameManager gameManager = raceControl.AddComponent<GameManager>();
 		gameManager.m_loadScreenPrefab = loadScreen;
 		gameManager.m_blankScreenFadeTime = 0.1f;

@@ -427,14 +427,17 @@ public class RaceFlowTests : GameTest
 
 	//=========================================================================
 	// Job 6: a freeplay tournament. On the player selection, controllers 1 and 3 join with their grapple buttons (they
-	// take the first two colours) and the AI button turns two AIs on at medium; Next is refused until someone joins.
-	// On the track selection three tracks are picked and one unpicked again (the others move up); the sequence then
-	// runs those two races in picked order with two humans and two AIs, the tournament points adding up (the second
-	// grid set by the first race's results), results showing times then points, and returns to the track selection.
+	// take the first two colours; controller 2 joins, takes the next free colour with a second press and leaves with
+	// Back) and the AI button turns two AIs on at medium; Next is refused until someone joins. On the track selection (a
+	// selection saved for another track set is not restored) three tracks are picked and one unpicked again (the others
+	// move up), and Next saves the picks; the sequence then runs those two races in picked order with two humans and two
+	// AIs, the tournament points adding up (the second grid set by the first race's results), results showing times then
+	// points, and returns to the track selection.
 	[Fact]
 	public void FreeplayTournamentRunsTheChosenRacesAndAddsUpPoints()
 	{
 		BootToTitle();
+		PlayerPrefs.SetString("Standard_TrackSelection", "12345,0,2");
 		RaceEvent[] races = { Race("TrackA", RaceEvent.ObjectiveType.RacePosition, 4), Race("TrackB", RaceEvent.ObjectiveType.RacePosition, 4),
 			Race("TrackC", RaceEvent.ObjectiveType.RacePosition, 4) };
 		m_title.m_freePlayCampaign = RaceScenes.MakeCampaign("TestFreePlay", RaceCampaign.Type.Multiplayer, RaceCampaign.EventUnlockType.None,
@@ -444,13 +447,17 @@ public class RaceFlowTests : GameTest
 		Engine.Frames(5);
 		PipeGUI_FreeplayPlayerSelectionGamepad players = Object.FindObjectOfType(typeof(PipeGUI_FreeplayPlayerSelectionGamepad)) as PipeGUI_FreeplayPlayerSelectionGamepad;
 		Assert.False(players.m_nextButton.controlIsEnabled);
-		foreach (string button in new[] { "Grapple_P1", "Grapple_P3", "AIDifficulty", "AIDifficulty" })
+		PipeGUI_PlayerSelectButtonGamepad pad2 = GameObject.Find("PipeGUI_PlayerSelectButtonGamepad_P2").GetComponent<PipeGUI_PlayerSelectButtonGamepad>();
+		foreach (string button in new[] { "Grapple_P1", "Grapple_P3", "Grapple_P2", "Grapple_P2", "Back_P2", "AIDifficulty", "AIDifficulty" })
 		{
+			if (button == "Back_P2")
+				Assert.Equal(3, pad2.Colour);
 			Input.SetButton(button, true);
 			Engine.Frame();
 			Input.SetButton(button, false);
 			Engine.Frame();
 		}
+		Assert.Equal(-1, pad2.Colour);
 		Assert.True(players.m_nextButton.controlIsEnabled);
 		players.SendMessage("OnNextSelected");
 		Assert.True(RunToLevel("FreeplayTrackSelection", 200));
@@ -467,6 +474,7 @@ public class RaceFlowTests : GameTest
 			widgets[pick].OnSelected();
 		Assert.Equal(new[] { 2, 0, 1 }, new[] { widgets[0].Index, widgets[1].Index, widgets[2].Index });
 		tracks.SendMessage("OnNextSelected");
+		Assert.EndsWith(",2,0", PlayerPrefs.GetString("Standard_TrackSelection"));
 
 		string[] expected =
 		{
@@ -608,22 +616,11 @@ public class RaceFlowTests : GameTest
 
 
 	//=========================================================================
-	// Job 8: a turn-based match on the boot's own TurnBased campaign. The title screen's TurnBased button finds a match;
-	// the first race is picked on the track selection, driven forwards, and Next sets the match's sequence and shows the
-	// match view.
-	PipeGUI_AsyncMatchView StartTurnBasedMatch()
+	// Job 8: a turn-based match on the boot's own TurnBased campaign, started from the title screen (RaceScenes).
+	PipeGUI_AsyncMatchView StartTurnBasedMatch(params int[] _picks)
 	{
 		BootToTitle();
-		m_title.SendMessage("OnTurnBasedFreeplaySelected");
-		Assert.True(RunToLevel("AsyncMatchSelection", 200));
-		Engine.Frames(5);
-		PipeGUI_TournamentTrackSelection tracks = Object.FindObjectOfType(typeof(PipeGUI_TournamentTrackSelection)) as PipeGUI_TournamentTrackSelection;
-		tracks.m_trackList.GetItem(0).gameObject.GetComponent<PipeGUI_FreeplayTrackWidget>().OnSelected();
-		tracks.m_trackDirectionButton.SetToggleState(1);
-		tracks.SendMessage("OnNextSelected");
-		Assert.True(RunToLevel("AsyncMatchView", 200));
-		Engine.Frames(5);
-		return Object.FindObjectOfType(typeof(PipeGUI_AsyncMatchView)) as PipeGUI_AsyncMatchView;
+		return RaceScenes.StartTurnBasedMatch(m_title, _picks);
 	}
 
 	// Races the turn waiting on the match view (its first race) until the match has recorded it, then leaves the results
@@ -637,7 +634,6 @@ public class RaceFlowTests : GameTest
 		m_displays.Clear();
 		_view.m_trackList.GetItem(0).gameObject.GetComponent<PipeGUI_FreeplayTrackWidget>().OnSelected();
 		WaitForLaunch(_launch);
-		Assert.Equal("Race1", m_race.CurrentRace.name);
 		Assert.Equal(1, m_race.NumRacers);
 		Assert.True(Drive(new[] { 50.0f }, () => recorded, 900));
 		matches.OnMatchDataUpdatedEvent -= onRecorded;
@@ -647,35 +643,45 @@ public class RaceFlowTests : GameTest
 		return Object.FindObjectOfType(typeof(PipeGUI_AsyncMatchView)) as PipeGUI_AsyncMatchView;
 	}
 
-	// The player's turn, picked on the match view, is raced from the grid to its result; the match records the player's
-	// time and passes the turn on, the view comes back showing it, and the race counts towards the review prompt.
+	// The match view lists the picked races in order, the first waiting for the player; that turn, picked on the view, is
+	// raced from the grid to its result; the match records the player's time and passes the turn on, the view comes back
+	// showing it, and the race counts towards the review prompt. The app coming back from the background drops the match
+	// and goes back to the title screen.
 	[Fact]
 	public void TurnBasedMatchRacesAPlayersTurnToItsResult()
 	{
-		PipeGUI_AsyncMatchView view = StartTurnBasedMatch();
+		PipeGUI_AsyncMatchView view = StartTurnBasedMatch(1, 0);
 		TurnBasedMatchManager matches = m_game.GetComponent<TurnBasedMatchManager>();
 		Assert.Equal("ID_AsyncTitlePlayerTurn", view.m_title.Text);
+		Assert.Equal("Race2", view.m_trackList.GetItem(0).gameObject.GetComponent<PipeGUI_FreeplayTrackWidget>().RaceEvent.name);
+		Assert.Equal("ID_AsyncRaceInactive", view.m_trackList.GetItem(1).gameObject.GetComponent<PipeGUI_AsyncTrackWidget>().m_status.Text);
+		Assert.Same(view.m_trackList.GetItem(0), view.m_trackList.SnappedItem);
 		view = RaceTurn(view, 1);
 
 		TurnBasedMatchData.RaceEventData race = matches.CurrentMatchData.GetRaceData(0);
+		Assert.Equal("Race2", race.RaceEventName);
 		Assert.Equal(RaceManager.DisplayResults.Hide, m_displays[m_displays.Count - 1]);
 		Assert.Equal(m_stats.m_raceTime, race.FindResultsForPlayer(TurnBasedMatchManager.s_playerIDs[0]).RaceTime, 3);
 		Assert.Equal(TurnBasedMatchManager.s_playerIDs[1], matches.CurrentPlayerID);
-		Assert.Equal("ID_AsyncTitlePlayerTurn", view.m_title.Text);
+		Assert.Equal("ID_AsyncRaceWaitingLocalPlayer", view.m_trackList.GetItem(0).gameObject.GetComponent<PipeGUI_AsyncTrackWidget>().m_status.Text);
 		Assert.InRange(Settings.TimeSinceReviewPrompt, 1.0f, Time.time);
+
+		m_game.SendMessage("OnApplicationPause", false);
+		Assert.True(RunToLevel("TitleScreen", 200));
+		Assert.Null(matches.CurrentMatchData);
 		Assert.Empty(Engine.Exceptions);
 	}
 
 	// The match view's resign button (the player is in the match) and, once both players have raced, its delete button
-	// ask the device's dialog. Confirmed, resign runs the game's OnResignMatch (the button goes; the local match manager
-	// keeps the match, as it records no resignation) and delete removes the match and returns to the title screen;
-	// cancelled, both leave the match as it was.
+	// ask the device's dialog (the leaderboard now names both players). Confirmed, resign runs the game's OnResignMatch
+	// (the button goes; the local match manager keeps the match, as it records no resignation) and delete removes the
+	// match and returns to the title screen; cancelled, both leave the match as it was.
 	[Theory]
 	[InlineData(false)]
 	[InlineData(true)]
 	public void TurnBasedMatchResignsAndDeletesOnlyWhenConfirmed(bool _confirm)
 	{
-		PipeGUI_AsyncMatchView view = StartTurnBasedMatch();
+		PipeGUI_AsyncMatchView view = StartTurnBasedMatch(0);
 		TurnBasedMatchManager matches = m_game.GetComponent<TurnBasedMatchManager>();
 		TurnBasedMatchData match = matches.CurrentMatchData;
 		Platform.s_dialogAnswer = _confirm;
@@ -687,6 +693,7 @@ public class RaceFlowTests : GameTest
 		view = RaceTurn(RaceTurn(view, 1), 2);
 		Assert.Equal(TurnBasedMatchState.Ended, matches.CurrentMatchData.MatchState);
 		Assert.Equal(view.m_resignDeleteSprite.GetAnim("Delete").index, view.m_resignDeleteSprite.defaultAnim);
+		Assert.Equal(new[] { "Player1", "Player2", "", "" }, System.Array.ConvertAll(view.GetComponent<TrackLeaderboard>().m_playerNames, n => n.Text));
 		match = matches.CurrentMatchData;
 		view.SendMessage("OnResignDeleteSelected");
 		RunToLevel("TitleScreen", 200);

@@ -5,6 +5,7 @@
 // network tests.
 using System.Collections.Generic;
 using UnityEngine;
+using Xunit;
 
 public static class RaceScenes
 {
@@ -603,7 +604,8 @@ public static class RaceScenes
 	}
 
 	// AsyncMatchView: the UIController with PipeGUI_AsyncMatchView for the campaign being played (the turn-based campaign
-	// that the scene's inspector names), its race list, title and resign/delete button.
+	// that the scene's inspector names), its race list, title and resign/delete button, the disconnection handler and
+	// the match's leaderboard (a slider and a name for each colour).
 	static void BuildAsyncMatchView()
 	{
 		GameObject uiGO = new GameObject("PipeGUI_AsyncMatchView");
@@ -616,7 +618,34 @@ public static class RaceScenes
 		gui.m_title = AddChild(uiGO, "Title").AddComponent<SpriteText>();
 		gui.m_resignDeleteSprite = AddChild(uiGO, "ResignDelete").AddComponent<PackedSprite>();
 		gui.m_resignDeleteSprite.animations = new UVAnimation[] { new UVAnimation("Resign"), new UVAnimation("Delete") };
+		uiGO.AddComponent<PipeGUI_AsyncMatchDisconnection>();
+		TrackLeaderboard leaderboard = uiGO.AddComponent<TrackLeaderboard>();
+		leaderboard.m_sliders = new UISlider[4];
+		leaderboard.m_playerNames = new SpriteText[4];
+		for (int i = 0; i < 4; ++i)
+		{
+			leaderboard.m_sliders[i] = AddChild(uiGO, "Slider" + i).AddComponent<UISlider>();
+			leaderboard.m_playerNames[i] = AddChild(uiGO, "Name" + i).AddComponent<SpriteText>();
+		}
 		uiGO.SetActive(true);
+	}
+
+	// A turn-based match as the game starts one from the title screen: its TurnBased button finds a match and opens the
+	// track selection with the campaign's tour; these races are picked in order, to be driven forwards, and Next sets the
+	// match's race sequence and goes on to the match view, which is returned.
+	public static PipeGUI_AsyncMatchView StartTurnBasedMatch(TitleScreenGUI _title, params int[] _picks)
+	{
+		_title.SendMessage("OnTurnBasedFreeplaySelected");
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "AsyncMatchSelection", 200));
+		Engine.Frames(30);
+		PipeGUI_TournamentTrackSelection tracks = Object.FindObjectOfType(typeof(PipeGUI_TournamentTrackSelection)) as PipeGUI_TournamentTrackSelection;
+		foreach (int pick in _picks)
+			tracks.m_trackList.GetItem(pick).gameObject.GetComponent<PipeGUI_FreeplayTrackWidget>().OnSelected();
+		tracks.m_trackDirectionButton.SetToggleState(1);
+		tracks.SendMessage("OnNextSelected");
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "AsyncMatchView", 200));
+		Engine.Frames(30);
+		return Object.FindObjectOfType(typeof(PipeGUI_AsyncMatchView)) as PipeGUI_AsyncMatchView;
 	}
 
 	// The instructor: its sprite, and the talking stance with the moustache's talking transition.

@@ -44,6 +44,7 @@ public class UIManager : MonoBehaviour
 			s_instance = null;
 	}
 
+	// No input is routed through this stand-in's controls, so there is nothing for a lock to hold back.
 	public void LockInput()
 	{
 	}

@@ -296,14 +296,8 @@ public class HudTests : MenuTestBase
 		AudioBank bank = ScriptableObject.CreateInstance<AudioBank>();
 		AudioClip clip = AudioClip.Create("stamp", 100, 1, 100, false, false);
 		bank.m_clips = new AudioBank.Clip[] { new AudioBank.Clip { m_clip = clip, m_volumeScale = 1f } };
-		PipeGUI_StampEffect stamp = Make<PipeGUI_StampEffect>("Stamp");
-		stamp.m_transitions = stamp.gameObject.AddComponent<TransitionStore>();
-		stamp.m_transitions.m_transitions = new EZTransition[] { new EZTransition("AwardFanfare") { duration = 0.3f } };
+		PipeGUI_StampEffect stamp = StampEffect(Make<PipeGUI_StampEffect>("Stamp"), 0.3f);
 		stamp.m_awardFanfareAudioBank = bank;
-		stamp.m_stampEffectPrefab1 = Engine.CreateAsset("Dust");
-		stamp.m_stampEffectPrefab1.AddComponent<ParticleEmitter>();
-		stamp.m_stampEffectPrefab2 = Engine.CreateAsset("Sparks");
-		stamp.m_stampEffectPrefab2.AddComponent<ParticleEmitter>();
 		stamp.m_stampAudioTime = 0.1f;
 		stamp.m_stampParticleTime2 = 0.1f;
 		GameObject medal = Make<PackedSprite>("Gold").gameObject;

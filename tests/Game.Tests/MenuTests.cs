@@ -72,6 +72,18 @@ public abstract class MenuTestBase : GameTest
 		return gameManager;
 	}
 
+	// A stamp effect as the inspector fills it: its award fanfare transition and its two particle prefabs.
+	protected static PipeGUI_StampEffect StampEffect(PipeGUI_StampEffect _stamp, float _duration)
+	{
+		_stamp.m_transitions = _stamp.gameObject.AddComponent<TransitionStore>();
+		_stamp.m_transitions.m_transitions = new EZTransition[] { new EZTransition("AwardFanfare") { duration = _duration } };
+		_stamp.m_stampEffectPrefab1 = Engine.CreateAsset("Dust");
+		_stamp.m_stampEffectPrefab1.AddComponent<ParticleEmitter>();
+		_stamp.m_stampEffectPrefab2 = Engine.CreateAsset("Sparks");
+		_stamp.m_stampEffectPrefab2.AddComponent<ParticleEmitter>();
+		return _stamp;
+	}
+
 	protected static T AssetChild<T>(string _name, GameObject _parent) where T : Component
 	{
 		GameObject go = new GameObject(_name);
@@ -226,13 +238,7 @@ public abstract class MenuTestBase : GameTest
 		tourWidget.m_unlockPoints = AssetChild<SpriteText>("UnlockPoints", tourPlate);
 		tourWidget.m_identifier = AssetChild<PackedSprite>("Identifier", tourPlate);
 		tourWidget.m_identifier.animations = new UVAnimation[] { new UVAnimation("1_1") };		// no "1_2": that plate keeps its sprite
-		PipeGUI_StampEffect stamp = AssetChild<PipeGUI_StampEffect>("Stamp", tourPlate);
-		stamp.m_transitions = stamp.gameObject.AddComponent<TransitionStore>();
-		stamp.m_transitions.m_transitions = new EZTransition[] { new EZTransition("AwardFanfare") { duration = 0.5f } };
-		stamp.m_stampEffectPrefab1 = Engine.CreateAsset("Stamp1");
-		stamp.m_stampEffectPrefab1.AddComponent<ParticleEmitter>();
-		stamp.m_stampEffectPrefab2 = Engine.CreateAsset("Stamp2");
-		stamp.m_stampEffectPrefab2.AddComponent<ParticleEmitter>();
+		PipeGUI_StampEffect stamp = StampEffect(AssetChild<PipeGUI_StampEffect>("Stamp", tourPlate), 0.5f);
 		stamp.m_stampParticleTime1 = 0.1f;
 		stamp.m_stampParticleTime2 = 0.2f;
 		tourWidget.m_stampEffect = stamp;

@@ -355,6 +355,7 @@ public class MenuTests : MenuTestBase
 		panelTarget.m_focus = list.gameObject;
 		panelTarget.m_validStart = true;
 		panelObject.SetActive(true);
+		below.GetComponent<UIGamepadTargetSimple>().m_up = list.gameObject;
 		for (int i = 0; i < 3; ++i)
 			list.CreateItem(itemPrefab);
 		Engine.Frame(1f);
@@ -379,6 +380,18 @@ public class MenuTests : MenuTestBase
 		Press("Confirm");
 		Assert.Equal(1, below.StateNum);
 		Assert.Equal(1f, list.GetItem(1).transform.GetChild(0).localScale.x);
+
+		// an item whose confirm dismisses (and deactivates) its panel: the focus is let go during the press
+		panel.deactivateAllOnDismiss = true;
+		UIStateToggleBtn item = list.GetItem(1).gameObject.GetComponentInChildren<UIStateToggleBtn>();
+		item.scriptWithMethodToInvoke = panel;
+		item.methodToInvoke = "Dismiss";
+		Input.SetAxis("Vertical", 1f);
+		Engine.Frame(1f);
+		Input.SetAxis("Vertical", 0f);
+		Press("Confirm");
+		Assert.False(panelObject.activeSelf);
+		Assert.Empty(Engine.Exceptions);
 	}
 
 	//=== 2 touch input

@@ -164,7 +164,7 @@ public class UIGamepadManager : MonoBehaviour
 				s_currentTarget.OnEvent(POINTER_INFO.INPUT_EVENT.TAP);
 			}
 			
-			int numHotkeys = s_currentTarget.NumHotkeys;
+			int numHotkeys = (s_currentTarget != null) ? s_currentTarget.NumHotkeys : 0;
 			for (int i = 0; i < numHotkeys; ++i)
 			{
 				IUIGamepadHotkey hotkey = s_currentTarget.GetHotkey(i);

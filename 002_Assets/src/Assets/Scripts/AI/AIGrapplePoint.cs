@@ -37,22 +37,40 @@ public class AIGrapplePoint : MonoBehaviour
 
 	public void EnsurePerDifficultyData()
 	{
+		bool generateBasic = false;
 		if (m_perDifficultyData == null || m_perDifficultyData.Length != 4)
 		{
 			m_perDifficultyData = new Data[4];
 			for (int i = 0; i < 4; ++i)
 			{
 				m_perDifficultyData[i] = new Data();
-				GenerateBasicData((AIDifficulty)i);
 			}
+			generateBasic = true;
 		}
 
+		bool generateReversed = false;
 		if (m_perDifficultyDataReversed == null || m_perDifficultyDataReversed.Length != 4)
 		{
 			m_perDifficultyDataReversed = new Data[4];
 			for (int i = 0; i < 4; ++i)
 			{
 				m_perDifficultyDataReversed[i] = new Data();
+			}
+			generateReversed = true;
+		}
+
+		if (generateBasic)
+		{
+			for (int i = 0; i < 4; ++i)
+			{
+				GenerateBasicData((AIDifficulty)i);
+			}
+		}
+
+		if (generateReversed)
+		{
+			for (int i = 0; i < 4; ++i)
+			{
 				GenerateBasicReversedData((AIDifficulty)i);
 			}
 		}

@@ -25,7 +25,7 @@ public class BypassMesh : BypassMeshBase
 			{
 				Debug.LogError("Material requires colours but BypassMesh doesn't provide them");
 			}
-			if(((matAttributeMask & (1U << 3)) != 0 && (m_flags & (1U << 2)) == 0))
+			if(((matAttributeMask & (1U << 3)) != 0 && (m_flags & (1U << 3)) == 0))
 			{
 				Debug.LogError("Material requires uvs but BypassMesh doesn't provide them");
 			}
@@ -109,7 +109,7 @@ public class BypassMesh : BypassMeshBase
 		set
 		{
 			m_texCoords = value;
-			m_flags = value == null ? (m_flags &~(1U << 2)) : (m_flags | (1U << 2));
+			m_flags = value == null ? (m_flags &~(1U << 3)) : (m_flags | (1U << 3));
 		}
 	}
 	#endregion

@@ -400,6 +400,11 @@ public class ParticleSys : MonoBehaviour
 
 							// Replace particle
 							m_particles[i] = m_particles[from];
+							if( !m_animateColour )
+							{
+								Array.Copy(m_colours, from*4, m_colours, i*4, 4);
+								m_coloursUpdated = true;
+							}
 
 							// Remove old key
 							foreach( var idIndex in m_idToIndexMap )

@@ -358,7 +358,7 @@ public class FleePursuer : MonoBehaviour, DynamicCamera.Vehicle
 		Vehicle furtherestPhysaVehicle = null;
 		bool humansLeft = false;
 
-		for (int vehicle = 0; vehicle < m_raceManager.NumRacers; ++vehicle)
+		for (int vehicle = 0; m_raceManager != null && vehicle < m_raceManager.NumRacers; ++vehicle)
 		{
 			PhysicsVehicle physaVehicle = m_raceManager.GetVehicle( vehicle ) as PhysicsVehicle;
 			if (physaVehicle != null && !physaVehicle.IsDead)

@@ -162,6 +162,7 @@ public class DynamicMesh
 
 		if( ( m_dynamic & Attributes.Vertices ) == 0 )
 		{
+			SetDirty( Attributes.Vertices );
 			SyncBoth();
 			m_vertices = null;
 		}
@@ -171,6 +172,7 @@ public class DynamicMesh
 	{
 		if( ( m_dynamic & Attributes.Colours ) == 0 )
 		{
+			SetDirty( Attributes.Colours );
 			SyncBoth();
 			m_colours = null;
 		}
@@ -180,6 +182,7 @@ public class DynamicMesh
 	{
 		if( ( m_dynamic & Attributes.UV ) == 0 )
 		{
+			SetDirty( Attributes.UV );
 			SyncBoth();
 			m_uvs = null;
 		}

@@ -46,6 +46,8 @@ public class LineMeshAnimator : MonoBehaviour
 
 		m_lineMeshBase.SetUVRectHorizontal(m_atlas.GetFrameUVRect(animation.m_beginFrame));
 
+		CancelInvoke(c_nextFrame);
+
 		if (renderer.isVisible)
 		{
 			float frameLength = 1f / m_atlas.m_animations[m_animationIndex].m_frameRate;

@@ -215,7 +215,7 @@ public class PhysicsVehicle : Vehicle
 			if (nextSegment <= 0)
 			{
 				ActivateHub(m_currentTrackSpline.HubAtHead, true);
-				ActivateSplineSegment(m_currentTrackSpline, 0, false);
+				ActivateSplineSegment(m_currentTrackSpline, 1, false);
 			}
 			else if (nextSegment >= num)
 			{
@@ -591,7 +591,7 @@ public class PhysicsVehicle : Vehicle
 		if (m_visuals == null)
 		{
 			m_visuals = GetComponentInChildren<VehicleVisuals>();
-			m_visualsTransform = m_visuals.transform;
+			m_visualsTransform = (m_visuals != null) ? m_visuals.transform : null;
 		}
 		if (m_visuals != null)
 		{
@@ -969,7 +969,7 @@ public class PhysicsVehicle : Vehicle
 			float num3 = num2 - num;
 			float num4 = 0.9f;
 			float num5 = m_trackWidth * GetTrackRumbleAreaProp();
-			float num6 = 1f / (m_trackWidth - num5);
+			float num6 = m_trackWidth - num5;
 			if (num3 < 0f)
 			{
 				float num7 = num3 - num4;

@@ -51,7 +51,7 @@ public class HarpoonUpgrade : MonoBehaviour, Vehicle.IUpgrade
 	void LateUpdate()
 	{
 		// stretch the beam
-		if (m_otherPhysicsVehicle != null)
+		if (m_otherPhysicsVehicle != null && m_lineMesh != null)
 		{		
 			m_lineMesh.SetLine(m_otherPhysicsVehicle.Visuals.Position, m_physicsVehicle.Visuals.Position, 0.15f,
 						(Color32)m_physicsVehicle.Visuals.CoarseLighting);

@@ -884,7 +884,7 @@ public class VehicleVisuals : MonoBehaviour {
 			}
 
 			float deltaTime = Time.deltaTime;
-			colour.a = (byte) ( c_snowSprayAlphaScale * colour.a );
+			colour.a = (byte) Mathf.Min( 255.0f, c_snowSprayAlphaScale * colour.a );
 			if( updateTemporal )
 			{
 				m_snowSpray.UpdateHeadTemporal( dynamicCamera, position, right*c_snowSprayWidth, colour, c_snowSpraySegmentTime, deltaTime );

@@ -184,7 +184,7 @@ public class PipeGUI_AsyncMatchView : MonoBehaviour
 			SetTour(newTour);
 			
 			// only alert when it's the player's turn
-			if (FindPlayerTurn() != null)
+			if (newTour != null && FindPlayerTurn() != null)
 			{
 				PlayAlert();
 			}

@@ -62,6 +62,11 @@ public class TrackLeaderboard : MonoBehaviour
 		
 		DestroyVehicles();
 		
+		if (m_tournament == null)
+		{
+			return;
+		}
+		
 		int numTracks = m_tournament.NumRaces;
 		
 		m_vehicleData = new VehicleData[4];

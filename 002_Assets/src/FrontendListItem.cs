@@ -38,7 +38,7 @@ public class FrontendListItem : MonoBehaviour
     {
         if (m_brace != null)
         {
-            Destroy(m_brace);
+            Destroy(m_brace.gameObject);
             m_brace = null;
         }
     }

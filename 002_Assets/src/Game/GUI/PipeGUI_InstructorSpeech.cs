@@ -44,7 +44,10 @@ public class PipeGUI_InstructorSpeech : MonoBehaviour
         Enable(_showOptionalButton);
         foreach (LocString message in _messages)
         {
-            yield return StartCoroutine(DisplayAndWaitBreakLines(message.Text, _closePrompt, _showOptionalButton));
+            foreach (string line in message.Text.Split('\n'))
+            {
+                yield return StartCoroutine(DisplayAndWaitImpl(line, _closePrompt));
+            }
         }
         Disable();
     }

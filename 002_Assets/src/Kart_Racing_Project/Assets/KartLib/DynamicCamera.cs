@@ -930,6 +930,10 @@ public class DynamicCamera : MainCamera
 			int lastIndex = --m_numVehicles;
 			m_vehicles[index0] = m_vehicles[lastIndex];
 			m_vehicles[lastIndex] = default(VehicleInfo);
+			
+			int index2 = m_numVehicles <= 1 ? 0 : 1;
+			m_playableArea = m_playableAreas[index2];
+			m_boundingCorners = m_boundingCorners2[index2];
 		}
 	}
 	

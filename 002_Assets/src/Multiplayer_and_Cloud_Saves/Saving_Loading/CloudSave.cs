@@ -184,7 +184,9 @@ public abstract class CloudSave : MonoBehaviour
 
 		Debug.Log(string.Format("Save: Attempting to save file {0}", localPath));
 
-		using (var fileStream = new FileStream(localPath, FileMode.Create, FileAccess.Write))
+		var tempPath = localPath + ".tmp";
+
+		using (var fileStream = new FileStream(tempPath, FileMode.Create, FileAccess.Write))
 		using (var encryptStream = new CryptoStream(fileStream, new TripleDESCryptoServiceProvider().CreateEncryptor(Crypto.s_key, Crypto.s_IV), CryptoStreamMode.Write))
 		using (var writer = new WriteSerialiser(encryptStream))
 		{
@@ -225,8 +227,12 @@ public abstract class CloudSave : MonoBehaviour
 			catch (Exception e)
 			{
 				Debug.LogError(e.ToString());
+				return;
 			}
 		}
+
+		File.Copy(tempPath, localPath, true);
+		File.Delete(tempPath);
 
 		// Save to cloud if we can
 		if (m_canSaveToCloud && CloudUtils.DocumentStoreAvailable)

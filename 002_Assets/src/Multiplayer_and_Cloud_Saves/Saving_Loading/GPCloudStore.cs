@@ -130,7 +130,10 @@ public static class GPCloudStore
 			return s_files[file];
 		}
 
-		DownloadFile(file);
+		if (isFileInCloud(file))
+		{
+			DownloadFile(file);
+		}
 		return false;
 	}
 

@@ -98,7 +98,7 @@ private void OnFinalisedRaceStats(RaceStats _raceStats) {
 		}
 	}
 		
-	if (challenge != null) {
+	if (challenge != null && challenge.score != null) {
 		bool success = m_raceManager.CompletedChallenge;
 		foreach (Renderer r in m_challengeSuccess) {
 			r.enabled = success;		
@@ -130,6 +130,7 @@ private void OnDisplayResults(RaceManager.DisplayResults _display) {
 		for (int i = 0; i < m_awards.Length; i++) {
 		    bool on = typeInt > i;
 			m_awards[i].gameObject.active = on;
+			m_awards[i].renderer.enabled = on;
 		 	m_awards[i].transform.localPosition = m_awardPositions[i];
 		}
 	}

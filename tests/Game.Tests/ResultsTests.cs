@@ -158,6 +158,7 @@ public class ResultsTests : GameTest
 		Engine.Frame();
 		Assert.Equal(RaceManager.DisplayResults.Times, m_displays[m_displays.Count - 1]);
 		Assert.Equal(new[] { true, true, true }, System.Array.ConvertAll(grade.m_awards, a => a.gameObject.activeSelf));
+		Assert.Equal(new[] { true, true, true }, System.Array.ConvertAll(grade.m_awards, a => a.renderer.enabled));		// no fanfare ran (no stamp effect): shown all the same
 		Assert.True(leaderboard.m_icons.IsShowing);
 		Assert.True(leaderboard.m_entries[3].m_displayTimes.IsShowing);
 		options.SendMessage("OnContinueSelected");

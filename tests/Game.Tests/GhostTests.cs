@@ -353,6 +353,7 @@ public class GhostTests : GameTest
 
 		Action<Vehicle, RaceCampaignSave.RaceEventSaveData, byte[]> ghostRecorded = (Action<Vehicle, RaceCampaignSave.RaceEventSaveData, byte[]>)
 			typeof(RaceManager).GetField("OnGhostRecorded", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(raceManager);
+		match.FindPlayerData(TurnBasedMatchManager.s_playerIDs[1]).VehicleStyleIndex = 5;		// as the other device sent it
 		float[] times = { 5f, 4f, 3f, 6f, 2f };
 		for (int i = 0; i < times.Length; ++i)
 		{
@@ -363,6 +364,7 @@ public class GhostTests : GameTest
 		}
 
 		match = matches.CurrentMatchData;
+		Assert.Equal(5, match.FindPlayerData(TurnBasedMatchManager.s_playerIDs[1]).VehicleStyleIndex);		// kept through every turn
 		int[] positions = { 2, 1, 1, 2 };
 		for (int i = 0; i < 4; ++i)
 		{

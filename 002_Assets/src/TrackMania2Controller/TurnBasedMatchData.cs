@@ -313,6 +313,7 @@ public class TurnBasedMatchData : ITBTournament
 
       clone.Name            = Name;
       clone.TBPlayerIndex   = TBPlayerIndex;
+      clone.m_vehicleStyleIndex = m_vehicleStyleIndex;
 
       return clone;
     }

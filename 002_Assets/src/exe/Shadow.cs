@@ -102,7 +102,8 @@ public class Shadow : MonoBehaviour
 		{
 			mainLightAngle = m_lightGameObject.transform.rotation.eulerAngles.y;
 		}
-		SetLightAngleY( mainLightAngle, 0 );
+		for( int shadowIter=0; shadowIter<m_shadowData.Length; ++shadowIter )
+			SetLightAngleY( mainLightAngle, shadowIter );
 		SetBlend( m_shadowBlend );
 	}
 
@@ -145,7 +146,8 @@ public class Shadow : MonoBehaviour
     {
     	m_shadowBlend = shadowBlend;
 		if(m_shadowData!=null)
-			SetLightShadowColour(shadowBlend, 0);
+			for( int shadowIter=0; shadowIter<m_shadowData.Length; ++shadowIter )
+				SetLightShadowColour(shadowBlend, shadowIter);
     }
 
 	public void SetTrackData(TrackSpline _trackSpline, float _trackT, TrackHub _trackHub, int _trackHubSector)

@@ -24,7 +24,7 @@ public class AITests : GameTest
 		return v;
 	}
 
-	//=== 6. AI racing
+	//=== AI racing
 
 	[Theory]
 	[InlineData(AIDifficulty.Easy, 1.325f, 7.175f)]
@@ -101,7 +101,7 @@ public class AITests : GameTest
 		Assert.Equal(_expected, AIUtils.GetAIRacerDifficulty(_difficulty, _aiIndex, _numAIs));
 	}
 
-	//=== 7. rubber-banding
+	//=== rubber-banding
 
 	// Two AIs (the first one difficulty worse: Easy and Medium) race a lap, grappling in their windows; GlobalAI
 	// measures the field every 2 s and each AI's speed is set from its difficulty moved by the banding on the lap.
@@ -168,7 +168,7 @@ public class AITests : GameTest
 		Assert.Equal(Vector3.zero, line.PointAt(2f, _difficulty));
 	}
 
-	//=== 8. flee mode
+	//=== flee mode
 
 	// The flee race: the FleeManager comes with the race control prefabs, the pursuer (with its visuals) under it,
 	// starting at t 7.2, behind the grid.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Issue 16: sound banks (AudioManager's pool, AudioPlayer, AudioObject, AudioBank, the GUI triggers) and music
+// Sound banks (AudioManager's pool, AudioPlayer, AudioObject, AudioBank, the GUI triggers) and music
 // (MusicPlayer, Playlist, MusicTrack, BackgroundAudio).
 public class AudioTests : GameTest
 {
@@ -39,7 +39,7 @@ public class AudioTests : GameTest
 		return go.AddComponent<AudioPlayer>();
 	}
 
-	//=== 1. sound banks
+	//=== sound banks
 
 	[Fact]
 	public void AudioPlayerPlaysBankClipsFromThePoolAndFreesThemWhenDone()
@@ -201,7 +201,7 @@ public class AudioTests : GameTest
 		Assert.Equal(new string[] { "swish", "whoosh" }, names.ToArray());
 	}
 
-	//=== 2. music
+	//=== music
 
 	static MusicTrack Track(float _fanfare, params float[] _clips)
 	{

@@ -4,7 +4,7 @@ using Xunit;
 
 public class CameraTests : GameTest
 {
-	//=== 9. cameras
+	//=== cameras
 
 	[Theory]
 	[InlineData(1, 150f)]

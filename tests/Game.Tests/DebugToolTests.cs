@@ -5,7 +5,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 18: the debug launcher and overlays, and the debug actions.
+// The debug launcher and overlays, and the debug actions.
 public class DebugToolTests : GameTest
 {
 	public override void Dispose()

@@ -4,10 +4,10 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 10: bit encoding, ghost recording and replay, the turn-based match (the LAN race is in NetworkTests.cs).
+// Bit encoding, ghost recording and replay, the turn-based match (the LAN race is in NetworkTests.cs).
 public class GhostTests : GameTest
 {
-	//=== 1. bit encoding
+	//=== bit encoding
 
 	[Fact]
 	public void BitStreamsReadBackEveryWidthAcrossWordBoundaries()
@@ -161,7 +161,7 @@ public class GhostTests : GameTest
 		Assert.True(spline == null && foundHub == hub);
 	}
 
-	//=== 2. record and replay a ghost
+	//=== record and replay a ghost
 
 	[Fact]
 	public void RaceManagerHandsTheRecordingOnAndTheGhostReplaysTheLap()
@@ -271,7 +271,7 @@ public class GhostTests : GameTest
 		Assert.DoesNotContain(Engine.Exceptions, _e => _e.StackTrace.Contains("GhostPlayer"));
 	}
 
-	//=== 3. turn-based match
+	//=== turn-based match
 
 	// The turn-based match as the game starts one, from the title screen of the booted game, with these races picked.
 	static TurnBasedMatchManager StartMatch(RaceCampaign _campaign, params int[] _picks)

@@ -5,11 +5,11 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Issue 15 (continued from MenuTests, split for size): the touch freeplay screen, the in-race HUD, the results
+// Continued from MenuTests, split for size: the touch freeplay screen, the in-race HUD, the results
 // screens, the instructor dialogs and the title screen's vehicle picker.
 public class HudTests : MenuTestBase
 {
-	//=== 6 the touch freeplay screen
+	//=== the touch freeplay screen
 
 	static UIStateToggleBtn LabelledToggle(string _name, MonoBehaviour _script, string _method, Transform _parent, params string[] _states)
 	{
@@ -59,7 +59,7 @@ public class HudTests : MenuTestBase
 		Assert.Equal(2, PlayerPrefs.GetInt("Freeplay_AIDifficulty"));
 	}
 
-	//=== 7 in-race HUD
+	//=== in-race HUD
 
 	[Fact]
 	public void RaceTimerDigitsRollOverTheTimerNumbers()
@@ -242,7 +242,7 @@ public class HudTests : MenuTestBase
 		}
 	}
 
-	//=== 8 results screens
+	//=== results screens
 
 	static UIBistateInteractivePanel Panel(string _name, Transform _parent)
 	{
@@ -366,7 +366,7 @@ public class HudTests : MenuTestBase
 		Assert.True(next.m_objects.activeSelf);
 	}
 
-	//=== 9 instructor dialogs
+	//=== instructor dialogs
 
 	[Fact]
 	public void ResetGameDataAsksYesOrNoWithTheGuiLayerOff()
@@ -457,7 +457,7 @@ public class HudTests : MenuTestBase
 		}
 	}
 
-	//=== 10 title-screen vehicle picker and paint
+	//=== title-screen vehicle picker and paint
 
 	// A hoist: the vehicle of its style in its colour, the locked sign, four paint tins.
 	static GameObject HoistPrefab()

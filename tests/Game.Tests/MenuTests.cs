@@ -5,8 +5,8 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Issue 15: menus, gamepad and touch input, HUD and results screens, driven through the EZ GUI stand-in; the scenes and
-// prefabs they need are made here, a button press is the call the EZ control makes. Jobs 6 to 10 are in HudTests.
+// Menus, gamepad and touch input, HUD and results screens, driven through the EZ GUI stand-in; the scenes and
+// prefabs they need are made here, a button press is the call the EZ control makes. The touch freeplay screen, the in-race HUD, the results screens, the instructor dialogs and the vehicle picker are in HudTests.
 public abstract class MenuTestBase : GameTest
 {
 	//=== helpers
@@ -258,7 +258,7 @@ public abstract class MenuTestBase : GameTest
 
 public class MenuTests : MenuTestBase
 {
-	//=== 1 gamepad navigation
+	//=== gamepad navigation
 
 	[Fact]
 	public void GamepadMovesFocusPressesTargetsAndHotkeysByLayer()
@@ -394,7 +394,7 @@ public class MenuTests : MenuTestBase
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	//=== 2 touch input
+	//=== touch input
 
 	[Fact]
 	public void TouchRegionsSplitTheScreenForTwoHumansAndHonourTheCutout()
@@ -450,7 +450,7 @@ public class MenuTests : MenuTestBase
 		Assert.True(touch.GetTouchRegion(0).GetTouchUp());
 	}
 
-	//=== 3 localised text
+	//=== localised text
 
 	[Fact]
 	public void LocalisedTextAndToggleTextComeFromTheLanguageTable()
@@ -513,7 +513,7 @@ public class MenuTests : MenuTestBase
 		Assert.Equal("--:--.---", UIUtils.FormatBestRaceTime(RaceCampaignSave.MaxTimeThreshold + 0.5f));
 	}
 
-	//=== 4 options, credits and debug options
+	//=== options, credits and debug options
 
 	[Fact]
 	public void OptionsScreenShowsTheSettingsAndWritesTheChanges()
@@ -640,7 +640,7 @@ public class MenuTests : MenuTestBase
 		Assert.Equal(0.25f, PlayerPrefs.GetFloat("SoundVolume"));
 	}
 
-	//=== 5 tour and race selection
+	//=== tour and race selection
 
 	[Fact]
 	public void TourAndRaceSelectionShowLocksInformationAndLeadOn()

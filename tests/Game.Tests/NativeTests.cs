@@ -3,7 +3,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Issue 7: the game's native library GrappleRacerNative against the managed twins that the repo holds.
+// The game's native library GrappleRacerNative against the managed twins that the repo holds.
 public class NativeTests : GameTest
 {
 	const BindingFlags c_private = BindingFlags.Instance | BindingFlags.NonPublic;

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 10, job 4: the LAN race. A server and a client run in this process, joined on loopback (the stand-in's Network);
+// The LAN race. A server and a client run in this process, joined on loopback (the stand-in's Network);
 // each peer has its own vehicle and a ghost of the other's, fed by the state the other sends.
 public class NetworkTests : GameTest
 {

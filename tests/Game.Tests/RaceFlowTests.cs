@@ -115,7 +115,7 @@ public class RaceFlowTests : GameTest
 	}
 
 	//=========================================================================
-	// Job 1: each title-screen button sends its mode on: the campaign's screen is loaded; a second button pressed
+	// Each title-screen button sends its mode on: the campaign's screen is loaded; a second button pressed
 	// while the first is handled (a harmless mistake) is ignored. Credits are reached from the options screen.
 	[Theory]
 	[InlineData("OnStandardSinglePlayerSelected", "TourSelection", "SinglePlayer")]
@@ -142,7 +142,7 @@ public class RaceFlowTests : GameTest
 	}
 
 	//=========================================================================
-	// Job 2: the single-player campaign: tour selection, race selection, a race and back, as the plates' buttons drive
+	// The single-player campaign: tour selection, race selection, a race and back, as the plates' buttons drive
 	// GameManager. A locked tour and a locked race are refused (the instructor says why); after the race the save
 	// unlocks the last race of the tour (LockLast: a podium elsewhere in the tour) and the next tour (3 points), and
 	// the race selection shows it: the race plate loses its lock, the instructor announces the new tour.
@@ -203,7 +203,7 @@ public class RaceFlowTests : GameTest
 	}
 
 	//=========================================================================
-	// Job 3: a race from the grid to the results, started as a race plate starts it: four racers (the human with the
+	// A race from the grid to the results, started as a race plate starts it: four racers (the human with the
 	// player's controller, three AIs), the race camera in place of the track's, position popups; held on the
 	// grid through the countdown, launched, laps counted as the vehicles cross the finish line, positions ordered by
 	// progress; once the human finishes, every other vehicle finishes at its next crossing (laps behind counted), the
@@ -266,7 +266,7 @@ public class RaceFlowTests : GameTest
 	}
 
 	//=========================================================================
-	// Job 4: pause, resume, restart and leave a race with the in-race pause menu. The pause button shows only while
+	// Pause, resume, restart and leave a race with the in-race pause menu. The pause button shows only while
 	// the race runs (not during the countdown: pressing pause there is the mistake the menu prevents); pausing stops
 	// game time; an option keeps the game paused for the menu's delay, counted in TimeEx's unpaused time, then
 	// resumes and sends the option on: resume goes on racing, restart runs the race again from the grid, leave goes
@@ -319,7 +319,7 @@ public class RaceFlowTests : GameTest
 	}
 
 	//=========================================================================
-	// Job 5: a time trial graded by its medal times. The race camera carries a TickerboardCreator: the countdown waits
+	// A time trial graded by its medal times. The race camera carries a TickerboardCreator: the countdown waits
 	// for the tickerboard's start signal (its animation event) and the vehicle stays held on the grid until then; the
 	// race's TimeTrialManager (a race control prefab of the event) turns on the race timer, which runs from the launch
 	// to the finish; lap popups show the time; the race stats give the award and the bonus objectives passed.
@@ -376,7 +376,7 @@ public class RaceFlowTests : GameTest
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// Job 5: the tutorial: RaceTutorial listens to the race; the TutorialTriggers along the track tell it when the
+	// The tutorial: RaceTutorial listens to the race; the TutorialTriggers along the track tell it when the
 	// player's vehicle drives through them (as physics calls OnTriggerEnter): the first shows the grapple hint over
 	// the vehicle (the gamepad's wording). The player leaves the tutorial from the pause menu.
 	[Fact]
@@ -399,7 +399,7 @@ public class RaceFlowTests : GameTest
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// Job 5: RaceCountdown, on its own (m_test): the panel shows, the traffic lights step red, amber, green a second
+	// RaceCountdown, on its own (m_test): the panel shows, the traffic lights step red, amber, green a second
 	// apart, the panel hides two seconds later; it has no audio clips, which it allows.
 	[Fact]
 	public void RaceCountdownStepsTheTrafficLights()
@@ -426,7 +426,7 @@ public class RaceFlowTests : GameTest
 	}
 
 	//=========================================================================
-	// Job 6: a freeplay tournament. On the player selection, controllers 1 and 3 join with their grapple buttons (they
+	// A freeplay tournament. On the player selection, controllers 1 and 3 join with their grapple buttons (they
 	// take the first two colours; controller 2 joins, takes the next free colour with a second press and leaves with
 	// Back) and the AI button turns two AIs on at medium; Next is refused until someone joins. On the track selection (a
 	// selection saved for another track set is not restored) three tracks are picked and one unpicked again (the others
@@ -507,7 +507,7 @@ public class RaceFlowTests : GameTest
 	}
 
 	//=========================================================================
-	// Job 7: the soak test, loaded as the debug options' button loads it, with the race control already up: after half
+	// The soak test, loaded as the debug options' button loads it, with the race control already up: after half
 	// a second it runs the campaign's races over and over (pickups and tutorial races skipped), the human's vehicle
 	// driven by a hard AI (PersistentState, kept across the levels), each race left by itself five seconds after its
 	// results.
@@ -547,7 +547,7 @@ public class RaceFlowTests : GameTest
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// Job 7: the load test loads each race of the campaign in turn (track, in-race GUI) and prepares none of them.
+	// The load test loads each race of the campaign in turn (track, in-race GUI) and prepares none of them.
 	[Fact]
 	public void LoadTestLoadsEveryRaceOfTheCampaign()
 	{
@@ -564,7 +564,7 @@ public class RaceFlowTests : GameTest
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// Job 7: RaceControlTest, in a track level opened on its own (no race control yet): it makes the race control and
+	// RaceControlTest, in a track level opened on its own (no race control yet): it makes the race control and
 	// starts its race at once (a quick start), which runs to its results. Where a
 	// race control is already up (the mistake of leaving it in a level the game loads) it does nothing.
 	[Theory]
@@ -616,7 +616,7 @@ public class RaceFlowTests : GameTest
 
 
 	//=========================================================================
-	// Job 8: a turn-based match on the boot's own TurnBased campaign, started from the title screen (RaceScenes).
+	// A turn-based match on the boot's own TurnBased campaign, started from the title screen (RaceScenes).
 	PipeGUI_AsyncMatchView StartTurnBasedMatch(params int[] _picks)
 	{
 		BootToTitle();

@@ -3,7 +3,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Issue 14: particles, streamers, line/trail/batched meshes, render and scene settings, shadows.
+// Particles, streamers, line/trail/batched meshes, render and scene settings, shadows.
 public class RenderTests : GameTest
 {
 	//=== helpers
@@ -74,7 +74,7 @@ public class RenderTests : GameTest
 		return sys;
 	}
 
-	//=== 1. particles
+	//=== particles
 
 	[Fact]
 	public void ParticleSysMovesAgesAndBuildsBillboards()
@@ -368,7 +368,7 @@ public class RenderTests : GameTest
 		Assert.Equal(_plays ? raceManager.GetVehicle(1).BrightColour : Color.white, system.startColor);
 	}
 
-	//=== 2. streamers
+	//=== streamers
 
 	static Streamers MakeStreamers(Vector3 _position, int _numStreamers, int _numParticles)
 	{
@@ -428,7 +428,7 @@ public class RenderTests : GameTest
 		Assert.Equal((uint)(2 * 2 * 6), DrawnIndices(streamerCamera));
 	}
 
-	//=== 3. line, trail and batched meshes
+	//=== line, trail and batched meshes
 
 	static Mesh RenderedMesh(Component _line)
 	{
@@ -598,7 +598,7 @@ public class RenderTests : GameTest
 		Assert.False(looseRenderer.isPartOfStaticBatch);
 	}
 
-	//=== 4. render and scene settings
+	//=== render and scene settings
 
 	static GameObject MakeParticlePrefab(string _name)
 	{
@@ -947,7 +947,7 @@ public class RenderTests : GameTest
 		Assert.True(capture.PerformCapture(16, 16, false, t => result = t));
 	}
 
-	//=== 5. shadows
+	//=== shadows
 
 	static Shadow MakeShadowCaster(string _name, Vector3 _position, float _yaw, int _index)
 	{

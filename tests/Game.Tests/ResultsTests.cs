@@ -3,7 +3,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Issue 15, jobs 7 and 8 through a real race: the in-race HUD (race title, identifier arrows, the race button's
+// Through a real race: the in-race HUD (race title, identifier arrows, the race button's
 // upgrade) and the results screens (grade and timing plates, leaderboard, end-race options and the results pages), as
 // RaceScenes builds them into the in-race GUI level. The race is started from the title screen as RaceFlowTests does.
 public class ResultsTests : GameTest
@@ -78,7 +78,7 @@ public class ResultsTests : GameTest
 	}
 
 	//=========================================================================
-	// Job 7: the race title names the tour's race; at the countdown the identifier arrow appears over the human's
+	// The race title names the tour's race; at the countdown the identifier arrow appears over the human's
 	// vehicle in its colour and fades at the launch; the race button, switched to Boost before the countdown, shows
 	// the boost's charge, fires it, and goes at the finish. A one-racer race without upgrades (the inspector's flag)
 	// gets no arrow and no button.
@@ -119,7 +119,7 @@ public class ResultsTests : GameTest
 	}
 
 	//=========================================================================
-	// Job 8: a race won (position race, four racers): the grade plate shows the position, the timing plate the times
+	// A race won (position race, four racers): the grade plate shows the position, the timing plate the times
 	// and the lap icon, the leaderboard the rows; Continue on the end-race options steps the pages (medals, times,
 	// then hidden) and the awards stand on the grade plate; then back to the race selection.
 	static readonly float[] c_speeds = { 60.0f, 30.0f, 50.0f, 40.0f };		// finishing order 0, 2, 3, 1
@@ -169,7 +169,7 @@ public class ResultsTests : GameTest
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// Job 8: a time trial is graded by time: the timing plate's second line is the gap to the medal time that the award
+	// A time trial is graded by time: the timing plate's second line is the gap to the medal time that the award
 	// asks (gold's when won, the last medal's when missed, "-" under it), the position stays hidden, the lap icon
 	// shows the time variant. Replay on the end-race options hides the results and runs the race again.
 	[Theory]

@@ -7,7 +7,7 @@ using System.Text;
 using UnityEngine;
 using Xunit;
 
-// Issue 9: campaign saves (SaveManager, RaceCampaignSave), GlobalSave, Settings/GameObserver, PlatformSettings and cloud saves.
+// Campaign saves (SaveManager, RaceCampaignSave), GlobalSave, Settings/GameObserver, PlatformSettings and cloud saves.
 public class SaveTests : GameTest
 {
 	// A new launch of the game for a static class: it loads or initialises again on first use.
@@ -106,7 +106,7 @@ public class SaveTests : GameTest
 		return CloudUtils.LocalFilePath(_fileName);
 	}
 
-	//=== 1. campaign progress
+	//=== campaign progress
 
 	[Fact]
 	public void CampaignProgressIsSavedEncryptedAndReadBackOnTheNextLaunch()
@@ -265,7 +265,7 @@ public class SaveTests : GameTest
 		File.WriteAllBytes(_path, des.CreateEncryptor(Crypto.s_key, Crypto.s_IV).TransformFinalBlock(plain, 0, plain.Length));
 	}
 
-	//=== 2. global unlocks, tied to the device
+	//=== global unlocks, tied to the device
 
 	static void RestartGlobalSave()
 	{
@@ -293,7 +293,7 @@ public class SaveTests : GameTest
 		Assert.True(GlobalSave.IsVehicleStyleUnlocked(2));
 		Assert.False(GlobalSave.IsPickupsStrategyGuideUnlocked());
 	}
-	//=== 3. settings over PlayerPrefs, and play tracking
+	//=== settings over PlayerPrefs, and play tracking
 
 	// A new launch: Settings loads PlayerPrefs again on first use.
 	static void RelaunchSettings()
@@ -374,7 +374,7 @@ public class SaveTests : GameTest
 		Assert.True(Settings.GetBool("ShownHelp", false));
 		Assert.Contains("Analytics: event Settings VehicleStyle=6, Unlocked=True", Engine.Logged);
 	}
-	//=== 4. platform quality settings
+	//=== platform quality settings
 
 	static string Rules(int _version, params string[] _rules)
 	{
@@ -469,7 +469,7 @@ public class SaveTests : GameTest
 		Assert.Contains("Unknown settings key 'fog'", Engine.Logged);
 		Assert.Contains("Bad type for 'clouds: no", Engine.Logged);
 	}
-	//=== 6. cloud saves
+	//=== cloud saves
 
 	// The game's CloudUtils offers no document store: saves stay local on every platform, and a cloud sync does nothing.
 	[Fact]

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Xunit;
 
-// Issue 9, job 5: the binary node serialisation that the saves are written in (WriteSerialiser, ReadSerialiser,
+// The binary node serialisation that the saves are written in (WriteSerialiser, ReadSerialiser,
 // SerialiseNodeWriter, SerialiseNode and the property serialisers).
 public class SerialiseTests : GameTest
 {

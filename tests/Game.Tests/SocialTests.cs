@@ -5,7 +5,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Issue 17: purchases, review prompt, sharing, video capture, leaderboards, links, ads and the Etcetera scripts.
+// Purchases, review prompt, sharing, video capture, leaderboards, links, ads and the Etcetera scripts.
 public class SocialTests : GameTest
 {
 	const string c_testDeviceId = "test-device-0001";

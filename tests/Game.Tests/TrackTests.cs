@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Issue 11: the track, its splines and the world along it.
+// The track, its splines and the world along it.
 public class TrackTests : GameTest
 {
 	//=== helpers: the scene as the inspector fills it
@@ -88,7 +88,7 @@ public class TrackTests : GameTest
 			c.gameObject.SetActive(true);
 	}
 
-	//=== 1. Track spline maths
+	//=== Track spline maths
 
 	[Fact]
 	public void TrackUtilsMeasuresAStraightSpline()
@@ -168,7 +168,7 @@ public class TrackTests : GameTest
 		Near(_expected, TrackUtils.ClosestTToPoint(nodes, new Vector3(_x, _y, _z), 0.5f, 0.3f, 0f, 1f), 0.02f);
 	}
 
-	//=== 2. Track build and query
+	//=== Track build and query
 
 	[Fact]
 	public void CircuitBuildsItsGeometryAndJoinsAtItsHubs()
@@ -327,7 +327,7 @@ public class TrackTests : GameTest
 		Near(new Vector3(0f, 0f, 50f), blank.PointAtTail);
 	}
 
-	//=== 3. Reverse track
+	//=== Reverse track
 
 	static GameObject DirectionalDecoration(string _name, params string[] _children)
 	{
@@ -383,7 +383,7 @@ public class TrackTests : GameTest
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	//=== 4. Track lighting
+	//=== Track lighting
 
 	const float c_hdr = 64f / 255f * 4f;	// alpha times 4
 
@@ -493,7 +493,7 @@ public class TrackTests : GameTest
 		Assert.Equal(new Color[] { Color.cyan, Color.cyan, Color.cyan }, sign.mesh.colors);
 	}
 
-	//=== 5. Finish line, start grid, lap waypoints and playable area
+	//=== Finish line, start grid, lap waypoints and playable area
 
 	static FinishLine Finish(string _name, Vector3 _position, int _priority = 0)
 	{
@@ -637,7 +637,7 @@ public class TrackTests : GameTest
 		Near(new Vector3(0f, 75f, 0f), area.transform.eulerAngles, 0.01f);
 	}
 
-	//=== 6. Track objects
+	//=== Track objects
 
 	// A car as the physics sees it: the vehicle at its root, a trigger capsule below; its own simulation switched off.
 	static Collider Car(float _yaw, out PhysicsVehicle o_vehicle)

@@ -127,7 +127,7 @@ public class VehicleTests : GameTest
 		return v;
 	}
 
-	//=== 1. driving: Vehicle, PhysicsVehicle, VehicleController
+	//=== driving: Vehicle, PhysicsVehicle, VehicleController
 
 	[Fact]
 	public void AHumanGrapplesWithTheButtonAndCompletesALap()
@@ -228,7 +228,7 @@ public class VehicleTests : GameTest
 		Assert.True(Vector3.Dot(v.Forward, tangent) > 0.99f);
 	}
 
-	//=== 2. grapple and rope: GrapplePoint, Rope, grapple force, GrappleSteamRenderer
+	//=== grapple and rope: GrapplePoint, Rope, grapple force, GrappleSteamRenderer
 
 	[Fact]
 	public void TheRopeRunsFromTheGunToThePointAndTheSteamPuffsOnce()
@@ -307,7 +307,7 @@ public class VehicleTests : GameTest
 		Assert.Equal(_grappling ? 1 : 0, gp.NumGrapplingObjects);
 	}
 
-	//=== 3. upgrades and pickups
+	//=== upgrades and pickups
 
 	[Fact]
 	public void TheBoostUpgradeBoostsOnceThenRecharges()
@@ -517,7 +517,7 @@ public class VehicleTests : GameTest
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	//=== 4. factory, stats and visuals
+	//=== factory, stats and visuals
 
 	[Fact]
 	public void TheFactoryBuildsVehiclesAndGhostsFromWhatResourcesServes()
@@ -674,7 +674,7 @@ public class VehicleTests : GameTest
 		Assert.Equal(new Vector3(5f, 1f, 5f), bones[3].transform.position);
 	}
 
-	//=== 5. skid marks and skid audio
+	//=== skid marks and skid audio
 
 	[Fact]
 	public void HardGrapplingOnAVisibleVehicleLaysASkidMarkThatFadesBackToThePool()

@@ -121,26 +121,26 @@ public class PhysicsVehicle : Vehicle
 	[System.Diagnostics.Conditional("DYNAMIC_TRACK_SEGMENTS")]
 	private void SplineSegmentInit()
 	{
-		GameObject[] array = GameObject.FindGameObjectsWithTag("TrackSpline");
-		for (int i = 0; i != array.Length; i++)
+		GameObject[] trackSplineObjects = GameObject.FindGameObjectsWithTag("TrackSpline");
+		for (int i = 0; i != trackSplineObjects.Length; i++)
 		{
-			TrackSpline component = array[i].GetComponent<TrackSpline>();
-			Collider[] surroundColliders = component.SurroundColliders;
-			Collider[] trackColliders = component.TrackColliders;
+			TrackSpline trackSpline = trackSplineObjects[i].GetComponent<TrackSpline>();
+			Collider[] surroundColliders = trackSpline.SurroundColliders;
+			Collider[] trackColliders = trackSpline.TrackColliders;
 			for (int j = 0; j != surroundColliders.Length; j++)
 			{
 				Physics.IgnoreCollision(m_trackCollider, trackColliders[j]);
 				Physics.IgnoreCollision(m_surroundCollider, surroundColliders[j]);
 			}
 		}
-		GameObject[] array2 = GameObject.FindGameObjectsWithTag("TrackHub");
-		for (int k = 0; k != array2.Length; k++)
+		GameObject[] trackHubObjects = GameObject.FindGameObjectsWithTag("TrackHub");
+		for (int k = 0; k != trackHubObjects.Length; k++)
 		{
-			TrackHub component2 = array2[k].GetComponent<TrackHub>();
-			Physics.IgnoreCollision(m_trackCollider, component2.TrackCollider);
-			Physics.IgnoreCollision(m_surroundCollider, component2.SurroundCollider);
+			TrackHub trackHub = trackHubObjects[k].GetComponent<TrackHub>();
+			Physics.IgnoreCollision(m_trackCollider, trackHub.TrackCollider);
+			Physics.IgnoreCollision(m_surroundCollider, trackHub.SurroundCollider);
 		}
-		int num = m_currentTrackSpline.SurroundColliders.Length;
+		int numSegments = m_currentTrackSpline.SurroundColliders.Length;
 		m_currentTrackSegment = (int)(m_currentT + 0.5f);
 		if (m_currentTrackSegment <= 0)
 		{
@@ -150,11 +150,11 @@ public class PhysicsVehicle : Vehicle
 			}
 			else
 			{
-				ActivateSplineSegment(m_currentTrackSpline, num - 1, true);
+				ActivateSplineSegment(m_currentTrackSpline, numSegments - 1, true);
 			}
 			ActivateSplineSegment(m_currentTrackSpline, 0, true);
 		}
-		else if (m_currentTrackSegment >= num)
+		else if (m_currentTrackSegment >= numSegments)
 		{
 			if (m_currentTrackSpline.HubAtTail != null)
 			{
@@ -164,7 +164,7 @@ public class PhysicsVehicle : Vehicle
 			{
 				ActivateSplineSegment(m_currentTrackSpline, 0, true);
 			}
-			ActivateSplineSegment(m_currentTrackSpline, num - 1, true);
+			ActivateSplineSegment(m_currentTrackSpline, numSegments - 1, true);
 		}
 		else
 		{
@@ -176,13 +176,13 @@ public class PhysicsVehicle : Vehicle
 	[System.Diagnostics.Conditional("DYNAMIC_TRACK_SEGMENTS")]
 	private void SplineSegmentToHubTransition()
 	{
-		foreach (TrackSpline trackSpline in m_currentTrackHub.incomingSplines)
+		foreach (TrackSpline incomingSpline in m_currentTrackHub.incomingSplines)
 		{
-			ActivateSplineSegment(trackSpline, trackSpline.SurroundColliders.Length - 1, true);
+			ActivateSplineSegment(incomingSpline, incomingSpline.SurroundColliders.Length - 1, true);
 		}
-		foreach (TrackSpline trackSpline2 in m_currentTrackHub.outgoingSplines)
+		foreach (TrackSpline outgoingSpline in m_currentTrackHub.outgoingSplines)
 		{
-			ActivateSplineSegment(trackSpline2, 0, true);
+			ActivateSplineSegment(outgoingSpline, 0, true);
 		}
 	}
 
@@ -190,18 +190,18 @@ public class PhysicsVehicle : Vehicle
 	private void HubToSplineSegmentTransition(bool forwards)
 	{
 		m_currentTrackSegment = (forwards ? 0 : (m_currentTrackSpline.SurroundColliders.Length - 1));
-		foreach (TrackSpline trackSpline in m_currentTrackHub.incomingSplines)
+		foreach (TrackSpline incomingSpline in m_currentTrackHub.incomingSplines)
 		{
-			if (m_currentTrackSpline != trackSpline || m_currentTrackSegment == 0)
+			if (m_currentTrackSpline != incomingSpline || m_currentTrackSegment == 0)
 			{
-				ActivateSplineSegment(trackSpline, trackSpline.SurroundColliders.Length - 1, false);
+				ActivateSplineSegment(incomingSpline, incomingSpline.SurroundColliders.Length - 1, false);
 			}
 		}
-		foreach (TrackSpline trackSpline2 in m_currentTrackHub.outgoingSplines)
+		foreach (TrackSpline outgoingSpline in m_currentTrackHub.outgoingSplines)
 		{
-			if (m_currentTrackSpline != trackSpline2 || m_currentTrackSegment != 0)
+			if (m_currentTrackSpline != outgoingSpline || m_currentTrackSegment != 0)
 			{
-				ActivateSplineSegment(trackSpline2, 0, false);
+				ActivateSplineSegment(outgoingSpline, 0, false);
 			}
 		}
 	}
@@ -209,7 +209,7 @@ public class PhysicsVehicle : Vehicle
 	[System.Diagnostics.Conditional("DYNAMIC_TRACK_SEGMENTS")]
 	private void SplineSegmentTransition(int nextSegment)
 	{
-		int num = m_currentTrackSpline.SurroundColliders.Length;
+		int numSegments = m_currentTrackSpline.SurroundColliders.Length;
 		if (m_currentTrackSpline.HubAtTail != null)
 		{
 			if (nextSegment <= 0)
@@ -217,10 +217,10 @@ public class PhysicsVehicle : Vehicle
 				ActivateHub(m_currentTrackSpline.HubAtHead, true);
 				ActivateSplineSegment(m_currentTrackSpline, 1, false);
 			}
-			else if (nextSegment >= num)
+			else if (nextSegment >= numSegments)
 			{
 				ActivateHub(m_currentTrackSpline.HubAtTail, true);
-				ActivateSplineSegment(m_currentTrackSpline, num - 2, false);
+				ActivateSplineSegment(m_currentTrackSpline, numSegments - 2, false);
 			}
 			else if (nextSegment > m_currentTrackSegment)
 			{
@@ -237,7 +237,7 @@ public class PhysicsVehicle : Vehicle
 			else
 			{
 				ActivateSplineSegment(m_currentTrackSpline, nextSegment - 1, true);
-				if (nextSegment < num - 1)
+				if (nextSegment < numSegments - 1)
 				{
 					ActivateSplineSegment(m_currentTrackSpline, nextSegment + 1, false);
 				}
@@ -249,18 +249,18 @@ public class PhysicsVehicle : Vehicle
 		}
 		else
 		{
-			nextSegment %= num;
-			if (nextSegment != m_currentTrackSegment % num)
+			nextSegment %= numSegments;
+			if (nextSegment != m_currentTrackSegment % numSegments)
 			{
-				if ((m_currentTrackSegment + 1) % num == nextSegment)
+				if ((m_currentTrackSegment + 1) % numSegments == nextSegment)
 				{
 					ActivateSplineSegment(m_currentTrackSpline, nextSegment, true);
-					ActivateSplineSegment(m_currentTrackSpline, (num + nextSegment - 2) % num, false);
+					ActivateSplineSegment(m_currentTrackSpline, (numSegments + nextSegment - 2) % numSegments, false);
 				}
 				else
 				{
-					ActivateSplineSegment(m_currentTrackSpline, (num + nextSegment - 1) % num, true);
-					ActivateSplineSegment(m_currentTrackSpline, (nextSegment + 1) % num, false);
+					ActivateSplineSegment(m_currentTrackSpline, (numSegments + nextSegment - 1) % numSegments, true);
+					ActivateSplineSegment(m_currentTrackSpline, (nextSegment + 1) % numSegments, false);
 				}
 			}
 		}
@@ -470,11 +470,11 @@ public class PhysicsVehicle : Vehicle
 
 	private CapsuleCollider CreateChildCapsuleCollider(string name)
 	{
-		GameObject gameObject = new GameObject(name);
-		gameObject.transform.parent = m_transform;
-		gameObject.transform.localPosition = Vector3.zero;
-		gameObject.transform.localRotation = Quaternion.identity;
-		CapsuleCollider capsuleCollider = gameObject.AddComponent<CapsuleCollider>();
+		GameObject childObject = new GameObject(name);
+		childObject.transform.parent = m_transform;
+		childObject.transform.localPosition = Vector3.zero;
+		childObject.transform.localRotation = Quaternion.identity;
+		CapsuleCollider capsuleCollider = childObject.AddComponent<CapsuleCollider>();
 		capsuleCollider.center = Vector3.zero;
 		capsuleCollider.direction = 2;
 		return capsuleCollider;
@@ -483,35 +483,35 @@ public class PhysicsVehicle : Vehicle
 	private void Start()
 	{
 		m_distributor = PlayerIndex;
-		CapsuleCollider capsuleCollider = CreateChildCapsuleCollider("Trigger");
-		capsuleCollider.gameObject.layer = LayerMask.NameToLayer("TriggerActivators");
-		capsuleCollider.center = Vector3.zero;
-		capsuleCollider.radius = 0.88f;
-		capsuleCollider.height = c_vehicleLength;
-		capsuleCollider.isTrigger = true;
-		PhysicMaterial physicMaterial = (PhysicMaterial)Resources.Load("PhysicsMaterials/Vehicle");
-		string[] array = new string[] { "Left Capsule", "Right Capsule" };
-		for (int i = 0; i != array.Length; i++)
+		CapsuleCollider triggerCollider = CreateChildCapsuleCollider("Trigger");
+		triggerCollider.gameObject.layer = LayerMask.NameToLayer("TriggerActivators");
+		triggerCollider.center = Vector3.zero;
+		triggerCollider.radius = 0.88f;
+		triggerCollider.height = c_vehicleLength;
+		triggerCollider.isTrigger = true;
+		PhysicMaterial vehicleMaterial = (PhysicMaterial)Resources.Load("PhysicsMaterials/Vehicle");
+		string[] capsuleNames = new string[] { "Left Capsule", "Right Capsule" };
+		for (int i = 0; i != capsuleNames.Length; i++)
 		{
-			CapsuleCollider capsuleCollider2 = CreateChildCapsuleCollider(array[i]);
-			capsuleCollider2.center = new Vector3((i != 0) ? (-0.4f) : 0.4f, -0.2f, 0f);
-			capsuleCollider2.radius = 0.6f;
-			capsuleCollider2.height = c_vehicleLength;
-			capsuleCollider2.sharedMaterial = physicMaterial;
+			CapsuleCollider sideCapsule = CreateChildCapsuleCollider(capsuleNames[i]);
+			sideCapsule.center = new Vector3((i != 0) ? (-0.4f) : 0.4f, -0.2f, 0f);
+			sideCapsule.radius = 0.6f;
+			sideCapsule.height = c_vehicleLength;
+			sideCapsule.sharedMaterial = vehicleMaterial;
 		}
 		m_trackCollider = CreateChildCapsuleCollider("Track Capsule");
 		m_trackCollider.center = new Vector3(0f, -0.2f, 0f);
 		m_trackCollider.radius = 0.6f;
 		m_trackCollider.height = c_vehicleLength;
-		m_trackCollider.sharedMaterial = physicMaterial;
+		m_trackCollider.sharedMaterial = vehicleMaterial;
 		m_trackCollider.gameObject.layer = LayerMask.NameToLayer("VehicleInner");
 		m_surroundCollider = CreateChildCapsuleCollider("Surround Capsule");
 		m_surroundCollider.center = new Vector3(0f, -0.4f, 0f);
 		m_surroundCollider.radius = 1f;
 		m_surroundCollider.height = 3.8f;
-		m_surroundCollider.sharedMaterial = physicMaterial;
+		m_surroundCollider.sharedMaterial = vehicleMaterial;
 		m_surroundCollider.gameObject.layer = LayerMask.NameToLayer("VehicleOuter");
-		float num = 0.25f;
+		float suspensionDistance = 0.25f;
 		JointSpring suspensionSpring = default(JointSpring);
 		suspensionSpring.spring = m_suspensionSpringStrength * 2f;
 		suspensionSpring.damper = 0.2f;
@@ -519,19 +519,19 @@ public class PhysicsVehicle : Vehicle
 		m_wheels = new WheelCollider[4];
 		for (int j = 0; j < 4; j++)
 		{
-			bool flag = (j & 1) == 0;
-			bool flag2 = (j & 2) == 0;
-			float num2 = ((!flag) ? (-1f) : 1f);
-			float num3 = ((!flag2) ? (-1f) : 1f);
-			GameObject gameObject = new GameObject(((!flag2) ? "B" : "F") + ((!flag) ? "L" : "R") + " Wheel");
-			gameObject.transform.parent = m_transform;
-			gameObject.transform.localPosition = Vector3.zero;
-			gameObject.transform.localRotation = Quaternion.identity;
-			gameObject.transform.localScale = Vector3.one;
-			gameObject.layer = LayerMask.NameToLayer("Wheels");
-			WheelCollider wheelCollider = gameObject.AddComponent<WheelCollider>();
-			wheelCollider.suspensionDistance = num;
-			wheelCollider.center = new Vector3(0.4f * num2 * 2f, -0.4f, 0.6f * num3 * 2f);
+			bool isRight = (j & 1) == 0;
+			bool isFront = (j & 2) == 0;
+			float rightSign = ((!isRight) ? (-1f) : 1f);
+			float frontSign = ((!isFront) ? (-1f) : 1f);
+			GameObject wheelObject = new GameObject(((!isFront) ? "B" : "F") + ((!isRight) ? "L" : "R") + " Wheel");
+			wheelObject.transform.parent = m_transform;
+			wheelObject.transform.localPosition = Vector3.zero;
+			wheelObject.transform.localRotation = Quaternion.identity;
+			wheelObject.transform.localScale = Vector3.one;
+			wheelObject.layer = LayerMask.NameToLayer("Wheels");
+			WheelCollider wheelCollider = wheelObject.AddComponent<WheelCollider>();
+			wheelCollider.suspensionDistance = suspensionDistance;
+			wheelCollider.center = new Vector3(0.4f * rightSign * 2f, -0.4f, 0.6f * frontSign * 2f);
 			wheelCollider.radius = 0.5f;
 			wheelCollider.mass = 0f;
 			wheelCollider.suspensionSpring = suspensionSpring;
@@ -548,14 +548,14 @@ public class PhysicsVehicle : Vehicle
 			wheelCollider.sidewaysFriction = m_wheelFrictionCurve;
 		}
 		m_rigidbody.inertiaTensor = new Vector3(1.17f, 1.33f, 0.34f);
-		GameObject gameObject2 = new GameObject("VehicleConstraint");
-		gameObject2.transform.position = Vector3.zero;
-		gameObject2.transform.rotation = Quaternion.LookRotation(Vector3.up);
-		Rigidbody rigidbody = gameObject2.AddComponent<Rigidbody>();
-		rigidbody.isKinematic = true;
-		m_constraint = rigidbody;
+		GameObject constraintObject = new GameObject("VehicleConstraint");
+		constraintObject.transform.position = Vector3.zero;
+		constraintObject.transform.rotation = Quaternion.LookRotation(Vector3.up);
+		Rigidbody constraintBody = constraintObject.AddComponent<Rigidbody>();
+		constraintBody.isKinematic = true;
+		m_constraint = constraintBody;
 		ConfigurableJoint configurableJoint = base.gameObject.AddComponent<ConfigurableJoint>();
-		configurableJoint.connectedBody = rigidbody;
+		configurableJoint.connectedBody = constraintBody;
 		configurableJoint.axis = Vector3.up;
 		configurableJoint.secondaryAxis = Vector3.right;
 		configurableJoint.xMotion = ConfigurableJointMotion.Free;
@@ -652,36 +652,36 @@ public class PhysicsVehicle : Vehicle
 
 	private void Update()
 	{
-		float num = 1f;
+		float frameProp = 1f;
 		if (m_rigidbody.interpolation != RigidbodyInterpolation.None)
 		{
-			Vector3 vector = m_rigidbody.position - m_position;
-			float num2 = vector.sqrMagnitude;
-			if (num2 > 1E-06f)
+			Vector3 movement = m_rigidbody.position - m_position;
+			float movementSq = movement.sqrMagnitude;
+			if (movementSq > 1E-06f)
 			{
-				num = Vector3.Dot(m_transform.position - m_position, vector) / num2;
+				frameProp = Vector3.Dot(m_transform.position - m_position, movement) / movementSq;
 			}
 		}
 		else
 		{
-			num = TimeManager.FrameProp;
+			frameProp = TimeManager.FrameProp;
 			if (m_visualsTransform != null)
 			{
-				if (num < 0f)
+				if (frameProp < 0f)
 				{
-					m_visualsTransform.rotation = Quaternion.Lerp(m_oldRotation, m_rotation, num + 1f);
-					m_visualsTransform.position = Vector3Utils.LerpNoClamp(m_oldPosition, m_position, num + 1f) - m_visualsTransform.up * 0.8f;
+					m_visualsTransform.rotation = Quaternion.Lerp(m_oldRotation, m_rotation, frameProp + 1f);
+					m_visualsTransform.position = Vector3Utils.LerpNoClamp(m_oldPosition, m_position, frameProp + 1f) - m_visualsTransform.up * 0.8f;
 				}
 				else
 				{
-					m_visualsTransform.rotation = Quaternion.Lerp(m_rotation, m_rigidbody.rotation, num);
-					m_visualsTransform.position = Vector3Utils.LerpNoClamp(m_position, m_rigidbody.position, num) - m_visualsTransform.up * 0.8f;
+					m_visualsTransform.rotation = Quaternion.Lerp(m_rotation, m_rigidbody.rotation, frameProp);
+					m_visualsTransform.position = Vector3Utils.LerpNoClamp(m_position, m_rigidbody.position, frameProp) - m_visualsTransform.up * 0.8f;
 				}
 			}
 		}
 		if (m_visuals != null)
 		{
-			m_visuals.VehicleUpdate(num);
+			m_visuals.VehicleUpdate(frameProp);
 		}
 	}
 
@@ -717,16 +717,16 @@ public class PhysicsVehicle : Vehicle
 		UpdateTrackEdgeData();
 		if (m_visuals != null && InnerEdgeType == TrackEdgeType.Air && OuterEdgeType == TrackEdgeType.Air)
 		{
-			Vector3 vector = Vector3.Cross(m_forward, m_trackTangent);
-			vector.x = 0f;
-			vector.z = 0f;
-			Vector3 normalized = vector.normalized;
-			vector *= 400f;
-			vector -= normalized * Vector3.Dot(m_rigidbody.angularVelocity, normalized) * 50f;
-			m_rigidbody.AddTorque(vector);
-			Vector3 vector2 = m_rigidbody.velocity;
-			Vector3 vector3 = m_trackNormal * (Vector3.Dot(vector2, m_trackNormal) * -0.25f);
-			m_rigidbody.AddForce(vector3, ForceMode.VelocityChange);
+			Vector3 alignTorque = Vector3.Cross(m_forward, m_trackTangent);
+			alignTorque.x = 0f;
+			alignTorque.z = 0f;
+			Vector3 torqueAxis = alignTorque.normalized;
+			alignTorque *= 400f;
+			alignTorque -= torqueAxis * Vector3.Dot(m_rigidbody.angularVelocity, torqueAxis) * 50f;
+			m_rigidbody.AddTorque(alignTorque);
+			Vector3 bodyVelocity = m_rigidbody.velocity;
+			Vector3 lateralVelocityChange = m_trackNormal * (Vector3.Dot(bodyVelocity, m_trackNormal) * -0.25f);
+			m_rigidbody.AddForce(lateralVelocityChange, ForceMode.VelocityChange);
 		}
 		ApplyGrappleSteering();
 		m_currentGrappleForce = ((!(m_grapplePoint != null)) ? 0f : ApplyGrappling());
@@ -751,8 +751,8 @@ public class PhysicsVehicle : Vehicle
 				Vector3 position = m_rigidbody.position;
 				position.y += 2f;
 				m_rigidbody.MovePosition(position);
-				Quaternion quaternion = Quaternion.LookRotation(m_trackTangent, m_surfaceNormal);
-				m_rigidbody.MoveRotation(quaternion);
+				Quaternion respawnRotation = Quaternion.LookRotation(m_trackTangent, m_surfaceNormal);
+				m_rigidbody.MoveRotation(respawnRotation);
 				m_rigidbody.velocity = Vector3.zero;
 				m_respawnTimer = 0f;
 				m_fastTurnTimer = 0f;
@@ -767,18 +767,18 @@ public class PhysicsVehicle : Vehicle
 
 	private void UpdateTrackLocation()
 	{
-		Vector3 vector = m_position + m_forward * m_distToVehicleFront;
+		Vector3 vehicleFront = m_position + m_forward * m_distToVehicleFront;
 		for (int i = 0; i < 2; i++)
 		{
 			if (m_currentTrackSpline != null)
 			{
-				float num = m_currentT + m_prevDeltaT;
+				float tHint = m_currentT + m_prevDeltaT;
 				float maxDistance = Mathf.Clamp(Mathf.Abs(m_prevDeltaT), 0.05f, 0.5f);
-				float num2 = m_currentTrackSpline.ClosestTTo(vector, num, maxDistance, m_currentT - 0.5f, m_currentT + 0.5f);
-				m_prevDeltaT = num2 - m_currentT;
-				bool flag = m_currentTrackSpline.HubAtTail == null;
+				float newT = m_currentTrackSpline.ClosestTTo(vehicleFront, tHint, maxDistance, m_currentT - 0.5f, m_currentT + 0.5f);
+				m_prevDeltaT = newT - m_currentT;
+				bool isResolved = m_currentTrackSpline.HubAtTail == null;
 				TrackSpline currentTrackSpline = m_currentTrackSpline;
-				if (num2 > m_currentTrackSpline.MaxT)
+				if (newT > m_currentTrackSpline.MaxT)
 				{
 					if (m_currentTrackSpline.HubAtTail != null)
 					{
@@ -795,15 +795,15 @@ public class PhysicsVehicle : Vehicle
 					else
 					{
 						m_waypoint += 2;
-						m_currentT = num2 - m_currentTrackSpline.MaxT;
+						m_currentT = newT - m_currentTrackSpline.MaxT;
 					}
 				}
-				else if (num2 < 0f)
+				else if (newT < 0f)
 				{
 					if (m_currentTrackSpline.HubAtHead != null)
 					{
-						int num3 = ((m_waypoint != m_finishLine.NumWaypoints) ? m_waypoint : 0);
-						if (num3 == m_currentTrackSpline.Waypoint)
+						int wrappedWaypoint = ((m_waypoint != m_finishLine.NumWaypoints) ? m_waypoint : 0);
+						if (wrappedWaypoint == m_currentTrackSpline.Waypoint)
 						{
 							m_waypoint--;
 						}
@@ -816,13 +816,13 @@ public class PhysicsVehicle : Vehicle
 					else
 					{
 						m_waypoint -= 2;
-						m_currentT = num2 + m_currentTrackSpline.MaxT;
+						m_currentT = newT + m_currentTrackSpline.MaxT;
 					}
 				}
 				else
 				{
-					m_currentT = num2;
-					flag = true;
+					m_currentT = newT;
+					isResolved = true;
 				}
 				if (m_finishLine != null && currentTrackSpline == m_finishLine.TrackSpline && m_waypoint >= m_finishLine.NumWaypoints && m_currentT > m_finishLine.TrackSplineT)
 				{
@@ -835,14 +835,14 @@ public class PhysicsVehicle : Vehicle
 				}
 				else
 				{
-					int num4 = (int)(m_currentT + 0.667f);
-					if (num4 != m_currentTrackSegment)
+					int nextSegment = (int)(m_currentT + 0.667f);
+					if (nextSegment != m_currentTrackSegment)
 					{
-						SplineSegmentTransition(num4);
-						m_currentTrackSegment = num4;
+						SplineSegmentTransition(nextSegment);
+						m_currentTrackSegment = nextSegment;
 					}
 				}
-				if (flag)
+				if (isResolved)
 				{
 					break;
 				}
@@ -852,22 +852,22 @@ public class PhysicsVehicle : Vehicle
 			{
 				float closestT;
 				int closestHubSector;
-				m_currentTrackHub.ClosestInfoTo(vector, out closestT, out closestHubSector);
-				bool flag2 = m_currentTrackHub.IsSectorOutgoing(closestHubSector);
-				if (flag2 && closestT > m_currentTrackHub.MaxSectorT(closestHubSector))
+				m_currentTrackHub.ClosestInfoTo(vehicleFront, out closestT, out closestHubSector);
+				bool isOutgoing = m_currentTrackHub.IsSectorOutgoing(closestHubSector);
+				if (isOutgoing && closestT > m_currentTrackHub.MaxSectorT(closestHubSector))
 				{
 					m_currentTrackSpline = m_currentTrackHub.SplineAtSector(closestHubSector);
 					HubToSplineSegmentTransition(true);
 					m_currentT = 0f;
 					m_currentTrackHub = null;
 					m_currentHubSector = int.MaxValue;
-					int num5 = ((m_waypoint + 1 != m_finishLine.NumWaypoints) ? (m_waypoint + 1) : 0);
-					if (num5 == m_currentTrackSpline.Waypoint)
+					int nextWaypoint = ((m_waypoint + 1 != m_finishLine.NumWaypoints) ? (m_waypoint + 1) : 0);
+					if (nextWaypoint == m_currentTrackSpline.Waypoint)
 					{
 						m_waypoint++;
 					}
 				}
-				else if (!flag2 && closestT < m_currentTrackHub.MinSectorT(closestHubSector))
+				else if (!isOutgoing && closestT < m_currentTrackHub.MinSectorT(closestHubSector))
 				{
 					m_currentTrackSpline = m_currentTrackHub.SplineAtSector(closestHubSector);
 					HubToSplineSegmentTransition(false);
@@ -893,60 +893,60 @@ public class PhysicsVehicle : Vehicle
 
 	private void UpdateSuspension()
 	{
-		bool flag = false;
+		bool anyWheelGrounded = false;
 		Vector3 up = Vector3.up;
-		Quaternion quaternion = Quaternion.Inverse(m_rotation);
-		int num = 0;
+		Quaternion inverseRotation = Quaternion.Inverse(m_rotation);
+		int numContacts = 0;
 		for (int i = 0; i != 2; i++)
 		{
-			int num2 = i * 2;
-			int num3 = i * 2 + 1;
-			WheelCollider wheelCollider = m_wheels[num2];
-			WheelCollider wheelCollider2 = m_wheels[num3];
-			WheelHit hit;
-			bool groundHit = wheelCollider.GetGroundHit(out hit);
-			WheelHit hit2;
-			bool groundHit2 = wheelCollider2.GetGroundHit(out hit2);
-			flag |= groundHit || groundHit2;
-			m_wheelIsGrounded[num2] = groundHit;
-			m_wheelIsGrounded[num3] = groundHit2;
-			if (groundHit)
+			int rightIndex = i * 2;
+			int leftIndex = i * 2 + 1;
+			WheelCollider rightWheel = m_wheels[rightIndex];
+			WheelCollider leftWheel = m_wheels[leftIndex];
+			WheelHit rightHit;
+			bool rightGrounded = rightWheel.GetGroundHit(out rightHit);
+			WheelHit leftHit;
+			bool leftGrounded = leftWheel.GetGroundHit(out leftHit);
+			anyWheelGrounded |= rightGrounded || leftGrounded;
+			m_wheelIsGrounded[rightIndex] = rightGrounded;
+			m_wheelIsGrounded[leftIndex] = leftGrounded;
+			if (rightGrounded)
 			{
-				up += hit.normal;
-				Vector3 vector = quaternion * (hit.point - m_position);
-				m_wheelHitPositions[num2] = vector;
-				m_groundContactPositions[num++] = hit.point;
+				up += rightHit.normal;
+				Vector3 rightHitLocal = inverseRotation * (rightHit.point - m_position);
+				m_wheelHitPositions[rightIndex] = rightHitLocal;
+				m_groundContactPositions[numContacts++] = rightHit.point;
 			}
-			if (groundHit2)
+			if (leftGrounded)
 			{
-				up += hit2.normal;
-				Vector3 vector2 = quaternion * (hit2.point - m_position);
-				m_wheelHitPositions[num3] = vector2;
-				m_groundContactPositions[num++] = hit2.point;
+				up += leftHit.normal;
+				Vector3 leftHitLocal = inverseRotation * (leftHit.point - m_position);
+				m_wheelHitPositions[leftIndex] = leftHitLocal;
+				m_groundContactPositions[numContacts++] = leftHit.point;
 			}
 		}
-		m_isOnSurface = flag;
-		if (flag)
+		m_isOnSurface = anyWheelGrounded;
+		if (anyWheelGrounded)
 		{
-			int num4 = num - 2;
-			if (num4 > 0)
+			int numTriangles = numContacts - 2;
+			if (numTriangles > 0)
 			{
 				up = Vector3.zero;
-				for (int j = 0; j != num4; j++)
+				for (int j = 0; j != numTriangles; j++)
 				{
 					Vector3 lhs = m_groundContactPositions[1] - m_groundContactPositions[j * 3];
 					Vector3 rhs = m_groundContactPositions[2] - m_groundContactPositions[j * 3];
-					Vector3 normalized = Vector3.Cross(lhs, rhs).normalized;
-					if (normalized.y < 0f)
+					Vector3 triangleNormal = Vector3.Cross(lhs, rhs).normalized;
+					if (triangleNormal.y < 0f)
 					{
-						up -= normalized;
+						up -= triangleNormal;
 					}
 					else
 					{
-						up += normalized;
+						up += triangleNormal;
 					}
 				}
-				if (num4 > 1)
+				if (numTriangles > 1)
 				{
 					up.Normalize();
 				}
@@ -964,22 +964,22 @@ public class PhysicsVehicle : Vehicle
 	{
 		if (m_currentTrackSpline != null)
 		{
-			float num = Vector3.Dot(m_trackPoint, m_trackNormal);
-			float num2 = Vector3.Dot(m_position, m_trackNormal);
-			float num3 = num2 - num;
-			float num4 = 0.9f;
-			float num5 = m_trackWidth * GetTrackRumbleAreaProp();
-			float num6 = m_trackWidth - num5;
-			if (num3 < 0f)
+			float trackLateral = Vector3.Dot(m_trackPoint, m_trackNormal);
+			float vehicleLateral = Vector3.Dot(m_position, m_trackNormal);
+			float lateralOffset = vehicleLateral - trackLateral;
+			float edgeMargin = 0.9f;
+			float rumbleStart = m_trackWidth * GetTrackRumbleAreaProp();
+			float rumbleRange = m_trackWidth - rumbleStart;
+			if (lateralOffset < 0f)
 			{
-				float num7 = num3 - num4;
-				m_rumbleAreaProp = Mathf.Clamp01((0f - num7 - num5) / num6);
+				float outerOffset = lateralOffset - edgeMargin;
+				m_rumbleAreaProp = Mathf.Clamp01((0f - outerOffset - rumbleStart) / rumbleRange);
 				m_isInRumbleArea = m_rumbleAreaProp > 0f;
 				m_isOnTrackEdge = m_isInRumbleArea;
-				Vector3 vector = m_currentTrackSpline.TangentDTAtT(m_currentT);
-				float num8 = m_currentTrackSpline.DsDtAtT(m_currentT);
-				vector /= num8;
-				if (Vector3.Dot(vector, m_trackNormal) <= 0.5f)
+				Vector3 curvature = m_currentTrackSpline.TangentDTAtT(m_currentT);
+				float dsDt = m_currentTrackSpline.DsDtAtT(m_currentT);
+				curvature /= dsDt;
+				if (Vector3.Dot(curvature, m_trackNormal) <= 0.5f)
 				{
 					m_isInRumbleArea = false;
 					m_rumbleAreaProp = 0f;
@@ -987,14 +987,14 @@ public class PhysicsVehicle : Vehicle
 			}
 			else
 			{
-				float num9 = num3 + num4;
-				m_rumbleAreaProp = Mathf.Clamp01((num9 - num5) / num6);
+				float outerOffset = lateralOffset + edgeMargin;
+				m_rumbleAreaProp = Mathf.Clamp01((outerOffset - rumbleStart) / rumbleRange);
 				m_isInRumbleArea = m_rumbleAreaProp > 0f;
 				m_isOnTrackEdge = m_isInRumbleArea;
-				Vector3 vector2 = m_currentTrackSpline.TangentDTAtT(m_currentT);
-				float num10 = m_currentTrackSpline.DsDtAtT(m_currentT);
-				vector2 /= num10;
-				if (Vector3.Dot(vector2, m_trackNormal) >= -0.5f)
+				Vector3 curvature = m_currentTrackSpline.TangentDTAtT(m_currentT);
+				float dsDt = m_currentTrackSpline.DsDtAtT(m_currentT);
+				curvature /= dsDt;
+				if (Vector3.Dot(curvature, m_trackNormal) >= -0.5f)
 				{
 					m_isInRumbleArea = false;
 					m_rumbleAreaProp = 0f;
@@ -1046,18 +1046,18 @@ public class PhysicsVehicle : Vehicle
 			{
 				m_grapplePriming = false;
 				m_grapplePointPos = m_grapplePoint.Position;
-				Vector3 vector = m_forward * m_grappleHalfSpread;
-				Vector3 vector2 = m_position + m_up * m_centerOfMassY;
-				Vector3 vector3 = vector2 + vector;
-				Vector3 vector4 = m_grapplePointPos - vector3;
-				m_grappleDist = Mathf.Sqrt(vector4.x * vector4.x + vector4.z * vector4.z);
+				Vector3 frontOffset = m_forward * m_grappleHalfSpread;
+				Vector3 centreOfMass = m_position + m_up * m_centerOfMassY;
+				Vector3 frontPos = centreOfMass + frontOffset;
+				Vector3 toGrapplePoint = m_grapplePointPos - frontPos;
+				m_grappleDist = Mathf.Sqrt(toGrapplePoint.x * toGrapplePoint.x + toGrapplePoint.z * toGrapplePoint.z);
 				m_grappleDist = Mathf.Max(m_grappleDist, m_grapplePoint.minGrappleLength);
 				m_backGrappleEnabled = false;
 				if (m_visuals != null)
 				{
-					float num = Mathf.Sign(Vector3.Dot(vector4, m_right));
-					m_visuals.m_grappleGunOffset.x = Mathf.Abs(m_visuals.m_grappleGunOffset.x) * num;
-					m_visuals.StartGrapple(m_grapplePoint, vector3, m_rigidbody.GetPointVelocity(vector3));
+					float grappleSide = Mathf.Sign(Vector3.Dot(toGrapplePoint, m_right));
+					m_visuals.m_grappleGunOffset.x = Mathf.Abs(m_visuals.m_grappleGunOffset.x) * grappleSide;
+					m_visuals.StartGrapple(m_grapplePoint, frontPos, m_rigidbody.GetPointVelocity(frontPos));
 				}
 				if (EnableMiniRewards)
 				{
@@ -1107,38 +1107,38 @@ public class PhysicsVehicle : Vehicle
 
 	private void ApplyDragAndDownforce()
 	{
-		Vector3 vector = m_rigidbody.velocity;
-		float sqrMagnitude = vector.sqrMagnitude;
-		if (sqrMagnitude > 1E-06f)
+		Vector3 bodyVelocity = m_rigidbody.velocity;
+		float speedSq = bodyVelocity.sqrMagnitude;
+		if (speedSq > 1E-06f)
 		{
-			Vector3 vector2 = vector / Mathf.Sqrt(sqrMagnitude);
-			float a = Vector3.Dot(vector2, m_forward);
-			float b = Mathf.Sqrt(Mathf.Max(0f, 1f - a * a));
-			float num = m_quadraticDrag * (1f + 3f * b);
-			float num2 = sqrMagnitude * num;
+			Vector3 moveDir = bodyVelocity / Mathf.Sqrt(speedSq);
+			float slipCos = Vector3.Dot(moveDir, m_forward);
+			float slipSin = Mathf.Sqrt(Mathf.Max(0f, 1f - slipCos * slipCos));
+			float dragCoeff = m_quadraticDrag * (1f + 3f * slipSin);
+			float dragForce = speedSq * dragCoeff;
 			if (m_isInRumbleArea)
 			{
-				num2 += num2 * m_rumbleAreaProp * 3f;
+				dragForce += dragForce * m_rumbleAreaProp * 3f;
 			}
-			m_rigidbody.AddForce(vector2 * (0f - num2));
-			float a2 = 1f - Mathf.Abs(Vector3.Dot(m_up, vector2));
-			float num3 = a2 * a2 * sqrMagnitude * m_downforce;
-			m_rigidbody.AddForce(m_up * (0f - num3));
+			m_rigidbody.AddForce(moveDir * (0f - dragForce));
+			float planarFactor = 1f - Mathf.Abs(Vector3.Dot(m_up, moveDir));
+			float downforceAmount = planarFactor * planarFactor * speedSq * m_downforce;
+			m_rigidbody.AddForce(m_up * (0f - downforceAmount));
 		}
 		if (m_grapplePoint == null)
 		{
 			Vector3 angularVelocity = m_rigidbody.angularVelocity;
-			float magnitude = angularVelocity.magnitude;
-			m_rigidbody.AddTorque(angularVelocity * (-2f - magnitude * 1f));
+			float angularSpeed = angularVelocity.magnitude;
+			m_rigidbody.AddTorque(angularVelocity * (-2f - angularSpeed * 1f));
 		}
-		float num4 = Vector3.Dot(m_forward, m_surfaceNormal);
-		float num5 = 15f * num4;
-		m_rigidbody.AddTorque(m_right * num5);
+		float pitch = Vector3.Dot(m_forward, m_surfaceNormal);
+		float pitchTorque = 15f * pitch;
+		m_rigidbody.AddTorque(m_right * pitchTorque);
 	}
 
 	private void ApplyStraightening(float deltaTime)
 	{
-		bool flag = false;
+		bool fastTurn = false;
 		if (m_respawnTimer > 1f)
 		{
 			m_fastTurnTimer = 0.5f;
@@ -1146,123 +1146,123 @@ public class PhysicsVehicle : Vehicle
 		m_fastTurnTimer -= deltaTime;
 		if (m_fastTurnTimer > 0f)
 		{
-			flag = true;
+			fastTurn = true;
 		}
 		else
 		{
 			m_fastTurnTimer = 0f;
 		}
-		if (!(m_grapplePoint != null) || flag)
+		if (!(m_grapplePoint != null) || fastTurn)
 		{
-			float num = Vector3.Dot(m_position - m_trackPoint, m_trackNormal);
-			float num2 = Vector3.Dot(m_forward, m_trackNormal);
-			if (flag || num * num2 > 0f)
+			float lateralOffset = Vector3.Dot(m_position - m_trackPoint, m_trackNormal);
+			float lateralHeading = Vector3.Dot(m_forward, m_trackNormal);
+			if (fastTurn || lateralOffset * lateralHeading > 0f)
 			{
-				float num3 = ((!flag) ? (30f - 1.5f * Mathf.Min(m_trackForwardSpeed, 15f)) : 600f);
-				m_rigidbody.AddTorque(m_up * (0f - num3 * num2));
+				float turnStrength = ((!fastTurn) ? (30f - 1.5f * Mathf.Min(m_trackForwardSpeed, 15f)) : 600f);
+				m_rigidbody.AddTorque(m_up * (0f - turnStrength * lateralHeading));
 			}
 		}
 	}
 
 	private void ApplyGrappleSteering()
 	{
-		float num = 0f;
+		float steerAngle = 0f;
 		if (m_grapplePoint != null)
 		{
-			Vector3 vector = Quaternion.Inverse(m_rotation) * (m_grapplePointPos - m_position);
-			if (vector.z < 0f)
+			Vector3 localGrapplePos = Quaternion.Inverse(m_rotation) * (m_grapplePointPos - m_position);
+			if (localGrapplePos.z < 0f)
 			{
-				float num2 = Mathf.Sign(vector.x) * Mathf.Atan2(0f - vector.z, Mathf.Abs(vector.x));
-				num = num2 * m_grappleSteering * 57.29578f;
+				float steerRadians = Mathf.Sign(localGrapplePos.x) * Mathf.Atan2(0f - localGrapplePos.z, Mathf.Abs(localGrapplePos.x));
+				steerAngle = steerRadians * m_grappleSteering * 57.29578f;
 			}
 		}
 		for (int i = 0; i != 2; i++)
 		{
 			WheelCollider wheelCollider = m_wheels[i];
-			wheelCollider.steerAngle = num;
+			wheelCollider.steerAngle = steerAngle;
 		}
 	}
 
 	private float ApplyGrappling()
 	{
-		float num = m_grapplePoint.windRate;
-		if (m_isInRumbleArea && m_grappleWindInRumbleZone > num)
+		float windRate = m_grapplePoint.windRate;
+		if (m_isInRumbleArea && m_grappleWindInRumbleZone > windRate)
 		{
-			num = m_grappleWindInRumbleZone;
+			windRate = m_grappleWindInRumbleZone;
 		}
-		if (num > 0f)
+		if (windRate > 0f)
 		{
-			m_grappleDist -= m_grappleDist * num;
+			m_grappleDist -= m_grappleDist * windRate;
 			m_grappleDist = Mathf.Max(m_grapplePoint.minGrappleLength, m_grappleDist);
 		}
-		Vector3 vector = m_forward * m_grappleHalfSpread;
-		Vector3 vector2 = m_position + m_up * m_centerOfMassY;
-		Vector3 vector3 = vector2 + vector;
-		Vector3 vector4 = vector2 - vector;
-		Vector3 vector5;
-		vector5.x = m_grapplePointPos.x - vector3.x;
-		vector5.y = 0f;
-		vector5.z = m_grapplePointPos.z - vector3.z;
-		Vector3 vector6;
-		vector6.x = m_grapplePointPos.x - vector4.x;
-		vector6.y = 0f;
-		vector6.z = m_grapplePointPos.z - vector4.z;
-		Vector3 zero = Vector3.zero;
-		float num2 = Mathf.Sqrt(vector5.x * vector5.x + vector5.z * vector5.z);
-		float num3 = 1f / num2;
-		zero.x = vector5.x * num3;
-		zero.y = 0f;
-		zero.z = vector5.z * num3;
-		Vector3 zero2 = Vector3.zero;
-		float num4 = Mathf.Sqrt(vector6.x * vector6.x + vector6.z * vector6.z);
-		float num5 = 1f / num4;
-		zero2.x = vector6.x * num5;
-		zero2.y = 0f;
-		zero2.z = vector6.z * num5;
-		Vector3 pointVelocity = m_rigidbody.GetPointVelocity(vector3);
-		Vector3 pointVelocity2 = m_rigidbody.GetPointVelocity(vector4);
-		float num6 = 1f;
+		Vector3 frontOffset = m_forward * m_grappleHalfSpread;
+		Vector3 centreOfMass = m_position + m_up * m_centerOfMassY;
+		Vector3 frontPos = centreOfMass + frontOffset;
+		Vector3 backPos = centreOfMass - frontOffset;
+		Vector3 toGrappleFront;
+		toGrappleFront.x = m_grapplePointPos.x - frontPos.x;
+		toGrappleFront.y = 0f;
+		toGrappleFront.z = m_grapplePointPos.z - frontPos.z;
+		Vector3 toGrappleBack;
+		toGrappleBack.x = m_grapplePointPos.x - backPos.x;
+		toGrappleBack.y = 0f;
+		toGrappleBack.z = m_grapplePointPos.z - backPos.z;
+		Vector3 frontDir = Vector3.zero;
+		float frontDist = Mathf.Sqrt(toGrappleFront.x * toGrappleFront.x + toGrappleFront.z * toGrappleFront.z);
+		float invFrontDist = 1f / frontDist;
+		frontDir.x = toGrappleFront.x * invFrontDist;
+		frontDir.y = 0f;
+		frontDir.z = toGrappleFront.z * invFrontDist;
+		Vector3 backDir = Vector3.zero;
+		float backDist = Mathf.Sqrt(toGrappleBack.x * toGrappleBack.x + toGrappleBack.z * toGrappleBack.z);
+		float invBackDist = 1f / backDist;
+		backDir.x = toGrappleBack.x * invBackDist;
+		backDir.y = 0f;
+		backDir.z = toGrappleBack.z * invBackDist;
+		Vector3 frontVelocity = m_rigidbody.GetPointVelocity(frontPos);
+		Vector3 backVelocity = m_rigidbody.GetPointVelocity(backPos);
+		float rampUp = 1f;
 		if (m_grappleRampUpScale < 9999f)
 		{
-			num6 = Mathf.Clamp01(m_buttonDownTime * m_grappleRampUpScale);
+			rampUp = Mathf.Clamp01(m_buttonDownTime * m_grappleRampUpScale);
 		}
-		float num7 = (num2 - m_grappleDist) * m_grappleForce;
-		float num8 = Vector3.Dot(pointVelocity, zero) * m_grappleDamping;
-		if (num8 > 0f)
+		float frontForce = (frontDist - m_grappleDist) * m_grappleForce;
+		float frontDamping = Vector3.Dot(frontVelocity, frontDir) * m_grappleDamping;
+		if (frontDamping > 0f)
 		{
-			num8 = 0f;
+			frontDamping = 0f;
 		}
-		num7 -= num8;
-		num7 *= num6;
-		num7 *= Mathf.Clamp01((num2 - m_grapplePoint.grappleForceRadius) * m_grapplePoint.grappleForceRamp);
-		if (num7 > 0f)
+		frontForce -= frontDamping;
+		frontForce *= rampUp;
+		frontForce *= Mathf.Clamp01((frontDist - m_grapplePoint.grappleForceRadius) * m_grapplePoint.grappleForceRamp);
+		if (frontForce > 0f)
 		{
-			m_rigidbody.AddForceAtPosition(zero * num7, vector3);
+			m_rigidbody.AddForceAtPosition(frontDir * frontForce, frontPos);
 		}
-		float num9 = (num4 - m_grappleDist) * m_grappleForce * m_backGrappleForceScale;
-		float num10 = Vector3.Dot(pointVelocity2, zero2) * m_grappleDamping * m_backGrappleForceScale;
-		if (num10 > 0f)
+		float backForce = (backDist - m_grappleDist) * m_grappleForce * m_backGrappleForceScale;
+		float backDamping = Vector3.Dot(backVelocity, backDir) * m_grappleDamping * m_backGrappleForceScale;
+		if (backDamping > 0f)
 		{
-			num10 = 0f;
+			backDamping = 0f;
 		}
 		else
 		{
 			m_backGrappleEnabled = true;
 		}
-		num9 -= num10;
-		num9 *= num6;
-		num9 *= Mathf.Clamp01((num4 - m_grapplePoint.grappleForceRadius) * m_grapplePoint.grappleForceRamp);
-		if (m_backGrappleEnabled && num9 > 0f)
+		backForce -= backDamping;
+		backForce *= rampUp;
+		backForce *= Mathf.Clamp01((backDist - m_grapplePoint.grappleForceRadius) * m_grapplePoint.grappleForceRamp);
+		if (m_backGrappleEnabled && backForce > 0f)
 		{
-			float num11 = zero.x * m_forward.x + zero.z * m_forward.z;
-			if (num11 < 0f)
+			float forwardAlignment = frontDir.x * m_forward.x + frontDir.z * m_forward.z;
+			if (forwardAlignment < 0f)
 			{
-				num11 = 1f + num11 / Mathf.Sqrt(m_forward.x * m_forward.x + m_forward.z * m_forward.z);
-				num9 *= num11;
+				forwardAlignment = 1f + forwardAlignment / Mathf.Sqrt(m_forward.x * m_forward.x + m_forward.z * m_forward.z);
+				backForce *= forwardAlignment;
 			}
-			m_rigidbody.AddForceAtPosition(zero2 * num9, vector4);
+			m_rigidbody.AddForceAtPosition(backDir * backForce, backPos);
 		}
-		return num7;
+		return frontForce;
 	}
 
 	private void UpdateHandbrake(float deltaTime)
@@ -1300,17 +1300,17 @@ public class PhysicsVehicle : Vehicle
 	{
 		if (m_isOnSurface)
 		{
-			float num = m_forwardForce * m_thrustScale;
+			float thrust = m_forwardForce * m_thrustScale;
 			if (m_launchThrustRemaining > 0f)
 			{
 				m_launchThrustRemaining -= deltaTime;
-				num *= m_launchThrustScale;
+				thrust *= m_launchThrustScale;
 			}
 			if (m_currentGrappleForce > 0f)
 			{
-				num *= m_grapplePoint.grappleThrustScale;
+				thrust *= m_grapplePoint.grappleThrustScale;
 			}
-			m_rigidbody.AddForce(m_forward * num);
+			m_rigidbody.AddForce(m_forward * thrust);
 		}
 	}
 
@@ -1454,16 +1454,16 @@ public class PhysicsVehicle : Vehicle
 	private void CompleteLap(float _diffT, float _deltaT)
 	{
 		NumLapsDone++;
-		float num = 0f;
-		float num2 = m_lapTime;
+		float overshootTime = 0f;
+		float finishedLapTime = m_lapTime;
 		if (_deltaT > 1E-06f)
 		{
-			num = _diffT / _deltaT * Time.deltaTime;
-			num2 -= num;
+			overshootTime = _diffT / _deltaT * Time.deltaTime;
+			finishedLapTime -= overshootTime;
 		}
 		m_waypoint = 0;
-		m_lapTime = num;
-		SendLapEvent(this, num2);
+		m_lapTime = overshootTime;
+		SendLapEvent(this, finishedLapTime);
 		if (this.OnNewLapEvent != null)
 		{
 			this.OnNewLapEvent();
@@ -1484,51 +1484,51 @@ public class PhysicsVehicle : Vehicle
 			return null;
 		case Upgrade.Boost:
 		{
-			GameObject gameObject2 = Resources.Load("Prefabs/Upgrades/Boost") as GameObject;
-			GameObject gameObject3 = UnityEngine.Object.Instantiate(gameObject2) as GameObject;
-			gameObject3.transform.parent = base.transform;
-			gameObject3.transform.localPosition = Vector3.zero;
-			gameObject3.transform.localRotation = Quaternion.identity;
-			BoostUpgrade component2 = gameObject3.GetComponent<BoostUpgrade>();
-			component2.Initialise(this);
-			return component2;
+			GameObject prefab = Resources.Load("Prefabs/Upgrades/Boost") as GameObject;
+			GameObject instance = UnityEngine.Object.Instantiate(prefab) as GameObject;
+			instance.transform.parent = base.transform;
+			instance.transform.localPosition = Vector3.zero;
+			instance.transform.localRotation = Quaternion.identity;
+			BoostUpgrade boostUpgrade = instance.GetComponent<BoostUpgrade>();
+			boostUpgrade.Initialise(this);
+			return boostUpgrade;
 		}
 		case Upgrade.PassiveMagnet:
 		{
-			GameObject gameObject4 = Resources.Load("Prefabs/Upgrades/PassiveMagnet") as GameObject;
-			GameObject gameObject5 = UnityEngine.Object.Instantiate(gameObject4) as GameObject;
-			gameObject5.transform.parent = base.transform;
-			gameObject5.transform.localPosition = Vector3.zero;
-			gameObject5.transform.localRotation = Quaternion.identity;
+			GameObject prefab = Resources.Load("Prefabs/Upgrades/PassiveMagnet") as GameObject;
+			GameObject instance = UnityEngine.Object.Instantiate(prefab) as GameObject;
+			instance.transform.parent = base.transform;
+			instance.transform.localPosition = Vector3.zero;
+			instance.transform.localRotation = Quaternion.identity;
 			return null;
 		}
 		case Upgrade.ActivatedMagnet:
 		{
-			GameObject gameObject6 = Resources.Load("Prefabs/Upgrades/ActivatedMagnet") as GameObject;
-			GameObject gameObject7 = UnityEngine.Object.Instantiate(gameObject6) as GameObject;
-			gameObject7.transform.parent = base.transform;
-			gameObject7.transform.localPosition = Vector3.zero;
-			gameObject7.transform.localRotation = Quaternion.identity;
-			return gameObject7.GetComponent<MagnetUpgrade>();
+			GameObject prefab = Resources.Load("Prefabs/Upgrades/ActivatedMagnet") as GameObject;
+			GameObject instance = UnityEngine.Object.Instantiate(prefab) as GameObject;
+			instance.transform.parent = base.transform;
+			instance.transform.localPosition = Vector3.zero;
+			instance.transform.localRotation = Quaternion.identity;
+			return instance.GetComponent<MagnetUpgrade>();
 		}
 		case Upgrade.Harpoon:
 		{
-			GameObject gameObject8 = Resources.Load("Prefabs/Upgrades/Harpoon") as GameObject;
-			GameObject gameObject9 = UnityEngine.Object.Instantiate(gameObject8) as GameObject;
-			gameObject9.transform.parent = base.transform;
-			gameObject9.transform.localPosition = Vector3.zero;
-			gameObject9.transform.localRotation = Quaternion.identity;
-			HarpoonUpgrade component3 = gameObject9.GetComponent<HarpoonUpgrade>();
-			component3.Initialise(this);
-			return component3;
+			GameObject prefab = Resources.Load("Prefabs/Upgrades/Harpoon") as GameObject;
+			GameObject instance = UnityEngine.Object.Instantiate(prefab) as GameObject;
+			instance.transform.parent = base.transform;
+			instance.transform.localPosition = Vector3.zero;
+			instance.transform.localRotation = Quaternion.identity;
+			HarpoonUpgrade harpoonUpgrade = instance.GetComponent<HarpoonUpgrade>();
+			harpoonUpgrade.Initialise(this);
+			return harpoonUpgrade;
 		}
 		case Upgrade.MiniRewardShield:
 		{
-			GameObject gameObject10 = Resources.Load("Prefabs/Upgrades/MiniRewardShield") as GameObject;
-			GameObject gameObject11 = UnityEngine.Object.Instantiate(gameObject10) as GameObject;
-			gameObject11.transform.parent = base.transform;
-			gameObject11.transform.localPosition = Vector3.zero;
-			gameObject11.transform.localRotation = Quaternion.identity;
+			GameObject prefab = Resources.Load("Prefabs/Upgrades/MiniRewardShield") as GameObject;
+			GameObject instance = UnityEngine.Object.Instantiate(prefab) as GameObject;
+			instance.transform.parent = base.transform;
+			instance.transform.localPosition = Vector3.zero;
+			instance.transform.localRotation = Quaternion.identity;
 			return null;
 		}
 		case Upgrade.Heavy:
@@ -1537,25 +1537,25 @@ public class PhysicsVehicle : Vehicle
 			return null;
 		case Upgrade.PassiveRepulsor:
 		{
-			GameObject gameObject = Resources.Load("Prefabs/Upgrades/PassiveRepulsor") as GameObject;
-			GameObject gameObject12 = UnityEngine.Object.Instantiate(gameObject) as GameObject;
-			gameObject12.transform.parent = base.transform;
-			gameObject12.transform.localPosition = Vector3.zero;
-			gameObject12.transform.localRotation = Quaternion.identity;
-			RepulsorUpgrade component = gameObject12.GetComponent<RepulsorUpgrade>();
-			component.Initialise(this);
+			GameObject prefab = Resources.Load("Prefabs/Upgrades/PassiveRepulsor") as GameObject;
+			GameObject instance = UnityEngine.Object.Instantiate(prefab) as GameObject;
+			instance.transform.parent = base.transform;
+			instance.transform.localPosition = Vector3.zero;
+			instance.transform.localRotation = Quaternion.identity;
+			RepulsorUpgrade repulsorUpgrade = instance.GetComponent<RepulsorUpgrade>();
+			repulsorUpgrade.Initialise(this);
 			return null;
 		}
 		case Upgrade.ActivatedRepulsor:
 		{
-			GameObject gameObject13 = Resources.Load("Prefabs/Upgrades/ActivatedRepulsor") as GameObject;
-			GameObject gameObject14 = UnityEngine.Object.Instantiate(gameObject13) as GameObject;
-			gameObject14.transform.parent = base.transform;
-			gameObject14.transform.localPosition = Vector3.zero;
-			gameObject14.transform.localRotation = Quaternion.identity;
-			RepulsorUpgrade component4 = gameObject14.GetComponent<RepulsorUpgrade>();
-			component4.Initialise(this);
-			return component4;
+			GameObject prefab = Resources.Load("Prefabs/Upgrades/ActivatedRepulsor") as GameObject;
+			GameObject instance = UnityEngine.Object.Instantiate(prefab) as GameObject;
+			instance.transform.parent = base.transform;
+			instance.transform.localPosition = Vector3.zero;
+			instance.transform.localRotation = Quaternion.identity;
+			RepulsorUpgrade repulsorUpgrade = instance.GetComponent<RepulsorUpgrade>();
+			repulsorUpgrade.Initialise(this);
+			return repulsorUpgrade;
 		}
 		}
 	}

@@ -24,50 +24,50 @@ public class DebugOptionsGUI : MonoBehaviour
 		this.m_dynamicCamera.SetToggleState(Settings.DynamicCamera ? 1 : 0);
 		this.m_cameraTrackAI.SetToggleState(Settings.DynamicCameraTrackAI ? 1 : 0);
 		this.m_devFreeplay.SetToggleState(Settings.DevFreeplay ? 1 : 0);
-		bool flag = false;
+		bool vehicleSelected = false;
 		string vehicleType = Settings.VehicleType;
-		GameObject gameObject = GameObject.Find("UIControllerVehicleSelect");
-		if (gameObject != null)
+		GameObject vehicleSelect = GameObject.Find("UIControllerVehicleSelect");
+		if (vehicleSelect != null)
 		{
-			int childCount = gameObject.transform.GetChildCount();
+			int childCount = vehicleSelect.transform.GetChildCount();
 			for (int i = 0; i != childCount; i++)
 			{
-				GameObject gameObject2 = gameObject.transform.GetChild(i).gameObject;
-				UIRadioBtn component = gameObject2.GetComponent<UIRadioBtn>();
-				UITextField componentInChildren = gameObject2.GetComponentInChildren<UITextField>();
-				if (componentInChildren == null)
+				GameObject option = vehicleSelect.transform.GetChild(i).gameObject;
+				UIRadioBtn radio = option.GetComponent<UIRadioBtn>();
+				UITextField textField = option.GetComponentInChildren<UITextField>();
+				if (textField == null)
 				{
-					if (!flag && component.Text == vehicleType)
+					if (!vehicleSelected && radio.Text == vehicleType)
 					{
-						flag = true;
-						component.Value = true;
+						vehicleSelected = true;
+						radio.Value = true;
 					}
 				}
 				else
 				{
-					if (!flag)
-						component.Value = true;
-					componentInChildren.Text = vehicleType;
+					if (!vehicleSelected)
+						radio.Value = true;
+					textField.Text = vehicleType;
 				}
 			}
 		}
 		if (this.m_soundVolume != null)
 		{
-			float num = Settings.SoundVolume;
-			this.m_soundVolume.defaultValue = num;
-			this.m_soundVolume.Value = num;
+			float soundVolume = Settings.SoundVolume;
+			this.m_soundVolume.defaultValue = soundVolume;
+			this.m_soundVolume.Value = soundVolume;
 		}
 		if (this.m_musicVolume != null)
 		{
-			float num2 = Settings.MusicVolume;
-			this.m_musicVolume.defaultValue = num2;
-			this.m_musicVolume.Value = num2;
+			float musicVolume = Settings.MusicVolume;
+			this.m_musicVolume.defaultValue = musicVolume;
+			this.m_musicVolume.Value = musicVolume;
 		}
-		GameObject gameObject3 = GameObject.FindGameObjectWithTag("RaceControl");
-		if (gameObject3 != null)
+		GameObject raceControl = GameObject.FindGameObjectWithTag("RaceControl");
+		if (raceControl != null)
 		{
-			this.m_gameManager = gameObject3.GetComponent<GameManager>();
-			this.m_turnBasedMatchManager = gameObject3.GetComponent<TurnBasedMatchManager>();
+			this.m_gameManager = raceControl.GetComponent<GameManager>();
+			this.m_turnBasedMatchManager = raceControl.GetComponent<TurnBasedMatchManager>();
 		}
 		if (this.m_turnBasedMatchManager != null)
 			this.m_turnBasedMatchManager.OnGotoMatchEvent += new System.Action(this.OnGotoMatch);
@@ -110,21 +110,21 @@ public class DebugOptionsGUI : MonoBehaviour
 
 	private void OnSelectVehicle()
 	{
-		GameObject gameObject = GameObject.Find("UIControllerVehicleSelect");
-		if (gameObject != null)
+		GameObject vehicleSelect = GameObject.Find("UIControllerVehicleSelect");
+		if (vehicleSelect != null)
 		{
-			int childCount = gameObject.transform.GetChildCount();
+			int childCount = vehicleSelect.transform.GetChildCount();
 			for (int i = 0; i != childCount; i++)
 			{
-				GameObject gameObject2 = gameObject.transform.GetChild(i).gameObject;
-				UIRadioBtn component = gameObject2.GetComponent<UIRadioBtn>();
-				if (component && component.Value)
+				GameObject option = vehicleSelect.transform.GetChild(i).gameObject;
+				UIRadioBtn radio = option.GetComponent<UIRadioBtn>();
+				if (radio && radio.Value)
 				{
-					UITextField componentInChildren = gameObject2.GetComponentInChildren<UITextField>();
-					if (componentInChildren != null)
-						Settings.VehicleType = componentInChildren.Content;
+					UITextField textField = option.GetComponentInChildren<UITextField>();
+					if (textField != null)
+						Settings.VehicleType = textField.Content;
 					else
-						Settings.VehicleType = component.Text;
+						Settings.VehicleType = radio.Text;
 					break;
 				}
 			}
@@ -133,14 +133,13 @@ public class DebugOptionsGUI : MonoBehaviour
 
 	private void OnDebugMenuSelected()
 	{
-		GameObject[] array = GameObject.FindGameObjectsWithTag("RaceControl");
-		if (array != null)
+		GameObject[] raceControls = GameObject.FindGameObjectsWithTag("RaceControl");
+		if (raceControls != null)
 		{
-			GameObject[] array2 = array;
-			for (int i = 0; i < array2.Length; i++)
+			for (int i = 0; i < raceControls.Length; i++)
 			{
-				GameObject obj = array2[i];
-				UnityEngine.Object.Destroy(obj);
+				GameObject raceControl = raceControls[i];
+				UnityEngine.Object.Destroy(raceControl);
 			}
 		}
 		Application.LoadLevel("Menu");

@@ -132,26 +132,26 @@ public class FrontendVehicleList : MonoBehaviour
 	{
 		if (this.m_list != null)
 		{
-			float num = this.m_list.ScrollPosition;
-			int num2 = Mathf.RoundToInt(num / this.m_railClickFrequency);
+			float scrollPosition = this.m_list.ScrollPosition;
+			int clickPosition = Mathf.RoundToInt(scrollPosition / this.m_railClickFrequency);
 			if (this.m_railAnimation != null && base.transform.GetChildCount() > 0)
 			{
 				Vector3 position = base.transform.GetChild(0).position;
-				Vector3 vector = position - this.m_lastMoverPosition;
-				float speed = Vector3.Dot(vector, Vector3.right) * this.m_railAnimationSpeedScale;
+				Vector3 moverDelta = position - this.m_lastMoverPosition;
+				float speed = Vector3.Dot(moverDelta, Vector3.right) * this.m_railAnimationSpeedScale;
 				this.m_lastMoverPosition = position;
 				foreach (AnimationState animationState in this.m_railAnimation)
 				{
 					animationState.speed = speed;
 				}
 			}
-			if (num2 != this.m_lastClickScrollPosition)
+			if (clickPosition != this.m_lastClickScrollPosition)
 			{
 				if (this.m_railClick != null)
 					this.m_audioPlayer.PlayRandomGUIClip(this.m_railClick, 1f, 1f);
-				this.m_lastClickScrollPosition = num2;
+				this.m_lastClickScrollPosition = clickPosition;
 			}
-			this.m_signRenderer.enabled = (num < 0.95f);
+			this.m_signRenderer.enabled = (scrollPosition < 0.95f);
 			this.m_flickerTime -= Time.deltaTime;
 			if (this.m_flickerTime <= 0f)
 			{
@@ -248,8 +248,8 @@ public class FrontendVehicleList : MonoBehaviour
 		IUIListObject snappedItem = this.m_list.SnappedItem;
 		if (snappedItem != null)
 		{
-			FrontendListItem component = snappedItem.gameObject.GetComponent<FrontendListItem>();
-			component.Brace.Hoist.PaintNextColour();
+			FrontendListItem listItem = snappedItem.gameObject.GetComponent<FrontendListItem>();
+			listItem.Brace.Hoist.PaintNextColour();
 		}
 	}
 }

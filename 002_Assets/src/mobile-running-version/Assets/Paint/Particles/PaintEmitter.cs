@@ -23,33 +23,33 @@ public class PaintEmitter : MonoBehaviour
 
 	private void EmitPressedEffect()
 	{
-		Transform transform = base.transform.FindChild("PaintGloop");
-		if (transform != null)
+		Transform gloop = base.transform.FindChild("PaintGloop");
+		if (gloop != null)
 		{
-			Transform transform2 = transform.FindChild("Bone1");
-			if (transform2 != null)
+			Transform bone = gloop.FindChild("Bone1");
+			if (bone != null)
 			{
-				Vector3 position = transform2.position;
-				Vector3 vector = transform2.rotation * Vector3.up;
-				vector.y *= 16f;
-				vector.Normalize();
-				int num = 32;
-				for (int i = 0; i < num; i++)
+				Vector3 position = bone.position;
+				Vector3 direction = bone.rotation * Vector3.up;
+				direction.y *= 16f;
+				direction.Normalize();
+				int numParticles = 32;
+				for (int i = 0; i < numParticles; i++)
 				{
-					Vector3 vector2 = position;
-					vector2 += RandomTables.InsideUnitSphere * 0.1f;
-					Vector3 vector3 = vector;
-					vector3 *= RandomTables.Value * 1.5f + 2f;
-					vector3 += RandomTables.InsideUnitSphere * 0.75f;
-					vector3 *= 1.05f;
-					float num2 = ((float)i + 0.5f) / (float)num;
-					num2 = num2 * 0.5f + 0.5f;
-					vector3 *= num2;
+					Vector3 emitPosition = position;
+					emitPosition += RandomTables.InsideUnitSphere * 0.1f;
+					Vector3 emitVelocity = direction;
+					emitVelocity *= RandomTables.Value * 1.5f + 2f;
+					emitVelocity += RandomTables.InsideUnitSphere * 0.75f;
+					emitVelocity *= 1.05f;
+					float spread = ((float)i + 0.5f) / (float)numParticles;
+					spread = spread * 0.5f + 0.5f;
+					emitVelocity *= spread;
 					float size = RandomTables.Value * 0.04f + 0.085f;
 					float lifeTime = RandomTables.Value * 0.4f + 0.8f;
 					float startRotation = RandomTables.Value * 360f;
 					float angularVelocity = (RandomTables.Value - 0.5f) * 100f;
-					this.m_particleSys.Emit(vector2, vector3, size, lifeTime, this.m_colour, startRotation, angularVelocity);
+					this.m_particleSys.Emit(emitPosition, emitVelocity, size, lifeTime, this.m_colour, startRotation, angularVelocity);
 				}
 			}
 		}

@@ -6,7 +6,7 @@ public class PaintGloop : MonoBehaviour
 
 	private void Start()
 	{
-		MeshFilter component = base.GetComponent<MeshFilter>();
+		MeshFilter meshFilter = base.GetComponent<MeshFilter>();
 		SkinnedMeshRenderer skinnedMeshRenderer = base.GetComponent<SkinnedMeshRenderer>();
 		if (skinnedMeshRenderer == null)
 			skinnedMeshRenderer = base.gameObject.AddComponent<SkinnedMeshRenderer>();
@@ -19,7 +19,7 @@ public class PaintGloop : MonoBehaviour
 			base.transform.FindChild("Bone3")
 		};
 		skinnedMeshRenderer.bones = bones;
-		skinnedMeshRenderer.sharedMesh = component.sharedMesh;
+		skinnedMeshRenderer.sharedMesh = meshFilter.sharedMesh;
 	}
 
 	private void Update()

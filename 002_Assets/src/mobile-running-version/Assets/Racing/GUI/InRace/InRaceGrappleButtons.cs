@@ -18,39 +18,39 @@ public class InRaceGrappleButtons : MonoBehaviour
 				{
 				    if ((1 << j & (int)cornerMask) != 0)
 				    {
-						GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(this.m_grappleButton);
-						PackedSprite component = gameObject.GetComponent<PackedSprite>();
-						component.defaultAnim = colourIndex;
-						component.PlayAnim(colourIndex);
-						float num = (float)Screen.width / (float)Screen.height;
-						float num2 = component.width + 5f;
-						float num3 = component.height + 5f;
-						float num4 = 100f * num - num2 * 0.5f;
-						float num5 = 100f - num3 * 0.5f;
+						GameObject button = (GameObject)UnityEngine.Object.Instantiate(this.m_grappleButton);
+						PackedSprite buttonSprite = button.GetComponent<PackedSprite>();
+						buttonSprite.defaultAnim = colourIndex;
+						buttonSprite.PlayAnim(colourIndex);
+						float aspect = (float)Screen.width / (float)Screen.height;
+						float buttonWidth = buttonSprite.width + 5f;
+						float buttonHeight = buttonSprite.height + 5f;
+						float x = 100f * aspect - buttonWidth * 0.5f;
+						float y = 100f - buttonHeight * 0.5f;
 						float z = 0f;
 						switch (j)
 						{
 						case 0:
-							num4 = -num4;
-							num5 = -num5;
+							x = -x;
+							y = -y;
 							z = 270f;
 							break;
 						case 1:
-							num5 = -num5;
+							y = -y;
 							break;
 						case 2:
-							num4 = -num4;
+							x = -x;
 							z = 180f;
 							break;
 						case 3:
 							z = 90f;
 							break;
 						}
-						Vector3 eulerAngles = component.transform.eulerAngles;
+						Vector3 eulerAngles = buttonSprite.transform.eulerAngles;
 						eulerAngles.z = z;
-						component.transform.eulerAngles = eulerAngles;
-						gameObject.transform.parent = base.transform;
-						gameObject.transform.position = new Vector3(num4, num5, 0f);
+						buttonSprite.transform.eulerAngles = eulerAngles;
+						button.transform.parent = base.transform;
+						button.transform.position = new Vector3(x, y, 0f);
 					}
 				}
 			}

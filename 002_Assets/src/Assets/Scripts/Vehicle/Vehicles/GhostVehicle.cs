@@ -163,7 +163,10 @@ public class GhostVehicle : Vehicle
 			{
 				// start new one
 				// send start message to vehicle visuals
-				if (m_visuals != null) m_visuals.StartGrapple(m_grapplePoint, GrappleFrontPos, _velocity);
+				if (m_visuals != null)
+				{
+					m_visuals.StartGrapple(m_grapplePoint, GrappleFrontPos, _velocity);
+				}
 				SendGrappleEvent(_grapplePoint);
 			}
 		} else
@@ -327,7 +330,10 @@ public class GhostVehicle : Vehicle
     	do
 		{
 			alpha = Mathf.Max(alpha - Time.deltaTime * rate, 0.0f);
-			if (m_visuals != null) m_visuals.Alpha = alpha;
+			if (m_visuals != null)
+			{
+				m_visuals.Alpha = alpha;
+			}
         	yield return null;
     	} while (alpha > 0);
     	
